@@ -1,0 +1,185 @@
+using UnityEngine;
+
+namespace LORBERIA
+{
+    public class VirtualMovePad : VirtualController
+    {
+        private enum TASK_TYPE
+        {
+            STATE, INPUT, MAX_NUM
+        }
+
+        public class PadParam : VirtualController.Param
+        {
+
+            public PadParam(int partsNum, float inputDistance, float targetDistanceLimit)
+                : base(partsNum, inputDistance, targetDistanceLimit)
+            {
+            }
+        }
+
+        private int m_nowInputState;
+        private float m_moveCollisionRadius;
+
+        private TaskManager m_taskManager = new TaskManager(10, 50, 1000);
+
+        public VirtualMovePad(Camera cam, GameObject targetObj, Rect controllerArea)
+            : base(cam, targetObj, controllerArea)
+        {
+            m_taskManager.Add((int)TASK_TYPE.STATE, new TaskManager.Task(Task_Neutral));
+        }
+
+        public override void Reset()
+        {
+            base.Reset();
+            m_taskManager.RemoveAll();
+            m_taskManager.Add((int)TASK_TYPE.STATE, new TaskManager.Task(Task_Neutral));
+        }
+
+        public void SetMoveCollisionRadius(float size)
+        {
+            m_moveCollisionRadius = size;
+        }
+
+        protected override Vector2 OnPositionUpdate()
+        {
+            Vector2 vector = base.OnPositionUpdate();
+            if (vector == Vector2.zero)
+            {
+                return vector;
+            }
+
+            return vector;
+        }
+
+        protected override int OnInputStateUpdate(Vector2 pos, Vector2 vector)
+        {
+            int num = (int)TASK_TYPE.MAX_NUM;
+            for (int i = 0; i < num; i++)
+            {
+                m_taskManager.Execute(i, true);
+            }
+
+            return m_nowInputState;
+        }
+
+        private bool Task_Neutral(TaskManager.ID tThis, int nExecNum, float fExecSec, object tParam)
+        {
+            m_nowInputState = 0;
+
+            if (!IsTouched())
+            {
+                return false;
+            }
+
+            m_taskManager.Add((int)TASK_TYPE.STATE, Task_Inputing);
+            return true;
+        }
+
+        private bool Task_Inputing(TaskManager.ID tThis, int nExecNum, float fExecSec, object tParam)
+        {
+            if (!IsTouched())
+            {
+                m_taskManager.Add((int)TASK_TYPE.STATE, Task_Neutral);
+                return true;
+            }
+
+            Vector2 vec = GetInputVector();
+            float dist = Math2D.Magnitude(vec);
+
+            if (dist < m_param.inputDistance)
+            {
+                if (m_nowInputState != (int)INPUT.NEUTRAL)
+                {
+                    m_taskManager.Add((int)TASK_TYPE.STATE, Task_Neutral);
+                    return true;
+                }
+
+                return false;
+            }
+
+            if (m_param.targetDistanceLimit < dist)
+            {
+                Vector2 lastControllerPosition = GetControllerPosition();
+
+                //スワイプの移動差分が VirtualController.Param.targetDistanceLimit を超えている場合、
+                //指をどのように移動させても この距離以上は開かなくなりますが
+                //ドラッグして移動させた方向に 指を囲んでいるテクスチャ を移動させると
+                //指を移動させ続けたと言う演出が可能になります。
+
+                Vector2 direction = GetControllerPosition() - GetInputPosition();
+                float rate = m_param.targetDistanceLimit / direction.magnitude;
+
+                Vector2 controllerPosition = GetInputPosition() + direction * rate;
+
+                float right = controllerPosition.x + m_moveCollisionRadius;
+                float left = controllerPosition.x - m_moveCollisionRadius;
+                float top = controllerPosition.y + m_moveCollisionRadius;
+                float bottom = controllerPosition.y - m_moveCollisionRadius;
+
+                Vector3 v1 = GetCamera().ScreenToViewportPoint(new Vector3(left, top, 0));
+                Vector3 v2 = GetCamera().ScreenToViewportPoint(new Vector3(right, bottom, 0));
+
+                Rect controllerAreaRect = GetControllerAreaRect();
+
+                bool hitX = (v1.x < controllerAreaRect.xMin) || (controllerAreaRect.xMax < v2.x);
+                bool hitY = (v2.y < controllerAreaRect.yMin) || (controllerAreaRect.yMax < v1.y);
+
+                if (hitX)
+                {
+                    controllerPosition = new Vector2(lastControllerPosition.x, controllerPosition.y);
+                }
+                if (hitY)
+                {
+                    controllerPosition = new Vector2(controllerPosition.x, lastControllerPosition.y);
+                }
+
+                SetControllerPosition(controllerPosition);
+            }
+
+            float angle = Math2D.ConvertAngleRangePI2(Math2D.GetAngle(vec));
+
+            float partsAngle = Math2D.A_PI_2 / m_param.partsNum;
+            float divAngle = Math2D.FilterAngle(angle + partsAngle / 2.0f) / partsAngle;
+            int inputState = (int)divAngle + 1;
+
+            if (m_nowInputState != inputState)
+            {
+                float sub = divAngle - m_nowInputState;
+                const float subFilter = 0.15f;
+
+                if ((subFilter < Mathf.Abs(sub)) && Mathf.Abs(sub) < (m_param.partsNum - subFilter))
+                {
+                    object lastAddInputState = m_taskManager.GetLocalData(tThis);
+                    if ((lastAddInputState == null) || (inputState != (int)lastAddInputState))
+                    {
+                        m_taskManager.SetLocalData(tThis, inputState);
+                        m_nowInputState = inputState;
+                    }
+                }
+
+            }
+
+            return false;
+        }
+
+        private bool Task_AddInput(TaskManager.ID tThis, int nExecNum, float fExecSec, object tParam)
+        {
+            const int EXEC_NUM = 1;
+
+            if (nExecNum <= EXEC_NUM)
+            {
+                return false;
+            }
+
+            if (tParam == null)
+            {
+                return true;
+            }
+
+            m_nowInputState = (int)tParam;
+            return true;
+        }
+    }
+
+} // namespace LORBERIA

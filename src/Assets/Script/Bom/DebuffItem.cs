@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Bom
+{
+    /// <summary>
+    /// デバフアイテムクラス
+    /// </summary>
+    public class DebuffItem : Item
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+namespace Bom {
+	/// <summary>
+	/// 定数値選択拡張
+	/// </summary>
+	public class SoundSelector {
+		public class LabelAttribute : PropertyAttribute {
+		}
+	}
+}

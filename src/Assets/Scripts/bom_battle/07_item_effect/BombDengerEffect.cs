@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace Bom
+{
+	/// <summary>
+	/// 爆弾の警告エフェクト
+	/// </summary>
+	public class BombDengerEffect : UnitEffect
+	{
+		public BombDengerEffect()
+		{
+		}
+	}
+}

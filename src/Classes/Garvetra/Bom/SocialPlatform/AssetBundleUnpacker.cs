@@ -1,0 +1,10 @@
+using UnityEngine;
+using LORBERIA;
+
+
+public class AssetBundleUnpacker : MonoBehaviour
+{
+	public AssetBundleUnpacker()
+	{
+	}
+}

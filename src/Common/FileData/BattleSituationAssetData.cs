@@ -1,0 +1,46 @@
+using System;
+using UnityEngine;
+using LORBERIA;
+using LORBERIA.ResourceManager;
+using LORBERIA.CsvUtility;
+using LORBERIA.Extension;
+
+namespace Bom
+{
+    /// <summary>
+    /// 条件情報
+    /// </summary>
+    public class BattleSituationAssetData : ScriptableObjectProcessor<BattleSituationAssetData>
+    {
+        /// <summary>
+        /// ファイル名
+        /// </summary>
+        public static readonly string FILENAME_FORMAT = typeof(BattleSituationAssetData).Name;
+
+        /// <summary>
+        /// キャッシュ
+        /// </summary>
+        private static AssetCache<int, SituationData> cache = ResourceManager.CreateAssetCache<int, SituationData>();
+
+        private static BattleSituationAssetData dataCache = null;
+
+        /// <summary>
+        /// 格納データの構造
+        /// </summary>
+        [System.Serializable]
+        public class SituationData
+        {
+            public int situationId;
+            public string ruleName = "ノーマル";
+
+            public Sprite ruleNameImage;
+            public Sprite stageThumbnail;
+        }
+
+        /// <summary>
+        /// 格納データ
+        /// </summary>
+        public SituationData[] situationList;
+    }
+
+}

@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+using LORBERIA;
+using LORBERIA.ResourceManager;
+using LORBERIA.CsvUtility;
+using LORBERIA.Extension;
+
+namespace Bom
+{
+    /// <summary>
+    /// ギフト画像に関するデータ
+    /// </summary>
+    public class GiftAssetData : ScriptableObjectProcessor<GiftAssetData>
+    {
+        /// <summary>
+        /// ファイル名
+        /// </summary>
+        public static readonly string FILENAME_FORMAT = typeof(GiftAssetData).Name;
+
+        /// <summary>
+        /// キャッシュ
+        /// </summary>
+        private static AssetCache<BomType.GIFT.ItemID, ItemData> cache = ResourceManager.CreateAssetCache<BomType.GIFT.ItemID, ItemData>();
+
+        private static GiftAssetData dataCache = null;
+
+        /// <summary>
+        /// 格納データの構造
+        /// </summary>
+        [System.Serializable]
+        public class ItemData
+        {
+            public BomType.GIFT.ItemID itemId;
+            public Sprite itemImage;
+
+            public string itemName;
+            public string itemUnit;
+            public string itemDesc;
+            public string itemGet;
+        }
+
+        /// <summary>
+        /// 格納データ
+        /// </summary>
+        public ItemData[] itemList;
+
+
+    }
+
+}

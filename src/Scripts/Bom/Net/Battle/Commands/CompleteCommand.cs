@@ -1,0 +1,82 @@
+using Garvetra.Absoc;
+
+namespace Garvetra.Bom.Net.Matching.Commands
+{
+    public class CompleteCommand : SocketCommand
+    {
+        public CompleteCommand()
+            : base()
+        {
+			Group = new MatchingGroup();
+        }
+
+        public MatchingGroup Group { get; private set; }
+        public override uint Size
+        {
+            get
+            {
+                uint size = 0;
+                if (Header.Command == (uint)Opcode.BATTLE_COMPLETE)
+                {
+                    size += Group.Size;
+                }
+
+                return size;
+            }
+        }
+
+        public override int Deserialize(byte[] buffer, int offset, int length)
+        {
+            int read = 0;
+            Header.Reset();
+            Group.Reset();
+            if (length - (offset + read) >= 44)
+            {
+                read += Header.Deserialize(buffer, offset + read, length);
+                if (read > 0)
+                {
+                    if (length - (offset + read) >= Size)
+                    {
+                        if (Header.Command == (uint)Opcode.BATTLE_COMPLETE)
+                        {
+                            read += Group.Deserialize(buffer, offset + read, length);
+                        }
+                        else
+                        {
+                            Header.Reset();
+                        }
+
+                    }
+                    else
+                    {
+                        Header.Reset();
+                    }
+                }
+            }
+
+            return (Header.Command == 0) ? 0 : read;
+        }
+
+        public override int Serialize(byte[] buffer, int offset)
+        {
+            int write = 0;
+
+            if (buffer.Length - (offset + write) >= 44)
+            {
+                write += Header.Serialize(buffer, offset + write);
+                if (buffer.Length - (offset + write) >= Size)
+                {
+                    if (Header.Command == (uint)Opcode.BATTLE_COMPLETE)
+                    {
+                        write += Group.Serialize(buffer, offset + write);
+                    }
+
+                }
+
+            }
+
+            return write;
+        }
+    }
+
+}

@@ -1,0 +1,124 @@
+using System.IO;
+
+namespace Garvetra.Bom.Net.Battle.Commands
+{
+  public class ReadyCommand : Garvetra.Absoc.SocketCommand
+  {
+    public ReadyCommand()
+    {
+      this.Player = new BattlePlayer();
+    }
+
+    public sbyte PlayerIndex { get; private set; }
+    public BattlePlayer Player { get; private set; }
+
+    public override uint Size
+    {
+      get
+      {
+        uint size = 0;
+
+        if ((uint)Garvetra.Bom.Net.Battle.Command.Ready ==
+          this.Header.Command)
+        {
+          // Do nothing...
+        }
+        else if (
+          (uint)Garvetra.Bom.Net.Battle.Command.ReadyResult ==
+          this.Header.Command)
+        {
+          size = 1 +
+            this.Player.Size;
+        }
+
+        return size;
+      }
+    }
+
+    public void SetPublishValues()
+    {
+      this.Header.Reset();
+      this.Header.Command = (uint)Garvetra.Bom.Net.Battle.Command.Ready;
+    }
+
+    public override int Deserialize(byte[] buffer, int offset, int length)
+    {
+      int pos = 0;
+
+      const uint HEADER_SIZE = 44;
+      if ((length - (offset + pos)) >= HEADER_SIZE)
+      {
+        pos += this.Header.Deserialize(buffer, offset + pos, length);
+        if (0 < pos)
+        {
+          if ((length - (offset + pos)) >= this.Size)
+          {
+            if ((uint)Garvetra.Bom.Net.Battle.Command.Ready ==
+                this.Header.Command)
+            {
+              // Do nothing...
+            }
+            else if (
+              (uint)Garvetra.Bom.Net.Battle.Command.ReadyResult ==
+              this.Header.Command)
+            {
+              using (MemoryStream ms = new MemoryStream(buffer, offset + pos, 1, false))
+              {
+                using (BinaryReader br = new BinaryReader(ms))
+                {
+                  this.PlayerIndex = br.ReadSByte(); pos++;
+                }
+              }
+
+              pos += this.Player.Deserialize(buffer, offset + pos, length);
+            }
+            else
+            {
+              this.Header.Reset();
+            }
+          }
+          else
+          {
+            this.Header.Reset();
+          }
+        }
+      }
+
+      return this.Header.Command == 0 ? 0 : pos;
+    }
+
+    public override int Serialize(byte[] buffer, int offset)
+    {
+      int pos = 0;
+
+      const uint HEADER_SIZE = 44;
+      if ((buffer.Length - (offset + pos)) >= HEADER_SIZE)
+      {
+        pos += this.Header.Serialize(buffer, offset + pos);
+        if ((buffer.Length - (offset + pos)) >= this.Size)
+        {
+          if ((uint)Garvetra.Bom.Net.Battle.Command.Ready ==
+            this.Header.Command)
+          {
+            // Do nothing...
+          }
+          else if ((uint)Garvetra.Bom.Net.Battle.Command.ReadyResult ==
+            this.Header.Command)
+          {
+            using (MemoryStream ms = new MemoryStream(buffer, offset + pos, 1, true))
+            {
+              using (BinaryWriter bw = new BinaryWriter(ms))
+              {
+                bw.Write(this.PlayerIndex); pos++;
+              }
+            }
+
+            pos += this.Player.Serialize(buffer, offset + pos);
+          }
+        }
+      }
+
+      return pos;
+    }
+  }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace LORBERIA
+{
+    public interface ICameraSize
+    {
+        float CameraAspect { get; }
+        float CameraWidth { get; }
+    }
+}

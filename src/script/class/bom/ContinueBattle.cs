@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+
+namespace Bom
+{
+
+		/// <summary>
+		/// バトルコンティニュー結果.
+		/// </summary>
+		[System.Serializable]
+		public class ContinueBattle : ServerDataBase
+		{
+				//コンティニュー結果
+				public int errorCode = 0;
+
+			protected override void ExecuteImportDictionary (Dictionary<string, System.Object> dict)
+			{
+				TryImportInt (dict, "error_cd", ref errorCode);
+					
+				base.ExecuteImportDictionary (dict);
+			}
+        
+			protected override void ExecuteClear ()
+			{
+						errorCode = 0;
+						
+				base.ExecuteClear ();
+			}
+		}
+}
