@@ -1,10 +1,47 @@
-// Stand-in for Unity's Time: the host's frame loop advances it.
+// Stand-in for Unity's Time: the frame loop (PlayerLoop.RunFrame) advances it.
 namespace UnityEngine
 {
 	public static class Time
 	{
-		public static float deltaTime;
-		public static float time;
-		public static int frameCount;
+		static float s_timeScale = 1f;
+
+		public static float deltaTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
+		public static float time { get; private set; }
+		public static float unscaledTime { get; private set; }
+		public static float realtimeSinceStartup { get; private set; }
+		public static int frameCount { get; private set; }
+		public static float fixedDeltaTime { get; set; } = 0.02f;
+		public static float maximumDeltaTime { get; set; } = 0.3333333f;
+
+		public static float timeScale
+		{
+			get { return s_timeScale; }
+			set { s_timeScale = value < 0f ? 0f : value; }
+		}
+
+		internal static void BeginFrame(float frameTime)
+		{
+			unscaledDeltaTime = frameTime;
+			realtimeSinceStartup += frameTime;
+			unscaledTime += frameTime;
+			float dt = frameTime > maximumDeltaTime ? maximumDeltaTime : frameTime;
+			deltaTime = dt * s_timeScale;
+			time += deltaTime;
+			++frameCount;
+		}
+
+		internal static void Reset()
+		{
+			deltaTime = 0f;
+			unscaledDeltaTime = 0f;
+			time = 0f;
+			unscaledTime = 0f;
+			realtimeSinceStartup = 0f;
+			frameCount = 0;
+			s_timeScale = 1f;
+			fixedDeltaTime = 0.02f;
+			maximumDeltaTime = 0.3333333f;
+		}
 	}
 }

@@ -3,6 +3,11 @@ using UnityEngine;
 namespace LORBERIA{
 	public class VirtualController : GameInput
 	{
+		public enum INPUT
+		{
+			NEUTRAL = 0,
+		}
+
 		public class Param
 		{
 			public int partsNum;

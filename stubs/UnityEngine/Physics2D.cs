@@ -1,0 +1,187 @@
+// Part of the stand-in for Unity: 2D physics as bounds. Each fixed step, overlaps of active trigger colliders
+// (one side with a Rigidbody2D) send OnTriggerEnter2D/Stay2D/Exit2D; Raycast tests the same bounds.
+// Rigidbody2D holds its values; bodies are not moved.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Collider2D : Behaviour
+	{
+		[SerializeField] bool m_IsTrigger;
+		[SerializeField] Vector2 m_Offset;
+
+		public bool isTrigger { get { return m_IsTrigger; } set { m_IsTrigger = value; } }
+		public Vector2 offset { get { return m_Offset; } set { m_Offset = value; } }
+		public Rigidbody2D attachedRigidbody { get { return GetComponentInParent<Rigidbody2D>(); } }
+
+		internal virtual Vector2 LocalSize { get { return Vector2.zero; } }
+
+		public Bounds bounds
+		{
+			get
+			{
+				Vector3 scale = transform.lossyScale;
+				Vector2 size = LocalSize;
+				Vector3 center = transform.TransformPoint(m_Offset);
+				return new Bounds(new Vector3(center.x, center.y, transform.position.z), new Vector3(Math.Abs(size.x * scale.x), Math.Abs(size.y * scale.y), 0f));
+			}
+		}
+
+		public bool OverlapPoint(Vector2 point)
+		{
+			Bounds b = bounds;
+			return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
+		}
+	}
+
+	public class BoxCollider2D : Collider2D
+	{
+		[SerializeField] Vector2 m_Size = Vector2.one;
+
+		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
+		internal override Vector2 LocalSize { get { return m_Size; } }
+	}
+
+	public class CircleCollider2D : Collider2D
+	{
+		[SerializeField] float m_Radius = 0.5f;
+
+		public float radius { get { return m_Radius; } set { m_Radius = value; } }
+		internal override Vector2 LocalSize { get { return new Vector2(m_Radius * 2f, m_Radius * 2f); } }
+	}
+
+	public sealed class Rigidbody2D : Component
+	{
+		[SerializeField] Vector2 m_Velocity;
+		[SerializeField] float m_AngularVelocity;
+		bool m_sleeping;
+
+		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
+		public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
+
+		public void Sleep() { m_sleeping = true; }
+		public void WakeUp() { m_sleeping = false; }
+		public bool IsSleeping() { return m_sleeping; }
+	}
+
+	public struct RaycastHit2D
+	{
+		public Collider2D collider { get; internal set; }
+		public Vector2 point { get; internal set; }
+		public float distance { get; internal set; }
+		public Transform transform { get { return collider != null ? collider.transform : null; } }
+
+		public static implicit operator bool(RaycastHit2D hit) { return hit.collider != null; }
+	}
+
+	public static class Physics2D
+	{
+		static readonly HashSet<long> s_contacts = new HashSet<long>();
+		static readonly Dictionary<long, KeyValuePair<Collider2D, Collider2D>> s_pairs = new Dictionary<long, KeyValuePair<Collider2D, Collider2D>>();
+
+		static List<Collider2D> ActiveColliders()
+		{
+			List<Collider2D> list = new List<Collider2D>();
+			foreach (Object o in PlayerLoop.FindObjects(typeof(Collider2D)))
+			{
+				if (((Collider2D)o).enabled) { list.Add((Collider2D)o); }
+			}
+			return list;
+		}
+
+		/// <summary>The first collider whose bounds the ray meets (a zero direction tests the point).</summary>
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction) { return Raycast(origin, direction, float.PositiveInfinity); }
+
+		public static RaycastHit2D Raycast(Vector2 origin, Vector2 direction, float distance)
+		{
+			RaycastHit2D best = new RaycastHit2D();
+			float bestDistance = float.PositiveInfinity;
+			foreach (Collider2D collider in ActiveColliders())
+			{
+				float d;
+				if (!Intersect(collider.bounds, origin, direction.normalized, out d) || d > distance || d >= bestDistance) { continue; }
+				bestDistance = d;
+				best = new RaycastHit2D { collider = collider, point = origin + direction.normalized * d, distance = d };
+			}
+			return best;
+		}
+
+		static bool Intersect(Bounds b, Vector2 origin, Vector2 direction, out float distance)
+		{
+			float tMin = 0f;
+			float tMax = float.PositiveInfinity;
+			distance = 0f;
+			float[] o = { origin.x, origin.y };
+			float[] d = { direction.x, direction.y };
+			float[] min = { b.min.x, b.min.y };
+			float[] max = { b.max.x, b.max.y };
+			for (int i = 0; i < 2; ++i)
+			{
+				if (Math.Abs(d[i]) < 1e-8f)
+				{
+					if (o[i] < min[i] || o[i] > max[i]) { return false; }
+					continue;
+				}
+				float t1 = (min[i] - o[i]) / d[i];
+				float t2 = (max[i] - o[i]) / d[i];
+				if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+				tMin = Math.Max(tMin, t1);
+				tMax = Math.Min(tMax, t2);
+				if (tMin > tMax) { return false; }
+			}
+			distance = tMin;
+			return true;
+		}
+
+		static long Key(Collider2D a, Collider2D b)
+		{
+			int x = a.GetInstanceID(), y = b.GetInstanceID();
+			return x < y ? ((long)x << 32) | (uint)y : ((long)y << 32) | (uint)x;
+		}
+
+		// PlayerLoop: 固定ステップごとのトリガー判定
+		internal static void Step(float deltaTime)
+		{
+			List<Collider2D> colliders = ActiveColliders();
+			HashSet<long> now = new HashSet<long>();
+			for (int i = 0; i < colliders.Count; ++i)
+			{
+				for (int j = i + 1; j < colliders.Count; ++j)
+				{
+					Collider2D a = colliders[i], b = colliders[j];
+					if (!a.isTrigger && !b.isTrigger) { continue; }
+					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					if ((ra == null && rb == null) || ra == rb) { continue; }
+					if (!a.bounds.Intersects(b.bounds)) { continue; }
+					long key = Key(a, b);
+					now.Add(key);
+					s_pairs[key] = new KeyValuePair<Collider2D, Collider2D>(a, b);
+					string message = s_contacts.Contains(key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
+					Send(a, b, message);
+				}
+			}
+			foreach (long key in s_contacts)
+			{
+				if (now.Contains(key)) { continue; }
+				KeyValuePair<Collider2D, Collider2D> pair = s_pairs[key];
+				s_pairs.Remove(key);
+				Send(pair.Key, pair.Value, "OnTriggerExit2D");
+			}
+			s_contacts.Clear();
+			s_contacts.UnionWith(now);
+		}
+
+		static void Send(Collider2D a, Collider2D b, string message)
+		{
+			if (a != null && b != null) { Messages.Send(a.gameObject, message, b); }
+			if (a != null && b != null) { Messages.Send(b.gameObject, message, a); }
+		}
+
+		internal static void Reset()
+		{
+			s_contacts.Clear();
+			s_pairs.Clear();
+		}
+	}
+}

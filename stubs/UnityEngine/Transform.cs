@@ -1,0 +1,162 @@
+// Part of the stand-in for Unity: the transform hierarchy (local/world position, rotation, scale, Find, enumeration).
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class Transform : Component, IEnumerable
+	{
+		[SerializeField] internal Vector3 m_localPosition;
+		[SerializeField] internal Quaternion m_localRotation = Quaternion.identity;
+		[SerializeField] internal Vector3 m_localScale = Vector3.one;
+
+		internal Transform m_parent;
+		internal readonly List<Transform> m_children = new List<Transform>();
+
+		protected internal Transform() {}
+
+		public Vector3 localPosition { get { return m_localPosition; } set { m_localPosition = value; } }
+		public Quaternion localRotation { get { return m_localRotation; } set { m_localRotation = value; } }
+		public Vector3 localScale { get { return m_localScale; } set { m_localScale = value; } }
+		public Vector3 localEulerAngles { get { return m_localRotation.eulerAngles; } set { m_localRotation = Quaternion.Euler(value); } }
+
+		public Vector3 position
+		{
+			get { return m_parent == null ? m_localPosition : m_parent.TransformPoint(m_localPosition); }
+			set { m_localPosition = m_parent == null ? value : m_parent.InverseTransformPoint(value); }
+		}
+
+		public Quaternion rotation
+		{
+			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
+			set { m_localRotation = m_parent == null ? value : Quaternion.Inverse(m_parent.rotation) * value; }
+		}
+
+		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
+
+		public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
+
+		public Vector3 right { get { return rotation * Vector3.right; } }
+		public Vector3 up { get { return rotation * Vector3.up; } }
+		public Vector3 forward { get { return rotation * Vector3.forward; } }
+
+		public Vector3 TransformPoint(Vector3 position)
+		{
+			Vector3 p = m_localRotation * Vector3.Scale(m_localScale, position) + m_localPosition;
+			return m_parent == null ? p : m_parent.TransformPoint(p);
+		}
+
+		public Vector3 InverseTransformPoint(Vector3 position)
+		{
+			Vector3 p = m_parent == null ? position : m_parent.InverseTransformPoint(position);
+			p = Quaternion.Inverse(m_localRotation) * (p - m_localPosition);
+			return new Vector3(Div(p.x, m_localScale.x), Div(p.y, m_localScale.y), Div(p.z, m_localScale.z));
+		}
+
+		static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
+
+		public void Translate(Vector3 translation) { m_localPosition += m_parent == null ? rotation * translation : Quaternion.Inverse(m_parent.rotation) * (rotation * translation); }
+		public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z)); }
+		public void Rotate(Vector3 eulerAngles) { m_localRotation = m_localRotation * Quaternion.Euler(eulerAngles); }
+		public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle)); }
+
+		//------------------------------------------------
+		// 階層
+		public Transform parent
+		{
+			get { return m_parent; }
+			set { SetParent(value, true); }
+		}
+
+		public void SetParent(Transform parent) { SetParent(parent, true); }
+
+		public void SetParent(Transform parent, bool worldPositionStays)
+		{
+			if (parent == m_parent) { return; }
+			for (Transform t = parent; t != null; t = t.m_parent)
+			{
+				if (t == this) { return; }
+			}
+			Vector3 worldPosition = position;
+			Quaternion worldRotation = rotation;
+			Vector3 worldScale = lossyScale;
+			bool wasActive = m_gameObject.activeInHierarchy;
+
+			if (m_parent != null) { m_parent.m_children.Remove(this); }
+			m_parent = parent;
+			if (parent != null) { parent.m_children.Add(this); }
+
+			if (worldPositionStays)
+			{
+				position = worldPosition;
+				rotation = worldRotation;
+				Vector3 parentScale = parent == null ? Vector3.one : parent.lossyScale;
+				m_localScale = new Vector3(Div(worldScale.x, parentScale.x), Div(worldScale.y, parentScale.y), Div(worldScale.z, parentScale.z));
+			}
+			PlayerLoop.ParentChanged(this, wasActive);
+		}
+
+		public Transform root
+		{
+			get
+			{
+				Transform t = this;
+				while (t.m_parent != null) { t = t.m_parent; }
+				return t;
+			}
+		}
+
+		public int childCount { get { return m_children.Count; } }
+
+		public Transform GetChild(int index) { return m_children[index]; }
+
+		public int GetSiblingIndex() { return m_parent == null ? 0 : m_parent.m_children.IndexOf(this); }
+
+		public void SetSiblingIndex(int index)
+		{
+			if (m_parent == null) { return; }
+			List<Transform> siblings = m_parent.m_children;
+			siblings.Remove(this);
+			siblings.Insert(Math.Max(0, Math.Min(index, siblings.Count)), this);
+		}
+
+		public void SetAsFirstSibling() { SetSiblingIndex(0); }
+		public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
+
+		public bool IsChildOf(Transform parent)
+		{
+			for (Transform t = this; t != null; t = t.m_parent)
+			{
+				if (t == parent) { return true; }
+			}
+			return false;
+		}
+
+		// "a/b/c" の順に子を名前で辿る (非アクティブな子も含む)
+		public Transform Find(string name)
+		{
+			Transform current = this;
+			foreach (string part in name.Split('/'))
+			{
+				Transform next = null;
+				foreach (Transform child in current.m_children)
+				{
+					if (child.m_gameObject.name == part) { next = child; break; }
+				}
+				if (next == null) { return null; }
+				current = next;
+			}
+			return current;
+		}
+
+		public Transform FindChild(string name) { return Find(name); }
+
+		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }
+
+		internal static string PathOf(Transform t)
+		{
+			return t.m_parent == null ? t.m_gameObject.name : PathOf(t.m_parent) + "/" + t.m_gameObject.name;
+		}
+	}
+}

@@ -1,0 +1,122 @@
+// Part of the stand-in for Unity UI: controls hold their values; Button and Toggle answer a click (PlayerLoop.Tap).
+using System;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color pressedColor { get; set; }
+	}
+
+	[Serializable]
+	public struct SpriteState
+	{
+		public Sprite pressedSprite { get; set; }
+	}
+
+	public class Selectable : MonoBehaviour
+	{
+		public enum Transition
+		{
+			None,
+			ColorTint,
+			SpriteSwap,
+		}
+
+		[SerializeField] bool m_Interactable = true;
+		[SerializeField] Transition m_Transition = Transition.ColorTint;
+		[SerializeField] Graphic m_TargetGraphic;
+		[SerializeField] Color m_NormalColor = Color.white;
+		[SerializeField] Color m_PressedColor = new Color(0.78f, 0.78f, 0.78f, 1f);
+		[SerializeField] Sprite m_PressedSprite;
+
+		public bool interactable { get { return m_Interactable; } set { m_Interactable = value; } }
+		public Transition transition { get { return m_Transition; } set { m_Transition = value; } }
+		public Graphic targetGraphic { get { return m_TargetGraphic ?? GetComponent<Graphic>(); } set { m_TargetGraphic = value; } }
+		public Image image { get { return targetGraphic as Image; } set { m_TargetGraphic = value; } }
+
+		public ColorBlock colors
+		{
+			get { return new ColorBlock { normalColor = m_NormalColor, pressedColor = m_PressedColor }; }
+			set { m_NormalColor = value.normalColor; m_PressedColor = value.pressedColor; }
+		}
+
+		public SpriteState spriteState
+		{
+			get { return new SpriteState { pressedSprite = m_PressedSprite }; }
+			set { m_PressedSprite = value.pressedSprite; }
+		}
+
+		public virtual bool IsInteractable() { return m_Interactable; }
+	}
+
+	public class Button : Selectable, IPointerClickHandler
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent {}
+
+		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && IsInteractable()) { m_OnClick.Invoke(); }
+		}
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler
+	{
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool> {}
+
+		[SerializeField] bool m_IsOn;
+
+		public ToggleEvent onValueChanged = new ToggleEvent();
+
+		public bool isOn
+		{
+			get { return m_IsOn; }
+			set
+			{
+				if (m_IsOn == value) { return; }
+				m_IsOn = value;
+				onValueChanged.Invoke(value);
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (isActiveAndEnabled && IsInteractable()) { isOn = !isOn; }
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		[SerializeField] float m_MinValue;
+		[SerializeField] float m_MaxValue = 1f;
+		[SerializeField] float m_Value;
+
+		public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
+		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
+		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
+	}
+
+	public class InputField : Selectable
+	{
+		[SerializeField] string m_Text = string.Empty;
+
+		public string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+	}
+
+	public class ScrollRect : MonoBehaviour
+	{
+		[SerializeField] float m_VerticalNormalizedPosition = 1f;
+
+		public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); } }
+	}
+}
