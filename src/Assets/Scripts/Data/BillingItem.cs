@@ -3,7 +3,6 @@ namespace Bom
     using System.Collections.Generic;
     using System;
     using UnityEngine;
-    using UnityEngine.Events;
 
     [Serializable]
     public class BillingItem :

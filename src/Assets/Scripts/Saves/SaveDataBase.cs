@@ -5,8 +5,6 @@ namespace Bom
     using System.Xml.Serialization;
     using System.IO;
     using UnityEngine;
-    using UnityEngine.UI;
-    using LORBERIA;
 
     [Serializable]
     [XmlType]
