@@ -638,7 +638,7 @@ namespace LORBERIA
 				typeof(UnityEngine.Object),
 				delegate(bool isError, UnityEngine.Object prefab) {
 
-					if(isError || prefab == null)
+					if(prefab == null)
 					{
 						if (callback != null)
 						{
