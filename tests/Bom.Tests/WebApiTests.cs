@@ -89,6 +89,21 @@ namespace Bom.Tests
 		}
 
 		[Fact]
+		public void WebApiSettingPointsTheClientAtThisMachineOrTheGivenServer()
+		{
+			string listener = WebApiClientConfig.Url;
+			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", null);
+			BomType.WEB_API.Initialize();
+			Assert.StartsWith("http://127.0.0.1:", WebApiClientConfig.Url);
+
+			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", listener);
+			BomType.WEB_API.Initialize();
+			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", null);
+			Execute("system.GetSystemInfo", null);
+			Assert.Equal("system.GetSystemInfo", m_requests[0]["command_name"]);
+		}
+
+		[Fact]
 		public void ReplyFromUserAuthDataSetsTheSessionId()
 		{
 			m_reply = "{\"resultCode\":0,\"result\":{\"user_auth_data\":{\"ssid\":\"S-2\"}}}";
