@@ -12,7 +12,7 @@ namespace Bom.Tests
 		readonly TaskManager m_tm = new TaskManager(10, 50, 1000);
 		readonly List<string> m_log = new List<string>();
 
-		public TaskManagerTests() { Time.deltaTime = 0.1f; TaskManager.GlobalPause(false); }
+		public TaskManagerTests() { PlayerLoop.RunFrame(0.1f); TaskManager.GlobalPause(false); }
 
 		// A task that logs "name:execNum" and is done after `runs` executions.
 		TaskManager.Task Logged(string name, int runs)
