@@ -123,7 +123,6 @@ namespace UnityEngine
 		}
 
 		public void SetTrigger(string name) { m_triggers.Add(StringToHash(name)); }
-		public void ResetTrigger(string name) { m_triggers.Remove(StringToHash(name)); }
 		public void SetBool(string name, bool value) { m_parameters[StringToHash(name)] = value; }
 		public void SetInteger(string name, int value) { m_parameters[StringToHash(name)] = value; }
 		public void SetFloat(string name, float value) { m_parameters[StringToHash(name)] = value; }
@@ -162,7 +161,6 @@ namespace UnityEngine
 		}
 
 		public int fullPathHash { get { return m_fullPath; } }
-		public int shortNameHash { get { return m_shortName; } }
 		public int tagHash { get { return 0; } }
 		public float normalizedTime { get { return m_normalizedTime; } }
 		public float length { get { return 1f; } }

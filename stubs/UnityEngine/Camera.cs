@@ -17,7 +17,6 @@ namespace UnityEngine
 
 		public bool orthographic { get { return m_orthographic; } set { m_orthographic = value; } }
 		public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
-		public float fieldOfView { get { return m_fieldOfView; } set { m_fieldOfView = value; } }
 		public Rect rect { get { return m_rect; } set { m_rect = value; } }
 		public float depth { get { return m_depth; } set { m_depth = value; } }
 		public CameraClearFlags clearFlags { get { return m_clearFlags; } set { m_clearFlags = value; } }
@@ -41,7 +40,7 @@ namespace UnityEngine
 			{
 				foreach (Camera camera in allCameras)
 				{
-					if (camera.CompareTag("MainCamera")) { return camera; }
+					if (camera.gameObject.tag == "MainCamera") { return camera; }
 				}
 				return null;
 			}
@@ -99,7 +98,7 @@ namespace UnityEngine
 		public Ray ViewportPointToRay(Vector3 position)
 		{
 			Vector3 near = ViewportToWorldPoint(new Vector3(position.x, position.y, 1f));
-			if (m_orthographic) { return new Ray(ViewportToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.forward); }
+			if (m_orthographic) { return new Ray(ViewportToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.rotation * Vector3.forward); }
 			return new Ray(transform.position, near - transform.position);
 		}
 	}

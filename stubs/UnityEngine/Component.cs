@@ -13,8 +13,6 @@ namespace UnityEngine
 		public Transform transform { get { return m_gameObject.m_transform; } }
 		public string tag { get { return m_gameObject.tag; } set { m_gameObject.tag = value; } }
 
-		public bool CompareTag(string tag) { return m_gameObject.tag == tag; }
-
 		public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
 		public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
 		public Component GetComponent(string type) { return m_gameObject.GetComponent(type); }
@@ -28,13 +26,7 @@ namespace UnityEngine
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) { return m_gameObject.GetComponentsInChildren(type, includeInactive); }
 		public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
 
-		public void SendMessage(string methodName) { m_gameObject.SendMessage(methodName); }
-		public void SendMessage(string methodName, object value) { m_gameObject.SendMessage(methodName, value); }
-		public void SendMessage(string methodName, object value, SendMessageOptions options) { m_gameObject.SendMessage(methodName, value, options); }
-		public void BroadcastMessage(string methodName) { m_gameObject.BroadcastMessage(methodName); }
-		public void BroadcastMessage(string methodName, object parameter) { m_gameObject.BroadcastMessage(methodName, parameter); }
 		public void BroadcastMessage(string methodName, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, options); }
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) { m_gameObject.BroadcastMessage(methodName, parameter, options); }
 	}
 
 	public class Behaviour : Component
@@ -65,70 +57,31 @@ namespace UnityEngine
 		internal readonly List<Coroutine> m_coroutines = new List<Coroutine>();
 		internal readonly List<PlayerLoop.InvokeEntry> m_invokes = new List<PlayerLoop.InvokeEntry>();
 
-		public bool useGUILayout = true;
-
-		public static void print(object message) { Debug.Log(message); }
-
 		//------------------------------------------------
 		// コルーチン
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			if (routine == null) { return null; }
-			return PlayerLoop.StartCoroutine(this, routine, null);
+			return PlayerLoop.StartCoroutine(this, routine);
 		}
 
-		public Coroutine StartCoroutine(string methodName) { return StartCoroutine(methodName, null); }
-
-		public Coroutine StartCoroutine(string methodName, object value)
+		public Coroutine StartCoroutine(string methodName)
 		{
-			IEnumerator routine = Messages.CallForRoutine(this, methodName, value);
+			IEnumerator routine = Messages.CallForRoutine(this, methodName);
 			if (routine == null)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
-			return PlayerLoop.StartCoroutine(this, routine, methodName);
-		}
-
-		public void StopCoroutine(Coroutine routine)
-		{
-			if (routine != null) { routine.m_stopped = true; }
-		}
-
-		public void StopCoroutine(IEnumerator routine)
-		{
-			foreach (Coroutine co in m_coroutines)
-			{
-				if (co.m_routine == routine) { co.m_stopped = true; }
-			}
-		}
-
-		public void StopCoroutine(string methodName)
-		{
-			foreach (Coroutine co in m_coroutines)
-			{
-				if (co.m_methodName == methodName) { co.m_stopped = true; }
-			}
-		}
-
-		public void StopAllCoroutines()
-		{
-			foreach (Coroutine co in m_coroutines) { co.m_stopped = true; }
+			return PlayerLoop.StartCoroutine(this, routine);
 		}
 
 		//------------------------------------------------
 		// 遅延呼び出し
-		public void Invoke(string methodName, float time) { InvokeRepeating(methodName, time, 0f); }
-
-		public void InvokeRepeating(string methodName, float time, float repeatRate)
+		public void Invoke(string methodName, float time)
 		{
-			m_invokes.Add(new PlayerLoop.InvokeEntry { methodName = methodName, time = Time.time + time, repeatRate = repeatRate });
+			m_invokes.Add(new PlayerLoop.InvokeEntry { methodName = methodName, time = Time.time + time });
 			PlayerLoop.InvokeAdded(this);
 		}
-
-		public void CancelInvoke() { m_invokes.Clear(); }
-		public void CancelInvoke(string methodName) { m_invokes.RemoveAll(e => e.methodName == methodName); }
-		public bool IsInvoking() { return m_invokes.Count > 0; }
-		public bool IsInvoking(string methodName) { return m_invokes.Exists(e => e.methodName == methodName); }
 	}
 }

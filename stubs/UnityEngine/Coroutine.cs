@@ -11,14 +11,11 @@ namespace UnityEngine
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal MonoBehaviour m_owner;
-		internal IEnumerator m_routine;
-		internal string m_methodName;
 		internal readonly Stack<IEnumerator> m_stack = new Stack<IEnumerator>();
 		internal object m_waitFor;
 		internal float m_resumeTime;
 		internal int m_frame;
 		internal bool m_done;
-		internal bool m_stopped;
 
 		internal Coroutine() {}
 	}
@@ -28,14 +25,6 @@ namespace UnityEngine
 		internal float m_Seconds;
 
 		public WaitForSeconds(float seconds) { m_Seconds = seconds; }
-	}
-
-	public sealed class WaitForEndOfFrame : YieldInstruction
-	{
-	}
-
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
 	}
 
 	public abstract class CustomYieldInstruction : IEnumerator
@@ -52,8 +41,5 @@ namespace UnityEngine
 		internal bool m_isDone;
 
 		public bool isDone { get { return m_isDone; } }
-		public float progress { get { return m_isDone ? 1f : 0f; } }
-		public int priority { get; set; }
-		public bool allowSceneActivation { get; set; }
 	}
 }

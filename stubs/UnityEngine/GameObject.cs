@@ -56,8 +56,6 @@ namespace UnityEngine
 			PlayerLoop.ActiveChanged(this, wasActive);
 		}
 
-		public bool CompareTag(string tag) { return this.tag == tag; }
-
 		//------------------------------------------------
 		// コンポーネント
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
@@ -193,39 +191,22 @@ namespace UnityEngine
 
 		//------------------------------------------------
 		// メッセージ
-		public void SendMessage(string methodName) { SendMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, object value) { SendMessage(methodName, value, SendMessageOptions.RequireReceiver); }
-		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
 		{
-			bool received = Messages.Send(this, methodName, value);
-			if (!received && options == SendMessageOptions.RequireReceiver)
-			{
-				Debug.LogError("SendMessage " + methodName + " has no receiver!");
-			}
-		}
-
-		public void BroadcastMessage(string methodName) { BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, object parameter) { BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver); }
-		public void BroadcastMessage(string methodName, SendMessageOptions options) { BroadcastMessage(methodName, null, options); }
-
-		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
-		{
-			bool received = Broadcast(methodName, parameter);
+			bool received = Broadcast(methodName);
 			if (!received && options == SendMessageOptions.RequireReceiver)
 			{
 				Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
 			}
 		}
 
-		bool Broadcast(string methodName, object parameter)
+		bool Broadcast(string methodName)
 		{
 			if (!activeInHierarchy) { return false; }
-			bool received = Messages.Send(this, methodName, parameter);
+			bool received = Messages.Send(this, methodName, null);
 			foreach (Transform child in m_transform.m_children.ToArray())
 			{
-				received |= child.m_gameObject.Broadcast(methodName, parameter);
+				received |= child.m_gameObject.Broadcast(methodName);
 			}
 			return received;
 		}
@@ -240,24 +221,6 @@ namespace UnityEngine
 				if (name.IndexOf('/') < 0 ? go.name == name : ("/" + Transform.PathOf(go.m_transform)).EndsWith("/" + name.TrimStart('/'))) { return go; }
 			}
 			return null;
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			GameObject[] found = FindGameObjectsWithTag(tag);
-			return found.Length > 0 ? found[0] : null;
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag) { return FindWithTag(tag); }
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> list = new List<GameObject>();
-			foreach (GameObject go in PlayerLoop.SceneObjects())
-			{
-				if (go.activeInHierarchy && go.tag == tag) { list.Add(go); }
-			}
-			return list.ToArray();
 		}
 	}
 }

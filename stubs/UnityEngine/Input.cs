@@ -61,8 +61,7 @@ namespace UnityEngine
 			{
 				KeyValuePair<TouchPhase, Vector2> e = s_touchQueue[0];
 				s_touchQueue.RemoveAt(0);
-				Vector2 delta = s_touches.Length > 0 ? e.Value - s_touches[0].position : Vector2.zero;
-				s_touches = new Touch[] { new Touch { fingerId = 0, position = e.Value, deltaPosition = delta, phase = e.Key, tapCount = 1 } };
+				s_touches = new Touch[] { new Touch { fingerId = 0, position = e.Value, phase = e.Key } };
 				s_mousePosition = e.Value;
 				if (e.Key == TouchPhase.Began) { s_mouseDown = !s_mouseHeld; s_mouseHeld = true; }
 				else if (e.Key == TouchPhase.Ended || e.Key == TouchPhase.Canceled) { s_mouseUp = s_mouseHeld; s_mouseHeld = false; }
@@ -71,7 +70,6 @@ namespace UnityEngine
 			{
 				Touch touch = s_touches[0];
 				touch.phase = TouchPhase.Stationary;
-				touch.deltaPosition = Vector2.zero;
 				s_touches[0] = touch;
 			}
 		}
@@ -124,8 +122,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 }

@@ -58,7 +58,7 @@ namespace UnityEngine
 			IEnumerator routine = result as IEnumerator;
 			if (routine != null && !target.m_destroyed && target.gameObject.activeInHierarchy)
 			{
-				PlayerLoop.StartCoroutine(target, routine, null);
+				PlayerLoop.StartCoroutine(target, routine);
 			}
 			return true;
 		}
@@ -76,11 +76,11 @@ namespace UnityEngine
 			return received;
 		}
 
-		internal static IEnumerator CallForRoutine(MonoBehaviour target, string name, object argument)
+		internal static IEnumerator CallForRoutine(MonoBehaviour target, string name)
 		{
 			MethodInfo method = Find(target.GetType(), name);
-			if (method == null || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType)) { return null; }
-			return (IEnumerator)method.Invoke(target, method.GetParameters().Length == 0 ? null : new object[] { argument });
+			if (method == null || method.GetParameters().Length > 0 || !typeof(IEnumerator).IsAssignableFrom(method.ReturnType)) { return null; }
+			return (IEnumerator)method.Invoke(target, null);
 		}
 	}
 }

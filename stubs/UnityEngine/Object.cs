@@ -73,8 +73,6 @@ namespace UnityEngine
 		public static void DestroyObject(Object obj) { Destroy(obj, 0f); }
 		public static void DestroyObject(Object obj, float t) { Destroy(obj, t); }
 
-		public static void DontDestroyOnLoad(Object target) {}
-
 		//------------------------------------------------
 		// 複製: オブジェクトツリーを深くコピーする
 		public static Object Instantiate(Object original)

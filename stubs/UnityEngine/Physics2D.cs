@@ -1,4 +1,4 @@
-// Part of the stand-in for Unity: 2D physics as bounds. Each fixed step, overlaps of active trigger colliders
+// Part of the stand-in for Unity: 2D physics as box bounds. Each fixed step, overlaps of active trigger colliders
 // (one side with a Rigidbody2D) send OnTriggerEnter2D/Stay2D/Exit2D; Raycast tests the same bounds.
 // Rigidbody2D holds its values; bodies are not moved.
 using System;
@@ -28,41 +28,27 @@ namespace UnityEngine
 			}
 		}
 
-		public bool OverlapPoint(Vector2 point)
-		{
-			Bounds b = bounds;
-			return point.x >= b.min.x && point.x <= b.max.x && point.y >= b.min.y && point.y <= b.max.y;
-		}
 	}
 
 	public class BoxCollider2D : Collider2D
 	{
-		[SerializeField] Vector2 m_Size = Vector2.one;
+		[SerializeField] Vector2 m_Size = new Vector2(1f, 1f);
 
 		public Vector2 size { get { return m_Size; } set { m_Size = value; } }
 		internal override Vector2 LocalSize { get { return m_Size; } }
-	}
-
-	public class CircleCollider2D : Collider2D
-	{
-		[SerializeField] float m_Radius = 0.5f;
-
-		public float radius { get { return m_Radius; } set { m_Radius = value; } }
-		internal override Vector2 LocalSize { get { return new Vector2(m_Radius * 2f, m_Radius * 2f); } }
 	}
 
 	public sealed class Rigidbody2D : Component
 	{
 		[SerializeField] Vector2 m_Velocity;
 		[SerializeField] float m_AngularVelocity;
-		bool m_sleeping;
 
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
 
-		public void Sleep() { m_sleeping = true; }
-		public void WakeUp() { m_sleeping = false; }
-		public bool IsSleeping() { return m_sleeping; }
+		// 剛体は動かないので、眠りも目覚めも何も変えない
+		public void Sleep() {}
+		public void WakeUp() {}
 	}
 
 	public struct RaycastHit2D

@@ -10,7 +10,7 @@
 //   PlayerLoop.Reset()                           destroys every scene object and clears time, input and asset caches
 //
 // One frame: Start of new scripts, FixedUpdate steps with 2D triggers, Update, Invoke, coroutines, Animator,
-// LateUpdate, OnGUI, end-of-frame coroutines, then destruction (OnDisable, OnDestroy).
+// LateUpdate, OnGUI, then destruction (OnDisable, OnDestroy).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -24,7 +24,6 @@ namespace UnityEngine
 		{
 			public string methodName;
 			public float time;
-			public float repeatRate;
 		}
 
 		class DestroyEntry
@@ -76,11 +75,10 @@ namespace UnityEngine
 
 			CallAll("Update");
 			RunInvokes();
-			RunCoroutines(false);
+			RunCoroutines();
 			Animator.UpdateAll(Time.deltaTime);
 			CallAll("LateUpdate");
 			CallAll("OnGUI");
-			RunCoroutines(true);
 			RunDestroys();
 		}
 
@@ -157,36 +155,33 @@ namespace UnityEngine
 				foreach (InvokeEntry entry in behaviour.m_invokes.ToArray())
 				{
 					if (Time.time < entry.time || !behaviour.m_invokes.Contains(entry)) { continue; }
-					if (entry.repeatRate > 0f) { entry.time += entry.repeatRate; }
-					else { behaviour.m_invokes.Remove(entry); }
+					behaviour.m_invokes.Remove(entry);
 					Messages.Call(behaviour, entry.methodName);
 					if (behaviour.m_destroyed) { break; }
 				}
 			}
 		}
 
-		static void RunCoroutines(bool endOfFrame)
+		static void RunCoroutines()
 		{
 			foreach (Coroutine co in s_coroutines.ToArray())
 			{
 				if (co.m_done) { continue; }
-				if (co.m_stopped || co.m_owner.m_destroyed) { Finish(co); continue; }
-				if (IsReady(co, endOfFrame)) { Step(co); }
+				if (co.m_owner.m_destroyed) { Finish(co); continue; }
+				if (IsReady(co)) { Step(co); }
 			}
 		}
 
-		static bool IsReady(Coroutine co, bool endOfFrame)
+		static bool IsReady(Coroutine co)
 		{
 			object wait = co.m_waitFor;
-			if (wait is WaitForEndOfFrame) { return endOfFrame; }
-			if (endOfFrame) { return false; }
 			if (wait is WaitForSeconds) { return Time.time >= co.m_resumeTime && Time.frameCount > co.m_frame; }
 			if (wait is Coroutine) { return ((Coroutine)wait).m_done; }
 			if (wait is AsyncOperation) { return ((AsyncOperation)wait).isDone; }
 			return Time.frameCount > co.m_frame;
 		}
 
-		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			if (!owner.gameObject.activeInHierarchy)
 			{
@@ -195,8 +190,6 @@ namespace UnityEngine
 			}
 			Coroutine co = new Coroutine();
 			co.m_owner = owner;
-			co.m_routine = routine;
-			co.m_methodName = methodName;
 			co.m_stack.Push(routine);
 			owner.m_coroutines.Add(co);
 			s_coroutines.Add(co);
@@ -208,7 +201,7 @@ namespace UnityEngine
 		{
 			while (true)
 			{
-				if (co.m_stopped || co.m_owner.m_destroyed) { Finish(co); return; }
+				if (co.m_owner.m_destroyed) { Finish(co); return; }
 				IEnumerator top = co.m_stack.Peek();
 				bool moved;
 				try

@@ -6,9 +6,7 @@ namespace UnityEngine
 		static float s_timeScale = 1f;
 
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
-		public static float unscaledTime { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -22,9 +20,7 @@ namespace UnityEngine
 
 		internal static void BeginFrame(float frameTime)
 		{
-			unscaledDeltaTime = frameTime;
 			realtimeSinceStartup += frameTime;
-			unscaledTime += frameTime;
 			float dt = frameTime > maximumDeltaTime ? maximumDeltaTime : frameTime;
 			deltaTime = dt * s_timeScale;
 			time += deltaTime;
@@ -34,9 +30,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			deltaTime = 0f;
-			unscaledDeltaTime = 0f;
 			time = 0f;
-			unscaledTime = 0f;
 			realtimeSinceStartup = 0f;
 			frameCount = 0;
 			s_timeScale = 1f;

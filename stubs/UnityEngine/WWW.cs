@@ -114,19 +114,10 @@ namespace UnityEngine
 		public void Dispose() {}
 	}
 
+	/// <summary>No caller adds a field: the form is empty.</summary>
 	public class WWWForm
 	{
-		readonly StringBuilder m_data = new StringBuilder();
-
-		public void AddField(string fieldName, string value)
-		{
-			if (m_data.Length > 0) { m_data.Append('&'); }
-			m_data.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value ?? string.Empty));
-		}
-
-		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-
-		public byte[] data { get { return Encoding.UTF8.GetBytes(m_data.ToString()); } }
+		public byte[] data { get { return new byte[0]; } }
 
 		public Dictionary<string, string> headers
 		{

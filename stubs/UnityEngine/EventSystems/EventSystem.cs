@@ -22,8 +22,6 @@ namespace UnityEngine.EventSystems
 	{
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) {}
 
-		public Vector2 position { get; set; }
-		public GameObject pointerPress { get; set; }
 	}
 
 	public class EventSystem : MonoBehaviour
@@ -46,7 +44,7 @@ namespace UnityEngine.EventSystems
 		internal static void Tap(GameObject target)
 		{
 			if (target == null || !target.activeInHierarchy) { return; }
-			PointerEventData data = new PointerEventData(current) { pointerPress = target };
+			PointerEventData data = new PointerEventData(current);
 			Execute<IPointerEnterHandler>(target, h => h.OnPointerEnter(data));
 			Execute<IPointerDownHandler>(target, h => h.OnPointerDown(data));
 			Execute<IPointerUpHandler>(target, h => h.OnPointerUp(data));

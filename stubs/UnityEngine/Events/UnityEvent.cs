@@ -3,19 +3,7 @@ using System;
 
 namespace UnityEngine.Events
 {
-	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
-
-	[Serializable]
-	public class UnityEvent
-	{
-		UnityAction m_calls;
-
-		public void AddListener(UnityAction call) { m_calls += call; }
-		public void RemoveListener(UnityAction call) { m_calls -= call; }
-		public void RemoveAllListeners() { m_calls = null; }
-		public void Invoke() { if (m_calls != null) { m_calls(); } }
-	}
 
 	[Serializable]
 	public abstract class UnityEvent<T0>
@@ -23,8 +11,6 @@ namespace UnityEngine.Events
 		UnityAction<T0> m_calls;
 
 		public void AddListener(UnityAction<T0> call) { m_calls += call; }
-		public void RemoveListener(UnityAction<T0> call) { m_calls -= call; }
-		public void RemoveAllListeners() { m_calls = null; }
 		public void Invoke(T0 arg0) { if (m_calls != null) { m_calls(arg0); } }
 	}
 }

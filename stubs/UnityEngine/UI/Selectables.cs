@@ -1,4 +1,4 @@
-// Part of the stand-in for Unity UI: controls hold their values; Button and Toggle answer a click (PlayerLoop.Tap).
+// Part of the stand-in for Unity UI: controls hold their values; a Toggle answers a click (PlayerLoop.Tap).
 using System;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -54,19 +54,8 @@ namespace UnityEngine.UI
 		public virtual bool IsInteractable() { return m_Interactable; }
 	}
 
-	public class Button : Selectable, IPointerClickHandler
+	public class Button : Selectable
 	{
-		[Serializable]
-		public class ButtonClickedEvent : UnityEvent {}
-
-		[SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
-
-		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
-
-		public virtual void OnPointerClick(PointerEventData eventData)
-		{
-			if (isActiveAndEnabled && IsInteractable()) { m_OnClick.Invoke(); }
-		}
 	}
 
 	public class Toggle : Selectable, IPointerClickHandler
@@ -101,7 +90,6 @@ namespace UnityEngine.UI
 		[SerializeField] float m_MaxValue = 1f;
 		[SerializeField] float m_Value;
 
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; this.value = m_Value; } }
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
 		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
 	}
