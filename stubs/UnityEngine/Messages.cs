@@ -1,4 +1,4 @@
-// Part of the stand-in for Unity: message methods (Awake, Update, OnDestroy, SendMessage targets...) found by name,
+// Part of the stand-in for Unity: message methods (Awake, Update, OnDestroy, BroadcastMessage and trigger targets...) found by name,
 // private ones too, the most-derived one called.
 using System;
 using System.Collections;

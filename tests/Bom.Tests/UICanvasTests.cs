@@ -49,6 +49,19 @@ namespace Bom.Tests
 		}
 
 		[Fact]
+		public void Start_InstantiatesTheBackgroundAndNestedPrefabs()
+		{
+			UICanvas canvas = new ResourceManager().Instantiate("UI/UI.Test").GetComponent<UICanvas>();
+			PlayerLoop.RunFrame();
+
+			UICanvas background = canvas.GetBackgroundUICanvas("UI.Header");
+			UICanvas nested = canvas.GetNestedPrefabUICanvas("nested.Header");
+			Assert.Same(background.transform, canvas.transform.GetChild(0));
+			Assert.Equal("nested.Header", nested.transform.parent.name);
+			Assert.NotSame(background, nested);
+		}
+
+		[Fact]
 		public void Appear_LastsWhileTheAppearStatePlays()
 		{
 			UICanvas canvas = new ResourceManager().Instantiate("UI/UI.Test").GetComponent<UICanvas>();

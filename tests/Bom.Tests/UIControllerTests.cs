@@ -38,6 +38,7 @@ namespace Bom.Tests
 			GameObject button = canvas.GetUIComponent("button.Start").gameObject;
 			int decided = 0;
 			canvas.GetUIComponent("button.Start").AddDecideEventListener(data => ++decided);
+			RunFor(1.5f);	// appeared (an appearing canvas clears the decision)
 
 			PlayerLoop.Tap(button);
 			m_events.UpdateSystem();
