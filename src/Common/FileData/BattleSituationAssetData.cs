@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 
 namespace Bom
 {
@@ -41,6 +39,53 @@ namespace Bom
         /// 格納データ
         /// </summary>
         public SituationData[] situationList;
+
+        /// <summary>
+        /// シチュエーションIDから　SituationData を取得する
+        /// </summary>
+        /// <param name="situationId">シチュエーションID</param>
+        /// <returns>SituationData</returns>
+        public static SituationData GetAsset(int situationId)
+        {
+            // キャッシュがあればそちらを返して終了
+            if (cache.ContainsKey(situationId))
+            {
+                return cache[situationId];
+            }
+
+            SituationData situation = null;
+            foreach (var items in GetCacheData().situationList)
+            {
+                if (items.situationId == situationId)
+                {
+                    situation = items;
+                }
+            }
+
+            // キャッシュの保存
+            cache[situationId] = situation;
+
+            return situation;
+        }
+
+        /// <summary>
+        /// データを読み込んで返す(一度読んだらキャッシュ)
+        /// </summary>
+        private static BattleSituationAssetData GetCacheData()
+        {
+            if (dataCache == null)
+            {
+                BomGameEngine gameEngine = BomGameEngine.GetInstance();
+                ResourceManager resourceManager = gameEngine.GetResourceManager();
+
+                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
+
+                dataCache = Load(filePath, resourceManager);
+            }
+
+            return dataCache;
+        }
+
     }
 
 }

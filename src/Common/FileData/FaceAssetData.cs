@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 
 namespace Bom
 {
@@ -80,6 +78,43 @@ namespace Bom
             cache[itemId] = item;
 
             return item;
+        }
+
+        /// <summary>
+        /// 組み込みの顔画像(アイテムID が USERDATA_THRESHOLD 未満)のアイテムIDの上限+1
+        /// </summary>
+        public static int GetMaxSize()
+        {
+            if (MaxSize < 0)
+            {
+                foreach (var items in GetCacheData().itemList)
+                {
+                    if (items.itemId < USERDATA_THRESHOLD && items.itemId >= MaxSize)
+                    {
+                        MaxSize = items.itemId + 1;
+                    }
+                }
+            }
+
+            return MaxSize;
+        }
+
+        /// <summary>
+        /// データを読み込んで返す(一度読んだらキャッシュ)
+        /// </summary>
+        private static FaceAssetData GetCacheData()
+        {
+            if (dataCache == null)
+            {
+                BomGameEngine gameEngine = BomGameEngine.GetInstance();
+                ResourceManager resourceManager = gameEngine.GetResourceManager();
+
+                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
+
+                dataCache = Load(filePath, resourceManager);
+            }
+
+            return dataCache;
         }
 
     }

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 
 namespace Bom
 {
@@ -44,6 +42,51 @@ namespace Bom
         /// </summary>
         public ItemData[] itemList;
 
+        /// <summary>
+        /// アイテムIDから　ItemData を取得する
+        /// </summary>
+        /// <param name="itemId">アイテムID</param>
+        /// <returns>ItemData</returns>
+        public static ItemData GetAsset(BomType.GIFT.ItemID itemId)
+        {
+            // キャッシュがあればそちらを返して終了
+            if (cache.ContainsKey(itemId))
+            {
+                return cache[itemId];
+            }
+
+            ItemData item = null;
+            foreach (var items in GetCacheData().itemList)
+            {
+                if (items.itemId == itemId)
+                {
+                    item = items;
+                }
+            }
+
+            // キャッシュの保存
+            cache[itemId] = item;
+
+            return item;
+        }
+
+        /// <summary>
+        /// データを読み込んで返す(一度読んだらキャッシュ)
+        /// </summary>
+        private static GiftAssetData GetCacheData()
+        {
+            if (dataCache == null)
+            {
+                BomGameEngine gameEngine = BomGameEngine.GetInstance();
+                ResourceManager resourceManager = gameEngine.GetResourceManager();
+
+                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
+
+                dataCache = Load(filePath, resourceManager);
+            }
+
+            return dataCache;
+        }
 
     }
 

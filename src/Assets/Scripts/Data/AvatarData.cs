@@ -244,6 +244,16 @@ namespace Bom
             }
         }
 
+        // アバターの画像アセットデータを返す
+        public AvatarAssetData GetAvatarAssetData(bool isIgnoreDiscovered = false)
+        {
+            if(isIgnoreDiscovered || isDiscovered) {
+                return AvatarAssetData.GetAsset((int)assetId);
+            } else {
+                return AvatarAssetData.GetAsset(UNDISCOVERED_AVATAR_ASSET_CODE);
+            }
+        }
+
         // スキルのタイプを指定して、スキルの効力を返す
         public float GetSkillValue( BomType.SKIL_TYPE skillType )
         {

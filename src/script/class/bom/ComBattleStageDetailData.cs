@@ -16,6 +16,11 @@ namespace Bom
 				public const int RULE_VSBOM = 6; //対ボム戦
 				public const int RULE_BONUS = 7; //ボーナスステージ
 
+				public enum Rule
+				{
+						TRAINING = RULE_TUTORIAL, //修行(チュートリアル)バトル
+				}
+
 				//csv
 				//-----------------------------------
 				public int stageId = 1;

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 
 namespace Bom
 {
@@ -67,6 +65,52 @@ namespace Bom
         public static ItemData GetAsset(int typeId)
         {
             return GetAsset(GetUtility.GetCharacterId(typeId));
+        }
+
+        /// <summary>
+        /// アバタコードから AvatarCatalogueAssetData を取得する
+        /// </summary>
+        /// <param name="code">アバタコード</param>
+        /// <returns>取得した AvatarCatalogueAssetData</returns>
+        public static ItemData GetAsset(string code)
+        {
+            // キャッシュがあればそちらを返して終了
+            if (cache.ContainsKey(code))
+            {
+                return cache[code];
+            }
+
+            ItemData item = null;
+            foreach (var items in GetCacheData().itemList)
+            {
+                if (items.avatarCode == code)
+                {
+                    item = items;
+                }
+            }
+
+            // キャッシュの保存
+            cache[code] = item;
+
+            return item;
+        }
+
+        /// <summary>
+        /// データを読み込んで返す(一度読んだらキャッシュ)
+        /// </summary>
+        private static AvatarCatalogueAssetData GetCacheData()
+        {
+            if (dataCache == null)
+            {
+                BomGameEngine gameEngine = BomGameEngine.GetInstance();
+                ResourceManager resourceManager = gameEngine.GetResourceManager();
+
+                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
+
+                dataCache = Load(filePath, resourceManager);
+            }
+
+            return dataCache;
         }
 
     }

@@ -1,0 +1,9 @@
+namespace Bom
+{
+    /// <summary>
+    /// ユーザーデータ(CommonWork.UserData)
+    /// </summary>
+    public class UserData
+    {
+    }
+}
