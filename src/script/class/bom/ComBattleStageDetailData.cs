@@ -21,6 +21,12 @@ namespace Bom
 						TRAINING = RULE_TUTORIAL, //修行(チュートリアル)バトル
 				}
 
+				//難易度(difficulty の値. 0 が通常)
+				public static class DIFFICULTY
+				{
+						public const int HARD = 1;
+				}
+
 				//csv
 				//-----------------------------------
 				public int stageId = 1;
