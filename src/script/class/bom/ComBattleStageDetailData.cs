@@ -16,6 +16,17 @@ namespace Bom
 				public const int RULE_VSBOM = 6; //対ボム戦
 				public const int RULE_BONUS = 7; //ボーナスステージ
 
+				public enum Rule
+				{
+						TRAINING = RULE_TUTORIAL, //修行(チュートリアル)バトル
+				}
+
+				//難易度(difficulty の値. 0 が通常)
+				public static class DIFFICULTY
+				{
+						public const int HARD = 1;
+				}
+
 				//csv
 				//-----------------------------------
 				public int stageId = 1;
