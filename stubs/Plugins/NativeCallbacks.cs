@@ -24,14 +24,17 @@ namespace Plugins
 		/// <summary>On a later frame, sends the message to the object of that name, if there is one.</summary>
 		internal static void PostMessage(string objectName, string methodName, string message)
 		{
-			Post(() =>
+			Post(() => Send(objectName, methodName, message));
+		}
+
+		/// <summary>Sends the message to the object of that name, if there is one.</summary>
+		internal static void Send(string objectName, string methodName, string message)
+		{
+			GameObject go = objectName == null ? null : GameObject.Find(objectName);
+			if (go)
 			{
-				GameObject go = GameObject.Find(objectName);
-				if (go)
-				{
-					go.SendMessage(methodName, message, SendMessageOptions.DontRequireReceiver);
-				}
-			});
+				go.SendMessage(methodName, message, SendMessageOptions.DontRequireReceiver);
+			}
 		}
 
 		void Update()

@@ -46,13 +46,5 @@ public static class AppLovin
 
 	public static bool IsPreloadedInterstitialVideo() { return false; }
 
-	static void Send(string ev)
-	{
-		if (s_listenerName == null) return;
-		GameObject go = GameObject.Find(s_listenerName);
-		if (go)
-		{
-			go.SendMessage("onAppLovinEventReceived", ev, SendMessageOptions.DontRequireReceiver);
-		}
-	}
+	static void Send(string ev) { NativeCallbacks.Send(s_listenerName, "onAppLovinEventReceived", ev); }
 }
