@@ -200,6 +200,14 @@ namespace UnityEngine
 			}
 		}
 
+		public void SendMessage(string methodName, object value, SendMessageOptions options)
+		{
+			if (!Messages.Send(this, methodName, value) && options == SendMessageOptions.RequireReceiver)
+			{
+				Debug.LogError("SendMessage " + methodName + " has no receiver!");
+			}
+		}
+
 		bool Broadcast(string methodName)
 		{
 			if (!activeInHierarchy) { return false; }
