@@ -19,6 +19,20 @@ namespace Garvetra.Absoc {
         public const int CHECH_SUM_SIZE = 20;
 
         /// <summary>
+        /// ヘッダのバイト数(受信バッファの解析用)
+        /// </summary>
+        public const int Size = HEADER_SIZE;
+
+        /// <summary>
+        /// ヘッダのバイト数(各コマンドのサイズ確認用)
+        /// </summary>
+        public int SIZE {
+            get {
+                return HEADER_SIZE;
+            }
+        }
+
+        /// <summary>
         /// コンストラクタ
         /// </summary>
         public SocketCommandHeader() {
@@ -81,7 +95,7 @@ namespace Garvetra.Absoc {
         /// <summary>
         /// サイズ
         /// </summary>
-        public uint Size {
+        uint IAbsocSerializable.Size {
             get {
                 return HEADER_SIZE;
             }

@@ -720,7 +720,7 @@ namespace Garvetra.Absoc
                     ChatCommand chat = cmd as ChatCommand;
                     if (chat != null && this.OnChatReceived != null)
                     {
-                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, (int)chat.Header.Size + SocketCommandHeader.Size));
+                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, (int)chat.Header.SIZE + SocketCommandHeader.Size));
                     }
                     break;
             }

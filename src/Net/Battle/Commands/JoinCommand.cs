@@ -7,6 +7,10 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class JoinCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_JOIN_REQ;
+        public const uint RESPONSE = Command.BATTLE_JOIN_RES;
+        public const uint PUBLISH = Command.BATTLE_JOIN_NTC;
+
         /// <summary>コンストラクタ</summary>
         public JoinCommand()
         {

@@ -7,6 +7,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class KeyTakeCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_KEY_TAKE_PUB;
+        public const uint PUBLISH = Command.BATTLE_KEY_TAKE_NTC;
+
         /// <summary>対象プレイヤーのインデックス</summary>
         public sbyte FromPlayerIndex { get; private set; }
         /// <summary>鍵を取得したプレイヤーのインデックス</summary>

@@ -7,6 +7,10 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class LeaveCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_LEAVE_REQ;
+        public const uint RESPONSE = Command.BATTLE_LEAVE_RES;
+        public const uint PUBLISH = Command.BATTLE_LEAVE_NTC;
+
         /// <summary>プレイヤーのインデックス</summary>
         public sbyte PlayerIndex { get; private set; }
 

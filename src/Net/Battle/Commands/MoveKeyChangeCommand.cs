@@ -7,6 +7,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class MoveKeyChangeCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_MOVE_KEY_CHANGE_PUB;
+        public const uint PUBLISH = Command.BATTLE_MOVE_KEY_CHANGE_NTC;
+
         /// <summary>プレイヤーのインデックス</summary>
         public sbyte PlayerIndex { get; private set; }
         /// <summary>押下キー情報</summary>

@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class MoveObjectCommand : SocketCommand
     {
+        public const uint REQUEST = 574619685u;
+        public const uint PUBLISH = 0x22800025u;
+
         /// <summary>オブジェクト一覧</summary>
         public List<MoveObject> Objects { get; private set; }
 

@@ -111,6 +111,7 @@ namespace Garvetra.Bom.Net.Battle {
 						1 +					// Items.Count
 						this.JoinParams.Size +
 						this.Position.Size +
+						this.CellPosition.Size +
 						this.Direction.Size;
 				foreach (BattleItem item in this.Items) {
 					size += item.Size;

@@ -12,6 +12,10 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </remarks>
 	public class BombSetCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_BOMB_SET_REQ;
+		public const uint RESPONSE = (uint)CommandCode.BATTLE_BOMB_SET_RES;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_BOMB_SET;
+
 		#region 構築
 
 		/// <summary>

@@ -13,6 +13,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </remarks>
 	public class BombStopCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_BOMB_STOP_PUBLISH;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_BOMB_STOP;
+
 		#region 構築
 
 		/// <summary>
@@ -76,6 +79,7 @@ namespace Garvetra.Bom.Net.Battle.Commands
 				{
 					// 爆弾用の送信データ。
 					size = Bomb.Size;
+					size += sizeof( byte );	// 停止候補位置の数。
 					foreach( CellPosition pos in StopCandidates )
 					{
 						size += pos.Size;

@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </summary>
 	public class BombThrowCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_BOMB_THROW_PUBLISH;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_BOMB_THROW;
+
 		#region 構築
 
 		/// <summary>

@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </summary>
 	public class CrownTakeCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_CROWN_TAKE_PUBLISH;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_CROWN_TAKE;
+
 		public CrownTakeCommand()
 		{
 			FromPlayerIndex = -1;

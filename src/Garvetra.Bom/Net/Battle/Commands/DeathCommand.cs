@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </summary>
 	public class DeathCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_DEATH_PUBLISH;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_DEATH;
+
 		public DeathCommand()
 		{
 			PlayerIndex = -1;

@@ -11,6 +11,14 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </remarks>
 	public class DebugCommand : SocketCommand
 	{
+		/// <summary>
+		/// デバッグコマンドの分類。
+		/// </summary>
+		public enum CATEGORY : sbyte
+		{
+			BATTLE,
+		}
+
 		public DebugCommand()
 		{
 		}

@@ -7,6 +7,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </summary>
 	public class InitCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_INIT_REQ;
+		public const uint RESPONSE = (uint)CommandCode.BATTLE_INIT_RES;
+
 		public InitCommand()
 		{
 			BattleInfo = new BattleInfo();

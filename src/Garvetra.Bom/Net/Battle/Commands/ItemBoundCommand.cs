@@ -17,6 +17,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 	/// </remarks>
 	public class ItemBoundCommand : SocketCommand
 	{
+		public const uint REQUEST = (uint)CommandCode.BATTLE_ITEM_BOUND_PUBLISH;
+		public const uint PUBLISH = (uint)CommandCode.BATTLE_ITEM_BOUND;
+
 		public ItemBoundCommand()
 		{
             TargetItems = new List<BattleItem>();

@@ -7,6 +7,10 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class ItemGetCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_ITEM_GET_REQ;
+        public const uint RESPONSE = Command.BATTLE_ITEM_GET_RES;
+        public const uint PUBLISH = Command.BATTLE_ITEM_GET_NTC;
+
         /// <summary>コンストラクタ</summary>
         public ItemGetCommand()
         {

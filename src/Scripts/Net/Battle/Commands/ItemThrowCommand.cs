@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class ItemThrowCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_ITEM_THROW_PUB;
+        public const uint PUBLISH = Command.BATTLE_ITEM_THROW_NTC;
+
         /// <summary>プレイヤーのインデックス</summary>
         public sbyte PlayerIndex { get; private set; }
         /// <summary>対象個チュル一覧</summary>

@@ -7,6 +7,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
     /// </summary>
     public class MapItemChangeCommand : SocketCommand
     {
+        public const uint REQUEST = Command.BATTLE_MAP_ITEM_CHANGE_PUB;
+        public const uint PUBLISH = Command.BATTLE_MAP_ITEM_CHANGE_NTC;
+
         /// <summary>プレイヤーのインデックス</summary>
         public sbyte PlayerIndex { get; private set; }
         /// <summary>対象個チュル</summary>

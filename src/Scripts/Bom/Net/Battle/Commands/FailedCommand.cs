@@ -77,6 +77,7 @@ namespace Garvetra.Bom.Net.Matching.Commands
 					using(BinaryWriter writer = new BinaryWriter(stream))
 					{
 						writer.Write((byte)State);
+						write += sizeof(MatchingFailState);
 					}
                 }
 

@@ -5,6 +5,8 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class BattleSequenceUpdateCommand : SocketCommand
   {
+    public const uint PUBLISH = BATTLE_INFO;
+
     private const int HEADER_SIZE = 44;
     private const uint BATTLE_INFO = 0x22800010u;
 

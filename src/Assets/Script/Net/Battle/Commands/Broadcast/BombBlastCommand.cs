@@ -8,6 +8,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class BombBlastCommand : SocketCommand
   {
+    public const uint REQUEST = BOMB_PREV_BLAST;
+    public const uint PUBLISH = BOMB_BLAST;
+
     private const int HEADER_SIZE = 44;
     private const uint BOMB_PREV_BLAST = 0x22100048u;
     private const uint BOMB_BLAST = 0x22800048u;

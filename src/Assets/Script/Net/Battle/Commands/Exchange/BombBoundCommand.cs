@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using Garvetra.Absoc;
 using Garvetra.Bom.Net.Battle;
-using Garvetra.Bom.Net.Gameplay;
 
 namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class BombBoundCommand : SocketCommand
   {
+    public const uint REQUEST = BOMB_BOUND;
+    public const uint RESPONSE = BOMB_BOUND_OK;
+    public const uint PUBLISH = BOMB_BOUND_NG;
+
     private const int HEADER_SIZE = 44;
     private const uint BOMB_BOUND = 0x22100043u;
     private const uint BOMB_BOUND_OK = 0x22200043u;

@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using Garvetra.Absoc;
 using Garvetra.Bom.Net.Battle;
-using Garvetra.Bom.Net.Gameplay;
 
 namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class BombCatchCommand : SocketCommand
   {
+    public const uint REQUEST = BOMB_CATCH;
+    public const uint RESPONSE = BOMB_CATCH_OK;
+    public const uint PUBLISH = BOMB_CATCH_NG;
+
     private const int HEADER_SIZE = 44;
     private const uint BOMB_CATCH = 0x22100041u;
     private const uint BOMB_CATCH_OK = 0x22200041u;

@@ -2,12 +2,15 @@ using System;
 using System.IO;
 using Garvetra.Absoc;
 using Garvetra.Bom.Net.Battle;
-using Garvetra.Bom.Net.Gameplay;
 
 namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class BombKickCommand : SocketCommand
   {
+    public const uint REQUEST = BOMB_KICK;
+    public const uint RESPONSE = BOMB_KICK_OK;
+    public const uint PUBLISH = BOMB_KICK_NG;
+
     private const int HEADER_SIZE = 44;
     private const uint BOMB_KICK = 0x22100044u;
     private const uint BOMB_KICK_OK = 0x22200044u;

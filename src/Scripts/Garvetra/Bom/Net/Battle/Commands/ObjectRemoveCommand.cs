@@ -6,6 +6,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class ObjectRemoveCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.ObjectRemove;
+    public const uint PUBLISH = 0x22800024u;
+
     public ObjectRemoveCommand()
     {
       this.Bombs = new List<Bomb>();

@@ -4,6 +4,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class ReadyCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.Ready;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.ReadyResult;
+
     public ReadyCommand()
     {
       this.Player = new BattlePlayer();

@@ -4,6 +4,8 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class RecoverCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Result.Recover;
+
     public RecoverCommand()
     {
       this.PlayerIndex = -1;

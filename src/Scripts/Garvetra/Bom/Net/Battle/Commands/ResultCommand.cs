@@ -6,6 +6,10 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class ResultCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.Result;
+    public const uint RESPONSE = 0x22200014u;
+    public const uint PUBLISH = 0x22800014u;
+
     public ResultCommand()
     {
       this.Results = new List<BattleResult>();

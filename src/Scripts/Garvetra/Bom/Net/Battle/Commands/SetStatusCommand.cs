@@ -4,6 +4,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class SetStatusCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.SetStatus;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.SetStatusResult;
+
     public SetStatusCommand()
     {
       this.PlayerIndex = -1;

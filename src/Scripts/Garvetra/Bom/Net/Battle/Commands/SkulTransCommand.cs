@@ -4,6 +4,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class SkulTransCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.SkulTrans;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.SkulTransResult;
+
     public SkulTransCommand()
     {
       this.FromPlayerIndex = -1;

@@ -4,6 +4,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class StunCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.Stun;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.StunResult;
+
     public StunCommand()
     {
       this.PlayerIndex = -1;

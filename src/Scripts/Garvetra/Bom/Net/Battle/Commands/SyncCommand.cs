@@ -2,6 +2,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class SyncCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.Sync;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.SyncResult;
+
     public SyncCommand()
     {
       this.BattleInfo = new BattleInfo();

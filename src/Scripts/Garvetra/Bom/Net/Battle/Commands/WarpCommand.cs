@@ -4,6 +4,9 @@ namespace Garvetra.Bom.Net.Battle.Commands
 {
   public class WarpCommand : Garvetra.Absoc.SocketCommand
   {
+    public const uint REQUEST = Garvetra.Bom.Net.Battle.Command.Warp;
+    public const uint PUBLISH = Garvetra.Bom.Net.Battle.Command.WarpResult;
+
     public WarpCommand()
     {
       this.PlayerIndex = -1;

@@ -1,0 +1,9 @@
+namespace Garvetra.Bom.Net.Battle
+{
+    /// <summary>
+    /// デバッグコマンドのコード
+    /// </summary>
+    public enum BattleDebugCode
+    {
+    }
+}

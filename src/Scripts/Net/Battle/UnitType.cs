@@ -1,0 +1,12 @@
+namespace Garvetra.Absoc
+{
+    /// <summary>
+    /// MoveObjectのユニット種類
+    /// 送信側は (byte)BomType.UNIT_TYPE を書くので、値はそれと揃えること
+    /// </summary>
+    public enum UnitType : byte
+    {
+        BOMB,
+        ITEM,
+    }
+}

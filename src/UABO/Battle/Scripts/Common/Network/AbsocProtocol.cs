@@ -1,0 +1,11 @@
+namespace Garvetra
+{
+	namespace Absoc
+	{
+		// ヘッダのプロトコルバージョン
+		public enum AbsocProtocol : uint
+		{
+			DEFAULT,
+		}
+	}
+}
