@@ -384,6 +384,8 @@ namespace Garvetra.Absoc
                     try
                     {
                         received_size = socket.EndReceive(ar , out errorCode);
+                        // 0バイトの受信はサーバからの切断
+                        if (received_size == 0 && errorCode == SocketError.Success && socket == this.socket_) { this.DeleteState(); return; }
                     }
                     catch (InvalidOperationException)
                     {
