@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Bom.UI;
-using Bom.Sequence;
-using Bom.Net;
 using UnityEngine;
 
 namespace Bom

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bom.Cloud;
 using Garvetra.Wt;
 
 namespace Bom

@@ -359,10 +359,10 @@ namespace Bom
 
 			string	msg = "lang:tutorial.4_5";
 			if(nExecNum == 1){
-				GameObject[]	obList = SetTarget(targetPos);
+				GameObject[]	targetList = SetTarget(targetPos);
 				SetPopMessage(msg, targetPos, tThis.GetHashCode());
 				//	ローカルデータ更新
-				m_taskManager.SetLocalData(tThis, obList);
+				m_taskManager.SetLocalData(tThis, targetList);
 				return false;
 			}
 			int	boxNum = 0;

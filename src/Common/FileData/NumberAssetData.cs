@@ -1,8 +1,6 @@
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 using UnityEngine.UI;
 
 namespace Bom

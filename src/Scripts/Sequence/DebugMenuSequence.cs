@@ -6,9 +6,6 @@ using System.Collections.Generic;
 using Jp.Garvetra.Unity;
 #endif
 using Bom;
-using Bom.Network;
-using KdGoogleAnalytics;
-using KdDrarinix;
 
 namespace Bom {
 	public class DebugMenuSequence : BomSequenceBase {

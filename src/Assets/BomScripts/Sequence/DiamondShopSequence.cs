@@ -499,7 +499,7 @@ namespace Bom
 			// 購入できた
 			m_isBought = true;
 			
-			PopupSequence.OpenOkPopup ("lang:iab.buyEnd");
+			PopupSequence.OpenOkPopup ("lang:iab.buyEnd", null);
 		}
 
 		/// <summary>
@@ -510,7 +510,7 @@ namespace Bom
 			// 通信終了
 			m_isConnecting = false;
 
-			PopupSequence.OpenOkPopup ("lang:iab.buyCancel");
+			PopupSequence.OpenOkPopup ("lang:iab.buyCancel", null);
 		}
 
 		/// <summary>
@@ -649,7 +649,7 @@ namespace Bom
 		/// <param name="productList">インベントリー情報</param>
 		private void OnRequestItemDetailsEnd(int code, List<GarvetraCommonIAB.ProductInfo> productList)
 		{
-			if (code != (int)IABController.IABCode.SUCCESS ||
+			if (code != IABController.SUCCESS ||
 				productList == null || productList.Count <= 0)
 			{
 				if (!m_isDetailsRetry)
@@ -864,7 +864,7 @@ namespace Bom
 		/// <param name="purchaseInfo">購入情報</param>
 		private void OnRequestBuyItemEnd(int code, IABController.PurchaseInfo purchaseInfo)
 		{
-			if (code != (int)IABController.IABCode.SUCCESS || purchaseInfo.purchase == null) {
+			if (code != IABController.SUCCESS || purchaseInfo.purchase == null) {
 				BuyItemEndWithError(new BomWebApiError("lang:iab.buyItemFailed"));
 				return;
 			}
@@ -1056,7 +1056,7 @@ namespace Bom
 		/// <param name="endBillInfo">課金終了情報</param>
 		private void OnConsumeItemEnd(int code, IABController.PurchaseInfo purchaseInfo, EndBillInfo endBillInfo)
 		{
-			if (code != (int)IABController.IABCode.SUCCESS || purchaseInfo.purchase == null) {
+			if (code != IABController.SUCCESS || purchaseInfo.purchase == null) {
 				if (endBillInfo.errorCallback != null) {
 					// アイテムの消費に失敗
 					endBillInfo.errorCallback(new BomWebApiError("lang:iab.consumeItemFailed"), endBillInfo);

@@ -1,6 +1,5 @@
 #region 
 using UnityEngine;
-using CriWare;
 using LORBERIA;
 using System.Linq;
 #endregion

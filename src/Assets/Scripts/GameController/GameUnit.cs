@@ -969,7 +969,7 @@ namespace Bom
 		// Initialize dark screen light
 		private void InitializeDarkScreenLight()
 		{
-			if (m_darkLightParam.lightType != DarkScreenLight.LightType.NONE && this is DarkScreenLight == false)
+			if (m_darkLightParam.lightType != DarkScreenLight.LIGHT_TYPE.NON && this is DarkScreenLight == false)
 			{
 				if (m_darkScreenLight == null)
 				{

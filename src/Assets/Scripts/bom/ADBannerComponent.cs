@@ -2,7 +2,6 @@ using System;
 using Bom;
 using GoogleMobileAds.Api;
 using System.Collections.Generic;
-using ProtoBuf;
 using LORBERIA;
 using System.Linq;
 using UnityEngine;

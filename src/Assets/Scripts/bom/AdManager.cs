@@ -326,8 +326,8 @@ namespace Bom
 					{
 						kSequence.SetADSequenceVisivility(true);
 					}
-					var kApi = BomGameEngine.GetInstance().GetWebApiController();
-					kApi.AddResponseAction(() =>
+					var kFinishApi = BomGameEngine.GetInstance().GetWebApiController();
+					kFinishApi.AddResponseAction(() =>
 					{
 						onFinish(success);
 					}, 0);

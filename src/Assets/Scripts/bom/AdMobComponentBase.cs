@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using UnityEngine;
 using GoogleMobileAds;
 using GoogleMobileAds.Api;
-using ProtoBuf;
 
 namespace Bom
 {

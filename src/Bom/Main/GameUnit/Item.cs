@@ -628,7 +628,7 @@ namespace Bom
 				throwParam.speed = speed;
 				throwParam.throwPow = throwPow;
 				throwParam.throwLen = throwLen;
-				throwParam.dir = ( map.GetCellCenterWorldPos( targetCellPos ) - GetCorePosition() ).normalized;
+				throwParam.dir = ( map.GetCellCenterWorldPos( targetCellPos ) - (Vector2)GetCorePosition() ).normalized;
 				throwParam.targetCellPos = targetCellPos;
 				m_taskManager.Add( (int)TASK_TYPE.THROW, new TaskManager.Task( Task_Throw ), throwParam );
 	

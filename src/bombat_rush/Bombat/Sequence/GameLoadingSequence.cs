@@ -744,7 +744,7 @@ namespace Bom
 					BomType.ITEM_TYPE[] items = itemBlockPopEvent.GetPopItemList();
 					foreach (BomType.ITEM_TYPE item in items)
 					{
-						Item.CacheItem(item);
+						Item.CacheItem(item, 1);
 					}
 				}
 

@@ -1,8 +1,6 @@
 using UnityEngine;
-using MapDefine;
-using VectorData;
 using LORBERIA;
-using UPith;
+using ID = LORBERIA.TaskManager.ID;
 using USnd;
 
 namespace Bom

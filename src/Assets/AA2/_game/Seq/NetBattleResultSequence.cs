@@ -4,7 +4,6 @@ using Garvetra.Bom.Net.Matching;
 using LORBERIA;
 using UnityEngine;
 using USnd;
-using UMot;
 using System;
 
 namespace Bom
@@ -326,7 +325,7 @@ namespace Bom
                     MatchingGroup room = BomGameEngine.GetCommonWork().PlayData.matchingGroup;
                     if (null != room)
                     {
-                        roomID = room.RoomID;
+                        roomID = (long)room.RoomID;
                     }
                 }
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Developers.Adpcm;
 using LORBERIA;
 using Jp.Garvetra.Unity;
 

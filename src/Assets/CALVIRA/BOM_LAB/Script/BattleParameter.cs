@@ -1,8 +1,6 @@
 using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using LORBERIA;
-using LORBERIA.ResourceManager;
 
 namespace Bom
 {

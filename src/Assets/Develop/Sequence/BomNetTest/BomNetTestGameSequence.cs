@@ -77,7 +77,7 @@ namespace Bom
 
 			work.GameUI = m_gameUI;
 
-			InitializeBattleSequence( m_gameUI );
+			InitializeBattleSequence( m_gameUI, false );
 
 			// リプレイ演出抑制
 			SetEventEnable< PlayerPopEvent >( false );
@@ -403,7 +403,7 @@ namespace Bom
 			IList< GameUnit > list = work.UnitContainer.GetTypeList( BomType.UNIT_TYPE.PLAYER );
 
 			Item.Param itemParam = new Item.Param( BomType.ITEM_TYPE.BARRIER );
-			float restTime = ( itemParam.time - work.GameTimer.GetNowTime() );
+			float restTime = ( itemParam.time - (float)work.GameTimer.GetNowTime() );
 			if ( 0f < restTime )
 			{
 				foreach( Player player in list )

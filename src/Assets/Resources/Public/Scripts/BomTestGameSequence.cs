@@ -85,7 +85,7 @@ public class BomTestGameSequence : BomBattleSequenceBase
 			}
 		}
 
-		InitializeBattleSequence( m_gameUI );
+		InitializeBattleSequence( m_gameUI, true );
 
 		SetEventEnable<PlayerPopEvent>(false);	// 一時的にオフ
 		SetEventEnable<CharacterPopEvent>(false);

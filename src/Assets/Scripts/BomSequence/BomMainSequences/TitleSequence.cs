@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using Font;
 
 namespace Bom
 {
@@ -132,8 +131,8 @@ namespace Bom
 
 
 			m_buttonTerms.AddDecideEventListener(OnButtonTerms);
-			m_buttonAgreeTerms.AddDecideEventListener(OnButtonAgreeTerms, minHoldTime:0.01f, exitHoldTime:5, disableExitEvent: OnButtonPlayInteraction);
-			m_buttonStart.AddDecideEventListener(OnButtonStart, minHoldTime:0.01f, exitHoldTime:5, disableExitEvent: OnButtonPlayInteraction);
+			m_buttonAgreeTerms.AddDecideEventListener(OnButtonAgreeTerms, decideActionTime:0.01f, decideRestoreTime:5, interactionCallback: OnButtonPlayInteraction);
+			m_buttonStart.AddDecideEventListener(OnButtonStart, decideActionTime:0.01f, decideRestoreTime:5, interactionCallback: OnButtonPlayInteraction);
 			m_buttonTakeOverData.AddDecideEventListener(OnButtonTakeOverData);
 			m_buttonClearCache.AddDecideEventListener(OnButtonClearCache);
 			m_buttonGoogle.AddDecideEventListener(OnOSSystemLogin);      
@@ -214,7 +213,7 @@ namespace Bom
             // サービス休止状態の場合、強制でポップアップを表示して本アプリを終了する
             if (systemData != null && systemData.serviceCloseFlag == 2)
             {
-                PopupSequence.OpenOkPopup("lang:InformationPopup.text.Service", callbackOk: QuitApplication);
+                PopupSequence.OpenOkPopup("lang:InformationPopup.text.Service", null, okCallback: QuitApplication);
             }
         }
 
@@ -440,7 +439,7 @@ namespace Bom
 
 			// ポップアップメッセージ
 			string local = "lang:popup.cacheRemoved.message";
-			PopupSequence.OpenOkPopup(local, callbackOk:() =>
+			PopupSequence.OpenOkPopup(local, null, okCallback:() =>
 			{
 				m_deleteCachePopupUI.SetVisibility(false);
 			});

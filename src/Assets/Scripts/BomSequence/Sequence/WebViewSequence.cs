@@ -215,7 +215,7 @@ namespace Bom
 					Invoke( ()=>
 					{
 						m_webview.setVisibility(false);
-						PopupSequence.OpenOkPopup("lang:webview.Failed", callbackOk:()=>
+						PopupSequence.OpenOkPopup("lang:webview.Failed", null, okCallback:()=>
 						{
 							OnEscape();
 						});

@@ -2,7 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 
-namespace Bradeno
+namespace Bom
 {
 	public class CameraShakeEffect : SystemEffect
 	{
@@ -61,7 +61,7 @@ namespace Bradeno
 			{
 				if (base.enabled)
 				{
-					var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+					var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 					globalTaskManager.Add(EFFECT_TASK_CATEGORY, new LORBERIA.TaskManager.Task(GlobalTask_Finish));
 				}
 			}
@@ -77,7 +77,7 @@ namespace Bradeno
 			
 			Vector3 basePos= cam.transform.position;
 
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 			if ( IsStarted()	)
 			{
 				if ( globalTaskManager.IsTaskType(EFFECT_TASK_CATEGORY, GlobalTask_Finish)	)
@@ -128,7 +128,7 @@ namespace Bradeno
 		//--------------
 		private bool GlobalTask_ShakeVertical(LORBERIA.TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 
 			float ratio= fExecSec / m_effectData.time;
 			if ( 1.0f <= ratio	)
@@ -151,7 +151,7 @@ namespace Bradeno
 		//--------------
 		private bool GlobalTask_ShakeHorizontal(LORBERIA.TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 
 			float ratio= fExecSec / m_effectData.time;
 			if ( 1.0f <= ratio	)
@@ -174,7 +174,7 @@ namespace Bradeno
 		//--------------
 		private bool GlobalTask_ShakeRandom(LORBERIA.TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 
 			if ( nExecNum == 1	)
 			{
@@ -215,7 +215,7 @@ namespace Bradeno
 			{
 				return false;
 			}
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 			globalTaskManager.Remove(tThis);
 			return true;
 		}
@@ -225,7 +225,7 @@ namespace Bradeno
 		//--------------
 		private bool GlobalTask_Finish(LORBERIA.TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			var globalTaskManager = BradenoGameEngine.GetInstance().GetGlobalTaskManager();
+			var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
 
 			//位置を戻す
 			m_effectData.camera.transform.position	= m_effectData.basePos;

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 
-namespace Bradeno
+namespace Bom
 {
 	public class DestructionEffect : SystemEffect
 	{
@@ -142,11 +142,11 @@ namespace Bradeno
 
 		private bool Task_CheckFinished(LORBERIA.TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			if ( !BradenoGameEngine.GetInstance()	)
+			if ( !BomGameEngine.GetInstance()	)
 			{
 				return false;
 			}
-			LORBERIA.LevelPlayer player= BradenoGameEngine.GetInstance().GetGameLevelFlow().GetLevelPlayer();
+			LORBERIA.LevelPlayer player= BomGameEngine.GetInstance().GetGameLevelFlow().GetLevelPlayer();
 			LORBERIA.SceneBlock sceneBlock= player.GetCurrentSceneBlock();
 			if ( sceneBlock != null	)
 			{

@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 
-namespace Bradeno
+namespace Bom
 {
 	public class FadeEffect : SystemEffect
 	{

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 
 
-namespace Bradeno
+namespace Bom
 {
 	public class FlashEffect : SystemEffect
 	{

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-namespace Bradeno
+namespace Bom
 {
 	public class SystemEffect : LORBERIA.ObjectBase
 	{
@@ -104,7 +104,7 @@ namespace Bradeno
 		//--------------
 		static public CameraShakeEffect StartCameraShakeEffect(CameraShakeEffect.SHAKE_TYPE type, float time= 0.5f, float pow= 1.0f, int shakeNum=10)
 		{
-			Camera cam= BradenoGameEngine.GetInstance().GetGameCamera();
+			Camera cam= BomGameEngine.GetInstance().GetGameCamera();
 			if ( cam == null ) return null;
 			lock ( cam.gameObject )
 			{
@@ -127,7 +127,7 @@ namespace Bradeno
 		{
 			if ( effectType != null && effectType.Equals(typeof(CameraShakeEffect))	)
 			{
-				mainObj= BradenoGameEngine.GetInstance().GetGameCamera().gameObject;
+				mainObj= BomGameEngine.GetInstance().GetGameCamera().gameObject;
 			}
 			if ( mainObj == null	) return;
 
@@ -167,7 +167,7 @@ namespace Bradeno
 		{
 			if ( effectType != null && effectType.Equals(typeof(CameraShakeEffect))	)
 			{
-				mainObj= BradenoGameEngine.GetInstance().GetGameCamera().gameObject;
+				mainObj= BomGameEngine.GetInstance().GetGameCamera().gameObject;
 			}
 			if ( mainObj == null	) return;
 			
@@ -191,7 +191,7 @@ namespace Bradeno
 		{
 			if ( typeof(T).Equals(typeof(CameraShakeEffect))	)
 			{
-				mainObj= BradenoGameEngine.GetInstance().GetGameCamera().gameObject;
+				mainObj= BomGameEngine.GetInstance().GetGameCamera().gameObject;
 			}
 			if ( mainObj == null	) return false;
 			lock ( mainObj )
@@ -212,7 +212,7 @@ namespace Bradeno
 		{
 			if ( typeof(T).Equals(typeof(CameraShakeEffect))	)
 			{
-				mainObj= BradenoGameEngine.GetInstance().GetGameCamera().gameObject;
+				mainObj= BomGameEngine.GetInstance().GetGameCamera().gameObject;
 			}
 			if ( mainObj == null	) return false;
 			lock ( mainObj )

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using MarchingBytes;
 using LORBERIA;
 
 namespace Bom

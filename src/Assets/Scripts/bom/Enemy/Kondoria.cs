@@ -3,14 +3,9 @@ using System;
 
 using LORBERIA;
 
-using NW;
 
 using USnd;
-using USnd.USndDefine;
-using SheetScriptableObject;
 
-using PathDefine;
-using TextDefine;
 
 namespace Bom
 {

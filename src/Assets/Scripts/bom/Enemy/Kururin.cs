@@ -3,14 +3,10 @@ using System;
 
 using LORBERIA;
 
-using NW;
 
 using USnd;
-using USnd.USndDefine;
-using SheetScriptableObject;
+using static USnd.USndDefine;
 
-using PathDefine;
-using TextDefine;
 
 
 namespace Bom

@@ -1,6 +1,5 @@
 using LORBERIA;
 using USnd;
-using Ks;
 using UnityEngine;
 
 // ============================================================================

@@ -1,7 +1,6 @@
 using UnityEngine;
 using LORBERIA;
 using USnd;
-using Ks;
 
 namespace Bom
 {

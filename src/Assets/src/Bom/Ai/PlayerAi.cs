@@ -837,7 +837,7 @@ public class PlayerAi : Ai
 		int nSumRand = nDefenceLevel + nSpecialLevel + nAttackLevel + nItemLevel + nContaingLevel + nEscapeLevel;
 		int nRandomValue = UnityEngine.Random.Range(0, nSumRand);
 		//
-		if (IsWarningNow(100))
+		if (IsWarningNow(100, Vector3.zero))
 		{
 			nDefenceLevel *= 5;
 		}
@@ -931,7 +931,7 @@ public class PlayerAi : Ai
 			tTempPath = tTempTarget.path;
 		}
 		//
-		if (tTempPath == null && !IsWarningNow(100))
+		if (tTempPath == null && !IsWarningNow(100, Vector3.zero))
 		{
 			//探索場所を見つけ次第、他の条件を実行(一度も走らないのはまずいので).
 			m_conditionRatio.defenceLevelRatio = 0.0f;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
  
 using LORBERIA;
-using LORBERIA.Simple2D;
 
 namespace Bom
 {

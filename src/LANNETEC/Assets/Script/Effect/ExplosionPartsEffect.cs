@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Xml.Serialization;
  
 using LORBERIA;
-using LORBERIA.Simple2D;
 
 namespace Bom
 {

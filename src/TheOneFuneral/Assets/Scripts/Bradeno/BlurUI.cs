@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using LORBERIA;
 
-namespace Bradeno {
+namespace Bom {
 	public class BlurUI : UnitEffect {
 		private enum TASK_TYPE {
 			INITIALIZE,						// 初期データ取得
@@ -115,7 +115,7 @@ namespace Bradeno {
 			if (this.IsInitialized ()) {
 				return true;
 			}
-			Bradeno.CommonWork work = BradenoGameEngine.GetCommonWork ();
+			CommonWork work = BomGameEngine.GetCommonWork ();
 			if (work == null || m_effectMaterial == null) {
 				return false;
 			}

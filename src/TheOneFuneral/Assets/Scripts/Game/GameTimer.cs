@@ -1,7 +1,7 @@
 using UnityEngine;
 using LORBERIA;
 
-namespace Bradeno {
+namespace Bom {
 	public class GameTimer : ObjectBase
 	{
 		private enum TASK_TYPE{

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using DalnoNix.BOM.utility;
 
 namespace Bom
 {

@@ -1,7 +1,6 @@
 using UnityEngine;
 using LORBERIA;
 using System;
-using DalnoNix.BOM.utility;
 
 
 namespace Bom

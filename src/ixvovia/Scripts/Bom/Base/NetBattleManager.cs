@@ -5,7 +5,6 @@ using Garvetra.Bom;
 using Garvetra.Bom.Net;
 using Garvetra.Bom.Net.Battle;
 using Garvetra.Bom.Net.Battle.Commands;
-using Garvetra.Fwk;
 using Garvetra.Wt;
 using System;
 using System.Collections;
@@ -1393,7 +1392,7 @@ namespace Bom
 
                     if (popEvent != null)
                     {
-                        Vector2 popPostion = popEvent.GetPlayerPopPosition(player);
+                        Vector2 popPostion = popEvent.GetPlayerPopPosition(player, false);
                         player.SetCorePosition(popPostion);
                     }
                 }
@@ -1431,7 +1430,7 @@ namespace Bom
 
                             if (popEvent != null)
                             {
-                                Vector2 popPostion = popEvent.GetPlayerPopPosition(broadPlayera);
+                                Vector2 popPostion = popEvent.GetPlayerPopPosition(broadPlayera, false);
                                 broadPlayera.SetCorePosition(popPostion);
                             }
                         }
@@ -1499,7 +1498,7 @@ namespace Bom
                     PlayerPopEvent popEvent = mainBackGround.GetComponentInChildren<PlayerPopEvent>();
                     if (popEvent != null)
                     {
-                        popPos = popEvent.GetPlayerPopPosition(player);
+                        popPos = popEvent.GetPlayerPopPosition(player, false);
                     }
 
                     BattlePlayer info = backUpInfo.Players[player.GetPlayerNo()];

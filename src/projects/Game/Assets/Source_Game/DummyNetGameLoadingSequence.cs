@@ -1,15 +1,8 @@
 using UnityEngine;
 using LORBERIA;
 using USnd;
-using Http;
-using NWM;
 using System.Collections;
 using System.Collections.Generic;
-using UdpLibrary;
-using GameCourier;
-using BtlFields;
-using BtlParts;
-using BtlCalc;
 
 namespace Bom
 {

@@ -390,7 +390,7 @@ namespace Bom
       return ret;
     }
 
-    public override bool SetItem(BomType.ITEM_TYPE type, Item.Param param, bool setDrop, Item.NetInfo netInfo)
+    public override bool SetItem(BomType.ITEM_TYPE type, Item.Param param, bool setDrop = true, Item.NetInfo netInfo = new Item.NetInfo())
     {
       lock (this)
       {
@@ -4129,7 +4129,7 @@ namespace Bom
                 BomType.UNIT_TYPE.GIMMICK);
             foreach (PlayerGrave grave in graveList)
             {
-              if (null == grave || false == grave.IsPlayer<Player>(this))
+              if (null == grave || false == grave.IsPlayer(this))
               {
                 continue;
               }

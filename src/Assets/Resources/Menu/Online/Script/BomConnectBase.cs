@@ -221,7 +221,7 @@ namespace Bom
 			case BomType.AD_LOCATION.AdSingleHeart:
 				if (BomUIComponent.IsMaxHeart() == true)
 				{
-					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message");
+					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message", null);
 					return;
 				}
 				break;
@@ -825,7 +825,7 @@ namespace Bom
 					float LevelRate = 0.3f;
 
 					// 危険予測の第２範囲外だったら許可する
-					if ((int)(WARNING_LEVEL.BOMB_BASE + (WarningThreshold * LevelRate)) <= warningData.warning)
+					if ((int)((int)WARNING_LEVEL.BOMB_BASE + (WarningThreshold * LevelRate)) <= warningData.warning)
 					{
 						// 禁止判定
 						return null;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Garvetra.Bom.Announce;
 using Garvetra.Bom.Net.Matching;
 using LORBERIA;
 using UnityEngine;
@@ -632,7 +631,7 @@ namespace Bom
 		{
 			NetBattleManager netBattleManager = BomGameEngine.GetInstance().GetNetBattleManager();
 			NetBattleManager.LATENCY_STATE latencyState = netBattleManager.GetLatencyState();
-			if (netBattleManager.GetConnectInfo().connectState == NetBattleManager.CONNECT_STATE.NOT_CONNECT || netBattleManager.GetConnectInfo().connectState == NetBattleManager.CONNECT_STATE.ERROR)
+			if (netBattleManager.GetConnectInfo().connectState == NetBattleManager.CONNECT_STATE.NO_CONNECT || netBattleManager.GetConnectInfo().connectState == NetBattleManager.CONNECT_STATE.ERROR)
 			{
 				m_uiController.SetBattleNetworkState(BomUIController.BattleNetworkState.Disconnected);
 				return false;

@@ -1,4 +1,3 @@
-using Garvetra.Bom.Announce;
 using LORBERIA;
 using UnityEngine;
 using USnd;

@@ -3,7 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Bradeno;
+using Bom;
 
 namespace LORBERIA
 {
@@ -1187,7 +1187,7 @@ namespace LORBERIA
             if (levelObject == null) {
                 LevelObjectBase[] childLevelObjectArray = gobj.GetComponentsInChildren<LevelObjectBase>();
                 if (childLevelObjectArray == null || childLevelObjectArray.Length <= 0) {
-                    Destroy(gobj);
+                    GameObject.Destroy(gobj);
                 } else {
                     recursiveCount += 1;
                     recursiveCount += this.DestroyCandidateChildrenRecursively(gobj, rect);
@@ -1196,7 +1196,7 @@ namespace LORBERIA
             } else {
                 Component[] components = gobj.GetComponentsInChildren(typeof(Renderer));
                 if (components == null || components.Length <= 0) {
-                    Destroy(gobj);
+                    GameObject.Destroy(gobj);
                     return recursiveCount;
                 }
                 bool isCollide = false;
@@ -1217,7 +1217,7 @@ namespace LORBERIA
                     }
                 }
                 if (!isCollide) {
-                    Destroy(gobj);
+                    GameObject.Destroy(gobj);
                 }
             }
             return recursiveCount;

@@ -174,7 +174,7 @@ namespace Bom
 		//---------------------------------------------------------------------------
 		private bool Task_DownloadWait(TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
-			if (m_resourceManager.DownloadErrorCode != ResourceManager.ErrorCode.NONE) { //ダウンロードに失敗
+			if (m_resourceManager.DownloadErrorCode != ResourceManager.ErrorCode.NoError) { //ダウンロードに失敗
 				return true;
 			}
 

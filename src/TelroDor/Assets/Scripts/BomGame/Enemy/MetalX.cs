@@ -288,7 +288,7 @@ public class MetalX
 		search.SyncStart(
 			GetCellPosition(),
 			work.Player.GetCellPosition(),
-			new MapSearch.Param(1, GetMoveFilter()));
+			new MapSearch.Param(1, GetMoveFilter(), null, null, null, true, true));
 
 		//経路情報取得
 		MapCell[] route = search.GetRouteCell();

@@ -5,17 +5,16 @@
 
 using UnityEngine;
 using LORBERIA;
-using Bradeno;
 
-namespace Bradeno{
-	public class BradenoADComponent : ObjectBase {
+namespace Bom{
+	public class BomADComponent : ObjectBase {
 		// 広告位置
 		[SerializeField] private string m_adName = string.Empty;
 		// Remove以外の場合にGameObjectをデリートするか(default=FALSE:Component)
 		[SerializeField] private bool m_isDelete = false;
 
 		// 位置
-		private BradenoType.AD_LOCATION adLocation;
+		private BomType.AD_LOCATION adLocation;
 		// ADComponent
 		private ADComponentBase adComponent = null;
 
@@ -38,8 +37,8 @@ namespace Bradeno{
 		/// </summary>
 		void Awake()
 		{
-			if ( BradenoGameEngine.GetCommonWork () != null && BradenoGameEngine.GetCommonWork ().ServerData != null ) {
-				userLimitItemList = BradenoGameEngine.GetCommonWork ().ServerData.userLimitItemList;
+			if ( BomGameEngine.GetCommonWork () != null && BomGameEngine.GetCommonWork ().ServerData != null ) {
+				userLimitItemList = BomGameEngine.GetCommonWork ().ServerData.userLimitItemList;
 				userLimitItemList.AddUpdateListener (OnUpdateUserLimitItemList);
 			}
 		}
@@ -50,7 +49,7 @@ namespace Bradeno{
 		{
 			isInited = true;
 
-			ServerData serverData = BradenoGameEngine.GetCommonWork ().ServerData;
+			ServerData serverData = BomGameEngine.GetCommonWork ().ServerData;
 			UserAuthData userAuthData = serverData.userAuthData;
 
 			if (string.IsNullOrEmpty(userAuthData.GetPlayerIdString())) {
@@ -58,11 +57,11 @@ namespace Bradeno{
 				return;
 			}
 
-			if (!EnumCommon.TryParse<BradenoType.AD_LOCATION>(m_adName, out adLocation)) {
+			if (!EnumCommon.TryParse<BomType.AD_LOCATION>(m_adName, out adLocation)) {
 				Remove ();
 				return;
 			}
-			if (BradenoGameEngine.GetInstance ().GetNicoManger ().IsPublishing ()) {
+			if (BomGameEngine.GetInstance ().GetNicoManger ().IsPublishing ()) {
 				if (adLocation.ToString ().IndexOf ("Bottom") >= 0) {
 					AddNicoBanner ();
 				} else {
@@ -72,7 +71,7 @@ namespace Bradeno{
 			}
 			// ADTypeData取得
 			ADTypeData adTypeData = AdManager.GetADTypeDataByRate (adLocation);
-			if (adTypeData == null || adTypeData.GetADType()== ADTypeData.ADType.None) {
+			if (adTypeData == null || adTypeData.GetADType()== ADTypeData.ADType.NULL) {
 				Remove ();
 				return;
 			}
@@ -136,7 +135,7 @@ namespace Bradeno{
 			if (adComponent != null) {
 				adComponent.OnUpdateVisibility ();
 			}
-			if (BradenoGameEngine.GetInstance ().GetNicoManger ().IsPublishing ()) {
+			if (BomGameEngine.GetInstance ().GetNicoManger ().IsPublishing ()) {
 				if (adLocation.ToString ().IndexOf ("Bottom") >= 0) {
 					AddNicoBanner ();
 				}
@@ -198,8 +197,8 @@ namespace Bradeno{
 
 		// プレミアムのバナー
 		public static UIComponent AddPremiumBanner(GameObject gameObject){
-			string tName = BradenoType.ASSET_BUNDLES.UI.GetPrefabPath ("UI.Premium.Banner");
-			UIComponent uicom = BradenoGameEngine.GetInstance ().GetUIController ().Instantiate (tName, gameObject);
+			string tName = BomType.ASSET_BUNDLES.UI.GetPrefabPath ("UI.Premium.Banner");
+			UIComponent uicom = BomGameEngine.GetInstance ().GetUIController ().Instantiate (tName, gameObject);
 			uicom.transform.localScale = Vector3.one;
 			
 			return uicom;
@@ -224,9 +223,9 @@ namespace Bradeno{
 			if (nicoBanner != null) {
 				return;
 			}
-			string objectName = BradenoType.ASSET_BUNDLES.AD.GetPrefabPath ("panel.NicoBanner");
+			string objectName = BomType.ASSET_BUNDLES.AD.GetPrefabPath ("panel.NicoBanner");
 
-			nicoBanner = BradenoGameEngine.GetInstance ().GetUIController ().Instantiate (objectName, gameObject);
+			nicoBanner = BomGameEngine.GetInstance ().GetUIController ().Instantiate (objectName, gameObject);
 		}
 		private void DeleteNicoBanner(){
 			if (nicoBanner == null) {

@@ -1,9 +1,7 @@
 using System;
 using UnityEngine;
 using LORBERIA;
-using LORBERIA.ResourceManager;
-using LORBERIA.CsvUtility;
-using LORBERIA.Extension;
+using static LORBERIA.ResourceManager;
 
 namespace Bom
 {

@@ -1249,7 +1249,7 @@ namespace Bom
 						Item item = stopMapCell.GetUnit<Item>();
 						if(item != null)
 						{
-							item.Lost(false);
+							item.Lost(false, Vector2.zero);
 						}
 
 						if(!stopMapCell.IsUnit<Tunnel>())
@@ -1481,7 +1481,7 @@ namespace Bom
 						Item item = targetPanel.GetUnit<Item>();
 						if(item != null)
 						{
-							item.Lost(false);
+							item.Lost(false, Vector2.zero);
 						}
 
 						if(targetPanel.GetUnit<ExplosionPartsEffect>() != null)

@@ -2,8 +2,6 @@ using UnityEngine;
 using LORBERIA;
 using Jp.Garvetra.Unity;
 using Garvetra.Bom.Net;
-using Garvetra.Bom.Net.Data;
-using Garvetra.Bom.Net.Manager;
 using Garvetra.Bom.Net.Matching;
 using Garvetra.Bom.Net.Matching.Commands;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Smart.Util;
 using LORBERIA;
 
 namespace Bom

@@ -3,8 +3,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using LORBERIA;
 
-using Smart;
-using Smart.Util;
 
 namespace Bom
 {

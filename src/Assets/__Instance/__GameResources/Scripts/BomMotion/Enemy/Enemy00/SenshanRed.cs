@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using UAct;
 using LORBERIA;
 using USnd;
 

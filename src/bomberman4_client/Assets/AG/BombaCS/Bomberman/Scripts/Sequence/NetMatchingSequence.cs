@@ -993,7 +993,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableSlotOn)
             {
                 enableSlot = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
             }
             else
             {
@@ -1011,7 +1011,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableItemSearch)
             {
                 enableGlass = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
             }
             else
             {
@@ -1029,7 +1029,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableBarrierSearch)
             {
                 enableSuit = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
             }
             else
             {
@@ -1070,9 +1070,9 @@ namespace Bom
                 default:
                     PopupSequence.OpenSelectNormalBattleRulePopup
                     (
-                        onSkip: () => { OpenNetMatchingPopupSequence(); },
-                        onRefused: null,
-                        onOK: () =>
+                        altCallback: () => { OpenNetMatchingPopupSequence(); },
+                        cancelCallback: null,
+                        okCallback: () =>
                         {
                             BomGameEngine.GetCommonWork().PlayData.bEventOnlineBattleEnterd = true;
                             OpenNetMatchingPopupSequence();
@@ -1082,9 +1082,9 @@ namespace Bom
                 case 2:
                     PopupSequence.OpenSelectPointBattleRulePopup
                     (
-                        onSkip: () => { OpenNetMatchingPopupSequence(); },
-                        onRefused: null,
-                        onOK: () =>
+                        altCallback: () => { OpenNetMatchingPopupSequence(); },
+                        cancelCallback: null,
+                        okCallback: () =>
                         {
                             BomGameEngine.GetCommonWork().PlayData.bEventOnlineBattleEnterd = true;
                             OpenNetMatchingPopupSequence();
@@ -1094,9 +1094,9 @@ namespace Bom
                 case 3:
                     PopupSequence.OpenSelectCrownBattleRulePopup
                     (
-                        onSkip: () => { OpenNetMatchingPopupSequence(); },
-                        onRefused: null,
-                        onOK: () =>
+                        altCallback: () => { OpenNetMatchingPopupSequence(); },
+                        cancelCallback: null,
+                        okCallback: () =>
                         {
                             BomGameEngine.GetCommonWork().PlayData.bEventOnlineBattleEnterd = true;
                             OpenNetMatchingPopupSequence();
@@ -1106,9 +1106,9 @@ namespace Bom
                 case 4:
                     PopupSequence.OpenSelectEscapeBattleRulePopup
                     (
-                        onSkip: () => { OpenNetMatchingPopupSequence(); },
-                        onRefused: null,
-                        onOK: () =>
+                        altCallback: () => { OpenNetMatchingPopupSequence(); },
+                        cancelCallback: null,
+                        okCallback: () =>
                         {
                             BomGameEngine.GetCommonWork().PlayData.bEventOnlineBattleEnterd = true;
                             OpenNetMatchingPopupSequence();
