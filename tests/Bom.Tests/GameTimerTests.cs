@@ -1,4 +1,3 @@
-using Bradeno;
 using UnityEngine;
 using Xunit;
 
