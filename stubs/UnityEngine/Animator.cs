@@ -22,6 +22,7 @@ namespace UnityEngine
 			public string name;
 			public State current;
 			public float normalizedTime;
+			public float weight;
 		}
 
 		[SerializeField] State[] states = new State[0];
@@ -52,7 +53,7 @@ namespace UnityEngine
 		{
 			if (m_layers == null)
 			{
-				List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer" } };
+				List<Layer> layers = new List<Layer> { new Layer { name = "Base Layer", weight = 1f } };
 				foreach (State state in states)
 				{
 					if (state == null || string.IsNullOrEmpty(state.name)) { continue; }
@@ -115,6 +116,13 @@ namespace UnityEngine
 			Debug.LogWarning("Animator.Play: state could not be found (" + name + ")");
 		}
 
+		public int layerCount { get { return Layers().Length; } }
+
+		public void SetLayerWeight(int layerIndex, float weight) { Layers()[layerIndex].weight = weight; }
+
+		/// <summary>Empty (fullPathHash 0): there are no transitions, so never a next state.</summary>
+		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) { return new AnimatorStateInfo(); }
+
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
 			Layer layer = Layers()[layerIndex];
@@ -122,13 +130,17 @@ namespace UnityEngine
 			return new AnimatorStateInfo(FullName(layer.current), ShortName(layer.current), layer.normalizedTime, layer.current.loop);
 		}
 
-		public void SetTrigger(string name) { m_triggers.Add(StringToHash(name)); }
+		public void SetTrigger(string name) { SetTrigger(StringToHash(name)); }
+		public void SetTrigger(int id) { m_triggers.Add(id); }
 		public void SetBool(string name, bool value) { m_parameters[StringToHash(name)] = value; }
 		public void SetInteger(string name, int value) { m_parameters[StringToHash(name)] = value; }
 		public void SetFloat(string name, float value) { m_parameters[StringToHash(name)] = value; }
-		public bool GetBool(string name) { object v; return m_parameters.TryGetValue(StringToHash(name), out v) && v is bool && (bool)v; }
-		public int GetInteger(string name) { object v; return m_parameters.TryGetValue(StringToHash(name), out v) && v is int ? (int)v : 0; }
-		public float GetFloat(string name) { object v; return m_parameters.TryGetValue(StringToHash(name), out v) && v is float ? (float)v : 0f; }
+		public bool GetBool(string name) { return GetBool(StringToHash(name)); }
+		public bool GetBool(int id) { object v; return m_parameters.TryGetValue(id, out v) && v is bool && (bool)v; }
+		public int GetInteger(string name) { return GetInteger(StringToHash(name)); }
+		public int GetInteger(int id) { object v; return m_parameters.TryGetValue(id, out v) && v is int ? (int)v : 0; }
+		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
+		public float GetFloat(int id) { object v; return m_parameters.TryGetValue(id, out v) && v is float ? (float)v : 0f; }
 
 		// PlayerLoop: 有効な Animator の時間を進める
 		internal static void UpdateAll(float deltaTime)

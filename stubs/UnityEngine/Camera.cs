@@ -14,6 +14,8 @@ namespace UnityEngine
 		[SerializeField] CameraClearFlags m_clearFlags = CameraClearFlags.SolidColor;
 		[SerializeField] int m_cullingMask = -1;
 		[SerializeField] Color m_backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
+		[SerializeField] float m_nearClipPlane = 0.3f;
+		[SerializeField] float m_farClipPlane = 1000f;
 
 		public bool orthographic { get { return m_orthographic; } set { m_orthographic = value; } }
 		public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
@@ -24,6 +26,8 @@ namespace UnityEngine
 		public Color backgroundColor { get { return m_backgroundColor; } set { m_backgroundColor = value; } }
 
 		public Rect pixelRect { get { return new Rect(m_rect.x * Screen.width, m_rect.y * Screen.height, m_rect.width * Screen.width, m_rect.height * Screen.height); } }
+		public int pixelWidth { get { return (int)pixelRect.width; } }
+		public int pixelHeight { get { return (int)pixelRect.height; } }
 		public float aspect
 		{
 			get
@@ -56,6 +60,55 @@ namespace UnityEngine
 					if (((Camera)o).enabled) { list.Add((Camera)o); }
 				}
 				return list.ToArray();
+			}
+		}
+
+		/// <summary>Takes the other camera's values (projection, viewport, depth, clearing, culling, background).</summary>
+		public void CopyFrom(Camera other)
+		{
+			bool wasEnabled = enabled;
+			SerializedData.CopyFields(other, this, new Dictionary<object, object>());
+			enabled = wasEnabled;
+		}
+
+		// ワールドからカメラ空間へ: カメラの位置・回転の逆。カメラは -z を向く (z を反転)
+		public Matrix4x4 worldToCameraMatrix
+		{
+			get
+			{
+				Quaternion inverse = Quaternion.Inverse(transform.rotation);
+				Matrix4x4 view = Matrix4x4.TRS(inverse * -transform.position, inverse, Vector3.one);
+				Matrix4x4 flip = Matrix4x4.identity;
+				flip.m22 = -1f;
+				return flip * view;
+			}
+		}
+
+		// カメラ空間から -1..1 の立方体へ (正射影または透視投影)
+		public Matrix4x4 projectionMatrix
+		{
+			get
+			{
+				float n = m_nearClipPlane, f = m_farClipPlane;
+				Matrix4x4 m = new Matrix4x4();
+				if (m_orthographic)
+				{
+					m.m00 = 1f / (m_orthographicSize * aspect);
+					m.m11 = 1f / m_orthographicSize;
+					m.m22 = -2f / (f - n);
+					m.m23 = -(f + n) / (f - n);
+					m.m33 = 1f;
+				}
+				else
+				{
+					float cot = 1f / (float)Math.Tan(m_fieldOfView * 0.5f * Mathf.Deg2Rad);
+					m.m00 = cot / aspect;
+					m.m11 = cot;
+					m.m22 = -(f + n) / (f - n);
+					m.m23 = -2f * f * n / (f - n);
+					m.m32 = -1f;
+				}
+				return m;
 			}
 		}
 

@@ -76,6 +76,22 @@ namespace UnityEngine
 		MiddleCenter,
 	}
 
+	public enum PrimitiveType
+	{
+		Sphere,
+		Quad,
+	}
+
+	public enum FilterMode
+	{
+		Point,
+	}
+
+	public enum RenderTextureFormat
+	{
+		ARGB32,
+	}
+
 	public enum LogType
 	{
 		Error,

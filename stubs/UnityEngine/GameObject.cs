@@ -220,6 +220,19 @@ namespace UnityEngine
 		}
 
 		//------------------------------------------------
+		// 基本形状: メッシュとレンダラーを持つオブジェクト (クアッドは x, y に 1 x 1、球は直径 1)
+		public static GameObject CreatePrimitive(PrimitiveType type)
+		{
+			GameObject go = new GameObject(type.ToString());
+			Mesh mesh = new Mesh();
+			mesh.name = type.ToString();
+			mesh.m_bounds = new Bounds(Vector3.zero, type == PrimitiveType.Quad ? new Vector3(1f, 1f, 0f) : Vector3.one);
+			go.AddComponent<MeshFilter>().mesh = mesh;
+			go.AddComponent<MeshRenderer>();
+			return go;
+		}
+
+		//------------------------------------------------
 		// 検索
 		public static GameObject Find(string name)
 		{

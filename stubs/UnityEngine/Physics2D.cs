@@ -1,6 +1,6 @@
 // Part of the stand-in for Unity: 2D physics as box bounds. Each fixed step, overlaps of active trigger colliders
-// (one side with a Rigidbody2D) send OnTriggerEnter2D/Stay2D/Exit2D; Raycast tests the same bounds.
-// Rigidbody2D holds its values; bodies are not moved.
+// (one side with a Rigidbody2D, the pair not ignored) send OnTriggerEnter2D/Stay2D/Exit2D; Raycast tests the same bounds.
+// Rigidbody2D holds its values; bodies are not moved (forces are not applied).
 using System;
 using System.Collections.Generic;
 
@@ -42,9 +42,16 @@ namespace UnityEngine
 	{
 		[SerializeField] Vector2 m_Velocity;
 		[SerializeField] float m_AngularVelocity;
+		[SerializeField] bool m_IsKinematic;
+		[SerializeField] float m_GravityScale = 1f;
 
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 		public float angularVelocity { get { return m_AngularVelocity; } set { m_AngularVelocity = value; } }
+		public bool isKinematic { get { return m_IsKinematic; } set { m_IsKinematic = value; } }
+		public float gravityScale { get { return m_GravityScale; } set { m_GravityScale = value; } }
+
+		public void AddForce(Vector2 force) {}
+		public void AddTorque(float torque) {}
 
 		// 剛体は動かないので、眠りも目覚めも何も変えない
 		public void Sleep() {}
@@ -64,6 +71,7 @@ namespace UnityEngine
 	public static class Physics2D
 	{
 		static readonly HashSet<long> s_contacts = new HashSet<long>();
+		static readonly HashSet<long> s_ignored = new HashSet<long>();
 		static readonly Dictionary<long, KeyValuePair<Collider2D, Collider2D>> s_pairs = new Dictionary<long, KeyValuePair<Collider2D, Collider2D>>();
 
 		static List<Collider2D> ActiveColliders()
@@ -120,6 +128,14 @@ namespace UnityEngine
 			return true;
 		}
 
+		/// <summary>The pair gets no trigger messages while ignored.</summary>
+		public static void IgnoreCollision(Collider2D collider1, Collider2D collider2, bool ignore)
+		{
+			if (collider1 == null || collider2 == null) { return; }
+			if (ignore) { s_ignored.Add(Key(collider1, collider2)); }
+			else { s_ignored.Remove(Key(collider1, collider2)); }
+		}
+
 		static long Key(Collider2D a, Collider2D b)
 		{
 			int x = a.GetInstanceID(), y = b.GetInstanceID();
@@ -139,8 +155,8 @@ namespace UnityEngine
 					if (!a.isTrigger && !b.isTrigger) { continue; }
 					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
 					if ((ra == null && rb == null) || ra == rb) { continue; }
-					if (!a.bounds.Intersects(b.bounds)) { continue; }
 					long key = Key(a, b);
+					if (s_ignored.Contains(key) || !a.bounds.Intersects(b.bounds)) { continue; }
 					now.Add(key);
 					s_pairs[key] = new KeyValuePair<Collider2D, Collider2D>(a, b);
 					string message = s_contacts.Contains(key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
@@ -168,6 +184,7 @@ namespace UnityEngine
 		{
 			s_contacts.Clear();
 			s_pairs.Clear();
+			s_ignored.Clear();
 		}
 	}
 }

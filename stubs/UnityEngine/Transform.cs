@@ -35,6 +35,15 @@ namespace UnityEngine
 
 		public Vector3 lossyScale { get { return m_parent == null ? m_localScale : Vector3.Scale(m_parent.lossyScale, m_localScale); } }
 
+		public Matrix4x4 localToWorldMatrix
+		{
+			get
+			{
+				Matrix4x4 local = Matrix4x4.TRS(m_localPosition, m_localRotation, m_localScale);
+				return m_parent == null ? local : m_parent.localToWorldMatrix * local;
+			}
+		}
+
 
 		public Vector3 TransformPoint(Vector3 position)
 		{
@@ -116,6 +125,9 @@ namespace UnityEngine
 			}
 			return current;
 		}
+
+
+		public Transform FindChild(string name) { return Find(name); }
 
 
 		public IEnumerator GetEnumerator() { return m_children.ToArray().GetEnumerator(); }

@@ -96,6 +96,8 @@ namespace UnityEngine
 			m_isDone = true;
 		}
 
+		public static string UnEscapeURL(string s) { return s == null ? null : Uri.UnescapeDataString(s); }
+
 		public static WWW LoadFromCacheOrDownload(string url, int version, uint crc)
 		{
 			return new WWW(url, new AssetBundle());
@@ -125,8 +127,18 @@ namespace UnityEngine
 		}
 	}
 
+	/// <summary>An empty bundle cache with room (4 GB): bundles are read from the assets folder, never stored.</summary>
 	public static class Caching
 	{
+		const long Room = 4L * 1024 * 1024 * 1024;
+
 		public static bool ready { get { return true; } }
+		public static bool enabled { get { return true; } }
+		public static int expirationDelay { get { return 150 * 24 * 60 * 60; } }
+		public static long maximumAvailableDiskSpace { get { return Room; } }
+		public static long spaceOccupied { get { return 0; } }
+		public static long spaceFree { get { return Room - spaceOccupied; } }
+
+		public static bool CleanCache() { return true; }
 	}
 }

@@ -6,10 +6,12 @@ namespace UnityEngine
 		[SerializeField] RenderMode m_RenderMode;
 		[SerializeField] Camera m_Camera;
 		[SerializeField] int m_SortingOrder;
+		[SerializeField] bool m_OverrideSorting;
 
 		public RenderMode renderMode { get { return m_RenderMode; } set { m_RenderMode = value; } }
 		public Camera worldCamera { get { return m_Camera; } set { m_Camera = value; } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
+		public bool overrideSorting { get { return m_OverrideSorting; } set { m_OverrideSorting = value; } }
 	}
 
 	public sealed class CanvasGroup : Behaviour

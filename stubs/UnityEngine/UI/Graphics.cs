@@ -6,8 +6,10 @@ namespace UnityEngine.UI
 	public class Graphic : MonoBehaviour
 	{
 		[SerializeField] Color m_Color = Color.white;
+		[SerializeField] Material m_Material;
 
 		public virtual Color color { get { return m_Color; } set { m_Color = value; } }
+		public virtual Material material { get { return m_Material; } set { m_Material = value; } }
 	}
 
 	public class Text : Graphic

@@ -86,25 +86,65 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float> {}
+
 		[SerializeField] float m_MinValue;
 		[SerializeField] float m_MaxValue = 1f;
 		[SerializeField] float m_Value;
 
+		public SliderEvent onValueChanged = new SliderEvent();
+
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; this.value = m_Value; } }
-		public float value { get { return m_Value; } set { m_Value = Mathf.Clamp(value, m_MinValue, m_MaxValue); } }
+
+		/// <summary>Clamped to the range; a change is announced to onValueChanged.</summary>
+		public float value
+		{
+			get { return m_Value; }
+			set
+			{
+				float clamped = Mathf.Clamp(value, m_MinValue, m_MaxValue);
+				if (m_Value == clamped) { return; }
+				m_Value = clamped;
+				onValueChanged.Invoke(clamped);
+			}
+		}
 	}
 
 	public class InputField : Selectable
 	{
+		public enum InputType
+		{
+			Standard,
+			Password,
+		}
+
 		[SerializeField] string m_Text = string.Empty;
+		[SerializeField] InputType m_InputType;
 
 		public string text { get { return m_Text; } set { m_Text = value ?? string.Empty; } }
+		public InputType inputType { get { return m_InputType; } set { m_InputType = value; } }
 	}
 
+	/// <summary>Holds its positions (0 to 1) and content; it never scrolls by itself, so its velocity is zero.</summary>
 	public class ScrollRect : MonoBehaviour
 	{
+		[SerializeField] RectTransform m_Content;
+		[SerializeField] float m_HorizontalNormalizedPosition;
 		[SerializeField] float m_VerticalNormalizedPosition = 1f;
 
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
+		public float horizontalNormalizedPosition { get { return m_HorizontalNormalizedPosition; } set { m_HorizontalNormalizedPosition = Mathf.Clamp01(value); } }
 		public float verticalNormalizedPosition { get { return m_VerticalNormalizedPosition; } set { m_VerticalNormalizedPosition = Mathf.Clamp01(value); } }
+
+		public Vector2 normalizedPosition
+		{
+			get { return new Vector2(horizontalNormalizedPosition, verticalNormalizedPosition); }
+			set { horizontalNormalizedPosition = value.x; verticalNormalizedPosition = value.y; }
+		}
+
+		public Vector2 velocity { get { return Vector2.zero; } }
+
+		public void StopMovement() {}
 	}
 }
