@@ -32,6 +32,23 @@ namespace Bom
             DRAW,
             /// <summary>最大数</summary>
             MAX_NUM,
+
+            // 別名（呼び出し側での呼び名）
+            NONE            = RESET,
+            BOMB            = ATTACK,
+            DEAD            = KILL,
+            DEAD_FORCE      = KILL,
+            DRIVE           = KILL,
+            EVENT           = KILL,
+            GAME_OVER       = KILL,
+            WIN_WAIT        = WIN,
+            TIME_UP         = TIMEUP,
+            TIMEOVER        = TIMEUP,
+            LOSE            = TIMEUP,
+            REBORN          = RAISE,
+            RESURRECTION    = RAISE,
+            RESERVE_DEAD_CANCEL = RAISE,
+            APPEAR          = RAISE,
         }
 
         /// <summary>ポップアニメーションタイプ</summary>
@@ -350,6 +367,8 @@ namespace Bom
                 }
             }
         }
+
+        public void Control( CONTROL_TYPE type, object param = null ) { Control( (int)type, param ); }
 
         /// <summary>
         /// 共通制御

@@ -12,6 +12,9 @@ namespace Bom
 	/// </summary>
 	public class Map : SystemBase
 	{
+		/// 移動判定の種類（MapCell.IsMoveStatus の filter。HIT: すべての障害物に当たる）
+		public static class MOVE_TYPE { public const int HIT = 0; }
+
 		public struct CellRect
 		{
 			public int xMin;

@@ -12,6 +12,8 @@ namespace Bom
 	/// 
 	public class GameUnit : LORBERIA.ObjectBase
 	{
+		/// control (Character.CONTROL_TYPE)
+		public enum CTRL_TYPE { TUTORIAL_CLEAR = (int)Character.CONTROL_TYPE.WIN }
 		/// 
 		/// structures
 		///

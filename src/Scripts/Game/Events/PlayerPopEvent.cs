@@ -128,6 +128,7 @@ namespace Bom
             player.gameObject.SetActive(false);
         }
 
+        public Vector2 GetPlayerPopPosition(Player p) { return GetPlayerPopPosition(p, false); }
         public Vector2 GetPlayerPopPosition(Player p, bool posLock)
         {
             lock (this)

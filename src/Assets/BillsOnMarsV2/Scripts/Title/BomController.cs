@@ -12,8 +12,10 @@ public class BomController : ObjectBase
 		JOYSTICK,				// 固定されたジョイスティック
 		MOVE_PAD,				// タッチした位置を中心に表示する方向キー
 		FIX_JOYSTICK,			// 固定されたジョイスティック
+		FIX_BUTTON,				// 固定されたボタン（チュートリアルの案内文だけが見る。コントローラーは作らない）
 
-		MAX_NUM
+		MAX_NUM,
+		PAD_TOUCH		= MOVE_PAD,
 	};
 
 	// 入力状態
@@ -25,7 +27,9 @@ public class BomController : ObjectBase
 		LEFT,
 		DOWN,
 
-		MAX_NUM
+		MAX_NUM,
+		NONE	= NON,
+		NORMAL_RELEASE	= NON,	// 入力を離した
 	};
 
 	// タスク種別

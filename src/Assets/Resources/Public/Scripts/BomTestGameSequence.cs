@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using LORBERIA;
 using USnd;
+using PlayerStd = Bom.Player;
 
 namespace Bom
 {

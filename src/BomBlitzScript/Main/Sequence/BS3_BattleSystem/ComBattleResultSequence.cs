@@ -177,7 +177,7 @@ namespace Bom
 			StartBlind(0.5f, () =>
 			{
 				// レベル破棄.
-				LORBERIA.LevelFlow	levelFlow	= BomGameEngine.GetInstance().GetGameLevelFlow();
+				GameLevelFlow	levelFlow	= BomGameEngine.GetInstance().GetGameLevelFlow();
 				LORBERIA.LevelPlayer	levelPlayer	= levelFlow.GetLevelPlayer();
 				levelPlayer.Unload ();
 			});

@@ -11,6 +11,9 @@ namespace Bom
 	// クリア判定イベント
 	public class ClearCheckEvent : UnitEvent
 	{
+		// 通信対戦でのルールの呼び名（TIME: 制限時間内の生き残り戦。死んだら決着）
+		public static class RULE_TYPE { public const BomType.RULE_TYPE TIME = BomType.RULE_TYPE.NORMAL; }
+
 		enum TASK_TYPE
 		{
 			INITIALIZE		= 0,

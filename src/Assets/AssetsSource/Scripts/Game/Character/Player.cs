@@ -112,6 +112,20 @@ namespace Bom
       public GameObject bombHoldPoint;
       public GameObject iconPoint;
     }
+    // 移動方向（CONTROL_TYPE.MOVE の値。MOVE_DIR_LIST の添字）
+    public enum MOVE_DIR { LEFT = 1, RIGHT, UP, DOWN }
+    public enum CONTROL_DIR { LEFT = 1, RIGHT, UP, DOWN }
+    // CONTROL_TYPE の別名（通信・チュートリアルでの呼び名）
+    public enum CTRL_TYPE
+    {
+      DIRECTION = (int)CONTROL_TYPE.MOVE,
+      DETH = (int)CONTROL_TYPE.KILL,
+      BARRIER = (int)CONTROL_TYPE.KILL,      // 死亡中（復活待ち）の間 ControlSwitch で続ける
+      STUN = (int)CONTROL_TYPE.STUN,
+      RECOVER = (int)CONTROL_TYPE.RAISE,
+    }
+    public enum CLIP_STATE { DRIVING = (int)CONTROL_TYPE.MOVE }
+    public enum STATUS_TYPE { REBIRTH = (int)CONTROL_TYPE.RAISE, WAIT = (int)CONTROL_TYPE.TIMEUP }
     private enum TASK_TYPE : int
     {
       INITIALIZE = 0,
@@ -390,7 +404,7 @@ namespace Bom
       return ret;
     }
 
-    public override bool SetItem(BomType.ITEM_TYPE type, Item.Param param, bool setDrop, Item.NetInfo netInfo)
+    public override bool SetItem(BomType.ITEM_TYPE type, Item.Param param, bool setDrop = true, Item.NetInfo netInfo = new Item.NetInfo())
     {
       lock (this)
       {
@@ -1117,6 +1131,8 @@ namespace Bom
     {
       this.ChangeCharacter(playerType, colorType);
     }
+    public void CacheCharacter(int playerType) { this.CacheCharacter(playerType, -1); }
+    public void CacheCharacter(int playerType, BomberType.TYPE colorType) { this.CacheCharacter(playerType, (int)colorType); }
 
     public void SetPlayerColor(int type)
     {

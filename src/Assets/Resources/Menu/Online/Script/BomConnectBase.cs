@@ -782,6 +782,8 @@ namespace Bom
 		/// <returns><c>true</c> if this instance is warning now the specified warningLevel dir; otherwise, <c>false</c>.</returns>
 		/// <param name="dir">Dir.</param>
 		/// <param name="warningLevel">Warning level.</param>
+		public bool IsWarning(MapCell.Position cellPos) { return IsWarning(cellPos, (int)WARNING_LEVEL.WARNING); }
+		public bool IsWarningNow(int warningLevel) { return IsWarningNow(warningLevel, Vector3.zero); }
 		public bool IsWarningNow(int warningLevel, Vector3 dir)
 		{
 			MapCell.Position nowPosition = m_owner.GetCellPosition();

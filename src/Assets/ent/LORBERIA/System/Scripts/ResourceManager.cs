@@ -37,6 +37,7 @@ namespace LORBERIA
 			ConnectionError = 2,
 			DownloadError = 3,
 			Cancelled = 4,
+			NONE = NoError,
 		}
 
 		//

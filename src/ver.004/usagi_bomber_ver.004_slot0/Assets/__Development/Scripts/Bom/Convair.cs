@@ -995,7 +995,7 @@ namespace Bom
 
 			// 完了
 			if ( 1.0f <= t ) {
-				chara.Control( Character.CONTROL.WIN_WAIT, null );
+				chara.Control( Character.CONTROL_TYPE.WIN_WAIT, null );
 				chara.SetPause(false);
 				m_falloutTaskManager.Remove( tThis );
 				return true;
