@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Bom.Tests
 {
-	// The per-category cooperative task queue, driven by Time.deltaTime.
+	// The per-category cooperative task queue, driven by Time.deltaTime (a frame of 0.1 s).
 	[Collection("Engine")]
 	public class TaskManagerTests
 	{

@@ -384,6 +384,8 @@ namespace Garvetra.Absoc
                     try
                     {
                         received_size = socket.EndReceive(ar , out errorCode);
+                        // 0バイトの受信はサーバからの切断
+                        if (received_size == 0 && errorCode == SocketError.Success && socket == this.socket_) { this.DeleteState(); return; }
                     }
                     catch (InvalidOperationException)
                     {
@@ -720,7 +722,7 @@ namespace Garvetra.Absoc
                     ChatCommand chat = cmd as ChatCommand;
                     if (chat != null && this.OnChatReceived != null)
                     {
-                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, (int)chat.Header.Size + SocketCommandHeader.Size));
+                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, (int)chat.Header.SIZE + SocketCommandHeader.Size));
                     }
                     break;
             }

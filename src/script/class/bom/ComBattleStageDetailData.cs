@@ -18,6 +18,17 @@ namespace Bom
 				public enum Rule { TRAINING = RULE_TUTORIAL }
 				public static class DIFFICULTY { public const int HARD = 1; } //難易度 0:ふつう 1:難しい 2:かなり難しい
 
+				public enum Rule
+				{
+						TRAINING = RULE_TUTORIAL, //修行(チュートリアル)バトル
+				}
+
+				//難易度(difficulty の値. 0 が通常)
+				public static class DIFFICULTY
+				{
+						public const int HARD = 1;
+				}
+
 				//csv
 				//-----------------------------------
 				public int stageId = 1;

@@ -4145,7 +4145,7 @@ namespace Bom
                 BomType.UNIT_TYPE.GIMMICK);
             foreach (PlayerGrave grave in graveList)
             {
-              if (null == grave || false == grave.IsPlayer<Player>(this))
+              if (null == grave || false == grave.IsPlayer(this))
               {
                 continue;
               }
