@@ -172,7 +172,7 @@ namespace Bom
     /// center を中心に size の範囲（端を含む）から、noTargetPosList を除いた移動できるセル位置をランダムに選ぶ
     /// 見つからなければ Position.minus
     /// </summary>
-    public static MapCell.Position GetRandomAreaPosition(MapCell.Position center, MapCell.Position size, MapCell.Position[] noTargetPosList = null, bool isEmpty = false, System.Random rand = null)
+    public static MapCell.Position GetRandomAreaPosition(MapCell.Position center, MapCell.Position size, MapCell.Position[] noTargetPosList, bool isEmpty, System.Random rand = null)
     {
       Map map = BomGameEngine.GetCommonWork().Map;
       MapCell.Position half = new MapCell.Position(size.x / 2, size.y / 2);
