@@ -131,7 +131,6 @@ namespace Bom
 		/// </summary>
 		/// <param name="type">アイテム・タイプ.</param>
 		/// <param name="num">数.</param>
-		public static void CacheItem( BomType.ITEM_TYPE type ) { CacheItem( type, 1 ); }
 		public static void CacheItem( BomType.ITEM_TYPE type, int num ) {
 			GameObject prefab = GetItemPrefab( type );
 			if ( prefab == null ) {
@@ -512,7 +511,6 @@ namespace Bom
 		/// <summary>
 		/// アイテムが消失するときに呼びます.
 		/// </summary>
-		public bool Lost( bool isDamage ) { return Lost( isDamage, Vector2.zero ); }
 		public bool Lost( bool isDamage, Vector2 forceDir, bool isEffect = true ) {
 			lock( this ) {
 				if ( isDamage ) {

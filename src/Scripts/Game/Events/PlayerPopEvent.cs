@@ -128,7 +128,6 @@ namespace Bom
             player.gameObject.SetActive(false);
         }
 
-        public Vector2 GetPlayerPopPosition(Player p) { return GetPlayerPopPosition(p, false); }
         public Vector2 GetPlayerPopPosition(Player p, bool posLock)
         {
             lock (this)

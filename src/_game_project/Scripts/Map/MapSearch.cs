@@ -29,7 +29,6 @@ namespace Bom
                 targetMoveCheck = true;
                 startMoveCheck = true;
             }
-            public Param(int execSpeed, int filter) : this(execSpeed) { moveFilter = filter; }
             public Param(int execSpeed, int filter, Dictionary<int, int> objCostList, Dictionary<int, int> cellCostList, Dictionary<int, int> noMoveList, bool startCheck, bool targetCheck)
             {
                 speed = execSpeed;

@@ -15,8 +15,6 @@ namespace Bom
 				public const int RULE_TUTORIAL = 5; //チュートリアルバトル
 				public const int RULE_VSBOM = 6; //対ボム戦
 				public const int RULE_BONUS = 7; //ボーナスステージ
-				public enum Rule { TRAINING = RULE_TUTORIAL }
-				public static class DIFFICULTY { public const int HARD = 1; } //難易度 0:ふつう 1:難しい 2:かなり難しい
 
 				public enum Rule
 				{

@@ -41,7 +41,6 @@ namespace Bom
             FINISH,
             /// <summary>通信エラー状態</summary>
             ERROR,
-            NOT_CONNECT = NO_CONNECT,
             /// <summary>ゲーム開始準備完了（タイマー開始後）</summary>
             GAME_READY = START_WAIT,
         }

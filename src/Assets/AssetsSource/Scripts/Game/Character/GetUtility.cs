@@ -72,9 +72,9 @@ namespace Bom
     {
       if (Mathf.Abs(vec.y) <= Mathf.Abs(vec.x))
       {
-        return (vec.y < 0f) ? Vector2.down : Vector2.up;
+        return (vec.y < 0f) ? Vector3.down : Vector3.up;
       }
-      return (vec.x < 0f) ? Vector2.left : Vector2.right;
+      return (vec.x < 0f) ? Vector3.left : Vector3.right;
     }
     #endregion
 

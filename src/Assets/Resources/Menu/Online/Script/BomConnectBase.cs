@@ -783,7 +783,6 @@ namespace Bom
 		/// <param name="dir">Dir.</param>
 		/// <param name="warningLevel">Warning level.</param>
 		public bool IsWarning(MapCell.Position cellPos) { return IsWarning(cellPos, (int)WARNING_LEVEL.WARNING); }
-		public bool IsWarningNow(int warningLevel) { return IsWarningNow(warningLevel, Vector3.zero); }
 		public bool IsWarningNow(int warningLevel, Vector3 dir)
 		{
 			MapCell.Position nowPosition = m_owner.GetCellPosition();

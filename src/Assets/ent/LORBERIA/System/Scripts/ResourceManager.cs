@@ -37,7 +37,6 @@ namespace LORBERIA
 			ConnectionError = 2,
 			DownloadError = 3,
 			Cancelled = 4,
-			NONE = NoError,
 		}
 
 		//

@@ -127,7 +127,7 @@ namespace Bom
 				if ( other == unit ) {
 					continue;
 				}
-				if ( Vector2.Distance( position, other.GetCorePosition() ) < range ) {
+				if ( ( (Vector2)( position - other.GetCorePosition() ) ).magnitude < range ) {
 					return true;
 				}
 			}
