@@ -1191,7 +1191,7 @@ namespace Bom
 
 				UI.EndBattlePopAll();
 
-				playerUnit.ControlSwitch( (int)Character.CONTROL_TYPE.APPEAR );
+				playerUnit.ControlSwitch( (int)Character.CONTROL_TYPE.APPEAR, false );
 				playerUnit.SetPause( false );
 
 				float time = 2f;

@@ -182,7 +182,7 @@ namespace Bom {
 
 		// イベント実行（タスクはすべて除外して実行する）.
 		protected bool ExecuteEvent(){
-			if( GetNowControl( CONTROL_TYPE.KILL ) != CONTROL_TYPE.NONE ){
+			if( GetNowControl( CONTROL_TYPE.KILL ) != (int)CONTROL_TYPE.NONE ){
 				m_taskManager.RemoveAll();
 				m_taskManager.Add( (int)TASK_TYPE.AI, Task_AiStateDead );
 				return	true;
