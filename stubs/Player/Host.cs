@@ -1,0 +1,177 @@
+// Stand-in for the Unity player: what the player does for the game, and no more. It points the engine at the plain
+// assets (src/Assets), creates the start object holding GameMain as the game's first scene would, runs frames, and
+// takes the commands of standard input (Program.cs reads them):
+//   tap NAME                  pointer down, up and click on the active object of that name or path
+//   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
+//   touch down|move|up X Y    touch 0 (and mouse button 0) at screen position X Y
+//   wait SECONDS              that many seconds of frames before the next command
+//   screen                    prints the active UI objects with their texts
+//   quit                      OnApplicationQuit, then the scene is torn down
+using System;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Player
+{
+	public class Host
+	{
+		/// <summary>The component of the first scene's one object (global namespace, in the game's assembly).</summary>
+		public const string StartComponent = "GameMain";
+
+		int m_waitFrames;
+		bool m_quit;
+
+		public Host(string assetsPath)
+		{
+			PlayerLoop.assetsPath = assetsPath;
+		}
+
+		/// <summary>True while a wait command still has frames to run.</summary>
+		public bool waiting { get { return m_waitFrames > 0; } }
+
+		/// <summary>True after the quit command or Application.Quit.</summary>
+		public bool quitRequested { get { return m_quit || PlayerLoop.quitRequested; } }
+
+		/// <summary>src/Assets, found upward from the program's folder, else from the current folder.</summary>
+		public static string FindAssets()
+		{
+			foreach (string start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
+			{
+				for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+				{
+					string path = Path.Combine(dir.FullName, "src", "Assets");
+					if (Directory.Exists(path)) { return path; }
+				}
+			}
+			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets");
+		}
+
+		/// <summary>Loads the first scene: one object holding GameMain.</summary>
+		public void Start()
+		{
+			Type type = typeof(LORBERIA.GameEngine).Assembly.GetType(StartComponent);
+			if (type == null)
+			{
+				Console.WriteLine("Player: the game has no " + StartComponent + " yet; nothing to start");
+				return;
+			}
+			new GameObject(StartComponent).AddComponent(type);
+		}
+
+		public void RunFrame()
+		{
+			PlayerLoop.RunFrame();
+			if (m_waitFrames > 0) { --m_waitFrames; }
+		}
+
+		/// <summary>Sends OnApplicationQuit, then destroys the scene.</summary>
+		public void Quit()
+		{
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			{
+				if (go && go.transform.parent == null) { go.BroadcastMessage("OnApplicationQuit", SendMessageOptions.DontRequireReceiver); }
+			}
+			PlayerLoop.Reset();
+		}
+
+		public void Command(string line)
+		{
+			string[] words = line.Trim().Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+			if (words.Length == 0) { return; }
+			string arg = words.Length > 1 ? words[1].Trim() : string.Empty;
+			switch (words[0])
+			{
+			case "tap":
+				GameObject target = arg.Length == 0 ? null : GameObject.Find(arg);
+				if (target == null) { Console.WriteLine("Player: no active object " + arg); return; }
+				PlayerLoop.Tap(target);
+				return;
+			case "key":
+				KeyCode code;
+				if (Enum.TryParse(arg, true, out code) && !int.TryParse(arg, out int _)) { PlayerLoop.KeyDown(code); PlayerLoop.KeyUp(code); }
+				else if (arg.Length > 0) { PlayerLoop.KeyDown(arg); PlayerLoop.KeyUp(arg); }
+				return;
+			case "touch":
+				Touch(arg);
+				return;
+			case "wait":
+				float seconds;
+				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) { break; }
+				m_waitFrames = (int)Math.Round(seconds / PlayerLoop.DefaultFrameTime);
+				return;
+			case "screen":
+				PrintScreen();
+				return;
+			case "quit":
+				m_quit = true;
+				return;
+			}
+			Console.WriteLine("Player: unknown command: " + line.Trim() + " (tap NAME, key KEYCODE, touch down|move|up X Y, wait SECONDS, screen, quit)");
+		}
+
+		static void Touch(string arg)
+		{
+			string[] words = arg.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
+			float x, y;
+			if (words.Length != 3
+				|| !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+				|| !float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+			{
+				Console.WriteLine("Player: touch down|move|up X Y");
+				return;
+			}
+			switch (words[0])
+			{
+			case "down": PlayerLoop.Touch(TouchPhase.Began, x, y); return;
+			case "move": PlayerLoop.Touch(TouchPhase.Moved, x, y); return;
+			case "up": PlayerLoop.Touch(TouchPhase.Ended, x, y); return;
+			}
+			Console.WriteLine("Player: touch down|move|up X Y");
+		}
+
+		//------------------------------------------------
+		// screen: the active UI objects (graphics, controls, canvases, pointer handlers), one a line, by path
+		// (what tap takes), with their texts
+		static void PrintScreen()
+		{
+			Console.WriteLine("screen (" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s):");
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			{
+				if (go.transform.parent == null) { PrintTree(go.transform, go.name); }
+			}
+		}
+
+		static void PrintTree(Transform transform, string path)
+		{
+			string line = Describe(transform.gameObject);
+			if (line != null) { Console.WriteLine("  " + path + line); }
+			foreach (Transform child in transform)
+			{
+				if (child.gameObject.activeSelf) { PrintTree(child, path + "/" + child.name); }
+			}
+		}
+
+		static string Describe(GameObject go)
+		{
+			bool ui = false;
+			StringBuilder values = new StringBuilder();
+			foreach (Component component in go.GetComponents<Component>())
+			{
+				if (component is Text) { values.Append(" \"" + Escape(((Text)component).text) + "\""); }
+				else if (component is InputField) { values.Append(" [" + Escape(((InputField)component).text) + "]"); }
+				else if (component is Toggle) { values.Append(((Toggle)component).isOn ? " (on)" : " (off)"); }
+				ui |= component is Graphic || component is Selectable || component is Canvas || component is IEventSystemHandler;
+			}
+			return ui ? values.ToString() : null;
+		}
+
+		static string Escape(string text)
+		{
+			return text.Replace("\r", string.Empty).Replace("\n", "\\n");
+		}
+	}
+}
