@@ -50,6 +50,19 @@ namespace Bom
 			public int num;
 		}
 
+		// マッチングで決まった対戦の準備情報
+		public class PrepareInfo
+		{
+			public NetGameType.PlayerType playerType;
+			public string assetPathName;		// ステージヘッダーのパス
+			public StageType stageType;
+			public Garvetra.Bom.Net.BattleType battleType;
+			public int situationId;
+			public Garvetra.Bom.Net.Matching.MatchingGroup matchingGroup;
+			public RoomData roomData;
+			public bool fireRader;
+		}
+
 
 		//-------------------------------------------------------------
 		// シーケンス基本動作
@@ -63,6 +76,39 @@ namespace Bom
 		// コンストラクタ
 		public NetGameLoadingSequence( object tParam ) : base( tParam )
 		{
+		}
+
+		// マッチングの結果から対戦のステージを用意して、ロードシーケンスへ
+		public static void ChangeSequence( PrepareInfo prepareInfo )
+		{
+			BomGameEngine hEngine = BomGameEngine.GetInstance();
+			CommonWork hWork = BomGameEngine.GetCommonWork();
+			PlayData playData = hWork.PlayData;
+			playData.matchingGroup = prepareInfo.matchingGroup;
+			playData.isRandomStage = ( prepareInfo.stageType == StageType.RANDOM );
+			playData.canUseExplosionScope = prepareInfo.fireRader;
+			playData.avatarData = hWork.ServerData.userAvatarData.GetCurrentAvatarData();
+			playData.friendRoomData = prepareInfo.roomData;
+			playData.isFriendRoomParent = ( prepareInfo.playerType == NetGameType.PlayerType.FRIEND_HOST );
+			playData.isFriendRandomStage = ( prepareInfo.situationId == FriendMatchingSequence.RANDOM_SITUATION_ID );
+
+			StageHeaderAssetData hHeader = StageHeaderAssetData.Load( prepareInfo.assetPathName, hEngine.GetResourceManager() );
+			BattleParameter battleParameter = new BattleParameter();
+			bool isFriend = ( prepareInfo.battleType == Garvetra.Bom.Net.BattleType.FRIEND_NORMAL || prepareInfo.battleType == Garvetra.Bom.Net.BattleType.FRIEND_TREAT );
+			battleParameter.battleType = isFriend ? BattleParameter.BattleType.Friend : BattleParameter.BattleType.Online;
+			battleParameter.sceneName = "NStage";
+			battleParameter.sceneId = prepareInfo.situationId;
+			battleParameter.stageData = new ComBattleStageDetailData();
+			battleParameter.stageHeaderData = ( hHeader != null ) ? hHeader.stageHeaderData : new StageHeaderAssetData.StageHeaderData();
+			battleParameter.useGlass = playData.canUseGlass;
+			battleParameter.useSuit = playData.canUseInvincible;
+			battleParameter.useSpecialSlot = playData.canUseSpSlot;
+			battleParameter.useExplosionScope = prepareInfo.fireRader;
+
+			GameLevelFlow hGameLevelFlow = hEngine.GetGameLevelFlow();
+			hGameLevelFlow.ResetFlow();
+			hGameLevelFlow.AddStage( battleParameter.sceneName, battleParameter.sceneId, battleParameter );
+			hEngine.GetSequenceManager().Change( new NetGameLoadingSequence( prepareInfo ) );
 		}
 
 		// 初期化
@@ -109,6 +155,41 @@ namespace Bom
 		// UIのブラインドを有効にする
 		m_uiController.EnableBg();
 		StartScene();
+		}
+
+		// マッチングしたプレイヤーの表示
+		public override void OnUpdateSceneUI()
+		{
+			base.OnUpdateSceneUI();
+			m_matchingUI.UpdateUI();
+			Garvetra.Bom.Net.Matching.MatchingGroup matchingGroup = BomGameEngine.GetCommonWork().PlayData.matchingGroup;
+			int nPlayerNum = ( matchingGroup != null ) ? matchingGroup.Players.Count : 0;
+			long myPlayerId = BomGameEngine.GetCommonWork().ServerData.userAuthData.GetPlayerIdLong();
+			for( int i = 0; i < m_players.Count; i++ ) {
+				bool isIn = ( i < nPlayerNum );
+				m_imagePlayers[i].SetVisibility( isIn );
+				m_textPlayerNames[i].SetVisibility( isIn );
+				m_textPlayerLevels[i].SetVisibility( isIn );
+				m_imagePrizeWinners[i].SetVisibility( isIn );
+				UnityEngine.UI.Image image = m_players[i].GetImage();
+				if( image != null ) {
+					image.color = ( isIn && matchingGroup.Players[i].BasicParams.PlayerID == myPlayerId ) ? BomType.DATA.COLOR_ME : BomType.DATA.COLOR_DEFAULT;
+				}
+				if( !isIn ) {
+					continue;
+				}
+				Garvetra.Bom.Net.Matching.MatchingPlayer player = matchingGroup.Players[i];
+				AvatarAssetData asset = AvatarAssetData.GetAsset( player.Status.AvatarAssetID );
+				if( asset != null ) {
+					m_imagePlayers[i].SetImage( asset.smallAvatarImage );
+				}
+				m_textPlayerNames[i].SetText( player.BasicParams.Name );
+				m_textPlayerLevels[i].SetText( GetUtility.GetRankName( player.BasicParams.RankType, player.BasicParams.RankVar ) );
+				BomUIComponent icon = m_imagePrizeWinners[i] as BomUIComponent;
+				if( icon != null ) {
+					icon.SetPlayerIconImage( player.BasicParams.IconID );
+				}
+			}
 		}
 
 		// 更新

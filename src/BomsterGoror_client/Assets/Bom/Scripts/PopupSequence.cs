@@ -559,8 +559,8 @@ namespace Bom
         // (0) OKボタンポップアップ
         public static void OpenOkPopup(
             string message,
-            string title,
-            Action okCallback = null,
+            string title = null,
+            Action callbackOk = null,
             Action<LORBERIA.UICanvas> initedCallback = null,
             string textButtonOk = null)
         {
@@ -570,7 +570,7 @@ namespace Bom
                 title,
                 null,
                 null,
-                okCallback,
+                callbackOk,
                 null, null,
                 true, true, true,
                 initedCallback,
@@ -884,6 +884,29 @@ namespace Bom
                 null, null, null);
         }
 
+        // (10-2) フレンド対戦のおごり部屋に入るポップアップ
+        public static void OpenGochiPopup(string ownerName, int ownerAssetId, Action okCallback)
+        {
+            CreatePopup(
+                PopupType.Gochi,
+                string.Format(LORBERIA.UIController.GetLang("lang:GochiPopup.text.Message"), ownerName),
+                null,
+                null,
+                null,
+                okCallback,
+                null, null,
+                true, true, true,
+                (popupUI) =>
+                {
+                    if (popupUI != null)
+                    {
+                        SetupGochiPopup(popupUI, ownerName, ownerAssetId);
+                    }
+                },
+                null,
+                null, null, null);
+        }
+
         // (11) 空ポップアップ
         public static void OpenEmptyPopup(Action okCallback = null)
         {
@@ -1061,7 +1084,32 @@ namespace Bom
                 null, null, null);
         }
 
-        public static void OpenSelectNormalBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
+        // 解放ポップアップ
+        public static void OpenUnlockPopup(UnlockAssetData.Id unlockId, Action onPositive = null, Action onNegative = null, Action onClose = null,
+            string title = null, string cancel = null)
+        {
+            CreatePopup(
+                PopupType.Unlock,
+                "lang:UnlockPopup.text.Message." + unlockId.ToString(),
+                (title != null) ? title : "lang:UnlockPopup.text.Title." + unlockId.ToString(),
+                null,
+                null,
+                onPositive,
+                onNegative,
+                onClose,
+                true, true, true,
+                (popupUI) =>
+                {
+                    if (popupUI != null)
+                    {
+                        SetupUnlockPopup(popupUI, unlockId);
+                    }
+                },
+                null,
+                null, cancel, null);
+        }
+
+        public static void OpenSelectNormalBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
         {
             CreatePopup(
                 PopupType.SelectNormalBattleRule,
@@ -1069,16 +1117,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                okCallback,
-                cancelCallback,
-                altCallback,
+                onOK,
+                onRefused,
+                onSkip,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectPointBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
+        public static void OpenSelectPointBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
         {
             CreatePopup(
                 PopupType.SelectPointBattleRule,
@@ -1086,16 +1134,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                okCallback,
-                cancelCallback,
-                altCallback,
+                onOK,
+                onRefused,
+                onSkip,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectCrownBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
+        public static void OpenSelectCrownBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
         {
             CreatePopup(
                 PopupType.SelectCrownBattleRule,
@@ -1103,16 +1151,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                okCallback,
-                cancelCallback,
-                altCallback,
+                onOK,
+                onRefused,
+                onSkip,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectEscapeBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
+        public static void OpenSelectEscapeBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
         {
             CreatePopup(
                 PopupType.SelectEscapeBattleRule,
@@ -1120,9 +1168,9 @@ namespace Bom
                 null,
                 null,
                 null,
-                okCallback,
-                cancelCallback,
-                altCallback,
+                onOK,
+                onRefused,
+                onSkip,
                 true, true, true,
                 null,
                 null,
@@ -1540,6 +1588,23 @@ namespace Bom
             {
                 bool visible = (itemID == BomType.GIFT.ItemID.BARRIER);
                 contBarrierSearch.SetVisibility(visible);
+            }
+        }
+
+        // おごり部屋ポップアップの初期化
+        private static void SetupGochiPopup(LORBERIA.UICanvas popup, string ownerName, int ownerAssetId)
+        {
+            LORBERIA.UIComponent textOwner = popup.GetUIComponent("text.OwnerName");
+            if (textOwner != null)
+            {
+                textOwner.SetText(ownerName);
+            }
+
+            LORBERIA.UIComponent imageOwner = popup.GetUIComponent("image.Owner");
+            AvatarAssetData ownerAsset = AvatarAssetData.GetAsset(ownerAssetId);
+            if (imageOwner != null && ownerAsset != null)
+            {
+                imageOwner.SetImage(ownerAsset.smallAvatarImage);
             }
         }
 

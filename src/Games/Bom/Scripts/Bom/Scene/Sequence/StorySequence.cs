@@ -136,6 +136,46 @@ namespace Bom
 		#region  <<<< Sequence実装 >>>>
 
 		/// <summary>
+		/// 初期化
+		/// </summary>
+		public override void OnInitialize(Sequence tPreSeq)
+		{
+			m_paramsInfo = GetParam() as ParamsInfo ?? new ParamsInfo();
+			base.OnInitialize(tPreSeq);
+
+			m_uiController = BomGameEngine.GetInstance().GetUIController();
+			m_uiController.EnableBg();
+			m_uiController.DisableUserStatus();
+
+			m_storyUI = InstantiateSceneUI("UI.Story");
+			m_scrollArea = m_storyUI.GetUIComponent("UI.Story.Scroll");
+			m_scrollContent = m_storyUI.GetUIComponent("UI.Story.Scroll.Container");
+			m_iconSwipeL = m_storyUI.GetUIComponent("icon.SwipeL");
+			m_iconSwipeR = m_storyUI.GetUIComponent("icon.SwipeR");
+			m_pagePositions = m_storyUI.GetUIComponentList("image.PagePosition");
+			m_currentItems = m_storyUI.GetUIComponentList("image.CurrentPage");
+			m_buttonOk = m_storyUI.GetUIComponent("button.Ok");
+			m_buttonSkip = m_storyUI.GetUIComponent("button.Skip");
+			m_scrollRect = m_scrollArea.GetScrollRect();
+
+			m_scrollArea.AddPointerDownEventListener(OnScrollDown);
+			m_scrollArea.AddPointerUpEventListener(OnScrollUp);
+			m_iconSwipeL.AddPointerClickEventListener(OnClickSwipeL);
+			m_iconSwipeR.AddPointerClickEventListener(OnClickSwipeR);
+			m_buttonOk.AddDecideEventListener(OnButtonOk);
+			m_buttonSkip.AddDecideEventListener(OnButtonSkip);
+			m_buttonOk.SetVisibility(m_paramsInfo.showOk);
+			m_buttonSkip.SetVisibility(m_paramsInfo.showSkip);
+			m_storyUI.SetConditionParameter(m_paramsInfo.condition);
+
+			// ストーリーデータ
+			string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(typeof(StoryAssetData).Name + "." + m_paramsInfo.assetId);
+			m_storyAssetData = StoryAssetData.Load(filePath, BomGameEngine.GetInstance().GetResourceManager());
+
+			OnInitializePages();
+		}
+
+		/// <summary>
 		/// タスク管理
 		/// </summary>
 		public override void OnUpdate()

@@ -19,6 +19,12 @@ namespace Bom
 			BOMB_UI,
 			MAX_NUM,
 		}
+
+		public class ParamsInfo
+		{
+			public int	baseScene;
+			public int	inGameScene;
+		}
 		
 		private TaskManager		m_taskManager	= new TaskManager(
 			10						,
