@@ -101,6 +101,56 @@ public class BomberNewsSequence : BomSequenceBase
 		base.OnTerminate();
 	}
 
+	public override void OnUpdateSceneUI()
+	{
+		base.OnUpdateSceneUI();
+		m_newsUI.UpdateUI();
+
+		if (m_bomberNewsList == null || m_bomberNewsList.newsList.Count <= 0) {
+			return;
+		}
+
+		var news = m_bomberNewsList.newsList[m_currentNewsNum];
+		m_textDate.SetText(news.date.ToLocalTime().ToString("yyyy/MM/dd"));
+		m_textSerialNo.SetFormatValue(news.id);
+		SetNewsUser(news.headlineUserList, 0, m_imageTopNewsChar, m_textTopNewsTitle, m_textTopNewsName);
+		SetNewsUser(news.headlineUserList, 1, m_imageSecondNewsChar, m_textSecondNewsTitle, m_textSecondNewsName);
+		for (int i = 0; i < m_textRankUpName.Count; i++) {
+			SetNewsUser(news.rankupUserList, i, m_imageRankUpChar[i], null, m_textRankUpName[i]);
+		}
+
+		// 前の号
+		m_buttonPrevious.SetVisibility(m_bomberNewsList.newsList.Count > 1);
+		m_textPrevious.SetVisibility(m_bomberNewsList.newsList.Count > 1);
+		if (m_buttonHint != null) {
+			m_buttonHint.SetVisibility(!string.IsNullOrEmpty(m_bomberNewsList.movieUrl));
+		}
+	}
+
+	// ニュースに載ったユーザーを表示する (いなければ隠す)
+	private void SetNewsUser(System.Collections.Generic.List<BomberNewsUserData> users, int index, UIComponent imageChar, UIComponent textTitle, UIComponent textName)
+	{
+		bool visible = (index < users.Count);
+		imageChar.SetVisibility(visible);
+		textName.SetVisibility(visible);
+		if (textTitle != null) {
+			textTitle.SetVisibility(visible);
+		}
+		if (!visible) {
+			return;
+		}
+
+		var user = users[index];
+		var asset = AvatarAssetData.GetAsset(user.avatarAssetId);
+		if (asset != null) {
+			imageChar.SetImage(asset.avatarImage);
+		}
+		textName.SetText(user.name);
+		if (textTitle != null) {
+			textTitle.SetText(user.caption);
+		}
+	}
+
 	private void GotoLastSequence()
 	{
 		SetADSequenceVisivility(false);

@@ -137,6 +137,66 @@ namespace Bom
 			OnUpdateSceneUI();
 		}
 
+		public override void OnUpdateSceneUI()
+		{
+			base.OnUpdateSceneUI();
+			m_popupUI.UpdateUI();
+
+			var avatarData = m_paramsInfo.avatarData ?? BomGameEngine.GetCommonWork().ServerData.userAvatarData.GetAvatarData(m_paramsInfo.avatarId);
+			if (avatarData == null)
+			{
+				return;
+			}
+
+			// キャラクター画像
+			var imageCharacter = m_popupUI.GetUIComponent("image.Character");
+			var avatarAsset = AvatarAssetData.GetAsset(avatarData.assetId);
+			if (imageCharacter != null && avatarAsset != null)
+			{
+				Sprite sprite = avatarData.GetAvatarCatalogueAssetData(true).largeAvatarImage;
+				switch (m_paramsInfo.type){
+				case AvatarPopupSequence.Type.LevelUp: 		sprite = avatarAsset.avatarLevelUpImage; 	break;
+				case AvatarPopupSequence.Type.RankUp1: 		sprite = avatarAsset.avatarRankUp1Image; 	break;
+				case AvatarPopupSequence.Type.RankDown1: 	sprite = avatarAsset.avatarRankDown1Image; 	break;
+				case AvatarPopupSequence.Type.RankUp2: 		sprite = avatarAsset.avatarRankUp2Image; 	break;
+				case AvatarPopupSequence.Type.RankDown2: 	sprite = avatarAsset.avatarRankDown2Image; 	break;
+				}
+				imageCharacter.SetImage(sprite);
+			}
+
+			// 名前、レベル、ランク、レンタル残り時間
+			var textName = m_popupUI.GetUIComponent("text.Name");
+			if (textName != null) { textName.SetText(avatarData.name); }
+			var textLevel = m_popupUI.GetUIComponent("text.Level");
+			if (textLevel != null) { textLevel.SetFormatText("lang:format.AvatarLevel", avatarData.level); }
+			var textLevelBefore = m_popupUI.GetUIComponent("text.LevelBefore");
+			if (textLevelBefore != null && m_paramsInfo.avatarBefore != null) { textLevelBefore.SetFormatText("lang:format.AvatarLevel", m_paramsInfo.avatarBefore.level); }
+			var textRank = m_popupUI.GetUIComponent("text.Rank");
+			if (textRank != null) { textRank.SetText(GetUtility.GetRankName(m_paramsInfo.rankType, m_paramsInfo.rankVar)); }
+			var textRemainTimes = m_popupUI.GetUIComponent("text.RemainTimes");
+			if (textRemainTimes != null) { textRemainTimes.SetText(avatarData.GetRentalRemainTimeString(true)); }
+
+			// ボタン
+			SetButtonListener("button.Ok", OnButtonOk);
+			SetButtonListener("button.Cancel", OnButtonCancel);
+			SetButtonListener("button.Choose", (data) => OnButtonChoose(data, avatarData.avatarId));
+			SetButtonListener("button.Coin", (data) => OnButtonCoin(data, avatarData));
+			SetButtonListener("button.Diamond", (data) => OnButtonDiamond(data, avatarData));
+			SetButtonListener("button.OtherCharacter", OnButtonOtherCharacter);
+			SetButtonListener("button.SettingOk", OnButtonAvatarSetttingOk);
+			SetButtonListener("button.SettingCancel", OnButtonAvatarSetttingCancel);
+		}
+
+		void SetButtonListener(string name, Action<UIEventData> listener)
+		{
+			var button = m_popupUI.GetUIComponent(name);
+			if (button != null)
+			{
+				button.ClearEventListeners();
+				button.AddDecideEventListener(listener);
+			}
+		}
+
 		void EndSequence(bool isSuccess = false)
 		{
 			m_popupUI.Disappear( () => 
