@@ -12,6 +12,8 @@ namespace Bom
 	/// 
 	public class GameUnit : LORBERIA.ObjectBase
 	{
+		/// control (Character.CONTROL_TYPE)
+		public enum CTRL_TYPE { TUTORIAL_CLEAR = (int)Character.CONTROL_TYPE.WIN }
 		/// 
 		/// structures
 		///
@@ -969,7 +971,7 @@ namespace Bom
 		// Initialize dark screen light
 		private void InitializeDarkScreenLight()
 		{
-			if (m_darkLightParam.lightType != DarkScreenLight.LightType.NONE && this is DarkScreenLight == false)
+			if (m_darkLightParam.lightType != DarkScreenLight.LIGHT_TYPE.NON && this is DarkScreenLight == false)
 			{
 				if (m_darkScreenLight == null)
 				{

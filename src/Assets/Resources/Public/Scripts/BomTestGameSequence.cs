@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using LORBERIA;
 using USnd;
+using PlayerStd = Bom.Player;
 
 namespace Bom
 {
@@ -85,7 +86,7 @@ public class BomTestGameSequence : BomBattleSequenceBase
 			}
 		}
 
-		InitializeBattleSequence( m_gameUI );
+		InitializeBattleSequence( m_gameUI, true );
 
 		SetEventEnable<PlayerPopEvent>(false);	// 一時的にオフ
 		SetEventEnable<CharacterPopEvent>(false);

@@ -5,7 +5,6 @@ using Garvetra.Bom;
 using Garvetra.Bom.Net;
 using Garvetra.Bom.Net.Battle;
 using Garvetra.Bom.Net.Battle.Commands;
-using Garvetra.Fwk;
 using Garvetra.Wt;
 using System;
 using System.Collections;
@@ -42,6 +41,8 @@ namespace Bom
             FINISH,
             /// <summary>通信エラー状態</summary>
             ERROR,
+            /// <summary>ゲーム開始準備完了（タイマー開始後）</summary>
+            GAME_READY = START_WAIT,
         }
 
         /// <summary>
@@ -1393,7 +1394,7 @@ namespace Bom
 
                     if (popEvent != null)
                     {
-                        Vector2 popPostion = popEvent.GetPlayerPopPosition(player);
+                        Vector2 popPostion = popEvent.GetPlayerPopPosition(player, false);
                         player.SetCorePosition(popPostion);
                     }
                 }
@@ -1431,7 +1432,7 @@ namespace Bom
 
                             if (popEvent != null)
                             {
-                                Vector2 popPostion = popEvent.GetPlayerPopPosition(broadPlayera);
+                                Vector2 popPostion = popEvent.GetPlayerPopPosition(broadPlayera, false);
                                 broadPlayera.SetCorePosition(popPostion);
                             }
                         }
@@ -1499,7 +1500,7 @@ namespace Bom
                     PlayerPopEvent popEvent = mainBackGround.GetComponentInChildren<PlayerPopEvent>();
                     if (popEvent != null)
                     {
-                        popPos = popEvent.GetPlayerPopPosition(player);
+                        popPos = popEvent.GetPlayerPopPosition(player, false);
                     }
 
                     BattlePlayer info = backUpInfo.Players[player.GetPlayerNo()];

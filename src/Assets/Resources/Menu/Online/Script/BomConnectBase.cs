@@ -221,7 +221,7 @@ namespace Bom
 			case BomType.AD_LOCATION.AdSingleHeart:
 				if (BomUIComponent.IsMaxHeart() == true)
 				{
-					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message");
+					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message", null);
 					return;
 				}
 				break;
@@ -782,6 +782,7 @@ namespace Bom
 		/// <returns><c>true</c> if this instance is warning now the specified warningLevel dir; otherwise, <c>false</c>.</returns>
 		/// <param name="dir">Dir.</param>
 		/// <param name="warningLevel">Warning level.</param>
+		public bool IsWarning(MapCell.Position cellPos) { return IsWarning(cellPos, (int)WARNING_LEVEL.WARNING); }
 		public bool IsWarningNow(int warningLevel, Vector3 dir)
 		{
 			MapCell.Position nowPosition = m_owner.GetCellPosition();
@@ -825,7 +826,7 @@ namespace Bom
 					float LevelRate = 0.3f;
 
 					// 危険予測の第２範囲外だったら許可する
-					if ((int)(WARNING_LEVEL.BOMB_BASE + (WarningThreshold * LevelRate)) <= warningData.warning)
+					if ((int)((int)WARNING_LEVEL.BOMB_BASE + (WarningThreshold * LevelRate)) <= warningData.warning)
 					{
 						// 禁止判定
 						return null;
