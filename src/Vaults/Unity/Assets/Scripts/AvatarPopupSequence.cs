@@ -139,13 +139,13 @@ namespace Bom
 		public override void OnUpdateSceneUI()
 		{
 			base.OnUpdateSceneUI();
-			m_popupUI.UpdateUI();
 
 			var avatarData = m_paramsInfo.avatarData ?? BomGameEngine.GetCommonWork().ServerData.userAvatarData.GetAvatarData(m_paramsInfo.avatarId);
-			if (avatarData == null)
+			if (m_popupUI == null || avatarData == null)
 			{
 				return;
 			}
+			m_popupUI.UpdateUI();
 
 			// キャラクター画像
 			var imageCharacter = m_popupUI.GetUIComponent("image.Character");
