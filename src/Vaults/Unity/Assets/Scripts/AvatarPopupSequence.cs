@@ -140,7 +140,11 @@ namespace Bom
 		{
 			base.OnUpdateSceneUI();
 
-			var avatarData = m_paramsInfo.avatarData ?? BomGameEngine.GetCommonWork().ServerData.userAvatarData.GetAvatarData(m_paramsInfo.avatarId);
+			var avatarData = m_paramsInfo.avatarData;
+			if (avatarData == null || avatarData.avatarId != m_paramsInfo.avatarId)
+			{
+				avatarData = BomGameEngine.GetCommonWork().ServerData.userAvatarData.GetAvatarData(m_paramsInfo.avatarId);
+			}
 			if (m_popupUI == null || avatarData == null)
 			{
 				return;
