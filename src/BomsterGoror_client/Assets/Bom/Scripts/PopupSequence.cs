@@ -559,8 +559,8 @@ namespace Bom
         // (0) OKボタンポップアップ
         public static void OpenOkPopup(
             string message,
-            string title = null,
-            Action callbackOk = null,
+            string title,
+            Action okCallback = null,
             Action<LORBERIA.UICanvas> initedCallback = null,
             string textButtonOk = null)
         {
@@ -570,7 +570,7 @@ namespace Bom
                 title,
                 null,
                 null,
-                callbackOk,
+                okCallback,
                 null, null,
                 true, true, true,
                 initedCallback,
@@ -1109,7 +1109,7 @@ namespace Bom
                 null, cancel, null);
         }
 
-        public static void OpenSelectNormalBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
+        public static void OpenSelectNormalBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
         {
             CreatePopup(
                 PopupType.SelectNormalBattleRule,
@@ -1117,16 +1117,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                onOK,
-                onRefused,
-                onSkip,
+                okCallback,
+                cancelCallback,
+                altCallback,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectPointBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
+        public static void OpenSelectPointBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
         {
             CreatePopup(
                 PopupType.SelectPointBattleRule,
@@ -1134,16 +1134,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                onOK,
-                onRefused,
-                onSkip,
+                okCallback,
+                cancelCallback,
+                altCallback,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectCrownBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
+        public static void OpenSelectCrownBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
         {
             CreatePopup(
                 PopupType.SelectCrownBattleRule,
@@ -1151,16 +1151,16 @@ namespace Bom
                 null,
                 null,
                 null,
-                onOK,
-                onRefused,
-                onSkip,
+                okCallback,
+                cancelCallback,
+                altCallback,
                 true, true, true,
                 null,
                 null,
                 null, null, null);
         }
 
-        public static void OpenSelectEscapeBattleRulePopup(Action onOK = null, Action onRefused = null, Action onSkip = null)
+        public static void OpenSelectEscapeBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
         {
             CreatePopup(
                 PopupType.SelectEscapeBattleRule,
@@ -1168,9 +1168,9 @@ namespace Bom
                 null,
                 null,
                 null,
-                onOK,
-                onRefused,
-                onSkip,
+                okCallback,
+                cancelCallback,
+                altCallback,
                 true, true, true,
                 null,
                 null,
