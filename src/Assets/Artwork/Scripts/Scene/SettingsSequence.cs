@@ -891,9 +891,9 @@ namespace Bom
         void GotoOptionBattleSequence(int sceneId)
         {
             string sceneName = "OStage";
-            StageHeaderAssetData.GetAsset(sceneName, sceneId, (isSuccess, stageHeaderAsset) =>
+            StageHeaderAssetData.GetAsset(sceneName, sceneId, (isError, stageHeaderAsset) =>
             {
-                if (!isSuccess)
+                if (isError)
                 {
                     string errMesg = GraphUtil.Format("ERROR:failed to load \"{0}/header_{1}.bdat\".", sceneName, sceneId);
                     StartScene(() =>

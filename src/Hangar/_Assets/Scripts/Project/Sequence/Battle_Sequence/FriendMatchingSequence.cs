@@ -792,9 +792,9 @@ namespace Bom
 				var sceneName = "NStage";
 				var sceneId = (int)m_matchingGroup.MapSituationID;
 
-				StageHeaderAssetData.GetAsset(sceneName, sceneId, (bool isSuccess, StageHeaderAssetData asset) =>
+				StageHeaderAssetData.GetAsset(sceneName, sceneId, (bool isError, StageHeaderAssetData asset) =>
 				{
-					if (!isSuccess)
+					if (isError)
 					{
 						var errMesg = StageHeaderAssetData.CheckError();
 
