@@ -884,6 +884,29 @@ namespace Bom
                 null, null, null);
         }
 
+        // (10-2) フレンド対戦のおごり部屋に入るポップアップ
+        public static void OpenGochiPopup(string ownerName, int ownerAssetId, Action okCallback)
+        {
+            CreatePopup(
+                PopupType.Gochi,
+                string.Format(LORBERIA.UIController.GetLang("lang:GochiPopup.text.Message"), ownerName),
+                null,
+                null,
+                null,
+                okCallback,
+                null, null,
+                true, true, true,
+                (popupUI) =>
+                {
+                    if (popupUI != null)
+                    {
+                        SetupGochiPopup(popupUI, ownerName, ownerAssetId);
+                    }
+                },
+                null,
+                null, null, null);
+        }
+
         // (11) 空ポップアップ
         public static void OpenEmptyPopup(Action okCallback = null)
         {
@@ -1059,6 +1082,31 @@ namespace Bom
                 null,
                 null,
                 null, null, null);
+        }
+
+        // 解放ポップアップ
+        public static void OpenUnlockPopup(UnlockAssetData.Id unlockId, Action onPositive = null, Action onNegative = null, Action onClose = null,
+            string title = null, string cancel = null)
+        {
+            CreatePopup(
+                PopupType.Unlock,
+                "lang:UnlockPopup.text.Message." + unlockId.ToString(),
+                (title != null) ? title : "lang:UnlockPopup.text.Title." + unlockId.ToString(),
+                null,
+                null,
+                onPositive,
+                onNegative,
+                onClose,
+                true, true, true,
+                (popupUI) =>
+                {
+                    if (popupUI != null)
+                    {
+                        SetupUnlockPopup(popupUI, unlockId);
+                    }
+                },
+                null,
+                null, cancel, null);
         }
 
         public static void OpenSelectNormalBattleRulePopup(Action okCallback = null, Action cancelCallback = null, Action altCallback = null)
@@ -1540,6 +1588,23 @@ namespace Bom
             {
                 bool visible = (itemID == BomType.GIFT.ItemID.BARRIER);
                 contBarrierSearch.SetVisibility(visible);
+            }
+        }
+
+        // おごり部屋ポップアップの初期化
+        private static void SetupGochiPopup(LORBERIA.UICanvas popup, string ownerName, int ownerAssetId)
+        {
+            LORBERIA.UIComponent textOwner = popup.GetUIComponent("text.OwnerName");
+            if (textOwner != null)
+            {
+                textOwner.SetText(ownerName);
+            }
+
+            LORBERIA.UIComponent imageOwner = popup.GetUIComponent("image.Owner");
+            AvatarAssetData ownerAsset = AvatarAssetData.GetAsset(ownerAssetId);
+            if (imageOwner != null && ownerAsset != null)
+            {
+                imageOwner.SetImage(ownerAsset.smallAvatarImage);
             }
         }
 
