@@ -41,6 +41,8 @@ namespace Bom
             FINISH,
             /// <summary>通信エラー状態</summary>
             ERROR,
+            /// <summary>ゲーム開始準備完了（タイマー開始後）</summary>
+            GAME_READY = START_WAIT,
         }
 
         /// <summary>
