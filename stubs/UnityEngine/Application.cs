@@ -33,6 +33,8 @@ namespace UnityEngine
 		public static RuntimePlatform platform { get { return RuntimePlatform.LinuxPlayer; } }
 		public static bool isMobilePlatform { get { return false; } }
 		public static bool isEditor { get { return false; } }
+		/// <summary>The player's version: the stand-in's own, 1.0.</summary>
+		public static string version { get { return "1.0"; } }
 		public static int targetFrameRate { get; set; } = -1;
 		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 

@@ -55,6 +55,14 @@ namespace UnityEngine
 		public Color GetColor(string name) { object v; return m_values.TryGetValue(name, out v) && v is Color ? (Color)v : Color.white; }
 		public Texture GetTexture(string name) { object v; return m_values.TryGetValue(name, out v) ? v as Texture : null; }
 
+		internal Material Copy()
+		{
+			Material copy = new Material(m_Shader);
+			copy.name = name;
+			foreach (KeyValuePair<string, object> value in m_values) { copy.m_values[value.Key] = value.Value; }
+			return copy;
+		}
+
 		/// <summary>False: the stand-in has no shader passes to draw with.</summary>
 		public bool SetPass(int pass) { return false; }
 	}

@@ -6,18 +6,29 @@ namespace UnityEngine
 	{
 		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material m_Material;
+		// false while m_Material is shared (from the asset or the original of an Instantiate)
+		bool m_ownMaterial;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
 
-		/// <summary>This renderer's material (a plain one made on first use when it has none).</summary>
+		/// <summary>This renderer's own material: on first use a copy of the shared one (or a plain one when it has none);
+		/// a material set here is used as it is.</summary>
 		public Material material
 		{
 			get
 			{
-				if (m_Material == null) { m_Material = new Material(Shader.Find("Default")); }
+				if (!m_ownMaterial)
+				{
+					m_Material = m_Material == null ? new Material(Shader.Find("Default")) : m_Material.Copy();
+					m_ownMaterial = true;
+				}
 				return m_Material;
 			}
-			set { m_Material = value; }
+			set
+			{
+				m_Material = value;
+				m_ownMaterial = true;
+			}
 		}
 
 		internal virtual Bounds LocalBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }

@@ -6,6 +6,7 @@ namespace UnityEngine
 		static float s_timeScale = 1f;
 
 		public static float deltaTime { get; private set; }
+		public static float unscaledDeltaTime { get; private set; }
 		public static float time { get; private set; }
 		public static float realtimeSinceStartup { get; private set; }
 		public static int frameCount { get; private set; }
@@ -22,6 +23,7 @@ namespace UnityEngine
 		{
 			realtimeSinceStartup += frameTime;
 			float dt = frameTime > maximumDeltaTime ? maximumDeltaTime : frameTime;
+			unscaledDeltaTime = dt;
 			deltaTime = dt * s_timeScale;
 			time += deltaTime;
 			++frameCount;
@@ -30,6 +32,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			deltaTime = 0f;
+			unscaledDeltaTime = 0f;
 			time = 0f;
 			realtimeSinceStartup = 0f;
 			frameCount = 0;
