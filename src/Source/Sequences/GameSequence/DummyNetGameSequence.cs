@@ -507,7 +507,7 @@ public class DummyNetGameSequence : BomBattleSequenceBase
             m_uiController.UpdateBattlePlayerStatus();
         }
         
-        Sequence targetSeq = this;
+        BomSequenceBase targetSeq = this;
         
         targetSeq.SetEventEnable<PlayerPopEvent>(true);
         targetSeq.SetEventEnable<CharacterPopEvent>(true);
