@@ -333,7 +333,7 @@ namespace Bom
 
 		//-----------------------------------------
 		// @brief  ブラインドを開始し、完全に隠れたら callback を呼ぶ.
-		// @param[in] order ブラインドの重なり順 (負なら標準).
+		// @param[in] order ブラインドの重なり順 (負なら今のまま).
 		//-----------------------------------------
 		public void StartBlind(Action callback, int order = -1)
 		{
@@ -1981,7 +1981,10 @@ namespace Bom
 
 		private void StartTransition(Transition transition, float time, Action callback, int order)
 		{
-			transition.order = (order >= 0) ? order : transition.defaultOrder;
+			// 指定が無ければ前の重なり順のまま (ResetBlindOrder で標準に戻す)
+			if (order >= 0) {
+				transition.order = order;
+			}
 			LoadTransitionUI(transition);
 			if (transition.ui != null) {
 				transition.ui.SetSortingOrder(transition.order);
