@@ -161,7 +161,7 @@ namespace Bom
                             var markerComponent = createdMarkerObject.GetComponent<TargetMarker>();
                             if (null != markerComponent)
                             {
-                                markerComponent.FitSize(component);
+                                markerComponent.FitSize(component, 0.5f);
                             }
                         }
 

@@ -88,7 +88,7 @@ namespace Bom {
       OnUpdateSceneUI();
 
       if (!string.IsNullOrEmpty(m_paramsInfo.soundLabel)) {
-        USnd.USndInterface sndInterface = BomGameEngine.GetInstance().GetSoundEngine();
+        SoundEngine sndInterface = BomGameEngine.GetInstance().GetSoundEngine();
         sndInterface.Play(m_paramsInfo.soundLabel, 0, 0);
       }
 

@@ -35,6 +35,7 @@ namespace Bom
 		public CampaignData campaignData = new CampaignData();
 		public GiftListData giftListData = new GiftListData();
 		public PlayModeData playModeData = new PlayModeData();
+		public List<NotifyData> notifyList = new List<NotifyData>();
 
 		protected override void ExecuteImportDictionary(Dictionary<string, object> dict)
 		{
@@ -50,6 +51,7 @@ namespace Bom
 			TryImportObject<CampaignData>(dict, "campaign_data", ref campaignData);
 			TryImportObject<GiftListData>(dict, "gift_list_data", ref giftListData);
 			TryImportObject<PlayModeData>(dict, "play_mode_data", ref playModeData);
+			TryImportObjectList<NotifyData>(dict, "notify_list", ref notifyList);
 
 			base.ExecuteImportDictionary(dict);
 		}
@@ -68,6 +70,7 @@ namespace Bom
 			campaignData.Clear();
 			giftListData.Clear();
 			playModeData.Clear();
+			notifyList.Clear();
 
 			base.ExecuteClear();
 		}

@@ -1,6 +1,7 @@
 using System;
 
 using UnityEngine;
+using LORBERIA;
 
 namespace Bom
 {
