@@ -47,25 +47,7 @@ namespace Bom
         /// <returns>SituationData</returns>
         public static SituationData GetAsset(int situationId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(situationId))
-            {
-                return cache[situationId];
-            }
-
-            SituationData situation = null;
-            foreach (var items in GetCacheData().situationList)
-            {
-                if (items.situationId == situationId)
-                {
-                    situation = items;
-                }
-            }
-
-            // キャッシュの保存
-            cache[situationId] = situation;
-
-            return situation;
+            return FindItem(cache, situationId, () => GetCacheData().situationList, item => item.situationId);
         }
 
         /// <summary>
@@ -73,17 +55,7 @@ namespace Bom
         /// </summary>
         private static BattleSituationAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

@@ -104,17 +104,7 @@ namespace Bom
         /// </summary>
         private static FaceAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

@@ -49,25 +49,7 @@ namespace Bom
         /// <returns>ItemData</returns>
         public static ItemData GetAsset(BomType.GIFT.ItemID itemId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(itemId))
-            {
-                return cache[itemId];
-            }
-
-            ItemData item = null;
-            foreach (var items in GetCacheData().itemList)
-            {
-                if (items.itemId == itemId)
-                {
-                    item = items;
-                }
-            }
-
-            // キャッシュの保存
-            cache[itemId] = item;
-
-            return item;
+            return FindItem(cache, itemId, () => GetCacheData().itemList, item => item.itemId);
         }
 
         /// <summary>
@@ -75,17 +57,7 @@ namespace Bom
         /// </summary>
         private static GiftAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

@@ -42,40 +42,12 @@ namespace Bom
         /// <returns>IconData</returns>
         public static IconData GetAsset(int iconId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(iconId))
-            {
-                return cache[iconId];
-            }
-
-            IconData result = null;
-            foreach (var item in GetCacheData().iconList)
-            {
-                if (item.iconId == iconId)
-                {
-                    result = item;
-                }
-            }
-
-            // キャッシュの保存
-            cache[iconId] = result;
-
-            return result;
+            return FindItem(cache, iconId, () => GetCacheData().iconList, item => item.iconId);
         }
 
         private static PlayerIconAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

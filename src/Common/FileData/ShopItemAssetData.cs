@@ -42,40 +42,12 @@ namespace Bom
         /// <returns>ItemData</returns>
         public static ItemData GetAsset(int assetId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(assetId))
-            {
-                return cache[assetId];
-            }
-
-            ItemData result = null;
-            foreach (var item in GetCacheData().itemList)
-            {
-                if (item.assetId == assetId)
-                {
-                    result = item;
-                }
-            }
-
-            // キャッシュの保存
-            cache[assetId] = result;
-
-            return result;
+            return FindItem(cache, assetId, () => GetCacheData().itemList, item => item.assetId);
         }
 
         private static ShopItemAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

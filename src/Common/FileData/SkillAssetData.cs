@@ -54,40 +54,12 @@ namespace Bom
         /// <returns>SkillData</returns>
         public static SkillData GetAsset(int skillId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(skillId))
-            {
-                return cache[skillId];
-            }
-
-            SkillData result = null;
-            foreach (var item in GetCacheData().skillList)
-            {
-                if (item.skillId == skillId)
-                {
-                    result = item;
-                }
-            }
-
-            // キャッシュの保存
-            cache[skillId] = result;
-
-            return result;
+            return FindItem(cache, skillId, () => GetCacheData().skillList, item => item.skillId);
         }
 
         private static SkillAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

@@ -43,40 +43,12 @@ namespace Bom
         /// <returns>ItemData</returns>
         public static ItemData GetAsset(int itemId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(itemId))
-            {
-                return cache[itemId];
-            }
-
-            ItemData result = null;
-            foreach (var item in GetCacheData().itemList)
-            {
-                if (item.itemId == itemId)
-                {
-                    result = item;
-                }
-            }
-
-            // キャッシュの保存
-            cache[itemId] = result;
-
-            return result;
+            return FindItem(cache, itemId, () => GetCacheData().itemList, item => item.itemId);
         }
 
         private static SlotItemAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

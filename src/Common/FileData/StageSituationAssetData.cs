@@ -43,40 +43,12 @@ namespace Bom
         /// <returns>SituationData</returns>
         public static SituationData GetAsset(int situationId)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(situationId))
-            {
-                return cache[situationId];
-            }
-
-            SituationData result = null;
-            foreach (var item in GetCacheData().situationList)
-            {
-                if (item.situationId == situationId)
-                {
-                    result = item;
-                }
-            }
-
-            // キャッシュの保存
-            cache[situationId] = result;
-
-            return result;
+            return FindItem(cache, situationId, () => GetCacheData().situationList, item => item.situationId);
         }
 
         private static StageSituationAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }

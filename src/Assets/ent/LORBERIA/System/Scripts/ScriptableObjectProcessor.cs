@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Collections.Generic;
 
 namespace LORBERIA
 {
@@ -65,6 +66,52 @@ namespace LORBERIA
 					}
 				}
 			);
+		}
+
+
+		//-----------------------------------------
+		/// <summary>
+		/// まだ読んでいなければアセットを読み込んで cache に置き、cache を返す
+		/// </summary>
+		/// <param name="cache">読んだアセットの置き場所.</param>
+		/// <param name="path">Path.</param>
+		/// <param name="gameEngine">読み込みに使う ResourceManager を持つエンジン.</param>
+		protected static T LoadCache(ref T cache, string path, GameEngine gameEngine)
+		{
+			if (cache == null) {
+				cache = Load(path, gameEngine.GetResourceManager());
+			}
+
+			return cache;
+		}
+
+
+		//-----------------------------------------
+		/// <summary>
+		/// key の項目を表から探す(一度探したらキャッシュ, 無ければ null)
+		/// </summary>
+		/// <param name="cache">探した結果のキャッシュ.</param>
+		/// <param name="key">Key.</param>
+		/// <param name="items">表の項目(キャッシュに無いときだけ読む).</param>
+		/// <param name="keyOf">項目の key.</param>
+		protected static TItem FindItem<TKey,TItem>(ResourceManager.AssetCache<TKey,TItem> cache, TKey key, Func<TItem[]> items, Func<TItem,TKey> keyOf) where TItem : class
+		{
+			// キャッシュがあればそちらを返して終了
+			if (cache.ContainsKey(key)) {
+				return cache[key];
+			}
+
+			TItem result = null;
+			foreach (var item in items()) {
+				if (EqualityComparer<TKey>.Default.Equals(keyOf(item), key)) {
+					result = item;
+				}
+			}
+
+			// キャッシュの保存
+			cache[key] = result;
+
+			return result;
 		}
 	}
 }

@@ -74,25 +74,7 @@ namespace Bom
         /// <returns>取得した AvatarCatalogueAssetData</returns>
         public static ItemData GetAsset(string code)
         {
-            // キャッシュがあればそちらを返して終了
-            if (cache.ContainsKey(code))
-            {
-                return cache[code];
-            }
-
-            ItemData item = null;
-            foreach (var items in GetCacheData().itemList)
-            {
-                if (items.avatarCode == code)
-                {
-                    item = items;
-                }
-            }
-
-            // キャッシュの保存
-            cache[code] = item;
-
-            return item;
+            return FindItem(cache, code, () => GetCacheData().itemList, item => item.avatarCode);
         }
 
         /// <summary>
@@ -100,17 +82,7 @@ namespace Bom
         /// </summary>
         private static AvatarCatalogueAssetData GetCacheData()
         {
-            if (dataCache == null)
-            {
-                BomGameEngine gameEngine = BomGameEngine.GetInstance();
-                ResourceManager resourceManager = gameEngine.GetResourceManager();
-
-                string filePath = BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT);
-
-                dataCache = Load(filePath, resourceManager);
-            }
-
-            return dataCache;
+            return LoadCache(ref dataCache, BomType.ASSET_BUNDLES.UI.GetDataPath(FILENAME_FORMAT), BomGameEngine.GetInstance());
         }
 
     }
