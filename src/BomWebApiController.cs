@@ -101,17 +101,7 @@ namespace Bom
 			BeginRequest();
 			BomWebApi.Request( "avatar.Choose", ( BomWebApiError err ) => {
 				EndRequest();
-				if( err != null ) {
-					PopupSequence.OpenErrorPopup( err, () => {
-						if( callback != null ) {
-							callback( false );
-						}
-					} );
-					return;
-				}
-				if( callback != null ) {
-					callback( true );
-				}
+				OnResultResponse( err, callback );
 			}, "avatar_id", avatarId, "choose_type", chooseType );
 		}
 
@@ -192,17 +182,7 @@ namespace Bom
 			BeginRequest();
 			BomWebApi.Request( "profile.Review", ( BomWebApiError err ) => {
 				EndRequest();
-				if( err != null ) {
-					PopupSequence.OpenErrorPopup( err, () => {
-						if( callback != null ) {
-							callback( false );
-						}
-					} );
-					return;
-				}
-				if( callback != null ) {
-					callback( true );
-				}
+				OnResultResponse( err, callback );
 			} );
 		}
 
@@ -272,6 +252,24 @@ namespace Bom
 		{
 			if( m_requestCount > 0 ) {
 				--m_requestCount;
+			}
+		}
+
+		/// <summary>
+		/// 成否だけを返す応答処理 (失敗はポップアップで知らせてから false)
+		/// </summary>
+		private void OnResultResponse( BomWebApiError err, Action<bool> callback )
+		{
+			if( err != null ) {
+				PopupSequence.OpenErrorPopup( err, () => {
+					if( callback != null ) {
+						callback( false );
+					}
+				} );
+				return;
+			}
+			if( callback != null ) {
+				callback( true );
 			}
 		}
 
