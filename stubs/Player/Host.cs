@@ -19,9 +19,6 @@ namespace Player
 {
 	public class Host
 	{
-		/// <summary>The component of the first scene's one object (global namespace, in the game's assembly).</summary>
-		public const string StartComponent = "GameMain";
-
 		int m_waitFrames;
 		bool m_quit;
 
@@ -53,13 +50,7 @@ namespace Player
 		/// <summary>Loads the first scene: one object holding GameMain.</summary>
 		public void Start()
 		{
-			Type type = typeof(LORBERIA.GameEngine).Assembly.GetType(StartComponent);
-			if (type == null)
-			{
-				Console.WriteLine("Player: the game has no " + StartComponent + " yet; nothing to start");
-				return;
-			}
-			new GameObject(StartComponent).AddComponent(type);
+			new GameObject("GameMain").AddComponent<GameMain>();
 		}
 
 		public void RunFrame()

@@ -109,6 +109,11 @@ namespace Bom {
 				return;
 			}
 
+			if (m_isConnecting) {
+				m_uiController.StartConnecting(()=> m_isConnecting);
+				return;
+			}
+
 			LORBERIA.LanguageManager langManager = m_uiController.GetLanguageManager();
 			string strMessage = langManager.GetLang("lang:ParentalConsent.text.Message");
 			string strButton = langManager.GetLang("lang:text.check");
