@@ -12,6 +12,7 @@ using Xunit;
 namespace Bom.Tests
 {
 	// WebApi.ExecuteAsync against a web API server on 127.0.0.1 started by the test.
+	[Collection("Engine")]
 	public class WebApiTests : IDisposable
 	{
 		readonly HttpListener m_listener = new HttpListener();
