@@ -499,7 +499,7 @@ namespace Bom
 			// 購入できた
 			m_isBought = true;
 			
-			PopupSequence.OpenOkPopup ("lang:iab.buyEnd", null);
+			PopupSequence.OpenOkPopup ("lang:iab.buyEnd");
 		}
 
 		/// <summary>
@@ -510,7 +510,7 @@ namespace Bom
 			// 通信終了
 			m_isConnecting = false;
 
-			PopupSequence.OpenOkPopup ("lang:iab.buyCancel", null);
+			PopupSequence.OpenOkPopup ("lang:iab.buyCancel");
 		}
 
 		/// <summary>

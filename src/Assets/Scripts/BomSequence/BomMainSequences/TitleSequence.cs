@@ -213,7 +213,7 @@ namespace Bom
             // サービス休止状態の場合、強制でポップアップを表示して本アプリを終了する
             if (systemData != null && systemData.serviceCloseFlag == 2)
             {
-                PopupSequence.OpenOkPopup("lang:InformationPopup.text.Service", null, okCallback: QuitApplication);
+                PopupSequence.OpenOkPopup("lang:InformationPopup.text.Service", okCallback: QuitApplication);
             }
         }
 
@@ -439,7 +439,7 @@ namespace Bom
 
 			// ポップアップメッセージ
 			string local = "lang:popup.cacheRemoved.message";
-			PopupSequence.OpenOkPopup(local, null, okCallback:() =>
+			PopupSequence.OpenOkPopup(local, okCallback:() =>
 			{
 				m_deleteCachePopupUI.SetVisibility(false);
 			});

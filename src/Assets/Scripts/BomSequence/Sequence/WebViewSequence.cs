@@ -215,7 +215,7 @@ namespace Bom
 					Invoke( ()=>
 					{
 						m_webview.setVisibility(false);
-						PopupSequence.OpenOkPopup("lang:webview.Failed", null, okCallback:()=>
+						PopupSequence.OpenOkPopup("lang:webview.Failed", okCallback:()=>
 						{
 							OnEscape();
 						});

@@ -559,7 +559,7 @@ namespace Bom
         // (0) OKボタンポップアップ
         public static void OpenOkPopup(
             string message,
-            string title,
+            string title = null,
             Action okCallback = null,
             Action<LORBERIA.UICanvas> initedCallback = null,
             string textButtonOk = null)

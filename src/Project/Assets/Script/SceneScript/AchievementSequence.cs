@@ -232,7 +232,7 @@ public class AchievementSequence : BomSequenceBase
 
 		BomSocial.ShowAchievementsUI(isSuccess => {
 			if (!isSuccess) {
-				PopupSequence.OpenOkPopup("lang:bomSocial.Login.Failed", null);
+				PopupSequence.OpenOkPopup("lang:bomSocial.Login.Failed");
 			}
 			m_isConnecting = false;
 			UpdatePFAchievement();

@@ -357,7 +357,7 @@ namespace Bom
 
         private void OnGiftAcceptEnd()
         {
-            PopupSequence.OpenOkPopup(UIController.GetLang("lang:gift.receiveComp"), null);
+            PopupSequence.OpenOkPopup(UIController.GetLang("lang:gift.receiveComp"));
         }
 
         public override void OnEscape()

@@ -221,7 +221,7 @@ namespace Bom
 			case BomType.AD_LOCATION.AdSingleHeart:
 				if (BomUIComponent.IsMaxHeart() == true)
 				{
-					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message", null);
+					PopupSequence.OpenOkPopup("lang:MaxHeartPopup.Text.Message");
 					return;
 				}
 				break;

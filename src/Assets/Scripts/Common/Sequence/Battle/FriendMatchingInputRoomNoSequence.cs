@@ -183,7 +183,7 @@ namespace Bom
             // 入力必須
             if (string.IsNullOrEmpty(roomID))
             {
-                PopupSequence.OpenOkPopup("lang:FMatchingStart.Text.InputRoomNo", null);
+                PopupSequence.OpenOkPopup("lang:FMatchingStart.Text.InputRoomNo");
                 return;
             }
 

@@ -993,7 +993,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableSlotOn)
             {
                 enableSlot = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
             }
             else
             {
@@ -1011,7 +1011,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableItemSearch)
             {
                 enableGlass = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
             }
             else
             {
@@ -1029,7 +1029,7 @@ namespace Bom
             if (BomGameEngine.GetCommonWork().SaveData.enableBarrierSearch)
             {
                 enableSuit = true;
-                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction", null);
+                PopupSequence.OpenOkPopup("lang:VideoAds.text.ForceMode.changeAction");
             }
             else
             {
