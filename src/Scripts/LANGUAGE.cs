@@ -18,6 +18,10 @@ namespace BomType
 				Japanese( "bootErrorPopup.DefaultMessage",	"起動に失敗しました。" ),
 				Japanese( "errorPopup.DefaultTitle",			"エラー" ),
 				Japanese( "errorPopup.DefaultMessage",		"エラーが発生しました。" ),
+				Japanese( "fatalErrorPopup.DefaultTitle",		"エラー" ),
+				Japanese( "fatalErrorPopup.DefaultMessage",	"エラーが発生しました。タイトルに戻ります。" ),
+				Japanese( "exceptionPopup.DefaultTitle",		"エラー" ),
+				Japanese( "exceptionPopup.DefaultMessage",	"予期しないエラーが発生しました。タイトルに戻ります。" ),
 				Japanese( "ParentalConsent.text.Message",		"未成年の方は保護者の同意を得てからご利用ください。" ),
 				Japanese( "InformationPopup.text.Service",	"現在サービスを休止しています。" ),
 				Japanese( "popup.cacheRemoved.message",		"キャッシュを削除しました。" ),
@@ -33,6 +37,7 @@ namespace BomType
 				Japanese( "downloading_first",				"初回データをダウンロードしています {0}%" ),
 				Japanese( "downloading",						"データをダウンロードしています {0}%" ),
 				Japanese( "downloaded",						"ダウンロードが完了しました" ),
+				Japanese( "TransitPopup.text.Lead",			"プレイヤーIDと引き継ぎパスワードを入力してください。" ),
 			},
 		};
 

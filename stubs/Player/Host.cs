@@ -2,6 +2,7 @@
 // assets (src/Assets), creates the start object holding GameMain as the game's first scene would, runs frames, and
 // takes the commands of standard input (Program.cs reads them):
 //   tap NAME                  pointer down, up and click on the active object of that name or path
+//   type NAME TEXT            sets the text of the input field of that name or path, as typed
 //   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
 //   touch down|move|up X Y    touch 0 (and mouse button 0) at screen position X Y
 //   wait SECONDS              that many seconds of frames before the next command
@@ -81,6 +82,12 @@ namespace Player
 				if (target == null) { Console.WriteLine("Player: no active object " + arg); return; }
 				PlayerLoop.Tap(target);
 				return;
+			case "type":
+				string[] field = arg.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+				GameObject input = field.Length == 0 ? null : GameObject.Find(field[0]);
+				if (input == null || input.GetComponent<InputField>() == null) { Console.WriteLine("Player: no active input field " + arg); return; }
+				input.GetComponent<InputField>().text = field.Length > 1 ? field[1] : string.Empty;
+				return;
 			case "key":
 				KeyCode code;
 				if (Enum.TryParse(arg, true, out code) && !int.TryParse(arg, out int _)) { PlayerLoop.KeyDown(code); PlayerLoop.KeyUp(code); }
@@ -101,7 +108,7 @@ namespace Player
 				m_quit = true;
 				return;
 			}
-			Console.WriteLine("Player: unknown command: " + line.Trim() + " (tap NAME, key KEYCODE, touch down|move|up X Y, wait SECONDS, screen, quit)");
+			Console.WriteLine("Player: unknown command: " + line.Trim() + " (tap NAME, type NAME TEXT, key KEYCODE, touch down|move|up X Y, wait SECONDS, screen, quit)");
 		}
 
 		static void Touch(string arg)
