@@ -39,6 +39,8 @@ namespace GameServer
 		public Dictionary<int, Achievement> achievements = new Dictionary<int, Achievement>();	// achievement_id ごと
 		public HashSet<string> readNews = new HashSet<string>();
 
+		public Player() { }	// read back from the state file
+
 		public Player(string playerId, string token, string password, int platform, long now)
 		{
 			this.playerId = playerId;

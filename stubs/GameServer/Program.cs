@@ -1,5 +1,6 @@
 // The stand-in for the game's server: the web API the client reaches through BomWebApi (one URL, every command a POST),
 // on 127.0.0.1 only. Usage: GameServer [port]. Stops on "quit" on standard input, or when ended.
+// With BOM_SERVER_STATE naming a file, the players are read from it at start and written to it after each request.
 using System;
 using System.IO;
 using System.Net;
@@ -36,7 +37,10 @@ namespace GameServer
 			}
 
 			WebApi webApi = new WebApi(url);
-			Thread thread = new Thread(() => Serve(listener, webApi));
+			string state = Environment.GetEnvironmentVariable("BOM_SERVER_STATE");
+			if (state == string.Empty) { state = null; }
+			if (state != null) { webApi.Load(state); }
+			Thread thread = new Thread(() => Serve(listener, webApi, state));
 			thread.IsBackground = true;
 			thread.Start();
 			Console.WriteLine("GameServer: listening on " + url);
@@ -55,7 +59,7 @@ namespace GameServer
 		}
 
 		// One request at a time: the players' state is only touched here
-		private static void Serve(HttpListener listener, WebApi webApi)
+		private static void Serve(HttpListener listener, WebApi webApi, string state)
 		{
 			while (true)
 			{
@@ -85,6 +89,7 @@ namespace GameServer
 					response.ContentType = "application/json; charset=utf-8";
 					response.ContentLength64 = body.Length;
 					response.OutputStream.Write(body, 0, body.Length);
+					if (state != null) { webApi.Save(state); }
 				}
 				catch (Exception e)
 				{

@@ -5,6 +5,7 @@
 // (the typed reply of BomWebApi.Request<T>). Each reply is computed from the request and the players' state.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json;
@@ -49,6 +50,8 @@ namespace GameServer
 
 		private readonly string m_url;
 		private readonly Random m_random = new Random();
+		private static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
+
 		private readonly Dictionary<string, Player> m_players = new Dictionary<string, Player>();	// player_id ごと
 		private readonly Dictionary<string, Player> m_sessions = new Dictionary<string, Player>();	// ssid ごと
 		private readonly List<News> m_news = new List<News>();
@@ -73,6 +76,21 @@ namespace GameServer
 				{ "home.GetNewsList", GetNewsList },
 				{ "account.RegistDeviceToken", RegistDeviceToken },
 			};
+		}
+
+		/// <summary>The players kept in a file between runs: read at start, written after each request</summary>
+		public void Load(string path)
+		{
+			if (!File.Exists(path)) { return; }
+			foreach (Player player in JsonSerializer.Deserialize<List<Player>>(File.ReadAllText(path), STATE_OPTIONS))
+			{
+				m_players[player.playerId] = player;
+			}
+		}
+
+		public void Save(string path)
+		{
+			File.WriteAllText(path, JsonSerializer.Serialize(m_players.Values, STATE_OPTIONS));
 		}
 
 		/// <summary>Answers one request body with the reply's JSON</summary>
