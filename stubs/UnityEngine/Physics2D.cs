@@ -101,6 +101,12 @@ namespace UnityEngine
 			return best;
 		}
 
+		// 2D: depth (z) plays no part, as for the raycast
+		static bool Overlap(Bounds a, Bounds b)
+		{
+			return a.min.x <= b.max.x && a.max.x >= b.min.x && a.min.y <= b.max.y && a.max.y >= b.min.y;
+		}
+
 		static bool Intersect(Bounds b, Vector2 origin, Vector2 direction, out float distance)
 		{
 			float tMin = 0f;
@@ -156,7 +162,7 @@ namespace UnityEngine
 					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
 					if ((ra == null && rb == null) || ra == rb) { continue; }
 					long key = Key(a, b);
-					if (s_ignored.Contains(key) || !a.bounds.Intersects(b.bounds)) { continue; }
+					if (s_ignored.Contains(key) || !Overlap(a.bounds, b.bounds)) { continue; }
 					now.Add(key);
 					s_pairs[key] = new KeyValuePair<Collider2D, Collider2D>(a, b);
 					string message = s_contacts.Contains(key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";
