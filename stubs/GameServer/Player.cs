@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace GameServer
 {
-	public class Player
+	public partial class Player
 	{
 		// A new player's profile
 		private const int HEART_MAX = 5;

@@ -21,7 +21,7 @@ namespace GameServer
 		FATAL_ERROR = 5,		// 続行できない
 	}
 
-	public class WebApi
+	public partial class WebApi
 	{
 		// The asset bundles are the plain assets under src/Assets: the stand-in engine's WWW.LoadFromCacheOrDownload
 		// answers any bundle URL at once with that folder, so nothing is downloaded and nothing takes space.
@@ -76,7 +76,23 @@ namespace GameServer
 				{ "home.GetNewsList", GetNewsList },
 				{ "account.RegistDeviceToken", RegistDeviceToken },
 			};
+			// each area's commands, in its own file (WebApi.<Area>.cs)
+			AddSettingsCommands();
+			AddHomeCommands();
+			AddShopCommands();
+			AddStageCommands();
+			AddBattleCommands();
+			AddFriendCommands();
+			AddDebugCommands();
 		}
+
+		partial void AddSettingsCommands();
+		partial void AddHomeCommands();
+		partial void AddShopCommands();
+		partial void AddStageCommands();
+		partial void AddBattleCommands();
+		partial void AddFriendCommands();
+		partial void AddDebugCommands();
 
 		/// <summary>The players kept in a file between runs: read at start, written after each request</summary>
 		public void Load(string path)

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using MiniJSON;
+using UnityEngine;
+using Xunit;
+using Host = Player.Host;
+
+namespace Bom.Tests
+{
+	// The game run from GameMain through the host's frame loop, against the stand-in game server (GameServer.WebApi)
+	// served on 127.0.0.1 by the test, with its own save data: the base of the tests that play a job from the start.
+	[Collection("Engine")]
+	public abstract class HostTestBase : IDisposable
+	{
+		protected readonly HttpListener m_listener = new HttpListener();
+		protected readonly GameServer.WebApi m_server;
+		protected readonly Dictionary<string, Dictionary<string, object>> m_results = new Dictionary<string, Dictionary<string, object>>();
+		protected readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "bom-host-" + Path.GetRandomFileName());
+		protected Host m_host;
+
+		protected HostTestBase()
+		{
+			var probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			string url = "http://127.0.0.1:" + port + "/";
+			m_server = new GameServer.WebApi(url);
+			m_listener.Prefixes.Add(url);
+			m_listener.Start();
+			new Thread(Serve) { IsBackground = true }.Start();
+			// the game reads BOM_WEB_API_URL once a process (BomWebApi's static constructor)
+			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", url);
+			Garvetra.Wt.WebApiClientConfig.Url = url;
+			Garvetra.Wt.WebApi.SessionID = string.Empty;
+		}
+
+		public virtual void Dispose()
+		{
+			if (m_host != null) { m_host.Quit(); }
+			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", null);
+			m_listener.Close();
+		}
+
+		// the server's replies, the last "result" of each command kept
+		void Serve()
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerContext context = m_listener.GetContext();
+					string request;
+					using (var reader = new StreamReader(context.Request.InputStream)) { request = reader.ReadToEnd(); }
+					string reply = m_server.Execute(request);
+					var json = (Dictionary<string, object>)Json.Deserialize(reply);
+					lock (m_results) { m_results[(string)json["commandName"]] = (Dictionary<string, object>)json["result"]; }
+					byte[] body = Encoding.UTF8.GetBytes(reply);
+					context.Response.OutputStream.Write(body, 0, body.Length);
+					context.Response.Close();
+				}
+			}
+			catch (Exception) { }	// the listener was closed
+		}
+
+		protected Dictionary<string, object> IssuedAuth(string command)
+		{
+			lock (m_results) { return (Dictionary<string, object>)m_results[command]["user_auth_data"]; }
+		}
+
+		protected void Boot()
+		{
+			if (m_host != null) { m_host.Quit(); }
+			PlayerLoop.Reset();
+			Application.persistentDataPath = m_dataPath;
+			SaveData.instance = null;
+			ServerData.Instance.Clear();
+			// as a new process's UserAuthData does: the saved player
+			SaveData saved = SaveData.Load();
+			UserAuthData auth = ServerData.Instance.userAuthData;
+			auth.token = saved.token;
+			auth.playerId = saved.playerId;
+			auth.password = saved.password;
+			m_host = new Host(Host.FindAssets());
+			m_host.Start();
+		}
+
+		// frames until done (at most 120 s of game time; the web requests run in real time)
+		protected void RunUntil(Func<bool> done)
+		{
+			for (int frame = 0; frame < 3600 && !done(); ++frame)
+			{
+				m_host.RunFrame();
+				Thread.Sleep(1);
+			}
+			Assert.True(done());
+		}
+
+		protected void Tap(string path)
+		{
+			RunUntil(() => GameObject.Find(path) != null);
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }	// the screen's fade and locks end
+			PlayerLoop.Tap(GameObject.Find(path));
+		}
+
+		protected static bool IsHome()
+		{
+			BomGameEngine engine = BomGameEngine.GetInstance();
+			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
+		}
+
+		protected void FirstBootToHome()
+		{
+			Boot();
+			Tap("UI.OkPopup(Clone)/button.Ok");
+			Tap("button.AgreeTerms");
+			Tap("UI.TermsAgreement(Clone)/button.Ok");
+			Tap("UI.Story(Clone)/button.Skip");
+			RunUntil(IsHome);
+		}
+	}
+}
