@@ -50,6 +50,7 @@ namespace GameServer
 			heartRestoreStart = now;
 			// 最初のアバター(永久、使用中)
 			avatars.Add(new Avatar { avatarId = 1, assetId = 0, avatarCode = "0000", selected = true });
+			GiveStartGifts(now);
 		}
 
 		public Dictionary<string, object> ExportAuth()
@@ -130,6 +131,7 @@ namespace GameServer
 				{ "avatar_id", avatarId },
 				{ "asset_id", assetId },
 				{ "avatar_code", avatarCode },
+				{ "name", Player.AvatarName(avatarId) },
 				{ "is_discovered", true },
 				{ "level", level },
 				{ "level_cap", level },

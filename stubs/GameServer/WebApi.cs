@@ -42,7 +42,7 @@ namespace GameServer
 			{ "com_bomb_through_uls", 70 }, { "com_skul_uls", 80 },
 			{ "on_kick_ull", 2 }, { "on_glove_ull", 3 }, { "on_wall_through_ull", 4 },
 			{ "on_bomb_through_ull", 5 }, { "on_skul_ull", 6 }, { "on_fire_radar_ull", 7 },
-			{ "url_scheme_enable", false }, { "item_limit", new Dictionary<string, object>() },
+			{ "url_scheme_enable", true }, { "item_limit", new Dictionary<string, object>() },
 		};
 
 		private const string PASSWORD_CHARS = "abcdefghjkmnpqrstuvwxyz23456789";
@@ -250,7 +250,7 @@ namespace GameServer
 			Dictionary<string, object> result = new Dictionary<string, object> {
 				{ "user_profile_data", player.ExportProfile(rankingExpire) },
 				{ "home_data", HomeData(player, rankingExpire) },
-				{ "campaign_data", new List<object>() },
+				{ "campaign_data", Campaigns() },
 				{ "play_mode_data", new Dictionary<string, object> {
 					{ "online_battle", new Dictionary<string, object> { { "enabled", 1 } } },
 					{ "friend_battle", new Dictionary<string, object> { { "enabled", 1 } } },
@@ -293,6 +293,7 @@ namespace GameServer
 				}
 			}
 			int achievements = 0;
+			UpdateAchievements(player);
 			foreach (Achievement achievement in player.achievements.Values)
 			{
 				if (achievement.rank > achievement.receivedRank)
@@ -305,8 +306,8 @@ namespace GameServer
 					{ "notice", unread },
 					{ "gift", player.gifts.Count },
 					{ "achievement", achievements },
-					{ "bomber_news", 0 },
-					{ "event", 0 },
+					{ "bomber_news", BomberNewsVersion() },
+					{ "event", 1 },
 					{ "ranking", 0 },
 					{ "settings", 0 },
 					{ "shop", 0 },

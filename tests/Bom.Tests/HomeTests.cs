@@ -40,6 +40,10 @@ namespace Bom.Tests
 			Assert.Equal(playerId, issued["player_id"]);
 			Assert.Equal(issued["player_id"], saved.playerId);
 			Assert.Equal(issued["token"], saved.token);
+			// the unread news come first, a page each
+			Tap("UI.InformationPopup(Clone)/button.Ok");
+			RunUntil(() => BomGameEngine.GetInstance().GetUIController().GetDecidedComponent() == null);
+			Tap("UI.InformationPopup(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.TransitNoticePopup(Clone)") != null);
 			Assert.Equal(playerId, GameObject.Find("UI.TransitNoticePopup(Clone)/text.PlayerCode").GetComponent<Text>().text);
 		}

@@ -1,0 +1,296 @@
+// The stand-in for the game's server: the home screen's menus. The gift box (gift.*), choosing an avatar
+// (avatar.Choose), the achievements computed from the player's state (achievement.*), the bomber news and the
+// campaigns the home screen shows (901: the event's web view, 907: practice), all from the players' state.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public partial class WebApi
+	{
+		private const int GIFT_HISTORY_MAX = 99;
+		private const int NEWS_IMPORTANT = 2;			// NewsData.IMPORTANT, TOPNEWS: 未読ならホームがポップアップで出す
+		private const int NEWS_TOPNEWS = 99;
+		private const long BOMBER_NEWS_WEEK = 7L * 24 * 60 * 60;
+		private const int BOMBER_NEWS_ISSUES = 3;		// 載せる号(今週の号と前の号)
+		private const int BOMBER_NEWS_RANKUP_USERS = 3;
+		private const int CAMPAIGN_EVENT = 901;			// CampaignData.KIND_EVENT_ONLINE_BATTLE_DISP
+		private const int CAMPAIGN_PRACTICE = 907;		// CampaignData.KIND_EVENT_PRACTICE_BATTLE
+		private const int CAMPAIGN_ALL_DAYS = 127;		// dayofweek: 月～日
+		private const int CAMPAIGN_ALL_HOURS = 0xFFFFFF;	// hours: 0～23 時
+
+		// 実績: 条件の文(ランクの目標値が入る)、ランクごとの目標値、報酬(アイテムとランクごとの数)、進み具合
+		private class AchievementMaster
+		{
+			public int id;
+			public string text;
+			public int[] required;
+			public int itemId;
+			public int[] quantity;
+			public Func<Player, int> value;
+		}
+
+		private static readonly AchievementMaster[] ACHIEVEMENTS = {
+			new AchievementMaster { id = 1, text = "ステージを{0}こクリアする", required = new[] { 1, 5, 10, 30, 50, 100, 200 },
+				itemId = Player.ITEM_COIN, quantity = new[] { 100, 200, 300, 500, 500, 1000, 2000 }, value = p => p.lastUnlockedStage - 1 },
+			new AchievementMaster { id = 2, text = "キャラクターを{0}体あつめる", required = new[] { 2, 3 },
+				itemId = Player.ITEM_DIA_FREE, quantity = new[] { 5, 10 }, value = p => p.avatars.Count },
+			new AchievementMaster { id = 3, text = "コインを{0}枚ためる", required = new[] { 100, 500, 1000, 5000 },
+				itemId = Player.ITEM_HEART, quantity = new[] { 1, 2, 3, 5 }, value = p => p.coin },
+		};
+
+		partial void AddHomeCommands()
+		{
+			m_news.Add(new News {
+				id = "2", kind = NEWS_IMPORTANT, startTime = Now(), endTime = Now() + 10L * 365 * 24 * 60 * 60,
+				subject = "プレゼントをお届けしました", body = "はじめてのプレゼントをプレゼントボックスにお届けしました。\nホームの「プレゼント」から受け取ってください。",
+			});
+			m_news.Add(new News {
+				id = "3", kind = NEWS_TOPNEWS, startTime = Now(), endTime = Now() + 10L * 365 * 24 * 60 * 60,
+				subject = "ボンバー新聞 創刊！", body = "ランキング上位のプレイヤーを毎週ボンバー新聞で紹介します。",
+			});
+			m_sessionCommands.Add("home.GetBomberNews", GetBomberNews);
+			m_sessionCommands.Add("gift.GetData", GetGiftData);
+			m_sessionCommands.Add("gift.Accept", AcceptGift);
+			m_sessionCommands.Add("gift.GetAcceptHistory", GetGiftAcceptHistory);
+			m_sessionCommands.Add("avatar.Choose", ChooseAvatar);
+			m_sessionCommands.Add("achievement.GetList", GetAchievementList);
+			m_sessionCommands.Add("achievement.Receive", ReceiveAchievement);
+		}
+
+		//---------------- gift
+
+		private Dictionary<string, object> GetGiftData(Player player, Dictionary<string, string> p)
+		{
+			player.ShownGifts(Now());
+			return Ok(new Dictionary<string, object> { { "gift_list_data", player.ExportGifts() } });
+		}
+
+		// gift_id 0 はすべて受け取る
+		private Dictionary<string, object> AcceptGift(Player player, Dictionary<string, string> p)
+		{
+			long now = Now();
+			int giftId;
+			int.TryParse(Get(p, "gift_id"), out giftId);
+			List<Gift> accepted = giftId == 0
+				? new List<Gift>(player.ShownGifts(now))
+				: player.ShownGifts(now).FindAll(gift => gift.giftId == giftId);
+			if (accepted.Count == 0)
+			{
+				return Error(ResultCode.USER_ERROR, "GIFT_NOT_FOUND", giftId == 0 ? "受け取れるプレゼントがありません。" : "このプレゼントはもう受け取っています。", "gift_id: " + giftId);
+			}
+			List<object> avatars = new List<object>();
+			foreach (Gift gift in accepted)
+			{
+				Dictionary<string, object> avatar = player.AcceptGift(gift, now, NewAvatar);
+				if (avatar != null)
+				{
+					avatars.Add(avatar);
+				}
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
+				{ "user_avatar_data", player.ExportAvatars() },
+				{ "gift_list_data", player.ExportGifts() },
+				{ "home_data", HomeData(player, RankingExpire()) },
+				{ "command_result", new Dictionary<string, object> { { "accepted_avatar_list", avatars } } },
+			});
+		}
+
+		private Dictionary<string, object> GetGiftAcceptHistory(Player player, Dictionary<string, string> p)
+		{
+			int offset;
+			int count;
+			int.TryParse(Get(p, "offset"), out offset);
+			if (!int.TryParse(Get(p, "count"), out count) || count > GIFT_HISTORY_MAX)
+			{
+				count = GIFT_HISTORY_MAX;
+			}
+			List<object> list = new List<object>();
+			for (int i = Math.Max(offset, 0); i < player.acceptedGifts.Count && list.Count < count; i++)
+			{
+				list.Add(player.acceptedGifts[i].Export());
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "command_result", new Dictionary<string, object> { { "gift_list", list } } },
+			});
+		}
+
+		//---------------- avatar
+
+		private static Avatar NewAvatar(int avatarId)
+		{
+			int assetId = Player.AvatarAssetId(avatarId);
+			return new Avatar { avatarId = avatarId, assetId = assetId, avatarCode = assetId.ToString("0000") };
+		}
+
+		// choose_type 0: 使う 1: コインで延長 2: ダイヤで延長
+		private Dictionary<string, object> ChooseAvatar(Player player, Dictionary<string, string> p)
+		{
+			int avatarId;
+			int.TryParse(Get(p, "avatar_id"), out avatarId);
+			Avatar avatar = player.avatars.Find(a => a.avatarId == avatarId);
+			if (avatar == null)
+			{
+				return Error(ResultCode.USER_ERROR, "AVATAR_NOT_FOUND", "このキャラクターは持っていません。", "avatar_id: " + avatarId);
+			}
+			if (Get(p, "choose_type") != "0")
+			{
+				return Error(ResultCode.USER_ERROR, "AVATAR_NOT_RENTAL", "このキャラクターは延長できません。", "avatar_id: " + avatarId);
+			}
+			foreach (Avatar a in player.avatars)
+			{
+				a.selected = (a == avatar);
+			}
+			return Ok(new Dictionary<string, object> { { "user_avatar_data", player.ExportAvatars() } });
+		}
+
+		//---------------- achievement
+
+		// 各実績の進み具合と、達成したランク(HomeData の achievement バッジが数える)
+		private static void UpdateAchievements(Player player)
+		{
+			foreach (AchievementMaster master in ACHIEVEMENTS)
+			{
+				Achievement achievement = player.GetAchievement(master.id);
+				achievement.value = master.value(player);
+				achievement.rank = 0;
+				while (achievement.rank < master.required.Length && achievement.value >= master.required[achievement.rank])
+				{
+					achievement.rank++;
+				}
+			}
+		}
+
+		// AchievementData: 次に受け取るランク(すべて受け取ったら最後のランク)
+		private static Dictionary<string, object> ExportAchievement(Player player, AchievementMaster master)
+		{
+			Achievement achievement = player.GetAchievement(master.id);
+			bool completed = achievement.receivedRank >= master.required.Length;
+			int index = Math.Min(achievement.receivedRank, master.required.Length - 1);
+			return new Dictionary<string, object> {
+				{ "achievement_id", master.id },
+				{ "value", achievement.value },
+				{ "rank", index + 1 },
+				{ "required_value", master.required[index] },
+				{ "condition_text", string.Format(master.text, master.required[index]) },
+				{ "item_set_id", master.id * 100 + index + 1 },
+				{ "item_list", new List<object> { new Dictionary<string, object> {
+					{ "item_id", master.itemId }, { "detail_id", 0 }, { "quantity", master.quantity[index] } } } },
+				{ "has_gift", !completed && achievement.value >= master.required[index] },
+				{ "show_popup", false },
+				{ "is_completed", completed },
+			};
+		}
+
+		private Dictionary<string, object> GetAchievementList(Player player, Dictionary<string, string> p)
+		{
+			UpdateAchievements(player);
+			List<object> list = new List<object>();
+			foreach (AchievementMaster master in ACHIEVEMENTS)
+			{
+				list.Add(ExportAchievement(player, master));
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "home_data", HomeData(player, RankingExpire()) },
+				{ "command_result", new Dictionary<string, object> { { "achievement_list", list } } },
+			});
+		}
+
+		// 報酬はプレゼントボックスに届く
+		private Dictionary<string, object> ReceiveAchievement(Player player, Dictionary<string, string> p)
+		{
+			int achievementId;
+			int rank;
+			int.TryParse(Get(p, "achievement_id"), out achievementId);
+			int.TryParse(Get(p, "rank"), out rank);
+			AchievementMaster master = Array.Find(ACHIEVEMENTS, a => a.id == achievementId);
+			if (master == null)
+			{
+				return Error(ResultCode.USER_ERROR, "ACHIEVEMENT_NOT_FOUND", "この実績はありません。", "achievement_id: " + achievementId);
+			}
+			UpdateAchievements(player);
+			Achievement achievement = player.GetAchievement(master.id);
+			if (rank != achievement.receivedRank + 1 || rank > master.required.Length)
+			{
+				return Error(ResultCode.USER_ERROR, "ACHIEVEMENT_RECEIVED", "この実績の報酬はもう受け取っています。", "rank: " + rank);
+			}
+			if (achievement.rank < rank)
+			{
+				return Error(ResultCode.USER_ERROR, "ACHIEVEMENT_NOT_REACHED", "この実績はまだ達成していません。", "rank: " + rank);
+			}
+			achievement.receivedRank = rank;
+			player.GiveGift(master.itemId, 0, master.quantity[rank - 1],
+				"実績「" + string.Format(master.text, master.required[rank - 1]) + "」の報酬", Now(), 0);
+			return Ok(new Dictionary<string, object> {
+				{ "gift_list_data", player.ExportGifts() },
+				{ "home_data", HomeData(player, RankingExpire()) },
+				{ "command_result", new Dictionary<string, object> { { "achievement_info", ExportAchievement(player, master) } } },
+			});
+		}
+
+		//---------------- bomber news
+
+		// 号は週ごと: 今週の号の番号(ホームの bomber_news バッジ. 変わるとホームが新聞を出す)
+		private static int BomberNewsVersion()
+		{
+			return (int)(Now() / BOMBER_NEWS_WEEK);
+		}
+
+		// 今週の号と前の号. 一面は順位の高いプレイヤー 2 人、ランクアップ欄はその次のプレイヤー
+		private Dictionary<string, object> GetBomberNews(Player player, Dictionary<string, string> p)
+		{
+			List<Player> players = new List<Player>(m_players.Values);
+			players.Sort((a, b) => a.rank != b.rank ? b.rank - a.rank : b.lastUnlockedStage - a.lastUnlockedStage);
+			List<object> headline = new List<object>();
+			List<object> rankup = new List<object>();
+			for (int i = 0; i < players.Count && i < 2 + BOMBER_NEWS_RANKUP_USERS; i++)
+			{
+				Player user = players[i];
+				Avatar avatar = user.avatars.Find(a => a.selected) ?? user.avatars[0];
+				string caption = i == 0 ? "ランク" + user.rank + "でトップ！" : "ステージ" + user.lastUnlockedStage + "に挑戦中";
+				(i < 2 ? headline : rankup).Add(new Dictionary<string, object> {
+					{ "player_id", user.playerId }, { "name", user.nickname }, { "user_rank", user.rank },
+					{ "user_rank_type", 0 }, { "user_rank_var", 0 }, { "avatar_id", avatar.avatarId },
+					{ "avatar_asset_id", avatar.assetId }, { "caption", caption },
+				});
+			}
+			List<object> issues = new List<object>();
+			int version = BomberNewsVersion();
+			for (int i = 0; i < BOMBER_NEWS_ISSUES; i++)
+			{
+				issues.Add(new Dictionary<string, object> {
+					{ "id", version - i }, { "date", (version - i) * BOMBER_NEWS_WEEK },
+					{ "headline_text", "ボンバー新聞 第" + (version - i) + "号" },
+					{ "headline_user_list", headline }, { "rankup_user_list", rankup },
+				});
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "command_result", new Dictionary<string, object> { { "news_list", issues }, { "movie_url", m_url + "hint" } } },
+			});
+		}
+
+		//---------------- campaign
+
+		// 開催中のキャンペーン: イベント(ホームのイベントボタンがウェブビューを開く)と練習
+		private List<object> Campaigns()
+		{
+			long start = new DateTimeOffset(DateTime.UtcNow.Date, TimeSpan.Zero).ToUnixTimeSeconds();
+			return new List<object> {
+				Campaign(CAMPAIGN_EVENT, "UI.Home.EventBg", m_url + "event", "UI.Home.EventButton", start),
+				Campaign(CAMPAIGN_PRACTICE, string.Empty, string.Empty, string.Empty, start),
+			};
+		}
+
+		private static Dictionary<string, object> Campaign(int kind, string value1, string value2, string value3, long start)
+		{
+			return new Dictionary<string, object> {
+				{ "id", kind }, { "kind", kind }, { "description", string.Empty },
+				{ "value1", value1 }, { "value2", value2 }, { "value3", value3 },
+				{ "dayofweek", CAMPAIGN_ALL_DAYS }, { "hours", CAMPAIGN_ALL_HOURS }, { "start_minutes", 0 }, { "end_minutes", 59 },
+				{ "minutes_flag", 0 }, { "repeat_start", start }, { "repeat_end", start + 365L * 24 * 60 * 60 },
+				{ "priority", 0 }, { "enable", 1 },
+			};
+		}
+	}
+}
