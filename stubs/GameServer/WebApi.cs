@@ -169,7 +169,7 @@ namespace GameServer
 				} },
 				{ "server_ad_data", new Dictionary<string, object> {
 					{ "ad_asset_bundles_url", assetBundlesUrl },
-					{ "ad_display_settings", new Dictionary<string, object>() },
+					{ "ad_display_settings", AdDisplaySettings() },
 				} },
 			});
 		}
@@ -261,7 +261,7 @@ namespace GameServer
 				result["user_avatar_data"] = player.ExportAvatars();
 				result["user_limit_item_list"] = new List<object>();
 				result["server_params"] = SERVER_PARAMS;
-				result["shop_item_list"] = new List<object>();
+				result["shop_item_list"] = ShopItemList();
 				result["gift_list_data"] = player.ExportGifts();
 			}
 			return Ok(result);

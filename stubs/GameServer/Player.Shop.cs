@@ -1,0 +1,59 @@
+// The stand-in for the game's server: a player's purchases (age category, bills begun, receipts taken) and the ads'
+// rewards and login bonus.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public partial class Player
+	{
+		// BomType.GIFT.ItemID
+		public const int GIFT_DIA_FREE = 1;
+		public const int GIFT_COIN = 5;
+		public const int GIFT_HEART = 6;
+		public const int GIFT_GLASSES = 7;
+		public const int GIFT_BARRIER = 8;
+		public const int GIFT_SPECIAL_SLOT_TICKET = 9;
+		public const int GIFT_ONLINE_BATTLE_TICKET = 11;
+		public const int GIFT_FRIEND_BATTLE_TICKET = 12;
+
+		public int ageCategory;		// 0: まだ聞いていない
+		public Dictionary<string, int> billTags = new Dictionary<string, int>();	// BeginBill のタグ → billing_item_id
+		public HashSet<string> receipts = new HashSet<string>();	// ダイヤにしたレシート
+
+		// ダイヤを使う(無償から). 足りなければ使わない
+		public bool UseDiamond(int num)
+		{
+			if (diamondFree + diamondPaid < num)
+			{
+				return false;
+			}
+			int free = Math.Min(diamondFree, num);
+			diamondFree -= free;
+			diamondPaid -= num - free;
+			return true;
+		}
+
+		public void FillHeart(long now)
+		{
+			heart = HEART_MAX;
+			heartRestoreStart = now;
+		}
+
+		// アイテムを足す(BomType.GIFT.ItemID)
+		public void AddItem(int itemId, int num)
+		{
+			switch (itemId)
+			{
+			case GIFT_DIA_FREE: diamondFree += num; break;
+			case GIFT_COIN: coin = Math.Min(coin + num, COIN_MAX); break;
+			case GIFT_HEART: heart = Math.Min(heart + num, HEART_MAX); break;
+			case GIFT_GLASSES: glasses += num; break;
+			case GIFT_BARRIER: barrier += num; break;
+			case GIFT_SPECIAL_SLOT_TICKET: specialSlotTicket += num; break;
+			case GIFT_ONLINE_BATTLE_TICKET: battleTicket += num; break;
+			case GIFT_FRIEND_BATTLE_TICKET: friendTicket += num; break;
+			}
+		}
+	}
+}
