@@ -71,7 +71,7 @@ namespace GameServer
 				{ "rank_asset_id", 0 },
 				{ "last_unlocked_stage", lastUnlockedStage },
 				{ "max_stage", MAX_STAGE },
-				{ "battle_result", false },
+				{ "battle_result", battleRoomId != 0 },
 				{ "coin", coin },
 				{ "coin_max", COIN_MAX },
 				{ "coin_restore_interval", 0 },
