@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: what the player does for the game, and no more. It points the engine at the plain
-// assets (src/Assets), creates the start object holding GameMain as the game's first scene would, runs frames, and
-// takes the commands of standard input (Program.cs reads them):
+// assets (src/Assets), creates the start object holding GameMain as the game's first scene would (or TestGameStart
+// with a start sequence name, as a test scene would), runs frames, and takes the commands of standard input
+// (Program.cs reads them):
 //   tap NAME                  pointer down, up and click on the active object of that name or path
 //   type NAME TEXT            sets the text of the input field of that name or path, as typed
 //   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
@@ -48,10 +49,15 @@ namespace Player
 			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets");
 		}
 
-		/// <summary>Loads the first scene: one object holding GameMain.</summary>
-		public void Start()
+		/// <summary>Loads the first scene: one object holding GameMain, or, given a start sequence name, a test scene's
+		/// object holding TestGameStart set to that name (its fields are set before it wakes).</summary>
+		public void Start(string startSequenceName = null)
 		{
-			new GameObject("GameMain").AddComponent<GameMain>();
+			if (startSequenceName == null) { new GameObject("GameMain").AddComponent<GameMain>(); return; }
+			GameObject go = new GameObject("TestGameStart");
+			go.SetActive(false);
+			go.AddComponent<TestGameStart>().SetStartSequenceName(startSequenceName);
+			go.SetActive(true);
 		}
 
 		public void RunFrame()

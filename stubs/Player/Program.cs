@@ -1,6 +1,7 @@
 // Stand-in for the Unity player: the program. Frames run at 30 a second in real time; a reader thread queues the
 // lines of standard input, and the frame loop takes them between frames (none while a wait runs). The game's log
 // (Debug) is on standard output. The end of input, the quit command or Application.Quit ends the program.
+// Usage: Player [START_SEQUENCE]   (a sequence name, e.g. DebugMenuSequence: the test scene's start instead of GameMain)
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
@@ -11,7 +12,7 @@ namespace Player
 {
 	static class Program
 	{
-		static int Main()
+		static int Main(string[] args)
 		{
 			// null: the end of input
 			ConcurrentQueue<string> lines = new ConcurrentQueue<string>();
@@ -28,7 +29,7 @@ namespace Player
 			reader.Start();
 
 			Host host = new Host(Host.FindAssets());
-			host.Start();
+			host.Start(args.Length > 0 ? args[0] : null);
 
 			Stopwatch clock = Stopwatch.StartNew();
 			double frameMs = PlayerLoop.DefaultFrameTime * 1000.0;

@@ -73,7 +73,8 @@ namespace Bom.Tests
 			lock (m_results) { return (Dictionary<string, object>)m_results[command]["user_auth_data"]; }
 		}
 
-		protected void Boot()
+		// from GameMain, or given a start sequence name, from a test scene's TestGameStart
+		protected void Boot(string startSequenceName = null)
 		{
 			if (m_host != null) { m_host.Quit(); }
 			PlayerLoop.Reset();
@@ -87,7 +88,7 @@ namespace Bom.Tests
 			auth.playerId = saved.playerId;
 			auth.password = saved.password;
 			m_host = new Host(Host.FindAssets());
-			m_host.Start();
+			m_host.Start(startSequenceName);
 		}
 
 		// frames until done (at most 120 s of game time; the web requests run in real time)

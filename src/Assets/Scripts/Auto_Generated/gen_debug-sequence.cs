@@ -37,8 +37,6 @@ namespace Bom
 			m_uiController.EnableBg();
 			m_uiController.EnableUserStatus();
 
-			BomGameEngine.GetInstance().GetSequenceManager().Change(new TitleSequence());
-
 			// ゲームに必要な通信を行ってホームに戻る
 			ServerData serverData = BomGameEngine.GetCommonWork().ServerData;
 			UserAuthData userAuthData = serverData.userAuthData;

@@ -15,6 +15,9 @@ public class TestGameStart : MonoBehaviour
 	// Use this for initialization
 	void Awake ()
 	{
+		BomTestGameParam param = new BomTestGameParam();
+		param.gameTitle = BomType.GAME_TITLE.TEST;
+		BomTestGame.StartGame( m_startSequenceName, param );
 	}
 
 	// Update is called once per frame
