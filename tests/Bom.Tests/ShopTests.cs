@@ -29,6 +29,25 @@ namespace Bom.Tests
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
+			Tap("UI.TransitNoticePopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.TransitNoticePopup(Clone)") == null);
+		}
+
+		// a command to the server alone, as the client sends it; its reply
+		Dictionary<string, object> Execute(string ssid, string command, string parameters)
+		{
+			return (Dictionary<string, object>)MiniJSON.Json.Deserialize(m_server.Execute(
+				"{\"command_name\":\"" + command + "\",\"ssid\":\"" + ssid + "\",\"params\":{" + parameters + "}}"));
+		}
+
+		string Regist()
+		{
+			return (string)((Dictionary<string, object>)Execute(null, "account.Regist", "\"platform\":2")["result"])["ssid"];
+		}
+
+		static object Profile(Dictionary<string, object> reply, string key)
+		{
+			return ((Dictionary<string, object>)((Dictionary<string, object>)reply["result"])["user_profile_data"])[key];
 		}
 
 		static string TextOf(string path)
@@ -57,6 +76,111 @@ namespace Bom.Tests
 
 			RunUntilText("button.Glasses/text.Glasses.Num", "3");
 			RunUntilText("UI.UserStatus(Clone)/button.Diamond/text.Diamond", "3");
+		}
+
+		[Fact]
+		public void DiamondShop_BuyAsksTheAgeThenTheStoreNeverPays_NoDiamondAdded()
+		{
+			FirstBootToHome();
+
+			Tap("UI.UserStatus(Clone)/button.Diamond");
+			RunUntilText("UI.DiamondShop.ButtonItem(Clone)/text.number_of_diamonds", "10");
+			Assert.Equal(3, GameObject.Find("group.DiamondList").transform.childCount);
+			Tap("UI.DiamondShop.ButtonItem(Clone)");
+			RunUntilText("UI.YesNoPopup(Clone)/text.Message", "ダイヤ10個を購入しますか？");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			Tap("UI.AgeVerificationPopup(Clone)/button.mt17");
+
+			RunUntilText("UI.BootErrorPopup(Clone)/text.Message", "購入できませんでした。");
+			Assert.Equal("0", TextOf("UI.UserStatus(Clone)/button.Diamond/text.Diamond"));
+		}
+
+		[Fact]
+		public void DiamondShop_UnfinishedPurchaseIsRetried_EndBillAddsItsDiamonds()
+		{
+			FirstBootToHome();
+			string receipt = "{\"productId\":\"bom.diamond.50\",\"orderId\":\"test-order-1\"}";
+			GarvetraCommonIAB.AndroidIAB.AddToInventory(new GarvetraCommonIAB.Purchase(receipt, "test-signature"));
+
+			Tap("UI.UserStatus(Clone)/button.Diamond");
+
+			RunUntilText("UI.UserStatus(Clone)/button.Diamond/text.Diamond", "55");
+		}
+
+		[Fact]
+		public void ItemShop_TooFewDiamonds_OpensTheDiamondShop()
+		{
+			FirstBootToHome();
+
+			Tap("button.Shop");
+			Tap("button.Barrier");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+
+			RunUntil(() => GameObject.Find("UI.DiamondShop(Clone)/group.DiamondList/UI.DiamondShop.ButtonItem(Clone)") != null);
+			Assert.Equal("0", TextOf("button.Barrier/text.Barrier.Num"));
+		}
+
+		[Fact]
+		public void NoHeart_HeartButtonWithoutHearts_FillHeartWithDiamonds()
+		{
+			HomeWith(player => { player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); player.diamondFree = 6; });
+			Assert.Equal("0", TextOf("UI.UserStatus(Clone)/button.Heart/text.Heart"));
+
+			Tap("UI.UserStatus(Clone)/button.Heart");
+			RunUntilText("UI.NoHeartAndCoinPopup(Clone)/button.Ok/text.Price", "5");
+			Tap("UI.NoHeartAndCoinPopup(Clone)/button.Ok");
+			RunUntilText("UI.YesNoPopup(Clone)/text.Message", "ダイヤ5個でボムハートを満タンにしますか？");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+
+			RunUntilText("UI.UserStatus(Clone)/button.Heart/text.Heart", "5");
+			RunUntilText("UI.UserStatus(Clone)/button.Diamond/text.Diamond", "1");
+			RunUntil(() => GameObject.Find("UI.NoHeartAndCoinPopup(Clone)") == null);
+		}
+
+		[Fact]
+		public void NoHeart_WithoutDiamonds_GoesToTheDiamondShop()
+		{
+			HomeWith(player => { player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
+
+			Tap("UI.UserStatus(Clone)/button.Heart");
+			Tap("UI.NoHeartAndCoinPopup(Clone)/button.Ok");
+
+			RunUntil(() => GameObject.Find("UI.DiamondShop(Clone)/group.DiamondList/UI.DiamondShop.ButtonItem(Clone)") != null);
+			Assert.Equal("0", TextOf("UI.UserStatus(Clone)/button.Heart/text.Heart"));
+		}
+
+		[Fact]
+		public void Server_PurchasesWithoutTheDiamondsAreRefused()
+		{
+			string ssid = Regist();
+
+			Dictionary<string, object> buy = Execute(ssid, "shop.BuyItem", "\"item_id\":7");
+			Dictionary<string, object> fill = Execute(ssid, "profile.FillHeart", "");
+
+			Assert.Equal(1L, buy["resultCode"]);
+			Assert.Equal("NOT_ENOUGH_DIAMOND", buy["errorCode"]);
+			Assert.Equal(1L, fill["resultCode"]);
+			Assert.Equal("NOT_ENOUGH_DIAMOND", fill["errorCode"]);
+		}
+
+		[Fact]
+		public void Server_BillingAsksTheAgeOnceAndTakesEachReceiptOnce()
+		{
+			string ssid = Regist();
+			string receipt = "\"receipt\":\"{\\\"productId\\\":\\\"bom.diamond.10\\\",\\\"orderId\\\":\\\"1\\\"}\"";
+
+			Dictionary<string, object> ask = (Dictionary<string, object>)((Dictionary<string, object>)Execute(ssid, "shop.BeginBill", "\"bill_item_id\":1,\"age_category\":0")["result"])["command_result"];
+			Execute(ssid, "shop.BeginBill", "\"bill_item_id\":1,\"age_category\":3");
+			Dictionary<string, object> known = (Dictionary<string, object>)((Dictionary<string, object>)Execute(ssid, "shop.BeginBill", "\"bill_item_id\":1,\"age_category\":0")["result"])["command_result"];
+			Dictionary<string, object> first = Execute(ssid, "shop.EndBill", receipt);
+			Dictionary<string, object> again = Execute(ssid, "shop.EndBill", receipt);
+			Dictionary<string, object> forged = Execute(ssid, "shop.EndBill", "\"receipt\":\"paid\"");
+
+			Assert.Equal(1L, ask["error_cd"]);
+			Assert.Equal(0L, known["error_cd"]);
+			Assert.Equal(10L, Profile(first, "diamond"));
+			Assert.Equal("USED_RECEIPT", again["errorCode"]);
+			Assert.Equal("INVALID_RECEIPT", forged["errorCode"]);
 		}
 	}
 }

@@ -655,6 +655,11 @@ namespace Bom
 					return false;
 				}
 				m_userStatusUI.SetInteractableControl(true);
+				UIComponent heart = m_userStatusUI.GetUIComponent(USER_STATUS_HEART);
+				if (heart != null) {
+					// ハートが無ければハート不足ポップアップ (ダイヤで回復)
+					heart.AddDecideEventListener((data) => { CheckHeart(); });
+				}
 				UpdateUserStatus();
 			}
 			return true;
