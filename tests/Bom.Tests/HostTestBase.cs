@@ -73,7 +73,8 @@ namespace Bom.Tests
 			lock (m_results) { return (Dictionary<string, object>)m_results[command]["user_auth_data"]; }
 		}
 
-		protected void Boot()
+		// from GameMain, or given a start sequence name, from a test scene's TestGameStart
+		protected void Boot(string startSequenceName = null)
 		{
 			if (m_host != null) { m_host.Quit(); }
 			PlayerLoop.Reset();
@@ -87,7 +88,7 @@ namespace Bom.Tests
 			auth.playerId = saved.playerId;
 			auth.password = saved.password;
 			m_host = new Host(Host.FindAssets());
-			m_host.Start();
+			m_host.Start(startSequenceName);
 		}
 
 		// frames until done (at most 120 s of game time; the web requests run in real time)
@@ -112,6 +113,28 @@ namespace Bom.Tests
 		{
 			BomGameEngine engine = BomGameEngine.GetInstance();
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
+		}
+
+		// the home's start-up popups closed as a player would, until the home is left alone: the unread news (a page
+		// each), the take-over notice, the bomber news
+		protected void PassHomePopups()
+		{
+			string[] buttons = { "UI.InformationPopup(Clone)/button.Ok", "UI.TransitNoticePopup(Clone)/button.Ok", "UI.BomberNews(Clone)/button.back" };
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			int idle = 0;
+			for (int frame = 0; frame < 3600 && idle < 60; ++frame)
+			{
+				m_host.RunFrame();
+				Thread.Sleep(1);
+				GameObject button = null;
+				foreach (string path in buttons) { button = button ?? GameObject.Find(path); }
+				idle = (button == null && IsHome()) ? idle + 1 : 0;
+				if (button != null && uiController.GetDecidedComponent() == null && !uiController.IsLockedAll())
+				{
+					PlayerLoop.Tap(button);
+				}
+			}
+			Assert.True(idle >= 60);
 		}
 
 		protected void FirstBootToHome()
