@@ -2,20 +2,24 @@
 // assets (src/Assets), creates the start object holding GameMain as the game's first scene would (or TestGameStart
 // with a start sequence name, as a test scene would), runs frames, and takes the commands of standard input
 // (Program.cs reads them):
-//   tap NAME                  pointer down, up and click on the active object of that name or path
+//   tap NAME                  pointer down, up and click on the active object of that name or path (NAME#N: the Nth
+//                             of the active objects of that name or path in screen's order, as screen numbers rows)
 //   type NAME TEXT            sets the text of the input field of that name or path, as typed
 //   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
 //   touch down|move|up X Y    touch 0 (and mouse button 0) at screen position X Y
 //   wait SECONDS              that many seconds of frames before the next command
-//   screen                    prints the active UI objects with their texts
+//   screen                    prints the active UI objects with their texts, the immediate-mode GUI's buttons with
+//                             the position a touch takes, and the sounds playing
 //   quit                      OnApplicationQuit, then the scene is torn down
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using USnd;
 
 namespace Player
 {
@@ -84,13 +88,13 @@ namespace Player
 			switch (words[0])
 			{
 			case "tap":
-				GameObject target = arg.Length == 0 ? null : GameObject.Find(arg);
+				GameObject target = arg.Length == 0 ? null : Find(arg);
 				if (target == null) { Console.WriteLine("Player: no active object " + arg); return; }
 				PlayerLoop.Tap(target);
 				return;
 			case "type":
 				string[] field = arg.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
-				GameObject input = field.Length == 0 ? null : GameObject.Find(field[0]);
+				GameObject input = field.Length == 0 ? null : Find(field[0]);
 				if (input == null || input.GetComponent<InputField>() == null) { Console.WriteLine("Player: no active input field " + arg); return; }
 				input.GetComponent<InputField>().text = field.Length > 1 ? field[1] : string.Empty;
 				return;
@@ -139,24 +143,67 @@ namespace Player
 
 		//------------------------------------------------
 		// screen: the active UI objects (graphics, controls, canvases, pointer handlers), one a line, by path
-		// (what tap takes), with their texts
+		// (what tap takes; objects sharing a path numbered #N), with their texts
 		static void PrintScreen()
 		{
 			Console.WriteLine("screen (" + Time.time.ToString("0.00", CultureInfo.InvariantCulture) + " s):");
-			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			List<KeyValuePair<string, GameObject>> objects = ActiveObjects();
+			Dictionary<string, int> count = new Dictionary<string, int>();
+			Dictionary<string, int> seen = new Dictionary<string, int>();
+			foreach (KeyValuePair<string, GameObject> entry in objects)
 			{
-				if (go.transform.parent == null) { PrintTree(go.transform, go.name); }
+				count[entry.Key] = count.ContainsKey(entry.Key) ? count[entry.Key] + 1 : 1;
+			}
+			foreach (KeyValuePair<string, GameObject> entry in objects)
+			{
+				seen[entry.Key] = seen.ContainsKey(entry.Key) ? seen[entry.Key] + 1 : 1;
+				string line = Describe(entry.Value);
+				if (line != null) { Console.WriteLine("  " + entry.Key + (count[entry.Key] > 1 ? "#" + seen[entry.Key] : string.Empty) + line); }
+			}
+			// the immediate-mode GUI's buttons, with the screen position a touch takes (y up from the bottom)
+			foreach (KeyValuePair<Rect, string> button in PlayerLoop.GuiButtons())
+			{
+				Console.WriteLine("  GUI.Button \"" + Escape(button.Value) + "\" (touch " + (int)button.Key.center.x + " " + (int)(Screen.height - button.Key.center.y) + ")");
+			}
+			foreach (AudioManager audio in UnityEngine.Object.FindObjectsOfType<AudioManager>())
+			{
+				List<string> labels = audio.GetPlayingLabels();
+				if (labels.Count > 0) { Console.WriteLine("  sound: " + string.Join(" ", labels)); }
 			}
 		}
 
-		static void PrintTree(Transform transform, string path)
+		// the active objects by path, in screen's order
+		static List<KeyValuePair<string, GameObject>> ActiveObjects()
 		{
-			string line = Describe(transform.gameObject);
-			if (line != null) { Console.WriteLine("  " + path + line); }
+			List<KeyValuePair<string, GameObject>> objects = new List<KeyValuePair<string, GameObject>>();
+			foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>())
+			{
+				if (go.transform.parent == null) { AddTree(objects, go.transform, go.name); }
+			}
+			return objects;
+		}
+
+		static void AddTree(List<KeyValuePair<string, GameObject>> objects, Transform transform, string path)
+		{
+			objects.Add(new KeyValuePair<string, GameObject>(path, transform.gameObject));
 			foreach (Transform child in transform)
 			{
-				if (child.gameObject.activeSelf) { PrintTree(child, path + "/" + child.name); }
+				if (child.gameObject.activeSelf) { AddTree(objects, child, path + "/" + child.name); }
 			}
+		}
+
+		// the active object of that name or path; NAME#N the Nth of them in screen's order
+		static GameObject Find(string name)
+		{
+			int mark = name.LastIndexOf('#');
+			int nth;
+			if (mark < 0 || !int.TryParse(name.Substring(mark + 1), out nth)) { return GameObject.Find(name); }
+			string path = "/" + name.Substring(0, mark).TrimStart('/');
+			foreach (KeyValuePair<string, GameObject> entry in ActiveObjects())
+			{
+				if (("/" + entry.Key).EndsWith(path) && --nth == 0) { return entry.Value; }
+			}
+			return null;
 		}
 
 		static string Describe(GameObject go)

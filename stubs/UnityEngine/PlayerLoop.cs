@@ -7,6 +7,7 @@
 //   PlayerLoop.Touch(TouchPhase.Began, x, y)     touch 0 and mouse button 0, seen from the next frame
 //   PlayerLoop.Tap(gameObject)                   pointer enter, down, up, click and exit on a UI object (EventSystems)
 //   PlayerLoop.SetScreenSize(width, height)
+//   PlayerLoop.GuiButtons()                      the immediate-mode GUI buttons of the last frame (GUI.Button)
 //   PlayerLoop.Reset()                           destroys every scene object and clears time, input and asset caches
 //
 // One frame: Start of new scripts, FixedUpdate steps with 2D triggers, Update, Invoke, coroutines, Animator,
@@ -78,6 +79,7 @@ namespace UnityEngine
 			RunCoroutines();
 			Animator.UpdateAll(Time.deltaTime);
 			CallAll("LateUpdate");
+			GUI.s_buttons.Clear();
 			CallAll("OnGUI");
 			RunDestroys();
 		}
@@ -101,6 +103,7 @@ namespace UnityEngine
 			Screen.Reset();
 			Physics2D.Reset();
 			EventSystem.current = null;
+			GUI.s_buttons.Clear();
 			AssetLoader.Clear();
 		}
 
@@ -116,6 +119,8 @@ namespace UnityEngine
 		public static void Tap(GameObject target) { EventSystem.Tap(target); }
 
 		public static void SetScreenSize(int width, int height) { Screen.SetSize(width, height); }
+
+		public static List<KeyValuePair<Rect, string>> GuiButtons() { return new List<KeyValuePair<Rect, string>>(GUI.s_buttons); }
 
 		//------------------------------------------------
 		// frame phases

@@ -1,13 +1,18 @@
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
+using USnd;
 using Xunit;
 
 namespace Bom.Tests
 {
 	// The test scenes' start (TestGameStart with a start sequence name, through the host) and the debug sequences it
-	// starts, against the stand-in game server.
+	// starts, against the stand-in game server: each after a first boot, as a tester's device has its player.
 	[Collection("Engine")]
 	public class DebugTests : HostTestBase
 	{
+		const string CAPTION = "UI.DebugMenu2(Clone)/Caption";
+
 		[Fact]
 		public void DebugSequence_SignsInTheSavedPlayer_ReachesHome()
 		{
@@ -19,6 +24,97 @@ namespace Bom.Tests
 
 			Assert.Equal(BomType.GAME_TITLE.TEST, BomGameEngine.GetInstance().GetGameName());
 			Assert.Equal(SaveData.Load().token, IssuedAuth("account.SignIn")["token"]);
+		}
+
+		[Fact]
+		public void DebugMenu_RankCheat_ChangesThePlayerOnTheServerAndTheMenuShowsIt()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			TapRow("パラメータ");
+			TapRow("ランク");
+			TapRow("+5ランク");
+
+			RunUntil(() => Text(CAPTION) == "成功!");
+			Dictionary<string, object> profile;
+			lock (m_results) { profile = (Dictionary<string, object>)m_results["debug.profile.SetPlayerRank"]["user_profile_data"]; }
+			Assert.Equal(5L, profile["rank"]);
+			Assert.NotNull(Row("現在：5"));
+		}
+
+		[Fact]
+		public void DebugMenu_ConsumingMoreDiamondsThanHeld_ShowsTheServersRefusal()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			TapRow("パラメータ");
+			TapRow("ダイア");
+			TapRow("-10");
+
+			RunUntil(() => Text(CAPTION).StartsWith("失敗"));
+			Assert.Contains("ダイヤが足りません。", Text(CAPTION));
+			Assert.NotNull(Row("ダイア : 0"));
+		}
+
+		[Fact]
+		public void DebugMenu_SaveFlagCheck_IsSaved()
+		{
+			FirstBootToHome();
+			bool before = SaveData.Load().appTutorial;
+			Boot("DebugMenuSequence");
+			TapRow("パラメータ");
+			TapRow("セーブデータ");
+			TapRow("初回のアプリ説明");
+
+			RunUntil(() => Row("初回のアプリ説明").GetComponent<Toggle>().isOn != before);
+			Assert.Equal(!before, SaveData.Load().appTutorial);
+		}
+
+		[Fact]
+		public void SoundTest_PlaysTheTouchedLabel_AndBackLeavesIt()
+		{
+			Boot("DebugMenuSequence");
+			RunUntil(() => !BomGameEngine.GetInstance().GetSoundEngine().IsLoading());
+			TapRow("サウンドテスト");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is SoundTestSequence);
+
+			TouchGuiButton("SE_OP_LOGO:0");
+			Assert.True(Object.FindObjectOfType<AudioManager>().IsPlayingLabel("SE_OP_LOGO"));
+			TouchGuiButton("Back Menu");
+			Assert.IsType<DebugMenuSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
+		}
+
+		// the debug menu's row (folder, event or check) showing that text
+		static GameObject Row(string text)
+		{
+			foreach (Text label in Object.FindObjectsOfType<Text>())
+			{
+				if (label.text == text && label.name == "text.Label") { return label.transform.parent.gameObject; }
+			}
+			return null;
+		}
+
+		void TapRow(string text)
+		{
+			RunUntil(() => Row(text) != null);
+			PlayerLoop.Tap(Row(text));
+			m_host.RunFrame();
+		}
+
+		static string Text(string path)
+		{
+			return GameObject.Find(path).GetComponent<Text>().text;
+		}
+
+		// a touch on the immediate-mode GUI's button, let go on the next frame, then the frame that sees it
+		void TouchGuiButton(string text)
+		{
+			RunUntil(() => PlayerLoop.GuiButtons().Exists(b => b.Value == text));
+			Rect rect = PlayerLoop.GuiButtons().Find(b => b.Value == text).Key;
+			PlayerLoop.Touch(TouchPhase.Began, rect.center.x, Screen.height - rect.center.y);
+			m_host.RunFrame();
+			PlayerLoop.Touch(TouchPhase.Ended, rect.center.x, Screen.height - rect.center.y);
+			m_host.RunFrame();
 		}
 	}
 }

@@ -228,6 +228,12 @@ namespace USnd
 			return m_sounds.Exists(s => s.label.name == labelName && !s.paused);
 		}
 
+		/// <summary>The labels sounding, in the order they started (for the host's screen).</summary>
+		public List<string> GetPlayingLabels()
+		{
+			return m_sounds.FindAll(s => !s.paused).ConvertAll(s => s.label.name);
+		}
+
 		void FadeOut(Predicate<Sound> match, int fadeOutTime, bool pause)
 		{
 			foreach (Sound sound in m_sounds.FindAll(match))

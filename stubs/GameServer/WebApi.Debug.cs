@@ -1,0 +1,63 @@
+// The stand-in for the game's server: the debug menu's cheats (debug.*, DebugMenuSequence). Each sets or takes what
+// it names in the player's state and answers the changed profile; a value the state cannot take is refused.
+using System;
+using System.Collections.Generic;
+
+namespace GameServer
+{
+	public partial class WebApi
+	{
+		partial void AddDebugCommands()
+		{
+			m_sessionCommands["debug.stage.Unlock"] = DebugStageUnlock;
+			m_sessionCommands["debug.profile.ConsumeDiamond"] = DebugConsumeDiamond;
+			m_sessionCommands["debug.profile.SetCoin"] = (player, p) => DebugSet(p, "value", 0, player.CoinMax, value => player.coin = value, player);
+			m_sessionCommands["debug.profile.SetRareMedal"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.rareMedal = value, player);
+			m_sessionCommands["debug.profile.SetStar"] = (player, p) => DebugSet(p, "value", player.bonusStarUsed, int.MaxValue, value => player.bonusStarTotal = value, player);
+			m_sessionCommands["debug.profile.SetPlayerRank"] = (player, p) => DebugSet(p, "new_rank", 1, int.MaxValue, value => player.rank = value, player);
+			m_sessionCommands["debug.profile.SetBattleTicket"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.battleTicket = value, player);
+			m_sessionCommands["debug.profile.SetFriendTicket"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.friendTicket = value, player);
+			m_sessionCommands["debug.profile.SetHeart"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => {
+				player.heart = value;
+				player.heartRestoreStart = Now();
+			}, player);
+		}
+
+		// そのステージまで開放する
+		private Dictionary<string, object> DebugStageUnlock(Player player, Dictionary<string, string> p)
+		{
+			return DebugSet(p, "stage", 1, player.MaxStage, value => player.lastUnlockedStage = value, player);
+		}
+
+		// 無償から先にダイヤを使う
+		private Dictionary<string, object> DebugConsumeDiamond(Player player, Dictionary<string, string> p)
+		{
+			int value = Int(p, "value", -1);
+			if (value < 0 || value > player.diamondFree + player.diamondPaid)
+			{
+				return Error(ResultCode.USER_ERROR, "NOT_ENOUGH_DIAMOND", "ダイヤが足りません。", "value: " + Get(p, "value"));
+			}
+			int free = Math.Min(value, player.diamondFree);
+			player.diamondFree -= free;
+			player.diamondPaid -= value - free;
+			return DebugOk(player);
+		}
+
+		// 範囲内の値を設定する
+		private Dictionary<string, object> DebugSet(Dictionary<string, string> p, string name, int min, int max, Action<int> set, Player player)
+		{
+			int value = Int(p, name, min - 1);
+			if (value < min || value > max)
+			{
+				return Error(ResultCode.USER_ERROR, "BAD_VALUE", "設定できない値です。", name + ": " + Get(p, name) + " (" + min + "-" + max + ")");
+			}
+			set(value);
+			return DebugOk(player);
+		}
+
+		private Dictionary<string, object> DebugOk(Player player)
+		{
+			return Ok(new Dictionary<string, object> { { "user_profile_data", player.ExportStageProfile(RankingExpire()) } });
+		}
+	}
+}
