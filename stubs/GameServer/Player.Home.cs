@@ -33,6 +33,9 @@ namespace GameServer
 			{ 3, new KeyValuePair<int, string>(2, "スカートボン") },
 		};
 
+		public int rankingPeriod;		// bp を数えている集計期間(年 * 12 + 月 - 1)
+		public int beforeBp;			// 前の集計期間の bp
+
 		public int lastGiftId;
 		public List<Gift> acceptedGifts = new List<Gift>();	// 受け取ったプレゼント(新しい順、created は受け取った時刻)
 
@@ -110,6 +113,17 @@ namespace GameServer
 		{
 			KeyValuePair<int, string> avatar;
 			return AVATARS.TryGetValue(avatarId, out avatar) ? avatar.Value : string.Empty;
+		}
+
+		/// <summary>A new ranking period: this period's points become the last one's</summary>
+		public void UpdateRankingPeriod(int period)
+		{
+			if (rankingPeriod != 0 && rankingPeriod != period)
+			{
+				beforeBp = (rankingPeriod == period - 1) ? bp : 0;
+				bp = 0;
+			}
+			rankingPeriod = period;
 		}
 
 		/// <summary>The received rank of an achievement (0 when none)</summary>

@@ -90,7 +90,7 @@ namespace GameServer
 				{ "special_slot_ticket", specialSlotTicket },
 				{ "battle_ticket", battleTicket },
 				{ "friend_ticket", friendTicket },
-				{ "ranking_entry", 0 },
+				{ "ranking_entry", bp > 0 ? 1 : 0 },
 				{ "ranking_expire", rankingExpire },
 			};
 		}

@@ -14,6 +14,8 @@ namespace GameServer
 		private const long BOMBER_NEWS_WEEK = 7L * 24 * 60 * 60;
 		private const int BOMBER_NEWS_ISSUES = 3;		// 載せる号(今週の号と前の号)
 		private const int BOMBER_NEWS_RANKUP_USERS = 3;
+		private const int RANKING_GROUP = 0;			// ranking_type: 同じランクのプレイヤー(その期間に対戦した人)
+		private const int RANKING_TOP = 10;				// 上位の表示数. 圏外なら自分の前後も返す
 		private const int CAMPAIGN_EVENT = 901;			// CampaignData.KIND_EVENT_ONLINE_BATTLE_DISP
 		private const int CAMPAIGN_PRACTICE = 907;		// CampaignData.KIND_EVENT_PRACTICE_BATTLE
 		private const int CAMPAIGN_ALL_DAYS = 127;		// dayofweek: 月～日
@@ -56,6 +58,8 @@ namespace GameServer
 			m_sessionCommands.Add("avatar.Choose", ChooseAvatar);
 			m_sessionCommands.Add("achievement.GetList", GetAchievementList);
 			m_sessionCommands.Add("achievement.Receive", ReceiveAchievement);
+			m_sessionCommands.Add("onlinebattle.GetRanking", GetRanking);
+			m_sessionCommands.Add("onlinebattle.GetRankingRewardList", GetRankingRewardList);
 		}
 
 		//---------------- gift
@@ -229,6 +233,112 @@ namespace GameServer
 			});
 		}
 
+		//---------------- ranking
+
+		// ランキング報酬: 順位帯(rank_from～rank_to)と報酬(アイテム、数)
+		private static readonly int[][] RANKING_REWARDS = {
+			new[] { 1, 1, Player.ITEM_DIA_FREE, 50 },
+			new[] { 2, 3, Player.ITEM_DIA_FREE, 30 },
+			new[] { 4, 10, Player.ITEM_DIA_FREE, 10 },
+			new[] { 11, 100, Player.ITEM_COIN, 1000 },
+		};
+
+		// 集計期間は月ごと(UTC): その番号
+		private static int RankingPeriod(DateTime time)
+		{
+			return time.Year * 12 + time.Month - 1;
+		}
+
+		private static long RankingPeriodStart(int period)
+		{
+			return new DateTimeOffset(period / 12, period % 12 + 1, 1, 0, 0, 0, TimeSpan.Zero).ToUnixTimeSeconds();
+		}
+
+		// 期間中に対戦した(bp のある)プレイヤーの順位表. グループはそのプレイヤーと同じランクの人だけ
+		private List<Player> RankedPlayers(Player player, int rankingType, bool before)
+		{
+			int period = RankingPeriod(DateTime.UtcNow);
+			List<Player> ranked = new List<Player>();
+			foreach (Player other in m_players.Values)
+			{
+				other.UpdateRankingPeriod(period);
+				if ((before ? other.beforeBp : other.bp) > 0 && (rankingType != RANKING_GROUP || other.rank == player.rank))
+				{
+					ranked.Add(other);
+				}
+			}
+			ranked.Sort((a, b) => before ? b.beforeBp - a.beforeBp : b.bp - a.bp);
+			return ranked;
+		}
+
+		private static Dictionary<string, object> ExportRanking(Player player, int rank, int lastRank, int bp)
+		{
+			Avatar avatar = player.avatars.Find(a => a.selected) ?? player.avatars[0];
+			return new Dictionary<string, object> {
+				{ "ranking_id", rank }, { "rank", rank }, { "last_rank", lastRank }, { "player_id", player.playerId },
+				{ "name", player.nickname }, { "user_rank", player.rank }, { "user_rank_type", 0 }, { "user_rank_var", 0 },
+				{ "bp", bp }, { "avatar_asset_id", avatar.assetId },
+			};
+		}
+
+		// 今回の上位と(圏外なら)自分の前後、前回の上位
+		private Dictionary<string, object> GetRanking(Player player, Dictionary<string, string> p)
+		{
+			int rankingType;
+			int.TryParse(Get(p, "ranking_type"), out rankingType);
+			List<Player> current = RankedPlayers(player, rankingType, false);
+			List<Player> before = RankedPlayers(player, rankingType, true);
+			List<object> currentRanking = new List<object>();
+			List<object> userRanking = new List<object>();
+			List<object> beforeRanking = new List<object>();
+			int mine = current.IndexOf(player);
+			for (int i = 0; i < current.Count; i++)
+			{
+				Dictionary<string, object> row = ExportRanking(current[i], i + 1, before.IndexOf(current[i]) + 1, current[i].bp);
+				if (i < RANKING_TOP)
+				{
+					currentRanking.Add(row);
+				}
+				else if (mine >= RANKING_TOP && Math.Abs(i - mine) <= 1)
+				{
+					userRanking.Add(row);
+				}
+			}
+			for (int i = 0; i < before.Count && i < RANKING_TOP; i++)
+			{
+				beforeRanking.Add(ExportRanking(before[i], i + 1, 0, before[i].beforeBp));
+			}
+			int period = RankingPeriod(DateTime.UtcNow);
+			return Ok(new Dictionary<string, object> {
+				{ "command_result", new Dictionary<string, object> {
+					{ "ranking_type", rankingType }, { "current_ranking", currentRanking },
+					{ "current_user_ranking", userRanking }, { "before_ranking", beforeRanking },
+					{ "current_start_time", RankingPeriodStart(period) }, { "current_end_time", RankingPeriodStart(period + 1) - 1 },
+					{ "before_start_time", RankingPeriodStart(period - 1) }, { "before_end_time", RankingPeriodStart(period) - 1 },
+				} },
+			});
+		}
+
+		// 全国ランキングの今回と前回の自分の順位(圏外は 0)と、順位帯ごとの報酬
+		private Dictionary<string, object> GetRankingRewardList(Player player, Dictionary<string, string> p)
+		{
+			List<object> rewards = new List<object>();
+			foreach (int[] reward in RANKING_REWARDS)
+			{
+				rewards.Add(new Dictionary<string, object> {
+					{ "rank_from", reward[0] }, { "rank_to", reward[1] },
+					{ "rewards", new List<object> { new Dictionary<string, object> { { "item_id", reward[2] }, { "quantity", reward[3] } } } },
+				});
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "command_result", new Dictionary<string, object> {
+					{ "current_rank", RankedPlayers(player, 1, false).IndexOf(player) + 1 },
+					{ "before_rank", RankedPlayers(player, 1, true).IndexOf(player) + 1 },
+					{ "current_rewards", rewards }, { "before_rewards", rewards },
+				} },
+			});
+		}
+
 		//---------------- bomber news
 
 		// 号は週ごと: 今週の号の番号(ホームの bomber_news バッジ. 変わるとホームが新聞を出す)
@@ -237,18 +347,18 @@ namespace GameServer
 			return (int)(Now() / BOMBER_NEWS_WEEK);
 		}
 
-		// 今週の号と前の号. 一面は順位の高いプレイヤー 2 人、ランクアップ欄はその次のプレイヤー
+		// 今週の号と前の号. 一面は今月の bp の多いプレイヤー 2 人、ランクアップ欄はその次のプレイヤー
 		private Dictionary<string, object> GetBomberNews(Player player, Dictionary<string, string> p)
 		{
 			List<Player> players = new List<Player>(m_players.Values);
-			players.Sort((a, b) => a.rank != b.rank ? b.rank - a.rank : b.lastUnlockedStage - a.lastUnlockedStage);
+			players.Sort((a, b) => a.bp != b.bp ? b.bp - a.bp : b.lastUnlockedStage - a.lastUnlockedStage);
 			List<object> headline = new List<object>();
 			List<object> rankup = new List<object>();
 			for (int i = 0; i < players.Count && i < 2 + BOMBER_NEWS_RANKUP_USERS; i++)
 			{
 				Player user = players[i];
 				Avatar avatar = user.avatars.Find(a => a.selected) ?? user.avatars[0];
-				string caption = i == 0 ? "ランク" + user.rank + "でトップ！" : "ステージ" + user.lastUnlockedStage + "に挑戦中";
+				string caption = i == 0 ? "今月" + user.bp + "BPでトップ！" : "ステージ" + user.lastUnlockedStage + "に挑戦中";
 				(i < 2 ? headline : rankup).Add(new Dictionary<string, object> {
 					{ "player_id", user.playerId }, { "name", user.nickname }, { "user_rank", user.rank },
 					{ "user_rank_type", 0 }, { "user_rank_var", 0 }, { "avatar_id", avatar.avatarId },

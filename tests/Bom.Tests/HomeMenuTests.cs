@@ -43,6 +43,14 @@ namespace Bom.Tests
 				"{\"command_name\":\"" + command + "\",\"ssid\":\"" + Garvetra.Wt.WebApi.SessionID + "\",\"params\":{" + parameters + "}}"));
 		}
 
+		// a list item's button, once the screen's fade and the last tap are over
+		void TapObject(GameObject button)
+		{
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			RunUntil(() => BomGameEngine.GetInstance().GetUIController().GetDecidedComponent() == null);
+			PlayerLoop.Tap(button);
+		}
+
 		void TapOk(string popup)
 		{
 			Tap(popup + "(Clone)/button.Ok");
@@ -83,6 +91,175 @@ namespace Bom.Tests
 			Tap("UI.GiftHistory(Clone)/button.back");
 			RunUntil(() => Shown("UI.Gift(Clone)"));
 			Tap("UI.Gift(Clone)/button.back");
+			RunUntil(IsHome);
+		}
+	
+		[Fact]
+		public void Gift_ReceivedElsewhere_ShowsTheServersErrorAndGoesHome()
+		{
+			FirstBootToHome();
+			Tap("button.Present");
+			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 4);
+			Assert.Equal(0L, Send("gift.Accept", "\"gift_id\":1")["resultCode"]);
+			Assert.Equal(1L, Send("gift.Accept", "\"gift_id\":1")["resultCode"]);
+
+			Tap("UI.Gift(Clone)/scrollArea/ItemList/UI.Gift.ButtonItem(Clone)/button.receive");
+			RunUntil(() => Shown("UI.ErrorPopup(Clone)/text.Message"));
+			Assert.Equal("このプレゼントはもう受け取っています。", TextOf("UI.ErrorPopup(Clone)/text.Message"));
+			TapOk("UI.ErrorPopup");
+			RunUntil(IsHome);
+		}
+
+		[Fact]
+		public void Achievement_ReceiveReached_RewardGoesToTheGiftBox()
+		{
+			FirstBootToHome();
+			Tap("button.Achievement");
+			RunUntil(() => Children("UI.Achievement(Clone)/itemList") == 3);
+			// 100 coins: the first rank of "save coins" is reached, the others are in progress
+			Transform coins = GameObject.Find("UI.Achievement(Clone)/itemList").transform.GetChild(2);
+			Assert.Equal("コインを100枚ためる", coins.Find("text.mission_title").GetComponent<Text>().text);
+			Assert.False(GameObject.Find("UI.Achievement(Clone)/itemList").transform.GetChild(0).Find("panel.Achievement_full").gameObject.activeSelf);
+
+			TapObject(coins.Find("panel.Achievement_full/button.receive_reward").gameObject);
+			RunUntil(() => Shown("UI.YesNoPopup(Clone)/text.Message"));
+			Assert.Equal("ボムハート1個をプレゼントに送りました。プレゼントを見ますか？", TextOf("UI.YesNoPopup(Clone)/text.Message"));
+			RunUntil(() => coins.Find("text.mission_title").GetComponent<Text>().text == "コインを500枚ためる");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 5);
+		}
+
+		[Fact]
+		public void Achievement_ReceivedOrNotReached_TheServerRefusesAndTheErrorIsShown()
+		{
+			FirstBootToHome();
+			Assert.Equal("ACHIEVEMENT_NOT_REACHED", Send("achievement.Receive", "\"achievement_id\":1,\"rank\":1")["errorCode"]);
+			Tap("button.Achievement");
+			RunUntil(() => Children("UI.Achievement(Clone)/itemList") == 3);
+			Assert.Equal(0L, Send("achievement.Receive", "\"achievement_id\":3,\"rank\":1")["resultCode"]);
+
+			Transform coins = GameObject.Find("UI.Achievement(Clone)/itemList").transform.GetChild(2);
+			TapObject(coins.Find("panel.Achievement_full/button.receive_reward").gameObject);
+			RunUntil(() => Shown("UI.ErrorPopup(Clone)/text.Message"));
+			Assert.Equal("この実績の報酬はもう受け取っています。", TextOf("UI.ErrorPopup(Clone)/text.Message"));
+		}
+
+		[Fact]
+		public void Information_OpenAPage_ReadAndBackHome()
+		{
+			FirstBootToHome();
+			Assert.True(Shown("button.Information/image.InformationBadge"));
+			Tap("button.Information");
+			RunUntil(() => Children("UI.Information(Clone)/itemList") == 3);
+			Transform first = GameObject.Find("UI.Information(Clone)/itemList").transform.GetChild(0);
+			Assert.True(first.Find("image.New").gameObject.activeSelf);
+
+			TapObject(first.gameObject);
+			RunUntil(() => Shown("UI.InformationPopup(Clone)/text.Title"));
+			Assert.Equal("お知らせ", TextOf("UI.InformationPopup(Clone)/text.Title"));
+			TapOk("UI.InformationPopup");
+			Assert.False(first.Find("image.New").gameObject.activeSelf);
+
+			Tap("UI.Information(Clone)/button.Back");
+			RunUntil(IsHome);
+			// the news were read: the home's badge is off and no popup opens, the take-over notice does
+			RunUntil(() => Shown("UI.TransitNoticePopup(Clone)"));
+			Assert.False(Shown("button.Information/image.InformationBadge"));
+		}
+
+		[Fact]
+		public void BomberNews_OnTheNextHome_PagesAndGoesToTheRanking()
+		{
+			FirstBootToHome();
+			Tap("button.Information");
+			Tap("UI.Information(Clone)/button.Back");
+			RunUntil(IsHome);
+			TapOk("UI.TransitNoticePopup");
+
+			RunUntil(() => Shown("UI.BomberNews(Clone)/text.SerialNo"));
+			string serial = TextOf("UI.BomberNews(Clone)/text.SerialNo");
+			Tap("UI.BomberNews(Clone)/button.Previous");
+			RunUntil(() => Shown("UI.BomberNews(Clone)/text.SerialNo") && TextOf("UI.BomberNews(Clone)/text.SerialNo") != serial);
+			Tap("UI.BomberNews(Clone)/button.Ranking");
+			RunUntil(() => Shown("UI.Ranking(Clone)/Header.Total"));
+		}
+
+		// the ranking's rows shown, from the top: "rank name"
+		static List<string> RankingRows()
+		{
+			List<string> rows = new List<string>();
+			GameObject list = GameObject.Find("UI.Ranking(Clone)/List");
+			if (list == null) { return rows; }
+			foreach (Transform row in list.transform)
+			{
+				if (row.gameObject.activeSelf)
+				{
+					rows.Add(row.Find("text.Rank").GetComponent<Text>().text + " " + row.Find("text.playerName").GetComponent<Text>().text);
+				}
+			}
+			return rows;
+		}
+
+		[Fact]
+		public void Ranking_WithoutABattle_OnlyTheTotalAndTheGroupTabExplains()
+		{
+			FirstBootToHome();
+			Tap("button.Ranking");
+			RunUntil(() => Shown("UI.Ranking(Clone)/Nodata"));
+			Assert.True(Shown("UI.Ranking(Clone)/Header.Total"));
+			Tap("UI.Ranking(Clone)/button.Gourp");
+			RunUntil(() => Shown("UI.OkPopup(Clone)/text.Message"));
+			Assert.Equal("オンライン対戦で遊ぶとグループランキングに参加できます。", TextOf("UI.OkPopup(Clone)/text.Message"));
+		}
+
+		[Fact]
+		public void Ranking_GroupTotalAndLastPeriod_FromThePlayersPoints()
+		{
+			FirstBootToHome();
+			for (int i = 0; i < 2; i++) { m_server.Execute("{\"command_name\":\"account.Regist\",\"params\":{\"platform\":2}}"); }
+			int period = System.DateTime.UtcNow.Year * 12 + System.DateTime.UtcNow.Month - 1;
+			string path = System.IO.Path.Combine(m_dataPath, "state.json");
+			m_server.Save(path);
+			var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
+			var players = System.Text.Json.JsonSerializer.Deserialize<List<GameServer.Player>>(System.IO.File.ReadAllText(path), options);
+			string me = SaveData.Load().playerId;
+			foreach (GameServer.Player player in players)
+			{
+				bool mine = player.playerId == me;
+				player.nickname = mine ? "わたし" : player.nickname;
+				player.bp = mine ? 30 : 0;
+			}
+			GameServer.Player[] others = players.FindAll(player => player.playerId != me).ToArray();
+			others[0].nickname = "まえのトップ";
+			others[0].bp = 70;
+			others[0].rankingPeriod = period - 1;		// last period's points
+			others[1].nickname = "トップ";
+			others[1].bp = 50;
+			others[1].rank = 3;							// in another group
+			System.IO.File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(players, options));
+			m_server.Load(path);
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+
+			Tap("button.Ranking");
+			RunUntil(() => RankingRows().Count == 1 && RankingRows()[0] == "1 わたし");
+			Assert.True(Shown("UI.Ranking(Clone)/Header.Group"));
+			Tap("UI.Ranking(Clone)/button.Total");
+			RunUntil(() => RankingRows().Count == 2 && RankingRows()[1] == "2 わたし");
+			Assert.Equal("1 トップ", RankingRows()[0]);
+			Tap("UI.Ranking(Clone)/button.LastTime");
+			RunUntil(() => RankingRows().Count == 1 && RankingRows()[0] == "1 まえのトップ");
+
+			Tap("UI.Ranking(Clone)/button.ThisTime");
+			Tap("UI.Ranking(Clone)/button.RankingReward");
+			RunUntil(() => Children("UI.RankingReward(Clone)/Content") == 4);
+			Transform second = GameObject.Find("UI.RankingReward(Clone)/Content").transform.GetChild(1);
+			Assert.Equal("2位～3位", second.Find("text.Rank").GetComponent<Text>().text);
+			Assert.True(second.Find("image.You").gameObject.activeSelf);
+			TapOk("UI.RankingReward");
+			Tap("UI.Ranking(Clone)/button.Back");
 			RunUntil(IsHome);
 		}
 	}
