@@ -79,8 +79,8 @@ namespace GameServer
 						{ "current_rank", player.rank }, { "up_bp", player.rank * BP_PER_RANK },
 					} },
 					{ "bet_list", new List<object> {
-						new Dictionary<string, object> { { "bet_id", 1 }, { "coin", (int)SERVER_PARAMS["on_coin"] }, { "scale", 1.0 }, { "rank_from", 1 }, { "rank_to", RANK_MAX + 1 } },
-						new Dictionary<string, object> { { "bet_id", 2 }, { "coin", 2 * (int)SERVER_PARAMS["on_coin"] }, { "scale", 2.0 }, { "rank_from", 1 }, { "rank_to", RANK_MAX + 1 } },
+						new Dictionary<string, object> { { "bet_id", 1 }, { "coin", 0 }, { "scale", 1.0 }, { "rank_from", 1 }, { "rank_to", RANK_MAX + 1 } },
+						new Dictionary<string, object> { { "bet_id", 2 }, { "coin", (int)SERVER_PARAMS["on_coin"] }, { "scale", 2.0 }, { "rank_from", 1 }, { "rank_to", RANK_MAX + 1 } },
 					} },
 					{ "require_bp_list", requireBp },
 					{ "player_rank_achievements", new List<object>() },

@@ -155,3 +155,57 @@ namespace Bom.Tests
 		}
 	}
 }
+
+namespace Bom.Tests
+{
+	// The online battle from the home screen, through the host and GameMain
+	[Collection("Engine")]
+	public class OnlineBattleHostTests : HostTestBase
+	{
+		// a player who has cleared the stages that unlock the online battle, at home
+		void UnlockedAtHome()
+		{
+			FirstBootToHome();
+			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			player.lastUnlockedStage = 21;
+			player.nickname = "ボンバー";
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			Tap("UI.TransitNoticePopup(Clone)/button.Ok");
+			RunUntil(() => UnityEngine.GameObject.Find("UI.TransitNoticePopup(Clone)") == null);
+		}
+
+		// the lobby's OK enters the matching; a second player entering completes the group: the battle's loading
+		// starts with the matching group that names the battle server's room
+		[Fact]
+		public void OnlineFromHome_NoticeLobbyMatching_MatchedIntoTheBattlesLoading()
+		{
+			UnlockedAtHome();
+			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			player.bpTotal = player.bp = 10;
+			Tap("button.onlineBattle");
+			Tap("UI.NGameNotice(Clone)/button.Skip");
+			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetMatchingConnectionInfo"); } });
+			Tap("UI.NMatchingPreparation(Clone)/button.Ok");
+			RunUntil(() => UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)") != null);
+
+			var result = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(
+				m_server.Execute("{\"command_name\":\"account.Regist\",\"params\":{\"platform\":2}}")))["result"];
+			string ssid = (string)result["ssid"];
+			m_server.FindSession(ssid).lastUnlockedStage = 21;
+			var info = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(m_server.Execute(
+				"{\"command_name\":\"onlinebattle.GetMatchingConnectionInfo\",\"ssid\":\"" + ssid + "\",\"params\":{}}")))["result"])["command_result"];
+			var connection = (Dictionary<string, object>)info["connection_info"];
+			MatchingGroup group = null;
+			var second = new MatchingSocketClient();
+			second.OnMatchingComplete += (sender, e) => group = e.Command.Group;
+			second.Connect((string)connection["host"], Convert.ToUInt16(connection["port"]), ssid);
+
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is NetGameLoadingSequence);
+			Assert.NotNull(group);
+			Assert.Equal(group.RoomID, BomGameEngine.GetCommonWork().PlayData.matchingGroup.RoomID);
+			second.Dispose();
+		}
+	}
+}
