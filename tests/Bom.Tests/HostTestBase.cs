@@ -115,6 +115,28 @@ namespace Bom.Tests
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
 		}
 
+		// the home's start-up popups closed as a player would, until the home is left alone: the unread news (a page
+		// each), the take-over notice, the bomber news
+		protected void PassHomePopups()
+		{
+			string[] buttons = { "UI.InformationPopup(Clone)/button.Ok", "UI.TransitNoticePopup(Clone)/button.Ok", "UI.BomberNews(Clone)/button.back" };
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			int idle = 0;
+			for (int frame = 0; frame < 3600 && idle < 60; ++frame)
+			{
+				m_host.RunFrame();
+				Thread.Sleep(1);
+				GameObject button = null;
+				foreach (string path in buttons) { button = button ?? GameObject.Find(path); }
+				idle = (button == null && IsHome()) ? idle + 1 : 0;
+				if (button != null && uiController.GetDecidedComponent() == null && !uiController.IsLockedAll())
+				{
+					PlayerLoop.Tap(button);
+				}
+			}
+			Assert.True(idle >= 60);
+		}
+
 		protected void FirstBootToHome()
 		{
 			Boot();
