@@ -166,14 +166,14 @@ namespace Bom.Tests
 		void UnlockedAtHome()
 		{
 			FirstBootToHome();
+			PassHomePopups();
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			player.lastUnlockedStage = 21;
 			player.nickname = "ボンバー";
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
-			Tap("UI.TransitNoticePopup(Clone)/button.Ok");
-			RunUntil(() => UnityEngine.GameObject.Find("UI.TransitNoticePopup(Clone)") == null);
+			PassHomePopups();
 		}
 
 		// the lobby's OK enters the matching; a second player entering completes the group: the battle's loading
