@@ -20,6 +20,11 @@ namespace GameServer
 		public int ageCategory;		// 0: まだ聞いていない
 		public Dictionary<string, int> billTags = new Dictionary<string, int>();	// BeginBill のタグ → billing_item_id
 		public HashSet<string> receipts = new HashSet<string>();	// ダイヤにしたレシート
+		public long loginDay;			// 最後にログインボーナスを出した日(UTC の 1970-01-01 からの日数)
+		public int loginDays;			// 続けてログインした日数
+		public long loginBonusAdDay;	// ログインボーナスの動画の報酬を出した日
+		public int loginSlotItem;		// その日のログインスロットのアイテム
+		public long loginSlotAdDay;		// ログインスロットをもう 1 回回した日
 
 		// ダイヤを使う(無償から). 足りなければ使わない
 		public bool UseDiamond(int num)

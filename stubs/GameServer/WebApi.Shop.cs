@@ -28,24 +28,61 @@ namespace GameServer
 		private const int AGE_CATEGORY_MAX = 3;
 		private const int BEGIN_BILL_NEED_AGE = 1;	// BeginBill.errorCode: 年齢の入力が要る
 
-		// 広告の出し方: AD_LOCATION の名前ごとに rate(何回に 1 回), 動画ならもらえるアイテム
+		// 広告の出し方: AD_LOCATION の名前ごとに rate(インタースティシャルは何回に 1 回、動画はボタンを出す % ), 動画ならもらえるアイテム,
+		// 広告の種類(ADTypeData.ADType)
 		private static readonly object[][] AD_SETTINGS = {
-			new object[] { "AdPopup", 1, 0 },
-			new object[] { "AdResultOut", 3, 0 },
-			new object[] { "AdFriendsOut", 3, 0 },
-			new object[] { "AdSingleToHome", 3, 0 },
-			new object[] { "AdLoginSlot", 1, 0 },
-			new object[] { "AdSingleHeart", 1, Player.GIFT_HEART },
-			new object[] { "AdSingleStart", 1, Player.GIFT_GLASSES },
-			new object[] { "AdSingleItem", 1, Player.GIFT_BARRIER },
-			new object[] { "AdSingleResult", 1, Player.GIFT_COIN },
-			new object[] { "AdOnlineStart", 1, Player.GIFT_ONLINE_BATTLE_TICKET },
-			new object[] { "AdOnlineItem", 1, Player.GIFT_SPECIAL_SLOT_TICKET },
-			new object[] { "AdFriendsStart", 1, Player.GIFT_FRIEND_BATTLE_TICKET },
+			new object[] { "AdPopup", 1, 0, "Applilink_interstitial" },
+			new object[] { "AdInterstitialMin", 1, 0, "AdMob_interstitial" },
+			new object[] { "AdResultOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdOnlineOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdOnlineToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdShugyoToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdFriendsOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdSingleToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdLoginSlot", 100, 0, "AdMob_video" },
+			new object[] { "AdSingleHeart", 100, Player.GIFT_HEART, "AdMob_video" },
+			new object[] { "AdSingleStart", 100, Player.GIFT_GLASSES, "AdMob_video" },
+			new object[] { "AdSingleItem", 100, Player.GIFT_BARRIER, "AdMob_video" },
+			new object[] { "AdSingleResult", 100, Player.GIFT_HEART, "AdMob_video" },
+			new object[] { "AdOnlineStart", 100, Player.GIFT_ONLINE_BATTLE_TICKET, "AdMob_video" },
+			new object[] { "AdOnlineItem", 100, Player.GIFT_SPECIAL_SLOT_TICKET, "AdMob_video" },
+			new object[] { "AdFriendsStart", 100, Player.GIFT_FRIEND_BATTLE_TICKET, "AdMob_video" },
 		};
+
+		// ログインボーナス: 続けてログインした日数(1 日目から、7 日で一巡)ごとのコイン、動画を見るともらえるアイテムと個数
+		private static readonly int[][] LOGIN_BONUS = {
+			new[] { 100, Player.GIFT_GLASSES, 1 },
+			new[] { 100, Player.GIFT_BARRIER, 1 },
+			new[] { 150, Player.GIFT_SPECIAL_SLOT_TICKET, 1 },
+			new[] { 150, Player.GIFT_GLASSES, 2 },
+			new[] { 200, Player.GIFT_BARRIER, 2 },
+			new[] { 200, Player.GIFT_SPECIAL_SLOT_TICKET, 2 },
+			new[] { 300, Player.GIFT_DIA_FREE, 5 },
+		};
+
+		// ログインスロット(1 日 1 回、動画を見るともう 1 回): アイテムと個数
+		private static readonly int[][] LOGIN_SLOT = {
+			new[] { Player.GIFT_COIN, 100 },
+			new[] { Player.GIFT_DIA_FREE, 1 },
+			new[] { Player.GIFT_HEART, 1 },
+			new[] { Player.GIFT_GLASSES, 1 },
+			new[] { Player.GIFT_BARRIER, 1 },
+			new[] { Player.GIFT_SPECIAL_SLOT_TICKET, 1 },
+		};
+
+		// NotifyData
+		private const int NOTIFY_LOGIN_BONUS = 6;
+		private const int NOTIFY_LOGIN_SLOT = 12;
+		private const int NOTIFY_PLACE_HOME = 1;
 
 		partial void AddShopCommands()
 		{
+			// その日の最初のホームで、ログインボーナスとログインスロットを知らせる
+			Func<Player, Dictionary<string, string>, Dictionary<string, object>> getData = m_sessionCommands["home.GetData"];
+			m_sessionCommands["home.GetData"] = (player, p) => AddLoginNotifies(player, getData(player, p));
+			m_sessionCommands["ad.LoginBonus"] = LoginBonus;
+			m_sessionCommands["ad.LoginSlot"] = LoginSlot;
+			m_sessionCommands["ad.Recognize"] = Recognize;
 			m_sessionCommands["shop.BuyItem"] = BuyItem;
 			m_sessionCommands["shop.GetBillingItemList"] = GetBillingItemList;
 			m_sessionCommands["shop.BeginBill"] = BeginBill;
@@ -69,8 +106,8 @@ namespace GameServer
 			foreach (object[] ad in AD_SETTINGS)
 			{
 				settings[(string)ad[0]] = new Dictionary<string, object> {
-					{ "rate", ad[1] }, { "cnt", 0 }, { "enable", 1 }, { "limit_over", 0 }, { "item_id", ad[2] },
-					{ "type", new List<object> { new Dictionary<string, object> { { "type_name", "AdMob" }, { "type_rate", 100 } } } },
+					{ "rate", ad[1] }, { "cnt", 0 }, { "enable", true }, { "limit_over", false }, { "item_id", ad[2] },
+					{ "type", new List<object> { new Dictionary<string, object> { { "type_name", ad[3] }, { "type_rate", 100 } } } },
 				};
 			}
 			return settings;
@@ -185,6 +222,112 @@ namespace GameServer
 			{
 				return null;
 			}
+		}
+
+		// 前にログインした日の次の日からログインボーナス(登録した日は無し). 日付は UTC
+		private Dictionary<string, object> AddLoginNotifies(Player player, Dictionary<string, object> reply)
+		{
+			long today = Now() / (24 * 60 * 60);
+			if (player.loginDay == 0)
+			{
+				player.loginDay = today;	// 登録した日
+			}
+			if (today <= player.loginDay || (int)reply["resultCode"] != (int)ResultCode.OK)
+			{
+				return reply;
+			}
+			player.loginDays = (today == player.loginDay + 1) ? player.loginDays + 1 : 1;
+			player.loginDay = today;
+			int[] bonus = LOGIN_BONUS[(player.loginDays - 1) % LOGIN_BONUS.Length];
+			player.AddItem(Player.GIFT_COIN, bonus[0]);
+			int[] slot = LOGIN_SLOT[m_random.Next(LOGIN_SLOT.Length)];
+			player.AddItem(slot[0], slot[1]);
+			player.loginSlotItem = slot[0];
+			Dictionary<string, object> result = (Dictionary<string, object>)reply["result"];
+			result["notify_list"] = new List<object> {
+				Notify(1, NOTIFY_LOGIN_BONUS, 0, bonus[0].ToString()),
+				Notify(2, NOTIFY_LOGIN_SLOT, slot[0], SlotMessage(slot[0], slot[1])),
+			};
+			if (result.ContainsKey("user_profile_data"))
+			{
+				result["user_profile_data"] = player.ExportProfile(RankingExpire());
+			}
+			return reply;
+		}
+
+		private static Dictionary<string, object> Notify(int id, int type, int assetId, string message)
+		{
+			return new Dictionary<string, object> {
+				{ "notify_id", id }, { "notify_type", type }, { "asset_id", assetId }, { "place", NOTIFY_PLACE_HOME },
+				{ "title", string.Empty }, { "message", message },
+			};
+		}
+
+		private static string SlotMessage(int itemId, int quantity)
+		{
+			return ITEM_NAMES[itemId] + "を" + quantity + "ゲット！";
+		}
+
+		private static readonly Dictionary<int, string> ITEM_NAMES = new Dictionary<int, string> {
+			{ Player.GIFT_DIA_FREE, "ダイヤ" }, { Player.GIFT_COIN, "コイン" }, { Player.GIFT_HEART, "ボムハート" },
+			{ Player.GIFT_GLASSES, "グラス" }, { Player.GIFT_BARRIER, "バリアスーツ" }, { Player.GIFT_SPECIAL_SLOT_TICKET, "スペシャルスロット" },
+		};
+
+		// ログインボーナスの動画を見たあと: 続けた日数のアイテム(その日 1 回)
+		private Dictionary<string, object> LoginBonus(Player player, Dictionary<string, string> p)
+		{
+			if (player.loginDays <= 0 || player.loginBonusAdDay == player.loginDay)
+			{
+				return Error(ResultCode.USER_ERROR, "LOGIN_BONUS_RECEIVED", "今日のボーナスは受け取りました。", "login_day: " + player.loginDay);
+			}
+			player.loginBonusAdDay = player.loginDay;
+			int[] bonus = LOGIN_BONUS[(player.loginDays - 1) % LOGIN_BONUS.Length];
+			player.AddItem(bonus[1], bonus[2]);
+			return LoginSlotReply(player, bonus[1], bonus[2]);
+		}
+
+		// ログインスロットの動画を見たあと: もう 1 回(その日 1 回). without_item_no の揃ったアイテムは出ない
+		private Dictionary<string, object> LoginSlot(Player player, Dictionary<string, string> p)
+		{
+			if (player.loginSlotItem == 0 || player.loginSlotAdDay == player.loginDay)
+			{
+				return Error(ResultCode.USER_ERROR, "LOGIN_SLOT_PLAYED", "今日のスロットは回しました。", "login_day: " + player.loginDay);
+			}
+			int withoutItemNo;
+			int.TryParse(Get(p, "without_item_no"), out withoutItemNo);
+			List<int[]> slots = new List<int[]>(Array.FindAll(LOGIN_SLOT, s => s[0] != withoutItemNo));
+			int[] slot = slots[m_random.Next(slots.Count)];
+			player.loginSlotAdDay = player.loginDay;
+			player.AddItem(slot[0], slot[1]);
+			return LoginSlotReply(player, slot[0], slot[1]);
+		}
+
+		private static Dictionary<string, object> LoginSlotReply(Player player, int itemId, int quantity)
+		{
+			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
+				{ "command_result", new Dictionary<string, object> {
+					{ "item_no", itemId }, { "quantity", quantity }, { "message", SlotMessage(itemId, quantity) },
+				} },
+			});
+		}
+
+		// 動画広告を見たあと: その場所(zone)の設定のアイテムを 1 つ
+		private Dictionary<string, object> Recognize(Player player, Dictionary<string, string> p)
+		{
+			string zone = Get(p, "zone") ?? string.Empty;
+			object[] ad = Array.Find(AD_SETTINGS, a => (string)a[0] == zone);
+			if (ad == null || (int)ad[2] == 0)
+			{
+				return Error(ResultCode.USER_ERROR, "NO_AD_REWARD", "この広告の報酬はありません。", "zone: " + zone);
+			}
+			player.AddItem((int)ad[2], 1);
+			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
+				{ "command_result", new Dictionary<string, object> {
+					{ "reward_items", new List<object> { new Dictionary<string, object> { { "item_id", ad[2] }, { "quantity", 1 } } } },
+				} },
+			});
 		}
 
 		private static Dictionary<string, object> ProfileReply(Player player)

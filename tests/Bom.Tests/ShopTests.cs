@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,6 +17,20 @@ namespace Bom.Tests
 	{
 		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
 
+		public ShopTests()
+		{
+			NewVideoAdsProcess();
+		}
+
+		// ADMobManager hooks the rewarded video's events once a process (a static flag), when the process's player signs in
+		// (a listener of ServerData's UserAuthData): a test's engine is a new process's, not the earlier engines'
+		static void NewVideoAdsProcess()
+		{
+			typeof(ADMobManager).GetField("ms_bRewardBasedEventHandlerSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			((List<Action>)typeof(ServerDataBase).GetField("m_updateListeners", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(ServerData.Instance.userAuthData)).Clear();
+		}
+
 		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
 		void HomeWith(Action<GameServer.Player> change)
 		{
@@ -26,6 +41,7 @@ namespace Bom.Tests
 			change(players[0]);
 			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
 			m_server.Load(path);
+			NewVideoAdsProcess();
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
@@ -181,6 +197,28 @@ namespace Bom.Tests
 			Assert.Equal(10L, Profile(first, "diamond"));
 			Assert.Equal("USED_RECEIPT", again["errorCode"]);
 			Assert.Equal("INVALID_RECEIPT", forged["errorCode"]);
+		}
+
+		[Fact]
+		public void LoginBonusAndSlot_NextDaysHome_VideosGiveTheirRewards()
+		{
+			long today = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / (24 * 60 * 60);
+			HomeWith(player => { player.loginDay = today - 1; player.loginDays = 1; });
+
+			RunUntilText("UI.LoginBonusPopup(Clone)/Text.Coin", "100");
+			RunUntilText("UI.UserStatus(Clone)/text.Coin", "200");
+			Tap("UI.LoginBonusPopup(Clone)/button.loginAd");
+			RunUntilText("UI.AdRewardPopup(Clone)/text.Message", "バリアスーツを1個もらいました！");
+			Tap("UI.AdRewardPopup(Clone)/button.Ok");
+
+			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") != null);
+			string first = TextOf("UI.Slot.Login(Clone)/text.ItemInfo");
+			Tap("UI.Slot.Login(Clone)/button.share");
+			Tap("UI.OkPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") == null && GameObject.Find("UI.Slot.Login(Clone)/text.ItemInfo") != null);
+			Assert.NotEqual(first, TextOf("UI.Slot.Login(Clone)/text.ItemInfo"));
+			Tap("UI.Slot.Login(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)") == null);
 		}
 	}
 }

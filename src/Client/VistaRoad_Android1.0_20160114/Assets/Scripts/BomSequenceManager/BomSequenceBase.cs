@@ -388,7 +388,10 @@ namespace Bom {
 				AddUnlockInformation( (UnlockAssetData.Id)notifyData.assetId );
 				break;
 			case NotifyData.TYPE_LOGIN_SLOT:
-				AddInformation( ( next ) => { GetUIController().StartSlot( null, next ); } );
+				// ログインスロット: 当たったアイテムが 3 つ揃う
+				SlotResultData slotData = new SlotResultData();
+				slotData.SetData( SlotResultData.SLOT_TYPE.NORMAL, SlotResultData.SLOT_PLACE.LOGIN, notifyData.assetId, notifyData.assetId, notifyData.assetId, notifyData.message );
+				AddInformation( ( next ) => { GetUIController().StartSlot( slotData, next ); } );
 				break;
 			default:
 				if( !string.IsNullOrEmpty( notifyData.message ) ) {
