@@ -45,8 +45,7 @@ namespace Bom.Tests
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
-			Tap("UI.TransitNoticePopup(Clone)/button.Ok");
-			RunUntil(() => GameObject.Find("UI.TransitNoticePopup(Clone)") == null);
+			PassHomePopups();
 		}
 
 		// a command to the server alone, as the client sends it; its reply
