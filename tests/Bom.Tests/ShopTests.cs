@@ -32,7 +32,7 @@ namespace Bom.Tests
 		}
 
 		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
-		void HomeWith(Action<GameServer.Player> change)
+		void HomeWith(Action<GameServer.Player> change, bool passPopups = true)
 		{
 			FirstBootToHome();
 			string path = Path.Combine(m_dataPath, "state.json");
@@ -45,7 +45,10 @@ namespace Bom.Tests
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
-			PassHomePopups();
+			if (passPopups)
+			{
+				PassHomePopups();
+			}
 		}
 
 		// a command to the server alone, as the client sends it; its reply
@@ -202,7 +205,15 @@ namespace Bom.Tests
 		public void LoginBonusAndSlot_NextDaysHome_VideosGiveTheirRewards()
 		{
 			long today = DateTimeOffset.UtcNow.ToUnixTimeSeconds() / (24 * 60 * 60);
-			HomeWith(player => { player.loginDay = today - 1; player.loginDays = 1; });
+			HomeWith(player => { player.loginDay = today - 1; player.loginDays = 1; }, false);
+			// the news, the take-over notice and the bomber news come first
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			RunUntil(() => {
+				GameObject button = GameObject.Find("UI.InformationPopup(Clone)/button.Ok") ?? GameObject.Find("UI.TransitNoticePopup(Clone)/button.Ok")
+					?? GameObject.Find("UI.BomberNews(Clone)/button.back");
+				if (button != null && uiController.GetDecidedComponent() == null && !uiController.IsLockedAll()) { PlayerLoop.Tap(button); }
+				return GameObject.Find("UI.LoginBonusPopup(Clone)") != null;
+			});
 
 			RunUntilText("UI.LoginBonusPopup(Clone)/Text.Coin", "100");
 			RunUntilText("UI.UserStatus(Clone)/text.Coin", "200");
