@@ -8,6 +8,8 @@
 //   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
 //   touch down|move|up X Y    touch 0 (and mouse button 0) at screen position X Y
 //   wait SECONDS              that many seconds of frames before the next command
+//   url LINK                  the link the app was opened with (vsbomber://HOST?...), as the game's activity keeps it
+//                             until the game pops it (the home screen does); BOM_URL_SCHEME gives one at start
 //   screen                    prints the active UI objects with their texts, the immediate-mode GUI's buttons with
 //                             the position a touch takes, and the sounds playing
 //   quit                      OnApplicationQuit, then the scene is torn down
@@ -25,12 +27,16 @@ namespace Player
 {
 	public class Host
 	{
+		const string POP_URL_SCHEME = "jp.garvetra.vsbomber.lib.VsBomberActivity.popURLScheme";
+
 		int m_waitFrames;
 		bool m_quit;
+		string m_urlScheme = Environment.GetEnvironmentVariable("BOM_URL_SCHEME");
 
 		public Host(string assetsPath)
 		{
 			PlayerLoop.assetsPath = assetsPath;
+			AndroidJavaClass.statics[POP_URL_SCHEME] = args => { string url = m_urlScheme; m_urlScheme = null; return url; };
 		}
 
 		/// <summary>True while a wait command still has frames to run.</summary>
@@ -110,6 +116,9 @@ namespace Player
 				float seconds;
 				if (!float.TryParse(arg, NumberStyles.Float, CultureInfo.InvariantCulture, out seconds)) { break; }
 				m_waitFrames = (int)Math.Round(seconds / PlayerLoop.DefaultFrameTime);
+				return;
+			case "url":
+				m_urlScheme = arg;
 				return;
 			case "screen":
 				PrintScreen();

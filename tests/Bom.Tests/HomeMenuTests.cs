@@ -262,5 +262,38 @@ namespace Bom.Tests
 			Tap("UI.Ranking(Clone)/button.Back");
 			RunUntil(IsHome);
 		}
+	
+		[Fact]
+		public void Home_BadgesAndCampaignButtons_TheEventOpensItsWebView()
+		{
+			FirstBootToHome();
+			Assert.True(Shown("button.Present/image.PresentBadge"));
+			Assert.True(Shown("button.Information/image.InformationBadge"));
+			Assert.True(Shown("button.Achievement/image.AchievementBadge"));
+			Assert.False(Shown("button.Settings/image.SettingsBadge"));
+			Assert.True(Shown("UI.Home(Clone)/UI.Home.EventButton_Practice"));
+
+			Tap("UI.Home(Clone)/UI.Home.EventButton(Clone)");
+			RunUntil(() => Shown("UI.WebView(Clone)/button.Back"));
+			Tap("UI.WebView(Clone)/button.Back");
+			RunUntil(() => !Shown("UI.WebView(Clone)") && IsHome());
+			Tap("UI.Home(Clone)/UI.Home.EventButton_Practice");
+			RunUntil(() => Shown("UI.PracticeInfoPopup(Clone)"));
+		}
+
+		[Fact]
+		public void Home_DeepLinkFromTheActivity_AskedThenGoesToTheGifts()
+		{
+			FirstBootToHome();
+			Boot();
+			m_host.Command("url vsbomber://gotoGift");
+			Tap("button.Start");
+			RunUntil(IsHome);
+			// after the news, the take-over notice and the bomber news
+			PassHomePopups(() => Shown("UI.YesNoPopup(Clone)/text.Message"));
+			Assert.Equal("画面を移動します。よろしいですか？", TextOf("UI.YesNoPopup(Clone)/text.Message"));
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 4);
+		}
 	}
 }

@@ -115,14 +115,14 @@ namespace Bom.Tests
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
 		}
 
-		// the home's start-up popups closed as a player would, until the home is left alone: the unread news (a page
-		// each), the take-over notice, the bomber news
-		protected void PassHomePopups()
+		// the home's start-up popups closed as a player would, until the home is left alone (or until done): the unread
+		// news (a page each), the take-over notice, the bomber news
+		protected void PassHomePopups(Func<bool> done = null)
 		{
 			string[] buttons = { "UI.InformationPopup(Clone)/button.Ok", "UI.TransitNoticePopup(Clone)/button.Ok", "UI.BomberNews(Clone)/button.back" };
 			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
 			int idle = 0;
-			for (int frame = 0; frame < 3600 && idle < 60; ++frame)
+			for (int frame = 0; frame < 3600 && idle < 60 && (done == null || !done()); ++frame)
 			{
 				m_host.RunFrame();
 				Thread.Sleep(1);
@@ -134,7 +134,7 @@ namespace Bom.Tests
 					PlayerLoop.Tap(button);
 				}
 			}
-			Assert.True(idle >= 60);
+			Assert.True(done == null ? idle >= 60 : done());
 		}
 
 		protected void FirstBootToHome()
