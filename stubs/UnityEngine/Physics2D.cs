@@ -152,6 +152,8 @@ namespace UnityEngine
 		internal static void Step(float deltaTime)
 		{
 			List<Collider2D> colliders = ActiveColliders();
+			Rigidbody2D[] bodies = colliders.ConvertAll(c => c.attachedRigidbody).ToArray();
+			Bounds[] bounds = colliders.ConvertAll(c => c.bounds).ToArray();
 			HashSet<long> now = new HashSet<long>();
 			for (int i = 0; i < colliders.Count; ++i)
 			{
@@ -159,10 +161,10 @@ namespace UnityEngine
 				{
 					Collider2D a = colliders[i], b = colliders[j];
 					if (!a.isTrigger && !b.isTrigger) { continue; }
-					Rigidbody2D ra = a.attachedRigidbody, rb = b.attachedRigidbody;
+					Rigidbody2D ra = bodies[i], rb = bodies[j];
 					if ((ra == null && rb == null) || ra == rb) { continue; }
 					long key = Key(a, b);
-					if (s_ignored.Contains(key) || !Overlap(a.bounds, b.bounds)) { continue; }
+					if (s_ignored.Contains(key) || !Overlap(bounds[i], bounds[j])) { continue; }
 					now.Add(key);
 					s_pairs[key] = new KeyValuePair<Collider2D, Collider2D>(a, b);
 					string message = s_contacts.Contains(key) ? "OnTriggerStay2D" : "OnTriggerEnter2D";

@@ -11,7 +11,41 @@ namespace Bom
 	//-----------------------------------------
 	public static class PrefabPool
 	{
-		static ObjectPool m_objectPool = new ObjectPool();
+		static ObjectPool m_objectPool = new ObjectPool(OnInstantiate, OnReserve);
+
+		//-----------------------------------------
+		/// <summary>
+		/// プールから取り出したユニットを、ステージに戻す
+		/// </summary>
+		static void OnInstantiate(GameObject obj)
+		{
+			CommonWork commonWork = BomGameEngine.GetCommonWork();
+			foreach (GameUnit unit in obj.GetComponentsInChildren<GameUnit>(true))
+			{
+				if (commonWork != null)
+				{
+					commonWork.UnitContainer.Add(unit);
+				}
+				unit.InitGameUnit();
+			}
+		}
+
+		//-----------------------------------------
+		/// <summary>
+		/// プールにしまったユニットは、ステージから外す
+		/// </summary>
+		static void OnReserve(GameObject obj)
+		{
+			CommonWork commonWork = BomGameEngine.GetCommonWork();
+			foreach (GameUnit unit in obj.GetComponentsInChildren<GameUnit>(true))
+			{
+				unit.ResetGameUnit();
+				if (commonWork != null)
+				{
+					commonWork.UnitContainer.Remove(unit);
+				}
+			}
+		}
 
 		//-----------------------------------------
 		public static void CreateTopObject(GameObject parent = null)
