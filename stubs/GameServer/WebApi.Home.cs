@@ -347,23 +347,22 @@ namespace GameServer
 			return (int)(Now() / BOMBER_NEWS_WEEK);
 		}
 
-		// 今週の号と前の号. 一面は今月の bp の多いプレイヤー 2 人、ランクアップ欄はその次のプレイヤー
+		// 今週の号と前の号. 一面は今月の bp の多いプレイヤー 2 人、ランクアップ欄はランクの上がったプレイヤー
 		private Dictionary<string, object> GetBomberNews(Player player, Dictionary<string, string> p)
 		{
-			List<Player> players = new List<Player>(m_players.Values);
-			players.Sort((a, b) => a.bp != b.bp ? b.bp - a.bp : b.lastUnlockedStage - a.lastUnlockedStage);
-			List<object> headline = new List<object>();
-			List<object> rankup = new List<object>();
-			for (int i = 0; i < players.Count && i < 2 + BOMBER_NEWS_RANKUP_USERS; i++)
+			List<Player> top = new List<Player>(m_players.Values).FindAll(user => user.bp > 0);
+			top.Sort((a, b) => b.bp - a.bp);
+			List<Player> rankup = new List<Player>(m_players.Values).FindAll(user => user.rank > 1 && !top.GetRange(0, Math.Min(2, top.Count)).Contains(user));
+			rankup.Sort((a, b) => b.rank - a.rank);
+			List<object> headlineUsers = new List<object>();
+			List<object> rankupUsers = new List<object>();
+			for (int i = 0; i < top.Count && i < 2; i++)
 			{
-				Player user = players[i];
-				Avatar avatar = user.avatars.Find(a => a.selected) ?? user.avatars[0];
-				string caption = i == 0 ? "今月" + user.bp + "BPでトップ！" : "ステージ" + user.lastUnlockedStage + "に挑戦中";
-				(i < 2 ? headline : rankup).Add(new Dictionary<string, object> {
-					{ "player_id", user.playerId }, { "name", user.nickname }, { "user_rank", user.rank },
-					{ "user_rank_type", 0 }, { "user_rank_var", 0 }, { "avatar_id", avatar.avatarId },
-					{ "avatar_asset_id", avatar.assetId }, { "caption", caption },
-				});
+				headlineUsers.Add(ExportNewsUser(top[i], (i == 0 ? "今月のトップ！ " : "今月2位！ ") + top[i].bp + "BP"));
+			}
+			for (int i = 0; i < rankup.Count && i < BOMBER_NEWS_RANKUP_USERS; i++)
+			{
+				rankupUsers.Add(ExportNewsUser(rankup[i], "ランク" + rankup[i].rank));
 			}
 			List<object> issues = new List<object>();
 			int version = BomberNewsVersion();
@@ -372,12 +371,22 @@ namespace GameServer
 				issues.Add(new Dictionary<string, object> {
 					{ "id", version - i }, { "date", (version - i) * BOMBER_NEWS_WEEK },
 					{ "headline_text", "ボンバー新聞 第" + (version - i) + "号" },
-					{ "headline_user_list", headline }, { "rankup_user_list", rankup },
+					{ "headline_user_list", headlineUsers }, { "rankup_user_list", rankupUsers },
 				});
 			}
 			return Ok(new Dictionary<string, object> {
 				{ "command_result", new Dictionary<string, object> { { "news_list", issues }, { "movie_url", m_url + "hint" } } },
 			});
+		}
+
+		private static Dictionary<string, object> ExportNewsUser(Player user, string caption)
+		{
+			Avatar avatar = user.avatars.Find(a => a.selected) ?? user.avatars[0];
+			return new Dictionary<string, object> {
+				{ "player_id", user.playerId }, { "name", user.nickname }, { "user_rank", user.rank },
+				{ "user_rank_type", 0 }, { "user_rank_var", 0 }, { "avatar_id", avatar.avatarId },
+				{ "avatar_asset_id", avatar.assetId }, { "caption", caption },
+			};
 		}
 
 		//---------------- campaign
