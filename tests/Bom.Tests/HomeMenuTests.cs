@@ -127,6 +127,10 @@ namespace Bom.Tests
 			RunUntil(() => coins.Find("text.mission_title").GetComponent<Text>().text == "コインを500枚ためる");
 			Tap("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 5);
+			// the reward has no expiry
+			Transform reward = GameObject.Find("UI.Gift(Clone)/scrollArea/ItemList").transform.GetChild(4);
+			Assert.Equal("ボムハート", reward.Find("text.ItemName").GetComponent<Text>().text);
+			Assert.False(reward.Find("text.remaining").gameObject.activeSelf);
 		}
 
 		[Fact]

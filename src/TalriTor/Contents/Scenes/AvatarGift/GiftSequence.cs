@@ -173,7 +173,7 @@ namespace Bom
             UIComponent remain = item.GetUIComponent("text.remaining");
 
             // 期限はあったら表示する
-            if ( data.expire == DateTime.MinValue)
+            if ( data.expire == BomWebApi.FromUnixTime(0))
             {
                 remain.SetVisibility(false);
             }
