@@ -3,10 +3,11 @@
 // takes the commands of standard input (Program.cs reads them):
 //   tap NAME                  pointer down, up and click on the active object of that name or path
 //   type NAME TEXT            sets the text of the input field of that name or path, as typed
+//   slide NAME VALUE          drags the slider of that name or path to VALUE and lets go (pointer down, up, click)
 //   key KEYCODE               a key pressed and released (KeyCode name, e.g. Escape)
 //   touch down|move|up X Y    touch 0 (and mouse button 0) at screen position X Y
 //   wait SECONDS              that many seconds of frames before the next command
-//   screen                    prints the active UI objects with their texts
+//   screen                    prints the active UI objects with their texts (toggles and sliders with their values, images with their sprites)
 //   quit                      OnApplicationQuit, then the scene is torn down
 using System;
 using System.Globalization;
@@ -88,6 +89,15 @@ namespace Player
 				if (input == null || input.GetComponent<InputField>() == null) { Console.WriteLine("Player: no active input field " + arg); return; }
 				input.GetComponent<InputField>().text = field.Length > 1 ? field[1] : string.Empty;
 				return;
+			case "slide":
+				string[] slide = arg.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+				GameObject slider = slide.Length == 0 ? null : GameObject.Find(slide[0]);
+				float value;
+				if (slider == null || slider.GetComponent<Slider>() == null) { Console.WriteLine("Player: no active slider " + arg); return; }
+				if (slide.Length < 2 || !float.TryParse(slide[1], NumberStyles.Float, CultureInfo.InvariantCulture, out value)) { break; }
+				slider.GetComponent<Slider>().value = value;
+				PlayerLoop.Tap(slider);
+				return;
 			case "key":
 				KeyCode code;
 				if (Enum.TryParse(arg, true, out code) && !int.TryParse(arg, out int _)) { PlayerLoop.KeyDown(code); PlayerLoop.KeyUp(code); }
@@ -108,7 +118,7 @@ namespace Player
 				m_quit = true;
 				return;
 			}
-			Console.WriteLine("Player: unknown command: " + line.Trim() + " (tap NAME, type NAME TEXT, key KEYCODE, touch down|move|up X Y, wait SECONDS, screen, quit)");
+			Console.WriteLine("Player: unknown command: " + line.Trim() + " (tap NAME, type NAME TEXT, slide NAME VALUE, key KEYCODE, touch down|move|up X Y, wait SECONDS, screen, quit)");
 		}
 
 		static void Touch(string arg)
@@ -162,6 +172,8 @@ namespace Player
 				if (component is Text) { values.Append(" \"" + Escape(((Text)component).text) + "\""); }
 				else if (component is InputField) { values.Append(" [" + Escape(((InputField)component).text) + "]"); }
 				else if (component is Toggle) { values.Append(((Toggle)component).isOn ? " (on)" : " (off)"); }
+				else if (component is Image && ((Image)component).sprite != null) { values.Append(" {" + ((Image)component).sprite.name + "}"); }
+				else if (component is Slider) { values.Append(" <" + ((Slider)component).value.ToString(CultureInfo.InvariantCulture) + ">"); }
 				ui |= component is Graphic || component is Selectable || component is Canvas || component is IEventSystemHandler;
 			}
 			return ui ? values.ToString() : null;
