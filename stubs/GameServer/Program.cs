@@ -1,5 +1,6 @@
 // The stand-in for the game's server: the web API the client reaches through BomWebApi (one URL, every command a POST),
-// on 127.0.0.1 only. Usage: GameServer [port]. Stops on "quit" on standard input, or when ended.
+// and the plain pages of its web views and terms (GET), on 127.0.0.1 only. Usage: GameServer [port].
+// Stops on "quit" on standard input, or when ended.
 // With BOM_SERVER_STATE naming a file, the players are read from it at start and written to it after each request.
 using System;
 using System.IO;
@@ -75,6 +76,11 @@ namespace GameServer
 				HttpListenerResponse response = context.Response;
 				try
 				{
+					if (context.Request.HttpMethod == "GET")
+					{
+						ServePage(response, webApi.Page(context.Request.Url.AbsolutePath.TrimStart('/')));
+						continue;
+					}
 					if (context.Request.HttpMethod != "POST")
 					{
 						response.StatusCode = 404;
@@ -100,6 +106,20 @@ namespace GameServer
 					response.Close();
 				}
 			}
+		}
+
+		// A plain page (the web views' and the terms' URLs), or 404
+		private static void ServePage(HttpListenerResponse response, string page)
+		{
+			if (page == null)
+			{
+				response.StatusCode = 404;
+				return;
+			}
+			byte[] body = Encoding.UTF8.GetBytes(page);
+			response.ContentType = (page.StartsWith("<") ? "text/html" : "text/plain") + "; charset=utf-8";
+			response.ContentLength64 = body.Length;
+			response.OutputStream.Write(body, 0, body.Length);
 		}
 	}
 }

@@ -57,6 +57,7 @@ namespace GameServer
 		private readonly List<News> m_news = new List<News>();
 		private readonly Dictionary<string, Func<Dictionary<string, string>, Dictionary<string, object>>> m_commands;
 		private readonly Dictionary<string, Func<Player, Dictionary<string, string>, Dictionary<string, object>>> m_sessionCommands;
+		private readonly Dictionary<string, string> m_pages = new Dictionary<string, string>();	// GET で返すページ(パスごと)
 
 		public WebApi(string url)
 		{
@@ -159,14 +160,14 @@ namespace GameServer
 		{
 			string assetBundlesUrl = m_url + "assetbundles";
 			return Ok(new Dictionary<string, object> {
-				{ "server_system_data", new Dictionary<string, object> {
+				{ "server_system_data", TermsUrls(new Dictionary<string, object> {
 					{ "aggver", TERMS_VERSION },
 					{ "is_ar", false },
 					{ "service_close_flag", 0 },
 					{ "asset_bundles_url", assetBundlesUrl },
 					{ "asset_bundles_ver", ASSET_BUNDLES_VER },
 					{ "asset_bundles_size", ASSET_BUNDLES_SIZE },
-				} },
+				}) },
 				{ "server_ad_data", new Dictionary<string, object> {
 					{ "ad_asset_bundles_url", assetBundlesUrl },
 					{ "ad_display_settings", AdDisplaySettings() },
@@ -184,15 +185,10 @@ namespace GameServer
 				playerId = m_random.Next(100000000, 1000000000).ToString();
 			}
 			while (m_players.ContainsKey(playerId));
-			char[] password = new char[PASSWORD_LENGTH];
-			for (int i = 0; i < password.Length; i++)
-			{
-				password[i] = PASSWORD_CHARS[m_random.Next(PASSWORD_CHARS.Length)];
-			}
 			int platform;
 			int.TryParse(Get(p, "platform"), out platform);
 
-			Player player = new Player(playerId, NewId(), new string(password), platform, Now());
+			Player player = new Player(playerId, NewId(), NewPassword(), platform, Now());
 			m_players[playerId] = player;
 			return Ok(new Dictionary<string, object> {
 				{ "ssid", NewSession(player) },
@@ -319,6 +315,23 @@ namespace GameServer
 		{
 			long now = Now();
 			return m_news.FindAll(news => news.startTime <= now && now < news.endTime);
+		}
+
+		private string NewPassword()
+		{
+			char[] password = new char[PASSWORD_LENGTH];
+			for (int i = 0; i < password.Length; i++)
+			{
+				password[i] = PASSWORD_CHARS[m_random.Next(PASSWORD_CHARS.Length)];
+			}
+			return new string(password);
+		}
+
+		/// <summary>The plain page at that path of the server (without the leading "/"), or null</summary>
+		public string Page(string path)
+		{
+			string page;
+			return m_pages.TryGetValue(path, out page) ? page : null;
 		}
 
 		//---------------- envelope

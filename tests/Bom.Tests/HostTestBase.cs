@@ -4,9 +4,11 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.Json;
 using System.Threading;
 using MiniJSON;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Host = Player.Host;
 
@@ -55,6 +57,15 @@ namespace Bom.Tests
 				while (true)
 				{
 					HttpListenerContext context = m_listener.GetContext();
+					if (context.Request.HttpMethod == "GET")
+					{
+						// the server's plain pages (terms, web views)
+						string page = m_server.Page(context.Request.Url.AbsolutePath.TrimStart('/'));
+						if (page == null) { context.Response.StatusCode = 404; }
+						else { context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(page)); }
+						context.Response.Close();
+						continue;
+					}
 					string request;
 					using (var reader = new StreamReader(context.Request.InputStream)) { request = reader.ReadToEnd(); }
 					string reply = m_server.Execute(request);
@@ -109,10 +120,38 @@ namespace Bom.Tests
 			PlayerLoop.Tap(GameObject.Find(path));
 		}
 
+		protected static string TextOf(string path)
+		{
+			return GameObject.Find(path).GetComponent<Text>().text;
+		}
+
+		protected void RunUntilText(string path, string text)
+		{
+			try { RunUntil(() => GameObject.Find(path) != null && TextOf(path) == text); }
+			catch (Exception) { m_host.Command("screen"); throw; }
+		}
+
 		protected static bool IsHome()
 		{
 			BomGameEngine engine = BomGameEngine.GetInstance();
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
+		}
+
+		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
+
+		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
+		protected void HomeWith(Action<GameServer.Player> change)
+		{
+			FirstBootToHome();
+			string path = Path.Combine(m_dataPath, "state.json");
+			m_server.Save(path);
+			List<GameServer.Player> players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), STATE_OPTIONS);
+			change(players[0]);
+			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
+			m_server.Load(path);
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
 		}
 
 		protected void FirstBootToHome()

@@ -1,9 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Text.Json;
-using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Bom.Tests
@@ -14,34 +8,6 @@ namespace Bom.Tests
 	[Collection("Engine")]
 	public class ShopTests : HostTestBase
 	{
-		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
-
-		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
-		void HomeWith(Action<GameServer.Player> change)
-		{
-			FirstBootToHome();
-			string path = Path.Combine(m_dataPath, "state.json");
-			m_server.Save(path);
-			List<GameServer.Player> players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), STATE_OPTIONS);
-			change(players[0]);
-			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
-			m_server.Load(path);
-			Boot();
-			Tap("button.Start");
-			RunUntil(IsHome);
-		}
-
-		static string TextOf(string path)
-		{
-			return GameObject.Find(path).GetComponent<Text>().text;
-		}
-
-		void RunUntilText(string path, string text)
-		{
-			try { RunUntil(() => GameObject.Find(path) != null && TextOf(path) == text); }
-			catch (Exception) { m_host.Command("screen"); throw; }
-		}
-
 		[Fact]
 		public void ItemShop_BuyGlassesWithDiamonds_CountsAndStatusBarUpdated()
 		{

@@ -1,7 +1,7 @@
 // Stand-in for the studio's device bridge Jp.Garvetra.Unity.NativeUtils, written from the game's callers.
 // The network is reachable; the free storage is the real free space where the save data lives; the OS version is the
 // host's; the clipboard keeps what was set; toasts and shares are logged; local notifications are logged and kept
-// until removed; there is no push token. Callbacks come on the next frame.
+// until removed; the push token is one made up for the run, the same for each sender. Callbacks come on the next frame.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -54,9 +54,11 @@ namespace Jp.Garvetra.Unity
 
 		public static void RemoveNotification(int id) { notifications.Remove(id); }
 
+		static readonly string s_deviceToken = Guid.NewGuid().ToString("N");
+
 		public static void GetDeviceToken(MonoBehaviour owner, string senderId, Action<string> callback)
 		{
-			NativeCallbacks.Post(() => callback(null));
+			NativeCallbacks.Post(() => callback(s_deviceToken));
 		}
 	}
 }
