@@ -120,6 +120,24 @@ namespace Bom.Tests
 			PlayerLoop.Tap(GameObject.Find(path));
 		}
 
+		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
+
+		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
+		protected void HomeWith(Action<GameServer.Player> change)
+		{
+			FirstBootToHome();
+			string path = Path.Combine(m_dataPath, "state.json");
+			m_server.Save(path);
+			List<GameServer.Player> players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), STATE_OPTIONS);
+			change(players[0]);
+			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
+			m_server.Load(path);
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+		}
+
 		protected static string TextOf(string path)
 		{
 			return GameObject.Find(path).GetComponent<Text>().text;
@@ -137,21 +155,26 @@ namespace Bom.Tests
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
 		}
 
-		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
-
-		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
-		protected void HomeWith(Action<GameServer.Player> change)
+		// the home's start-up popups closed as a player would, until the home is left alone: the unread news (a page
+		// each), the take-over notice, the bomber news
+		protected void PassHomePopups()
 		{
-			FirstBootToHome();
-			string path = Path.Combine(m_dataPath, "state.json");
-			m_server.Save(path);
-			List<GameServer.Player> players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), STATE_OPTIONS);
-			change(players[0]);
-			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
-			m_server.Load(path);
-			Boot();
-			Tap("button.Start");
-			RunUntil(IsHome);
+			string[] buttons = { "UI.InformationPopup(Clone)/button.Ok", "UI.TransitNoticePopup(Clone)/button.Ok", "UI.BomberNews(Clone)/button.back" };
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			int idle = 0;
+			for (int frame = 0; frame < 3600 && idle < 60; ++frame)
+			{
+				m_host.RunFrame();
+				Thread.Sleep(1);
+				GameObject button = null;
+				foreach (string path in buttons) { button = button ?? GameObject.Find(path); }
+				idle = (button == null && IsHome()) ? idle + 1 : 0;
+				if (button != null && uiController.GetDecidedComponent() == null && !uiController.IsLockedAll())
+				{
+					PlayerLoop.Tap(button);
+				}
+			}
+			Assert.True(idle >= 60);
 		}
 
 		protected void FirstBootToHome()

@@ -16,11 +16,10 @@ namespace Bom.Tests
 	[Collection("Engine")]
 	public class SettingsTests : HostTestBase
 	{
-		// a later boot's take-over notice, closed
-		void CloseTransitNotice()
+		void NewPlayerAtHome()
 		{
-			Tap("UI.TransitNoticePopup(Clone)/button.Ok");
-			RunUntil(() => GameObject.Find("UI.TransitNoticePopup(Clone)") == null);
+			FirstBootToHome();
+			PassHomePopups();
 		}
 
 		void OpenSettings()
@@ -58,7 +57,7 @@ namespace Bom.Tests
 		[Fact]
 		public void Tabs_SoundControllerFaceIcon_SavedAndReadBackByALaterBoot()
 		{
-			FirstBootToHome();
+			NewPlayerAtHome();
 			OpenSettings();
 			Tap("button.Sound");
 			SlideTo("slider.bgm", 3);
@@ -71,7 +70,8 @@ namespace Bom.Tests
 
 			Boot();
 			Tap("button.Start");
-			CloseTransitNotice();
+			RunUntil(IsHome);
+			PassHomePopups();
 			OpenSettings();
 
 			Assert.True(GameObject.Find("object.Pad3") != null);
@@ -85,7 +85,7 @@ namespace Bom.Tests
 		[Fact]
 		public void Nickname_EmptyRefusedByThePopup_ThenKeptByTheServerAndShown()
 		{
-			FirstBootToHome();
+			NewPlayerAtHome();
 			OpenSettings();
 			Tap("button.UserInfo");
 			RunUntilText("text.ChangeNickname", "ニックネームを登録");
@@ -107,7 +107,7 @@ namespace Bom.Tests
 		[Fact]
 		public void Nickname_TooLongRefusedByTheServer()
 		{
-			FirstBootToHome();
+			Garvetra.Wt.WebApi.SessionID = (string)((Dictionary<string, object>)Execute("account.Regist", "\"platform\":2")["result"])["ssid"];
 
 			Dictionary<string, object> reply = Execute("RegistNickname", "\"nickname\":\"ボンバーマンボンバーマン\"");
 
@@ -119,7 +119,7 @@ namespace Bom.Tests
 		[Fact]
 		public void ReissuePassword_TheNewOneTakesOverAndTheOldOneNoLonger()
 		{
-			FirstBootToHome();
+			NewPlayerAtHome();
 			SaveData saved = SaveData.Load();
 			OpenSettings();
 			Tap("button.UserInfo");
@@ -142,7 +142,7 @@ namespace Bom.Tests
 		[Fact]
 		public void PushToggle_UnregistersThenRegistersTheDeviceToken()
 		{
-			FirstBootToHome();
+			NewPlayerAtHome();
 			OpenSettings();
 			Tap("button.Sound");
 			Tap("toggle.PushNotification");
@@ -158,7 +158,7 @@ namespace Bom.Tests
 		[Fact]
 		public void OtherSettings_WebViewStoryAndTermsFetchedFromTheServer_EachReturns()
 		{
-			FirstBootToHome();
+			NewPlayerAtHome();
 			OpenOtherSettings();
 
 			Tap("button.help");
@@ -186,7 +186,6 @@ namespace Bom.Tests
 		public void PurchaseHistory_ShowsTheFreeAndPaidDiamondsFromTheServer()
 		{
 			HomeWith(player => { player.diamondFree = 12; player.diamondPaid = 30; });
-			CloseTransitNotice();
 			OpenOtherSettings();
 
 			Tap("button.purchase_history");
