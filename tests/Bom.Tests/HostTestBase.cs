@@ -4,11 +4,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Text.Json;
 using System.Threading;
 using MiniJSON;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 using Host = Player.Host;
 
@@ -118,35 +116,6 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find(path) != null);
 			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }	// the screen's fade and locks end
 			PlayerLoop.Tap(GameObject.Find(path));
-		}
-
-		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
-
-		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
-		protected void HomeWith(Action<GameServer.Player> change)
-		{
-			FirstBootToHome();
-			string path = Path.Combine(m_dataPath, "state.json");
-			m_server.Save(path);
-			List<GameServer.Player> players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), STATE_OPTIONS);
-			change(players[0]);
-			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
-			m_server.Load(path);
-			Boot();
-			Tap("button.Start");
-			RunUntil(IsHome);
-			PassHomePopups();
-		}
-
-		protected static string TextOf(string path)
-		{
-			return GameObject.Find(path).GetComponent<Text>().text;
-		}
-
-		protected void RunUntilText(string path, string text)
-		{
-			try { RunUntil(() => GameObject.Find(path) != null && TextOf(path) == text); }
-			catch (Exception) { m_host.Command("screen"); throw; }
 		}
 
 		protected static bool IsHome()

@@ -16,6 +16,10 @@ namespace Bom.Tests
 	[Collection("Engine")]
 	public class SettingsTests : HostTestBase
 	{
+		static string TextOf(string path) => GameObject.Find(path)?.GetComponent<Text>().text;
+
+		void RunUntilText(string path, string text) => RunUntil(() => TextOf(path) == text);
+
 		void NewPlayerAtHome()
 		{
 			FirstBootToHome();
@@ -185,7 +189,13 @@ namespace Bom.Tests
 		[Fact]
 		public void PurchaseHistory_ShowsTheFreeAndPaidDiamondsFromTheServer()
 		{
-			HomeWith(player => { player.diamondFree = 12; player.diamondPaid = 30; });
+			NewPlayerAtHome();
+			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			player.diamondFree = 12;
+			player.diamondPaid = 30;
+			OpenSettings();
+			Tap("button.back");	// the home reads the player's profile again
+			RunUntil(IsHome);
 			OpenOtherSettings();
 
 			Tap("button.purchase_history");
