@@ -196,6 +196,7 @@ namespace Bom.Tests
 			OpenSettings();
 			Tap("button.back");	// the home reads the player's profile again
 			RunUntil(IsHome);
+			PassHomePopups();
 			OpenOtherSettings();
 
 			Tap("button.purchase_history");
