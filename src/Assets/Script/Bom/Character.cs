@@ -947,7 +947,7 @@ namespace Bom
                         if( ( this as Enemy ) != null )
                         {   // 今サバイバル限定
                             Enemy   enemy   = (Enemy)this;
-                            if( this == commonWork.Player )
+                            if( this != commonWork.Player )
                             {   // プレイヤーが敵を倒した数のカウントは、プレイヤーが倒した数にカウントする
                                 commonWork.PlayData.battleResult.CountEnemyKill( enemy.GetEnemyType(), 1 );
                             }
