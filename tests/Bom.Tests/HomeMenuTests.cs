@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Text.Json;
 using MiniJSON;
 using UnityEngine;
 using UnityEngine.UI;
@@ -188,6 +191,41 @@ namespace Bom.Tests
 			RunUntil(() => Shown("UI.Ranking(Clone)/Header.Total"));
 		}
 
+		// the players changed on the server (kept in its state, read again at the next sign-in), then a later boot to
+		// the home past its start-up popups
+		void LaterBootWith(Action<GameServer.Player, List<GameServer.Player>> change)
+		{
+			string path = Path.Combine(m_dataPath, "state.json");
+			m_server.Save(path);
+			var options = new JsonSerializerOptions { IncludeFields = true };
+			var players = JsonSerializer.Deserialize<List<GameServer.Player>>(File.ReadAllText(path), options);
+			string me = SaveData.Load().playerId;
+			change(players.Find(player => player.playerId == me), players.FindAll(player => player.playerId != me));
+			File.WriteAllText(path, JsonSerializer.Serialize(players, options));
+			m_server.Load(path);
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+		}
+
+		[Fact]
+		public void Gift_AnAvatarAlreadyHeld_LevelsItUp()
+		{
+			FirstBootToHome();
+			LaterBootWith((me, others) => me.GiveGift(GameServer.Player.ITEM_AVATAR, 1, 1, "おまけ", 0, 0));
+			Tap("button.Present");
+			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 5);
+			TapObject(GameObject.Find("UI.Gift(Clone)/scrollArea/ItemList").transform.GetChild(4).Find("button.receive").gameObject);
+
+			RunUntil(() => Shown("UI.AvaterLevelUp(Clone)/text.Level"));
+			Assert.Equal("Lv.1", TextOf("UI.AvaterLevelUp(Clone)/text.LevelBefore"));
+			Assert.Equal("Lv.2", TextOf("UI.AvaterLevelUp(Clone)/text.Level"));
+			TapOk("UI.AvaterLevelUp");
+			RunUntil(() => Shown("UI.OkPopup(Clone)"));
+			Assert.Equal(2, ServerData.Instance.userAvatarData.GetAvatarData(1).level);
+		}
+
 		// the ranking's rows shown, from the top: "rank name"
 		static List<string> RankingRows()
 		{
@@ -221,31 +259,17 @@ namespace Bom.Tests
 		{
 			FirstBootToHome();
 			for (int i = 0; i < 2; i++) { m_server.Execute("{\"command_name\":\"account.Regist\",\"params\":{\"platform\":2}}"); }
-			int period = System.DateTime.UtcNow.Year * 12 + System.DateTime.UtcNow.Month - 1;
-			string path = System.IO.Path.Combine(m_dataPath, "state.json");
-			m_server.Save(path);
-			var options = new System.Text.Json.JsonSerializerOptions { IncludeFields = true };
-			var players = System.Text.Json.JsonSerializer.Deserialize<List<GameServer.Player>>(System.IO.File.ReadAllText(path), options);
-			string me = SaveData.Load().playerId;
-			foreach (GameServer.Player player in players)
-			{
-				bool mine = player.playerId == me;
-				player.nickname = mine ? "わたし" : player.nickname;
-				player.bp = mine ? 30 : 0;
-			}
-			GameServer.Player[] others = players.FindAll(player => player.playerId != me).ToArray();
-			others[0].nickname = "まえのトップ";
-			others[0].bp = 70;
-			others[0].rankingPeriod = period - 1;		// last period's points
-			others[1].nickname = "トップ";
-			others[1].bp = 50;
-			others[1].rank = 3;							// in another group
-			System.IO.File.WriteAllText(path, System.Text.Json.JsonSerializer.Serialize(players, options));
-			m_server.Load(path);
-			Boot();
-			Tap("button.Start");
-			RunUntil(IsHome);
-			PassHomePopups();
+			int period = DateTime.UtcNow.Year * 12 + DateTime.UtcNow.Month - 1;
+			LaterBootWith((me, others) => {
+				me.nickname = "わたし";
+				me.bp = 30;
+				others[0].nickname = "まえのトップ";
+				others[0].bp = 70;
+				others[0].rankingPeriod = period - 1;		// last period's points
+				others[1].nickname = "トップ";
+				others[1].bp = 50;
+				others[1].rank = 3;							// in another group
+			});
 
 			Tap("button.Ranking");
 			RunUntil(() => RankingRows().Count == 1 && RankingRows()[0] == "1 わたし");

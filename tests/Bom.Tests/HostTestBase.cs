@@ -3,8 +3,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
+using LORBERIA;
 using MiniJSON;
 using UnityEngine;
 using Xunit;
@@ -124,26 +126,23 @@ namespace Bom.Tests
 			return engine != null && engine.GetSequenceManager().GetNowSequence() is HomeSequence && GameObject.Find("UI.Home(Clone)") != null;
 		}
 
-		// the home's start-up popups closed as a player would, until the home is left alone (or until done): the unread
-		// news (a page each), the take-over notice, the bomber news
+		// the home's start-up popups closed as a player would, until the home has done its start-up work (or until
+		// done): the unread news (a page each), the take-over notice, the bomber news
 		protected void PassHomePopups(Func<bool> done = null)
 		{
 			string[] buttons = { "UI.InformationPopup(Clone)/button.Ok", "UI.TransitNoticePopup(Clone)/button.Ok", "UI.BomberNews(Clone)/button.back" };
 			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
-			int idle = 0;
-			for (int frame = 0; frame < 3600 && idle < 60 && (done == null || !done()); ++frame)
-			{
-				m_host.RunFrame();
-				Thread.Sleep(1);
+			FieldInfo tasks = typeof(HomeSequence).GetField("m_taskManager", BindingFlags.NonPublic | BindingFlags.Instance);
+			Func<bool> homeDone = () => IsHome() && ((TaskManager)tasks.GetValue(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence())).IsEmpty();
+			RunUntil(() => {
 				GameObject button = null;
 				foreach (string path in buttons) { button = button ?? GameObject.Find(path); }
-				idle = (button == null && IsHome()) ? idle + 1 : 0;
 				if (button != null && uiController.GetDecidedComponent() == null && !uiController.IsLockedAll())
 				{
 					PlayerLoop.Tap(button);
 				}
-			}
-			Assert.True(done == null ? idle >= 60 : done());
+				return done == null ? button == null && homeDone() : done();
+			});
 		}
 
 		protected void FirstBootToHome()
