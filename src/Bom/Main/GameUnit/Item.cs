@@ -1145,7 +1145,7 @@ namespace Bom
 					if ( !( isRemove ) ) {
 						work.Map.RemoveElementAll( this );
 					}
-					m_taskManager.SetLocalData( tThis, GetCorePosition() );
+					m_taskManager.SetLocalData( tThis, (Vector2)GetCorePosition() );
 					this.SetPositionZ( -50.0f );
 
 					m_taskManager.RemoveCategory( (int)TASK_TYPE.SHADOW );
