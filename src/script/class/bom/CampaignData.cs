@@ -147,7 +147,7 @@ namespace Bom
         /// </summary>
         public string marquee = string.Empty;
 
-        public List<CampaignData> items;
+        public List<CampaignData> items = new List<CampaignData>();
 
         /// <summary>
         /// ユーザーデータを取り込む
