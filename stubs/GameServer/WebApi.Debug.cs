@@ -1,5 +1,6 @@
 // The stand-in for the game's server: the debug menu's cheats (debug.*, DebugMenuSequence). Each sets or takes what
 // it names in the player's state and answers the changed profile; a value the state cannot take is refused.
+// And the old stage select's list (stage.GetData, ComBattleStageSelectSequenceObsolated), count stages from offset.
 using System;
 using System.Collections.Generic;
 
@@ -9,6 +10,7 @@ namespace GameServer
 	{
 		partial void AddDebugCommands()
 		{
+			m_sessionCommands["stage.GetData"] = GetStageList;
 			m_sessionCommands["debug.stage.Unlock"] = DebugStageUnlock;
 			m_sessionCommands["debug.profile.ConsumeDiamond"] = DebugConsumeDiamond;
 			m_sessionCommands["debug.profile.SetCoin"] = (player, p) => DebugSet(p, "value", 0, player.CoinMax, value => player.coin = value, player);
@@ -21,6 +23,29 @@ namespace GameServer
 				player.heart = value;
 				player.heartRestoreStart = Now();
 			}, player);
+		}
+
+		// offset のステージ(0 は最初から)から count 個. 古いステージ選択は先頭のステージ ID を次の offset にする
+		private Dictionary<string, object> GetStageList(Player player, Dictionary<string, string> p)
+		{
+			int offset = Int(p, "offset", -1);
+			int count = Int(p, "count", 0);
+			if (offset < 0 || offset > player.MaxStage || count <= 0)
+			{
+				return Error(ResultCode.USER_ERROR, "BAD_PARAMS", "ステージの情報を読めませんでした。", "offset: " + offset + ", count: " + count);
+			}
+			int first = Math.Max(offset, 1);
+			List<object> stages = new List<object>();
+			for (int stageId = first; stageId < first + count && stageId <= player.MaxStage; stageId++)
+			{
+				stages.Add(StageData(player, stageId));
+			}
+			return StageOk(player, new Dictionary<string, object> {
+				{ "stage_data", stages },
+				{ "unlocked_count", player.lastUnlockedStage },
+				{ "start_index", first },
+				{ "last_unlocked", player.lastUnlockedStage },
+			});
 		}
 
 		// そのステージまで開放する

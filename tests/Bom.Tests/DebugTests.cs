@@ -84,6 +84,58 @@ namespace Bom.Tests
 			Assert.IsType<DebugMenuSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
 		}
 
+		[Fact]
+		public void NicoPopup_ShowsItsTermsAndClosesOnOk()
+		{
+			Boot("NicoPopupSequence");
+			Tap("UI.NicoPopup(Clone)/button.TermsOfNico");
+			RunUntil(() => BomGameEngine.GetInstance().GetUIController().GetDecidedComponent() == null);
+			Tap("UI.NicoPopup(Clone)/button.Ok");
+
+			RunUntil(() => GameObject.Find("UI.NicoPopup(Clone)") == null);
+			Assert.Null(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
+		}
+
+		[Fact]
+		public void NicoPortal_OnADesktopClosesAtOnce()
+		{
+			Boot("NicoPortalSequence");
+			m_host.RunFrame();
+
+			Assert.Null(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
+		}
+
+		[Fact]
+		public void LoadingSequence_LoadsTheDownloadedSoundLabels_ThenTheTitle()
+		{
+			Boot("LoadingSequence");
+			RunUntil(() => GameObject.Find("UI.Title(Clone)") != null);
+
+			BomGameEngine.GetInstance().GetSoundEngine().Play("BG_MENU");
+			Assert.True(Object.FindObjectOfType<AudioManager>().IsPlayingLabel("BG_MENU"));
+		}
+
+		[Fact]
+		public void OldStageSelect_ListsTheStagesOfStageGetData_AndPagesAfterAnUnlock()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			TapRow("ステージ");
+			TapRow("+10 ステージ");
+			TapRow("ステージ 20 まで開放");
+			RunUntil(() => Text(CAPTION) == "成功!");
+
+			Boot("ComBattleStageSelectSequenceObsolated");
+			Tap("button.Next10");
+
+			RunUntil(() => GameObject.Find("UI.ComBattleStageSelect(Clone)/object.Loading") == null && GameObject.Find("text.Name") != null);
+			Dictionary<string, object> page;
+			lock (m_results) { page = (Dictionary<string, object>)m_results["stage.GetData"]["command_result"]; }
+			Assert.Equal(11L, page["start_index"]);
+			Assert.Equal(10, ((List<object>)page["stage_data"]).Count);
+			Assert.Null(GameObject.Find("button.Next10"));
+		}
+
 		// the debug menu's row (folder, event or check) showing that text
 		static GameObject Row(string text)
 		{
@@ -94,9 +146,10 @@ namespace Bom.Tests
 			return null;
 		}
 
+		// once the last tap's decide is over (the UI takes one decide at a time)
 		void TapRow(string text)
 		{
-			RunUntil(() => Row(text) != null);
+			RunUntil(() => Row(text) != null && BomGameEngine.GetInstance().GetUIController().GetDecidedComponent() == null);
 			PlayerLoop.Tap(Row(text));
 			m_host.RunFrame();
 		}
