@@ -26,6 +26,10 @@ namespace Bom.Tests
 		// (a listener of ServerData's UserAuthData): a test's engine is a new process's, not the earlier engines'
 		static void NewVideoAdsProcess()
 		{
+			foreach (FieldInfo handler in typeof(GoogleMobileAds.Api.RewardBasedVideoAd).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				if (handler.FieldType == typeof(EventHandler<EventArgs>)) { handler.SetValue(GoogleMobileAds.Api.RewardBasedVideoAd.Instance, null); }
+			}
 			typeof(ADMobManager).GetField("ms_bRewardBasedEventHandlerSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			((List<Action>)typeof(ServerDataBase).GetField("m_updateListeners", BindingFlags.NonPublic | BindingFlags.Instance)
 				.GetValue(ServerData.Instance.userAuthData)).Clear();
@@ -229,6 +233,54 @@ namespace Bom.Tests
 			Assert.NotEqual(first, TextOf("UI.Slot.Login(Clone)/text.ItemInfo"));
 			Tap("UI.Slot.Login(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)") == null);
+		}
+
+		[Fact]
+		public void NoCoin_TooFewCoinsForABattle_VideoGivesAnOnlineTicket()
+		{
+			HomeWith(player => player.coin = 0);
+
+			// as the online battle's matching checks the coins
+			Assert.False(BomGameEngine.GetInstance().GetUIController().CheckCoin(100));
+			RunUntilText("UI.NoCoinAndTicketPopup(Clone)/button.BuyTicket/text.Price", "9");
+			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/button");
+
+			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") == null);
+			Assert.Equal(1, BomUIComponent.GetOnlineBattleTicketNum());
+		}
+
+		[Fact]
+		public void VideoAdsPopup_HeartsOut_VideoGivesAHeart()
+		{
+			HomeWith(player => { player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
+
+			// as a lost stage's result opens it when the hearts are out
+			BomGameEngine.GetInstance().GetUIController().OpenVideoAdsPopup("lang:VideoAds.text.heartMessage", "lang:VideoAds.text.heartTitle",
+				BomType.GIFT.ItemID.HEART, BomType.AD_LOCATION.AdSingleResult, null);
+			RunUntilText("UI.PracticeContinuePopup(Clone)/text.Description.Practice.Info", "動画を見るとボムハートを1個もらえます。");
+			Tap("UI.PracticeContinuePopup(Clone)/button.Practice.Video");
+
+			RunUntilText("UI.UserStatus(Clone)/button.Heart/text.Heart", "1");
+			RunUntil(() => GameObject.Find("UI.PracticeContinuePopup(Clone)") == null);
+			Assert.True(SaveData.Load().gotReward);
+		}
+
+		[Fact]
+		public void Interstitial_HomeWithoutCoinsAndHearts_ShownThroughTheAdMobStandIn()
+		{
+			List<string> log = new List<string>();
+			Application.LogCallback onLog = (text, stackTrace, type) => { lock (log) { log.Add(text); } };
+			Application.logMessageReceived += onLog;
+			try
+			{
+				HomeWith(player => { player.coin = 0; player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
+			}
+			finally
+			{
+				Application.logMessageReceived -= onLog;
+			}
+
+			Assert.Single(log, "GoogleMobileAds: interstitial shown");
 		}
 	}
 }
