@@ -220,9 +220,11 @@ namespace Bom.Tests
 			});
 
 			RunUntilText("UI.LoginBonusPopup(Clone)/Text.Coin", "100");
-			RunUntilText("UI.UserStatus(Clone)/text.Coin", "200");
+			Assert.True(BomUIComponent.GetCoinNum() >= 200);	// and the slot's prize, maybe coins
+			int barrier = BomUIComponent.GetBarrierNum();
 			Tap("UI.LoginBonusPopup(Clone)/button.loginAd");
 			RunUntilText("UI.AdRewardPopup(Clone)/text.Message", "バリアスーツを1個もらいました！");
+			Assert.Equal(barrier + 1, BomUIComponent.GetBarrierNum());
 			Tap("UI.AdRewardPopup(Clone)/button.Ok");
 
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") != null);
