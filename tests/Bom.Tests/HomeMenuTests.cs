@@ -127,6 +127,10 @@ namespace Bom.Tests
 			RunUntil(() => coins.Find("text.mission_title").GetComponent<Text>().text == "コインを500枚ためる");
 			Tap("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 5);
+			// the reward has no expiry
+			Transform reward = GameObject.Find("UI.Gift(Clone)/scrollArea/ItemList").transform.GetChild(4);
+			Assert.Equal("ボムハート", reward.Find("text.ItemName").GetComponent<Text>().text);
+			Assert.False(reward.Find("text.remaining").gameObject.activeSelf);
 		}
 
 		[Fact]
@@ -261,6 +265,39 @@ namespace Bom.Tests
 			TapOk("UI.RankingReward");
 			Tap("UI.Ranking(Clone)/button.Back");
 			RunUntil(IsHome);
+		}
+	
+		[Fact]
+		public void Home_BadgesAndCampaignButtons_TheEventOpensItsWebView()
+		{
+			FirstBootToHome();
+			Assert.True(Shown("button.Present/image.PresentBadge"));
+			Assert.True(Shown("button.Information/image.InformationBadge"));
+			Assert.True(Shown("button.Achievement/image.AchievementBadge"));
+			Assert.False(Shown("button.Settings/image.SettingsBadge"));
+			Assert.True(Shown("UI.Home(Clone)/UI.Home.EventButton_Practice"));
+
+			Tap("UI.Home(Clone)/UI.Home.EventButton(Clone)");
+			RunUntil(() => Shown("UI.WebView(Clone)/button.Back"));
+			Tap("UI.WebView(Clone)/button.Back");
+			RunUntil(() => !Shown("UI.WebView(Clone)") && IsHome());
+			Tap("UI.Home(Clone)/UI.Home.EventButton_Practice");
+			RunUntil(() => Shown("UI.PracticeInfoPopup(Clone)"));
+		}
+
+		[Fact]
+		public void Home_DeepLinkFromTheActivity_AskedThenGoesToTheGifts()
+		{
+			FirstBootToHome();
+			Boot();
+			m_host.Command("url vsbomber://gotoGift");
+			Tap("button.Start");
+			RunUntil(IsHome);
+			// after the news, the take-over notice and the bomber news
+			PassHomePopups(() => Shown("UI.YesNoPopup(Clone)/text.Message"));
+			Assert.Equal("画面を移動します。よろしいですか？", TextOf("UI.YesNoPopup(Clone)/text.Message"));
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 4);
 		}
 	}
 }
