@@ -160,10 +160,16 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void OtherSettings_WebViewStoryAndTermsFetchedFromTheServer_EachReturns()
+		public void BomberNewsAndOtherSettings_WebViewStoryAndTermsFetchedFromTheServer_EachReturns()
 		{
 			NewPlayerAtHome();
-			OpenOtherSettings();
+			OpenSettings();
+			Tap("button.news");
+			RunUntil(() => GameObject.Find("UI.BomberNews(Clone)") != null);
+			Tap("UI.BomberNews(Clone)/button.back");
+			RunUntil(() => GameObject.Find("UI.BomberNews(Clone)") == null);
+			Tap("button.other");
+			RunUntil(() => GameObject.Find("UI.SettingOther(Clone)") != null);
 
 			Tap("button.help");
 			RunUntil(() => GameObject.Find("UI.WebView(Clone)") != null);
