@@ -84,6 +84,7 @@ namespace GameServer
 			AddBattleCommands();
 			AddFriendCommands();
 			AddDebugCommands();
+			AddPracticeCommands();
 		}
 
 		partial void AddSettingsCommands();
@@ -93,6 +94,7 @@ namespace GameServer
 		partial void AddBattleCommands();
 		partial void AddFriendCommands();
 		partial void AddDebugCommands();
+		partial void AddPracticeCommands();
 
 		/// <summary>The players kept in a file between runs: read at start, written after each request</summary>
 		public void Load(string path)
