@@ -119,7 +119,13 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Fields(source.GetType()))
 			{
-				f.SetValue(destination, CopyValue(f.GetValue(source), map));
+				object value = CopyValue(f.GetValue(source), map);
+				// Unity's serializer copies a null array or list as an empty one
+				if (value == null && (f.FieldType.IsArray || IsList(f.FieldType)))
+				{
+					value = f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType);
+				}
+				f.SetValue(destination, value);
 			}
 		}
 

@@ -40,10 +40,11 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage1_TheBomButtonSetsABombThatBreaksSoftBlocks()
+		public void Stage5_TheBomButtonSetsABombThatBreaksSoftBlocks()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 1);
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 5;
+			StartStage("Stage", 5);
 			Assert.Equal(2, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count);
 			int blocks = Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BLOCK).Count;
 
