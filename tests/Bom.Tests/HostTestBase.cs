@@ -55,6 +55,15 @@ namespace Bom.Tests
 				while (true)
 				{
 					HttpListenerContext context = m_listener.GetContext();
+					if (context.Request.HttpMethod == "GET")
+					{
+						// the server's plain pages (terms, web views)
+						string page = m_server.Page(context.Request.Url.AbsolutePath.TrimStart('/'));
+						if (page == null) { context.Response.StatusCode = 404; }
+						else { context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(page)); }
+						context.Response.Close();
+						continue;
+					}
 					string request;
 					using (var reader = new StreamReader(context.Request.InputStream)) { request = reader.ReadToEnd(); }
 					string reply = m_server.Execute(request);
