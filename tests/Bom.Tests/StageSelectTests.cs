@@ -34,11 +34,17 @@ namespace Bom.Tests
 
 		// the pause menu's retire ends the stage as lost: the lose result (stage.EndBattle) shows the heart that
 		// stage.BeginBattle took; its OK goes back to the stage select, whose back goes home
+		// (stage 5, the first after the tutorial's, whose stage 1 shows the pause only from its bomb lesson on)
 		[Fact]
-		public void PlayStageOne_RetireFromPause_LoseResultKeepsTheHeartUsed_BackToSelectAndHome()
+		public void PlayStageFive_RetireFromPause_LoseResultKeepsTheHeartUsed_BackToSelectAndHome()
 		{
 			FirstBootToHome();
-			SelectAndPlay(1);
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 5;
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+			SelectAndPlay(5);
 			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
 			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop() && !ui.IsMessageBegan());
 			m_host.Command("key Escape");
@@ -47,8 +53,8 @@ namespace Bom.Tests
 
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			Assert.Equal(4, player.heart);
-			Assert.Equal(1, player.lastUnlockedStage);
-			Assert.Equal(1, player.stages[1].miss);
+			Assert.Equal(5, player.lastUnlockedStage);
+			Assert.Equal(1, player.stages[5].miss);
 			RunUntil(() => Text("UI.UserStatus(Clone)/button.Heart/text.Heart") == "4");
 
 			TapWhenEnabled("UI.ComBattleLoseResult(Clone)/button.Ok");
