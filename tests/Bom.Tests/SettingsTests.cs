@@ -10,9 +10,9 @@ using Xunit;
 namespace Bom.Tests
 {
 	// The settings from the home screen, through the host's frame loop, against the stand-in game server: the four tabs
-	// saved and read back by a later boot, the nickname (refused empty by the popup, kept by the server), the reissued
-	// take-over password, the push toggle, and the other settings (web views, the story, the terms fetched from the
-	// server, the purchase history).
+	// saved and read back by a later boot, the nickname (refused empty by the popup and too long by the server, then
+	// kept by the server), the reissued take-over password, the push toggle, the bomber news, and the other settings
+	// (web views, the story, the terms fetched from the server, the purchase history).
 	[Collection("Engine")]
 	public class SettingsTests : HostTestBase
 	{
@@ -39,16 +39,12 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find("UI.SettingOther(Clone)") != null);
 		}
 
-		// the session's own command on the stand-in server, as the client would send it
-		Dictionary<string, object> Execute(string command, string parameters)
-		{
-			return (Dictionary<string, object>)Json.Deserialize(m_server.Execute("{\"command_name\":\"" + command
-				+ "\",\"ssid\":\"" + Garvetra.Wt.WebApi.SessionID + "\",\"params\":{" + parameters + "}}"));
-		}
-
+		// the player's profile on the stand-in server, as home.GetData answers the client
 		Dictionary<string, object> Profile()
 		{
-			return (Dictionary<string, object>)((Dictionary<string, object>)Execute("home.GetData", "\"data_type\":1")["result"])["user_profile_data"];
+			Dictionary<string, object> reply = (Dictionary<string, object>)Json.Deserialize(m_server.Execute(
+				"{\"command_name\":\"home.GetData\",\"ssid\":\"" + Garvetra.Wt.WebApi.SessionID + "\",\"params\":{\"data_type\":1}}"));
+			return (Dictionary<string, object>)((Dictionary<string, object>)reply["result"])["user_profile_data"];
 		}
 
 		void SlideTo(string path, float value)
@@ -87,7 +83,7 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Nickname_EmptyRefusedByThePopup_ThenKeptByTheServerAndShown()
+		public void Nickname_EmptyRefusedByThePopupTooLongByTheServer_ThenKeptAndShown()
 		{
 			NewPlayerAtHome();
 			OpenSettings();
@@ -99,6 +95,11 @@ namespace Bom.Tests
 			Tap("UI.EditNicknamePopup(Clone)/button.Ok");
 			RunUntilText("UI.OkPopup(Clone)/text.Message", "ニックネームを入力してください。");
 			Tap("UI.OkPopup(Clone)/button.Ok");
+			GameObject.Find("input.Nickname").GetComponent<InputField>().text = "ボンバーマンボンバーマン";
+			Tap("UI.EditNicknamePopup(Clone)/button.Ok");
+			RunUntilText("UI.ErrorPopup(Clone)/text.Message", "ニックネームは1〜10文字で入力してください。");
+			Tap("UI.ErrorPopup(Clone)/button.Ok");
+			Assert.Equal(string.Empty, Profile()["nickname"]);
 
 			GameObject.Find("input.Nickname").GetComponent<InputField>().text = "ボンバー";
 			Tap("UI.EditNicknamePopup(Clone)/button.Ok");
@@ -106,18 +107,6 @@ namespace Bom.Tests
 			RunUntilText("text.Nickname", "ボンバー");
 			Assert.Equal("ニックネームを変更", TextOf("text.ChangeNickname"));
 			Assert.Equal("ボンバー", Profile()["nickname"]);
-		}
-
-		[Fact]
-		public void Nickname_TooLongRefusedByTheServer()
-		{
-			Garvetra.Wt.WebApi.SessionID = (string)((Dictionary<string, object>)Execute("account.Regist", "\"platform\":2")["result"])["ssid"];
-
-			Dictionary<string, object> reply = Execute("RegistNickname", "\"nickname\":\"ボンバーマンボンバーマン\"");
-
-			Assert.Equal(1L, reply["resultCode"]);
-			Assert.Equal("INVALID_NICKNAME", reply["errorCode"]);
-			Assert.Equal(string.Empty, Profile()["nickname"]);
 		}
 
 		[Fact]
