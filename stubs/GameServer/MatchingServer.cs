@@ -3,6 +3,8 @@
 // code; each entry and unentry is told to the group. A random group (BattleType.EMPTY) is complete with GROUP_SIZE
 // players; a friends' group begins when one of them says so. Then the battle server opens a room for the group and
 // every member gets the group with the battle server's address and the room.
+// A friends' group (a friend room's pass code, entered only while the web API keeps that room open) takes the stage its
+// owner changes (CHANGE_MAP) and is closed by its owner (CLOSE: all are told and cut off).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -37,6 +39,9 @@ namespace GameServer
 			public uint passCode;
 			public long matchTime;
 			public ulong roomId;
+			public uint map = MAP_SITUATION_ID;
+			public sbyte mapLevel = 1;
+			public bool fireRadar;
 			public List<Entry> entries = new List<Entry>();
 		}
 
@@ -73,6 +78,27 @@ namespace GameServer
 					if (group != null && group.roomId == 0) { Begin(group, Opcode.BATTLE_BEGIN); }
 					break;
 
+				case Opcode.CHANGE_MAP_RQ:
+					// フレンド対戦の部屋のステージ: マップ(4), レベル(1), 火力ガイド(1)
+					if (group != null && group.roomId == 0)
+					{
+						group.map = BitConverter.ToUInt32(data, 0);
+						group.mapLevel = (sbyte)data[4];
+						group.fireRadar = data[5] != 0;
+						Tell(group, Opcode.CHANGE_MAPPING, GroupBytes(group));
+					}
+					break;
+
+				case Opcode.BATTLE_CLOSE_RQ:
+					// 部屋を作った人が閉じた: 全員に知らせて切る
+					if (group != null)
+					{
+						m_groups.Remove(group);
+						Tell(group, Opcode.BATTLE_CLOSE, GroupBytes(group));
+						group.entries.ForEach(e => e.connection.Close());
+					}
+					break;
+
 				default:
 					Console.WriteLine("MatchingServer: command {0:X8} not handled", command);
 					break;
@@ -90,6 +116,13 @@ namespace GameServer
 
 		private void Enter(Connection connection, BattleType type, uint passCode)
 		{
+			if (type != BattleType.EMPTY && !m_webApi.IsFriendRoomOpen(passCode))
+			{
+				// フレンド対戦の部屋がもうない
+				connection.Send((uint)Opcode.ENTRY_BATTLE, Concat(new byte[] { (byte)Garvetra.Bom.Net.Matching.ResultCode.FAILED, (byte)EntryFailState.EMPTY },
+					PlayerBytes(new Entry { connection = connection }), GroupBytes(new Group { type = type, passCode = passCode })));
+				return;
+			}
 			Group group = m_groups.Find(g => g.roomId == 0 && g.type == type && g.passCode == passCode
 				&& !g.entries.Exists(e => e.connection.player == connection.player));
 			if (group == null)
@@ -100,11 +133,7 @@ namespace GameServer
 			Entry entry = new Entry { connection = connection, entryNo = m_nextEntryNo++, entryTime = Now() };
 			group.entries.Add(entry);
 			// 結果(1), 失敗の理由(1), 入った人, グループ
-			byte[] data = Concat(new byte[] { (byte)Garvetra.Bom.Net.Matching.ResultCode.SUCCESS, (byte)EntryFailState.EMPTY }, PlayerBytes(entry), GroupBytes(group));
-			foreach (Entry member in group.entries)
-			{
-				member.connection.Send((uint)Opcode.ENTRY_BATTLE, data);
-			}
+			Tell(group, Opcode.ENTRY_BATTLE, Concat(new byte[] { (byte)Garvetra.Bom.Net.Matching.ResultCode.SUCCESS, (byte)EntryFailState.EMPTY }, PlayerBytes(entry), GroupBytes(group)));
 			if (type == BattleType.EMPTY && group.entries.Count >= GROUP_SIZE)
 			{
 				Begin(group, Opcode.BATTLE_COMPLETE);
@@ -139,8 +168,16 @@ namespace GameServer
 				players.Add(entry.connection.player);
 			}
 			group.matchTime = Now();
-			group.roomId = m_battleServer.CreateRoom(players, group.type, MAP_SITUATION_ID).id;
+			group.roomId = m_battleServer.CreateRoom(players, group.type, group.map).id;
 			byte[] data = GroupBytes(group);
+			foreach (Entry entry in group.entries)
+			{
+				entry.connection.Send((uint)command, data);
+			}
+		}
+
+		private static void Tell(Group group, Opcode command, byte[] data)
+		{
 			foreach (Entry entry in group.entries)
 			{
 				entry.connection.Send((uint)command, data);
@@ -179,9 +216,9 @@ namespace GameServer
 			w.Write(group.roomId != 0 ? m_battleServer.Port : (ushort)0);
 			w.Write(group.roomId);
 			w.Write(BATTLE_TIME);
-			w.Write(MAP_SITUATION_ID);
-			w.Write((sbyte)1);		// MapLevel
-			w.Write(false);			// FireRadar
+			w.Write(group.map);
+			w.Write(group.mapLevel);
+			w.Write(group.fireRadar);
 			w.Write((byte)group.entries.Count);
 			foreach (Entry entry in group.entries)
 			{
