@@ -107,5 +107,155 @@ namespace Bom.Tests
 			Assert.True(Work.GameTimer.IsTimeLimit());
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
+
+		//---------------- the rules the play rests on (Stage2: 5 x 3 cells, hard blocks at (1,1) and (3,1))
+
+		static MapCell.Position Cell(int x, int y) { return Work.Map.GetCellPos(new Vector2(x - 2f, y - 1f)); }
+
+		// a bomb of the player's power set at the cell, as the player's attack does
+		static void SetBomb(int x, int y)
+		{
+			Bomb.CreateBomb(Work.Player, BomType.BOMB_TYPE.NORMAL, Cell(x, y)).Execute(new Bomb.Param(Work.Player.GetStatusData().powerLevel, Bomb.EXPLOSION_TIME));
+		}
+
+		// the cells the fire of the explosions now on the map covers
+		static System.Collections.Generic.HashSet<MapCell.Position> FireCells()
+		{
+			var cells = new System.Collections.Generic.HashSet<MapCell.Position>();
+			foreach (GameUnit unit in Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION))
+			{
+				if (unit is ExplosionPartsEffect) { cells.Add(Work.Map.GetCellPos(unit.GetCorePosition())); }
+			}
+			return cells;
+		}
+
+		[Fact]
+		public void Explosion_StopsAtHardBlocksAndBreaksTheFirstSoftBlock()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 2);
+			Block.CreateBlock(Block.BLOCK_TYPE.SOFT, 1, Cell(2, 2));
+			SetBomb(2, 1);
+
+			var fire = new System.Collections.Generic.HashSet<MapCell.Position>();
+			RunUntil(() => FireCells().Count > 0);
+			RunUntil(() => { fire.UnionWith(FireCells()); return Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count == 0; });
+
+			Assert.Contains(Cell(2, 1), fire);
+			Assert.Contains(Cell(2, 0), fire);
+			Assert.Contains(Cell(2, 2), fire);
+			Assert.DoesNotContain(Cell(1, 1), fire);
+			Assert.DoesNotContain(Cell(3, 1), fire);
+			Assert.DoesNotContain(Cell(0, 1), fire);
+			Assert.False(Work.Map.GetCell(Cell(1, 1)).IsMoveStatus(0));
+			RunUntil(() => !Work.Map.GetCell(Cell(2, 2)).IsUnit<SoftBlock>());
+			Assert.Equal(1, Work.PlayData.battleResult.softBlockEraseCount);
+		}
+
+		[Fact]
+		public void Explosion_SetsOffABombInItsFireAtOnce()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 2);
+			SetBomb(4, 2);
+			RunFrames(30);
+			SetBomb(2, 2);
+			RunUntil(() => FireCells().Count > 0);
+
+			int frames = 0;
+			RunUntil(() => { ++frames; return Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count == 0; });
+			Assert.True(frames < 10);
+		}
+
+		[Fact]
+		public void Items_TakenByThePlayerChangeItsStatus()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 2);
+			Player.StatusData status = Work.Player.GetStatusData();
+			int power = status.powerLevel;
+			int bombs = status.bombLevel;
+
+			Item.CreateItemCell(BomType.ITEM_TYPE.FIRE_UP, Cell(0, 0));
+			RunUntil(() => status.powerLevel == power + 1);
+			Item.CreateItemCell(BomType.ITEM_TYPE.BOM_UP, Cell(0, 0));
+			RunUntil(() => status.bombLevel == bombs + 1);
+			Item.CreateItemCell(BomType.ITEM_TYPE.FIRE_DOWN, Cell(0, 0));
+			RunUntil(() => status.powerLevel == power);
+			Item.CreateItemCell(BomType.ITEM_TYPE.KICK, Cell(0, 0));
+			RunUntil(() => status.equipKick);
+			Assert.Equal(0, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ITEM).Count);
+		}
+
+		[Fact]
+		public void MapSearch_FindsARouteAroundHardBlocksAndNoneThroughAWall()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 2);
+			MapSearch search = new MapSearch(Work.Map);
+			search.SyncStart(Cell(0, 0), Cell(4, 2), new MapSearch.Param(100));
+			MapCell[] route = search.GetRouteCell();
+			Assert.NotNull(route);
+			Assert.Equal(Cell(4, 2), route[route.Length - 1].GetPosition());
+			foreach (MapCell cell in route) { Assert.False(cell.IsUnit<HardBlock>()); }
+
+			for (int y = 0; y < 3; ++y) { Block.CreateBlock(Block.BLOCK_TYPE.SOFT, 1, Cell(2, y)); }
+			RunFrames(2);
+			search.SyncStart(Cell(0, 0), Cell(4, 2), new MapSearch.Param(100));
+			route = search.GetRouteCell();
+			Assert.True(route == null || route.Length == 0 || route[route.Length - 1].GetPosition() != Cell(4, 2));
+		}
+	
+		//---------------- the end of a stage by its rule (ClearCheckEvent)
+
+		static BomType.END_STATUS EndStatus() { return Work.PlayData.battleResult.endStatus; }
+
+		[Fact]
+		public void Rules_StarAndCrownAreDecidedAtTimeUpByWhatThePlayerHolds()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 3, 6);
+			Assert.Equal(BomType.RULE_TYPE.STAR, Work.ClearCheckEvent.GetRuleType());
+			Item.CreateItemCell(BomType.ITEM_TYPE.STAR, Work.Player.GetCellPosition());
+			RunUntil(() => EndStatus() != BomType.END_STATUS.NON);
+			Assert.Equal(1, Work.Player.GetStarNum());
+			Assert.Equal(BomType.END_STATUS.CLEAR, EndStatus());
+
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			StartStage("Stage", 5, 3);
+			Assert.Equal(BomType.RULE_TYPE.CROWN, Work.ClearCheckEvent.GetRuleType());
+			RunUntil(() => EndStatus() != BomType.END_STATUS.NON);
+			Assert.False(Work.Player.IsCrown());
+			Assert.Equal(BomType.END_STATUS.GAME_OVER, EndStatus());
+		}
+
+		[Fact]
+		public void Rules_Escape_TheDoorTakenWithTheKeyIsAClear()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 4);
+			Assert.Equal(BomType.RULE_TYPE.ESCAPE, Work.ClearCheckEvent.GetRuleType());
+			Item.CreateItemCell(BomType.ITEM_TYPE.DOOR, Work.Player.GetCellPosition());
+			RunFrames(60);
+			Assert.Equal(BomType.END_STATUS.NON, EndStatus());
+			Item.CreateItemCell(BomType.ITEM_TYPE.KEY, Work.Player.GetCellPosition());
+			RunUntil(() => EndStatus() != BomType.END_STATUS.NON);
+			Assert.True(Work.Player.IsDoor());
+			Assert.Equal(BomType.END_STATUS.CLEAR, EndStatus());
+		}
+
+		[Fact]
+		public void BonusStage_FromHomeWithTheStars_TheBonusCharactersCome()
+		{
+			FirstBootToHome();
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).bonusStarTotal = 3;
+			((BomSequenceBase)BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence()).StartBonusBattle();
+			RunUntil(() => Work.PlayData.isGameStart);
+			Assert.Equal(BomType.RULE_TYPE.BONUS, Work.ClearCheckEvent.GetRuleType());
+			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count > 0);
+			Assert.IsType<Bonus>(Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY)[0]);
+		}
 	}
 }
