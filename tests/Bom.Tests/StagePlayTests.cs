@@ -42,10 +42,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage1_TheBomButtonSetsABombThatBreaksSoftBlocks()
+		public void Stage9_TheBomButtonSetsABombThatBreaksSoftBlocks()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 1);
+			StartStage("Stage", 9);
 			Assert.Equal(2, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count);
 			int blocks = Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BLOCK).Count;
 
@@ -67,10 +67,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_WalkBombTheEnemyAndEscape_Clear()
+		public void Stage10_WalkBombTheEnemyAndEscape_Clear()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Walk(100, 0, p => p.x >= -0.05f);
 			Tap("UI.Game(Clone)/Bom");
 			Walk(-100, 0, p => p.x <= -1.95f);
@@ -85,10 +85,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_StayingOnTheBomb_GameOver()
+		public void Stage10_StayingOnTheBomb_GameOver()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Tap("UI.Game(Clone)/Bom");
 			RunUntil(() => Work.PlayData.battleResult.endStatus != BomType.END_STATUS.NON);
 
@@ -97,10 +97,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_TheTimeRunsOut_TimeUp()
+		public void Stage10_TheTimeRunsOut_TimeUp()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2, 5);
+			StartStage("Stage", 10, 5);
 			RunUntil(() => Work.PlayData.battleResult.endStatus != BomType.END_STATUS.NON);
 
 			Assert.False(Work.Player.IsDead());
@@ -108,7 +108,7 @@ namespace Bom.Tests
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
 
-		//---------------- the rules the play rests on (Stage2: 5 x 3 cells, hard blocks at (1,1) and (3,1))
+		//---------------- the rules the play rests on (Stage10: 5 x 3 cells, hard blocks at (1,1) and (3,1))
 
 		static MapCell.Position Cell(int x, int y) { return Work.Map.GetCellPos(new Vector2(x - 2f, y - 1f)); }
 
@@ -133,7 +133,7 @@ namespace Bom.Tests
 		public void Explosion_StopsAtHardBlocksAndBreaksTheFirstSoftBlock()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Block.CreateBlock(Block.BLOCK_TYPE.SOFT, 1, Cell(2, 2));
 			SetBomb(2, 1);
 
@@ -156,7 +156,7 @@ namespace Bom.Tests
 		public void Explosion_SetsOffABombInItsFireAtOnce()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			SetBomb(4, 2);
 			RunFrames(30);
 			SetBomb(2, 2);
@@ -171,7 +171,7 @@ namespace Bom.Tests
 		public void Items_TakenByThePlayerChangeItsStatus()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Player.StatusData status = Work.Player.GetStatusData();
 			int power = status.powerLevel;
 			int bombs = status.bombLevel;
@@ -191,7 +191,7 @@ namespace Bom.Tests
 		public void MapSearch_FindsARouteAroundHardBlocksAndNoneThroughAWall()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			MapSearch search = new MapSearch(Work.Map);
 			search.SyncStart(Cell(0, 0), Cell(4, 2), new MapSearch.Param(100));
 			MapCell[] route = search.GetRouteCell();
@@ -214,7 +214,7 @@ namespace Bom.Tests
 		public void Rules_StarAndCrownAreDecidedAtTimeUpByWhatThePlayerHolds()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 3, 6);
+			StartStage("Stage", 11, 6);
 			Assert.Equal(BomType.RULE_TYPE.STAR, Work.ClearCheckEvent.GetRuleType());
 			Item.CreateItemCell(BomType.ITEM_TYPE.STAR, Work.Player.GetCellPosition());
 			RunUntil(() => EndStatus() != BomType.END_STATUS.NON);
@@ -235,7 +235,7 @@ namespace Bom.Tests
 		public void Rules_Escape_TheDoorTakenWithTheKeyIsAClear()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 4);
+			StartStage("Stage", 12);
 			Assert.Equal(BomType.RULE_TYPE.ESCAPE, Work.ClearCheckEvent.GetRuleType());
 			Item.CreateItemCell(BomType.ITEM_TYPE.DOOR, Work.Player.GetCellPosition());
 			RunFrames(60);
