@@ -51,6 +51,10 @@ namespace GameServer
 				id = "3", kind = NEWS_TOPNEWS, startTime = Now(), endTime = Now() + 10L * 365 * 24 * 60 * 60,
 				subject = "ボンバー新聞 創刊！", body = "ランキング上位のプレイヤーを毎週ボンバー新聞で紹介します。",
 			});
+			// ウェブビューとブラウザで開くページ: イベント(キャンペーン 901)、戦績(BomType.WEB_API.RECORD_URL)、新聞のヒント動画
+			m_pages["event"] = "<html><body><h1>イベント開催中！</h1></body></html>";
+			m_pages["record"] = "<html><body><h1>バトルレコード</h1></body></html>";
+			m_pages["hint"] = "<html><body><h1>ヒント動画</h1></body></html>";
 			m_sessionCommands.Add("home.GetBomberNews", GetBomberNews);
 			m_sessionCommands.Add("gift.GetData", GetGiftData);
 			m_sessionCommands.Add("gift.Accept", AcceptGift);
