@@ -205,6 +205,7 @@ namespace Bom.Tests
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is NetGameLoadingSequence);
 			Assert.NotNull(group);
 			Assert.Equal(group.RoomID, BomGameEngine.GetCommonWork().PlayData.matchingGroup.RoomID);
+			for (int i = 0; i < 600; ++i) { m_host.RunFrame(); System.Threading.Thread.Sleep(1); }
 			second.Dispose();
 		}
 	}
