@@ -58,6 +58,7 @@ namespace GameServer
 			public long sequenceTime;
 			public long startTime;
 			public ushort nextBombId;
+			public HashSet<ushort> blasted = new HashSet<ushort>();	// 爆発した爆弾の ID
 			public List<Member> members = new List<Member>();
 			public byte[] stage = new byte[3];		// 爆弾・アイテム・ソフトブロック(数と中身): オーナーのクライアントが作ったもの
 		}
@@ -160,11 +161,13 @@ namespace GameServer
 					break;
 
 				case BombBlastCommand.REQUEST:
+					Blast(room, data);
+					break;
+
 				case ObjectRemoveCommand.REQUEST:
 				case MoveObjectCommand.REQUEST:
-					// 爆発・撤去・移動は送られたとおりに他の人へ
-					Publish(room, member, command == BombBlastCommand.REQUEST ? BombBlastCommand.PUBLISH
-						: command == ObjectRemoveCommand.REQUEST ? ObjectRemoveCommand.PUBLISH : MoveObjectCommand.PUBLISH, data);
+					// 撤去・移動は送られたとおりに他の人へ
+					Publish(room, member, command == ObjectRemoveCommand.REQUEST ? ObjectRemoveCommand.PUBLISH : MoveObjectCommand.PUBLISH, data);
 					break;
 
 				case ItemGetCommand.REQUEST:
@@ -198,6 +201,28 @@ namespace GameServer
 				default:
 					Console.WriteLine("BattleServer: command {0:X8} not handled", command);
 					break;
+			}
+		}
+
+		// 爆発は誰かの導火線が尽きたとき(どのクライアントも知らせてくる): まだ爆発していない爆弾だけを、送り主も含めてみんなに
+		private static void Blast(Room room, byte[] data)
+		{
+			MemoryStream blasts = new MemoryStream();
+			byte count = 0;
+			for (int offset = 1, i = 0; i < data[0]; ++i)
+			{
+				Garvetra.Bom.Net.Battle.Bomb bomb = new Garvetra.Bom.Net.Battle.Bomb();
+				int size = bomb.Deserialize(data, offset, data.Length);
+				if (room.blasted.Add(bomb.ID))
+				{
+					blasts.Write(data, offset, size);
+					count++;
+				}
+				offset += size;
+			}
+			if (count > 0)
+			{
+				Publish(room, null, BombBlastCommand.PUBLISH, Concat(new byte[] { count }, blasts.ToArray()));
 			}
 		}
 
@@ -281,6 +306,8 @@ namespace GameServer
 				});
 			}
 			m_webApi.RecordBattle(room.id, records);
+			// 結果はみんなに知らせる(死んだ人は退出時に自分でも聞く)
+			Publish(room, null, ResultCommand.PUBLISH, Results(room));
 		}
 
 		// 順位: 勝者が 1 位, 後から死んだ人ほど上

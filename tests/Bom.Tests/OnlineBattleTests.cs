@@ -158,55 +158,132 @@ namespace Bom.Tests
 
 namespace Bom.Tests
 {
-	// The online battle from the home screen, through the host and GameMain
+	// The online battle from the home screen, through the host and GameMain, against a second player who is the
+	// game's own socket clients (MatchingSocketClient, BattleSocketClient) on the same stand-in servers
 	[Collection("Engine")]
 	public class OnlineBattleHostTests : HostTestBase
 	{
+		GameServer.Player m_player;
+		string m_secondSsid;
+		MatchingGroup m_group;
+		BattleSocketClient m_second;
+		Garvetra.Bom.Net.Battle.Commands.BombSetCommand m_secondSawBomb;
+
+		static CommonWork Work { get { return BomGameEngine.GetCommonWork(); } }
+		static object Now { get { return BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence(); } }
+
+		public override void Dispose()
+		{
+			if (m_second != null) { m_second.Dispose(); }
+			base.Dispose();
+		}
+
 		// a player who has cleared the stages that unlock the online battle, at home
 		void UnlockedAtHome()
 		{
 			FirstBootToHome();
 			PassHomePopups();
-			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
-			player.lastUnlockedStage = 21;
-			player.nickname = "ボンバー";
+			m_player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			m_player.lastUnlockedStage = 21;
+			m_player.nickname = "ボンバー";
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
 			PassHomePopups();
 		}
 
-		// the lobby's OK enters the matching; a second player entering completes the group: the battle's loading
-		// starts with the matching group that names the battle server's room
-		[Fact]
-		public void OnlineFromHome_NoticeLobbyMatching_MatchedIntoTheBattlesLoading()
+		// the button tapped once the screen takes input and the button is enabled
+		void TapWhenFree(string path)
+		{
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			RunUntil(() => UnityEngine.GameObject.Find(path) != null && !uiController.IsLockedAll() && uiController.GetDecidedComponent() == null
+				&& UnityEngine.GameObject.Find(path).GetComponent<LORBERIA.UIComponent>().enabled);
+			Tap(path);
+		}
+
+		Dictionary<string, object> Send(string command, string ssid)
+		{
+			return (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(m_server.Execute(
+				"{\"command_name\":\"" + command + "\",\"ssid\":\"" + ssid + "\",\"params\":{\"platform\":2}}")))["result"];
+		}
+
+		// home, the notice, the lobby's OK: the matching popup waits; a second player entering completes the group
+		void MatchedFromHome()
 		{
 			UnlockedAtHome();
-			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
-			player.bpTotal = player.bp = 10;
-			Tap("button.onlineBattle");
-			Tap("UI.NGameNotice(Clone)/button.Skip");
+			m_player.bpTotal = m_player.bp = 10;
+			TapWhenFree("button.onlineBattle");
+			TapWhenFree("UI.NGameNotice(Clone)/button.Skip");
 			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetMatchingConnectionInfo"); } });
-			Tap("UI.NMatchingPreparation(Clone)/button.Ok");
-			RunUntil(() => UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)") != null);
+			TapWhenFree("UI.NMatchingPreparation(Clone)/button.Ok");
+			RunUntil(() => UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)/text.Entry") != null
+				&& UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)/text.Entry").GetComponent<UnityEngine.UI.Text>().text == "1");
 
-			var result = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(
-				m_server.Execute("{\"command_name\":\"account.Regist\",\"params\":{\"platform\":2}}")))["result"];
-			string ssid = (string)result["ssid"];
-			m_server.FindSession(ssid).lastUnlockedStage = 21;
-			var info = (Dictionary<string, object>)((Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(m_server.Execute(
-				"{\"command_name\":\"onlinebattle.GetMatchingConnectionInfo\",\"ssid\":\"" + ssid + "\",\"params\":{}}")))["result"])["command_result"];
-			var connection = (Dictionary<string, object>)info["connection_info"];
-			MatchingGroup group = null;
-			var second = new MatchingSocketClient();
-			second.OnMatchingComplete += (sender, e) => group = e.Command.Group;
-			second.Connect((string)connection["host"], Convert.ToUInt16(connection["port"]), ssid);
+			m_secondSsid = (string)Send("account.Regist", "")["ssid"];
+			m_server.FindSession(m_secondSsid).lastUnlockedStage = 21;
+			var connection = (Dictionary<string, object>)((Dictionary<string, object>)Send("onlinebattle.GetMatchingConnectionInfo", m_secondSsid)["command_result"])["connection_info"];
+			var matching = new MatchingSocketClient();
+			matching.OnMatchingComplete += (sender, e) => m_group = e.Command.Group;
+			matching.Connect((string)connection["host"], Convert.ToUInt16(connection["port"]), m_secondSsid);
+			RunUntil(() => Now is NetGameLoadingSequence);
+			Assert.NotNull(m_group);
+			Assert.Equal(m_group.RoomID, Work.PlayData.matchingGroup.RoomID);
+			matching.Dispose();
+		}
 
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is NetGameLoadingSequence);
-			Assert.NotNull(group);
-			Assert.Equal(group.RoomID, BomGameEngine.GetCommonWork().PlayData.matchingGroup.RoomID);
-			for (int i = 0; i < 600; ++i) { m_host.RunFrame(); System.Threading.Thread.Sleep(1); }
-			second.Dispose();
+		// the second player joins the battle and is ready as soon as the room waits for it: the battle starts
+		void BattleStarted()
+		{
+			MatchedFromHome();
+			m_second = new BattleSocketClient();
+			m_second.OnReceiveSequenceUpdate += (sender, e) => { if (e.Command.BattleInfo.Sequence == BattleSequence.READY_WAIT) { m_second.Ready(); } };
+			m_second.OnReceiveBombSet += (sender, e) => m_secondSawBomb = e.Command;
+			m_second.Connect(m_group.Host, m_group.Port, m_secondSsid);
+			RunUntil(() => Now is NetGameSequence);
+			RunUntil(() => Work.PlayData.isGameStart);
+			Assert.Equal(2, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.PLAYER).Count);
+		}
+
+		[Fact]
+		public void OnlineFromHome_MatchedIntoOneBattle_BombsOnBoth_DeathDecidesTheWinner_ResultBackToTheLobby()
+		{
+			BattleStarted();
+
+			// the second player's bomb appears in the host's game and explodes there
+			sbyte other = (sbyte)(1 - Work.Player.GetPlayerNo());
+			BattlePlayer second = m_second.BattleInfo.Players[other];
+			m_second.SetBomb(new CellPosition(second.CellPosition.X, second.CellPosition.Y));
+			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count == 1);
+			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count > 0);
+			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count == 0);
+
+			// the host's bomb appears for the second player
+			TapWhenFree("UI.NGame(Clone)/Bom");
+			RunUntil(() => m_secondSawBomb != null);
+			Assert.Equal(Work.Player.GetPlayerNo(), m_secondSawBomb.Bomb.PlayerIndex);
+
+			// the second player's death leaves the host the winner: the result, counted on the server
+			m_second.NotifyDeath(other, other, new CharacterPosition(second.Position.X, second.Position.Y), new CellPosition(second.CellPosition.X, second.CellPosition.Y));
+			RunUntil(() => Now is NetBattleResultSequence);
+			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetResult"); } });
+			Assert.Equal(10 + 30, m_player.bpTotal);
+			Assert.Equal(1, m_player.wins);
+			// the second player's result waits on the server for its onlinebattle.GetResult
+			Assert.Equal(m_group.RoomID, m_server.FindSession(m_secondSsid).battleRoomId);
+			TapWhenFree("UI.NGameResult(Clone)/button.Ok");
+			RunUntil(() => Now is NetMatchingSequence);
+		}
+
+		[Fact]
+		public void ADroppedBattleConnectionEndsTheBattleWithTheErrorPopup()
+		{
+			BattleStarted();
+
+			m_server.BattleServer.Drop(m_player);
+			RunUntil(() => UnityEngine.GameObject.Find("UI.ErrorPopup(Clone)") != null);
+			Assert.Equal("ネットワークから切断されました。", UnityEngine.GameObject.Find("UI.ErrorPopup(Clone)/text.Message").GetComponent<UnityEngine.UI.Text>().text);
+			TapWhenFree("UI.ErrorPopup(Clone)/button.Ok");
+			RunUntil(IsHome);
 		}
 	}
 }
