@@ -923,8 +923,15 @@ namespace Bom
                 var battleParams = new GameSequence.ParamsInfo();
                 battleParams.baseScene = headerParam.sceneId;
                 battleParams.inGameScene = headerParam.subStgID;
-                // バトル開始シーケンスに飛ばす
-                bge.GetSequenceManager().Add(new GameSequence(battleParams));
+                // バトル開始シーケンスに飛ばす (ステージを読み込んでから GameSequence)
+                BattleParameter battleParameter = new BattleParameter();
+                battleParameter.sceneName = sceneName;
+                battleParameter.sceneId = sceneId;
+                battleParameter.stageData = new ComBattleStageDetailData();
+                battleParameter.stageData.userData = new ComBattleStageDetailData.UserData();
+                battleParameter.stageData.heart = 5;
+                battleParameter.stageHeaderData = stageHeaderAsset.stageHeaderData;
+                StartOptionBattle(battleParameter, null);
             });
         }
     }
