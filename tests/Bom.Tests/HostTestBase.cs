@@ -102,10 +102,12 @@ namespace Bom.Tests
 			m_host.Start(startSequenceName);
 		}
 
-		// frames until done (at most 120 s of game time; the web requests run in real time)
+		// frames until done (at most 120 s of game time, and 60 s of real time at the least: the web requests run in
+		// real time, slower on a loaded machine)
 		protected void RunUntil(Func<bool> done)
 		{
-			for (int frame = 0; frame < 3600 && !done(); ++frame)
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			for (int frame = 0; (frame < 3600 || watch.Elapsed.TotalSeconds < 60) && !done(); ++frame)
 			{
 				m_host.RunFrame();
 				Thread.Sleep(1);
