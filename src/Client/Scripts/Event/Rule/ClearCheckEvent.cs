@@ -1192,6 +1192,7 @@ namespace Bom
 				UI.EndBattlePopAll();
 
 				playerUnit.ControlSwitch( (int)Character.CONTROL_TYPE.APPEAR, false );
+				playerUnit.Control( (int)Character.CONTROL_TYPE.APPEAR );
 				playerUnit.SetPause( false );
 
 				float time = 2f;
