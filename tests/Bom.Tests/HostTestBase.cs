@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using MiniJSON;
@@ -90,6 +91,14 @@ namespace Bom.Tests
 			Application.persistentDataPath = m_dataPath;
 			SaveData.instance = null;
 			ServerData.Instance.Clear();
+			// as in a new process: the server data without the last run's listeners, the rewarded video without the
+			// handlers that ADMobManager sets once a process
+			typeof(ServerData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ADMobManager).GetField("ms_bRewardBasedEventHandlerSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			foreach (FieldInfo handler in typeof(GoogleMobileAds.Api.RewardBasedVideoAd).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				if (typeof(Delegate).IsAssignableFrom(handler.FieldType)) { handler.SetValue(GoogleMobileAds.Api.RewardBasedVideoAd.Instance, null); }
+			}
 			// as a new process's UserAuthData does: the saved player
 			SaveData saved = SaveData.Load();
 			UserAuthData auth = ServerData.Instance.userAuthData;
