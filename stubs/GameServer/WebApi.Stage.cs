@@ -24,11 +24,18 @@ namespace GameServer
 
 		// ComBattleStageDetailData.RULE_*
 		private const int RULE_NORMAL = 1;
+		private const int RULE_STAR = 2;
+		private const int RULE_CROWN = 3;
+		private const int RULE_ESCAPE = 4;
 
 		// ステージの表 (サーバーの csv の代わり): ルールと制限時間(秒). 載っていないステージは通常ルールで 180 秒.
 		// どのステージもシーンはステージ ID と同じ (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>)
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
 			{ 1, new[] { RULE_NORMAL, 180 } },
+			{ 5, new[] { RULE_CROWN, 90 } },
+			{ 10, new[] { RULE_NORMAL, 60 } },
+			{ 11, new[] { RULE_STAR, 90 } },
+			{ 12, new[] { RULE_ESCAPE, 180 } },
 		};
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
