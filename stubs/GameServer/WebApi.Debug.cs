@@ -12,6 +12,8 @@ namespace GameServer
 		{
 			m_sessionCommands["stage.GetData"] = GetStageList;
 			m_sessionCommands["debug.stage.Unlock"] = DebugStageUnlock;
+			m_sessionCommands["debug.avatar.GetAll"] = DebugAvatarGetAll;
+			m_sessionCommands["debug.gift.Distribute"] = DebugGiftDistribute;
 			m_sessionCommands["debug.profile.ConsumeDiamond"] = DebugConsumeDiamond;
 			m_sessionCommands["debug.profile.SetCoin"] = (player, p) => DebugSet(p, "value", 0, player.CoinMax, value => player.coin = value, player);
 			m_sessionCommands["debug.profile.SetRareMedal"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.rareMedal = value, player);
@@ -52,6 +54,39 @@ namespace GameServer
 		private Dictionary<string, object> DebugStageUnlock(Player player, Dictionary<string, string> p)
 		{
 			return DebugSet(p, "stage", 1, player.MaxStage, value => player.lastUnlockedStage = value, player);
+		}
+
+		// まだ持っていないアバターをすべて持たせる
+		private Dictionary<string, object> DebugAvatarGetAll(Player player, Dictionary<string, string> p)
+		{
+			foreach (int avatarId in Player.AvatarIds)
+			{
+				if (!player.avatars.Exists(a => a.avatarId == avatarId))
+				{
+					player.avatars.Add(NewAvatar(avatarId));
+				}
+			}
+			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportStageProfile(RankingExpire()) },
+				{ "user_avatar_data", player.ExportAvatars() },
+			});
+		}
+
+		// プレゼントボックスに入れる (期限なし). アバターはあるものだけ
+		private Dictionary<string, object> DebugGiftDistribute(Player player, Dictionary<string, string> p)
+		{
+			int itemId = Int(p, "item_id", 0);
+			int detailId = Int(p, "detail_id", 0);
+			int quantity = Int(p, "quantity", 0);
+			if (itemId <= 0 || quantity <= 0 || (itemId == Player.ITEM_AVATAR && !new List<int>(Player.AvatarIds).Contains(detailId)))
+			{
+				return Error(ResultCode.USER_ERROR, "BAD_GIFT", "配布できないプレゼントです。", "item_id: " + itemId + ", detail_id: " + detailId + ", quantity: " + quantity);
+			}
+			player.GiveGift(itemId, detailId, quantity, "デバッグ配布", Now(), 0);
+			return Ok(new Dictionary<string, object> {
+				{ "gift_list_data", player.ExportGifts() },
+				{ "home_data", HomeData(player, RankingExpire()) },
+			});
 		}
 
 		// 無償から先にダイヤを使う

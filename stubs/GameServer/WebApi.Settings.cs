@@ -61,6 +61,7 @@ namespace GameServer
 			}
 			player.nickname = nickname;
 			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
 				{ "command_result", new Dictionary<string, object> { { "nickname", nickname } } },
 			});
 		}

@@ -57,6 +57,34 @@ namespace Bom.Tests
 		}
 
 		[Fact]
+		public void DebugMenu_DiamondsDistributedThenReceived_AndAllAvatars_ReachThePlayer()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			TapRow("パラメータ");
+			TapRow("ダイア");
+			TapRow("+10(有償)");
+			RunUntil(() => Text(CAPTION) == "成功!");
+			TapRow("プレゼントを全て貰う");
+			RunUntil(() => Text(CAPTION) == "ギフトを受け取っています...");
+			RunUntil(() => Text(CAPTION) == "成功!");
+			TapRow("ボンキャラ全解放");
+			RunUntil(() => Text(CAPTION) == "アバタ全取得中...");
+			RunUntil(() => Text(CAPTION) == "成功!");
+
+			Dictionary<string, object> profile;
+			List<object> avatars;
+			lock (m_results)
+			{
+				profile = (Dictionary<string, object>)m_results["gift.Accept"]["user_profile_data"];
+				avatars = (List<object>)((Dictionary<string, object>)m_results["debug.avatar.GetAll"]["user_avatar_data"])["avatar_list"];
+			}
+			Assert.Equal(10L, profile["diamond_paid"]);
+			Assert.NotNull(Row("ダイア : " + profile["diamond"]));
+			Assert.Equal(new List<int>(GameServer.Player.AvatarIds).Count, avatars.Count);
+		}
+
+		[Fact]
 		public void DebugMenu_SaveFlagCheck_IsSaved()
 		{
 			FirstBootToHome();
@@ -71,6 +99,18 @@ namespace Bom.Tests
 		}
 
 		[Fact]
+		public void DebugMenu_BomberNewsOpensOverTheMenu()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			TapRow("シーン遷移");
+			TapRow("ボンバーニュースを開く");
+
+			RunUntil(() => GameObject.Find("UI.BomberNews(Clone)/button.back") != null);
+			Assert.NotNull(GameObject.Find("UI.DebugMenu2(Clone)"));
+		}
+
+		[Fact]
 		public void SoundTest_PlaysTheTouchedLabel_AndBackLeavesIt()
 		{
 			Boot("DebugMenuSequence");
@@ -82,6 +122,21 @@ namespace Bom.Tests
 			Assert.True(Object.FindObjectOfType<AudioManager>().IsPlayingLabel("SE_OP_LOGO"));
 			TouchGuiButton("Back Menu");
 			Assert.IsType<DebugMenuSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
+		}
+
+		[Fact]
+		public void UserRegist_RegistersTheTypedNickname()
+		{
+			FirstBootToHome();
+			Boot("UserRegistSequence");
+			Tap("UI.UserRegist(Clone)/button.RegistNickname");
+			RunUntil(() => GameObject.Find("UI.UserRegistPopup(Clone)/input.Nickname") != null);
+			GameObject.Find("UI.UserRegistPopup(Clone)/input.Nickname").GetComponent<InputField>().text = "ボンバー";
+			Tap("UI.UserRegistPopup(Clone)/button.Ok");
+
+			RunUntil(() => Text("UI.UserRegist(Clone)/text.Nickname") == "ボンバー");
+			Assert.Equal(SaveData.Load().playerId, Text("UI.UserRegist(Clone)/text.UserID"));
+			lock (m_results) { Assert.Equal("ボンバー", ((Dictionary<string, object>)m_results["RegistNickname"]["user_profile_data"])["nickname"]); }
 		}
 
 		[Fact]
