@@ -42,10 +42,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage1_TheBomButtonSetsABombThatBreaksSoftBlocks()
+		public void Stage9_TheBomButtonSetsABombThatBreaksSoftBlocks()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 1);
+			StartStage("Stage", 9);
 			Assert.Equal(2, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count);
 			int blocks = Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BLOCK).Count;
 
@@ -67,10 +67,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_WalkBombTheEnemyAndEscape_Clear()
+		public void Stage10_WalkBombTheEnemyAndEscape_Clear()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Walk(100, 0, p => p.x >= -0.05f);
 			Tap("UI.Game(Clone)/Bom");
 			Walk(-100, 0, p => p.x <= -1.95f);
@@ -85,10 +85,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_StayingOnTheBomb_GameOver()
+		public void Stage10_StayingOnTheBomb_GameOver()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2);
+			StartStage("Stage", 10);
 			Tap("UI.Game(Clone)/Bom");
 			RunUntil(() => Work.PlayData.battleResult.endStatus != BomType.END_STATUS.NON);
 
@@ -97,10 +97,10 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void Stage2_TheTimeRunsOut_TimeUp()
+		public void Stage10_TheTimeRunsOut_TimeUp()
 		{
 			FirstBootToHome();
-			StartStage("Stage", 2, 5);
+			StartStage("Stage", 10, 5);
 			RunUntil(() => Work.PlayData.battleResult.endStatus != BomType.END_STATUS.NON);
 
 			Assert.False(Work.Player.IsDead());
