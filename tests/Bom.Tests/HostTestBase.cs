@@ -92,6 +92,14 @@ namespace Bom.Tests
 			Application.persistentDataPath = m_dataPath;
 			SaveData.instance = null;
 			ServerData.Instance.Clear();
+			// as in a new process: the server data without the last run's listeners, the rewarded video without the
+			// handlers that ADMobManager sets once a process
+			typeof(ServerData).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			typeof(ADMobManager).GetField("ms_bRewardBasedEventHandlerSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			foreach (FieldInfo handler in typeof(GoogleMobileAds.Api.RewardBasedVideoAd).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+			{
+				if (typeof(Delegate).IsAssignableFrom(handler.FieldType)) { handler.SetValue(GoogleMobileAds.Api.RewardBasedVideoAd.Instance, null); }
+			}
 			// as a new process's UserAuthData does: the saved player
 			SaveData saved = SaveData.Load();
 			UserAuthData auth = ServerData.Instance.userAuthData;
@@ -102,10 +110,12 @@ namespace Bom.Tests
 			m_host.Start(startSequenceName);
 		}
 
-		// frames until done (at most 120 s of game time; the web requests run in real time)
+		// frames until done (at most 120 s of game time, and 60 s of real time at the least: the web requests run in
+		// real time, slower on a loaded machine)
 		protected void RunUntil(Func<bool> done)
 		{
-			for (int frame = 0; frame < 3600 && !done(); ++frame)
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			for (int frame = 0; (frame < 3600 || watch.Elapsed.TotalSeconds < 60) && !done(); ++frame)
 			{
 				m_host.RunFrame();
 				Thread.Sleep(1);
