@@ -18,6 +18,7 @@ namespace GameServer
 	{
 		private const int GROUP_SIZE = 2;			// ランダム対戦はふたりそろったら成立
 		private const uint MAP_SITUATION_ID = 1;	// NStage の 1
+		private const uint RANDOM_MAP_SITUATION_ID = 0;	// フレンド対戦のランダム
 		private const int BATTLE_TIME = 180 * 1000;
 
 		private readonly BattleServer m_battleServer;
@@ -168,6 +169,7 @@ namespace GameServer
 				players.Add(entry.connection.player);
 			}
 			group.matchTime = Now();
+			if (group.map == RANDOM_MAP_SITUATION_ID) { group.map = MAP_SITUATION_ID; }	// ランダム: いまステージはひとつ
 			group.roomId = m_battleServer.CreateRoom(players, group.type, group.map).id;
 			byte[] data = GroupBytes(group);
 			foreach (Entry entry in group.entries)

@@ -65,7 +65,7 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void RoomCreated_JoinedByItsNumber_BothInTheLobby()
+		public void RoomCreated_JoinedByItsNumber_StageChanged_BattleBegunForBoth()
 		{
 			string roomNo = CreateRoom();
 			Tap("UI.FMatchingShareRoomNo(Clone)/button.Ok");
@@ -83,6 +83,22 @@ namespace Bom.Tests
 			member.Connect((string)room["lobby_host"], Convert.ToUInt16(room["lobby_port"]), ssid);
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName2", "ともだち"));
 			Assert.Equal(2, group.Players.Count);
+			MatchingGroup begun = null;
+			member.OnMapChange += (sender, e) => group = e.Command.Group;
+			member.OnBeginBattle += (sender, e) => begun = e.Command.Group;
+
+			// the owner changes the stage to the random one: told to the member
+			Tap("UI.FMatching(Clone)/button.ChangeStage");
+			Tap("UI.FMatchingSelectStage.Item(Clone)");
+			Tap("UI.FMatchingSelectStage(Clone)/button.Ok");
+			RunUntil(() => Shows("UI.FMatching(Clone)/text.Stage", "ランダム") && group.MapSituationID == 0);
+
+			// the owner begins: both get the battle server's room, on a stage of the room's
+			Tap("UI.FMatching(Clone)/button.Ok");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => begun != null && BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is NetGameLoadingSequence);
+			Assert.Equal(1u, begun.MapSituationID);
+			Assert.NotEqual(0ul, begun.RoomID);
 			member.Dispose();
 		}
 
