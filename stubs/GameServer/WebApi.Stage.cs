@@ -25,10 +25,12 @@ namespace GameServer
 		// ComBattleStageDetailData.RULE_*
 		private const int RULE_NORMAL = 1;
 
-		// ステージの表 (サーバーの csv の代わり): ルールと制限時間(秒). 載っていないステージは通常ルールで 180 秒.
-		// どのステージもシーンはステージ ID と同じ (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>)
+		// ステージの表 (サーバーの csv の代わり): { シーン, ルール, 制限時間(秒) }. 載っていないステージはシーンがステージ ID と同じ
+		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒.
+		// おめでとうの演出が出る 100 と 200 は小さいシーン 2
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
-			{ 1, new[] { RULE_NORMAL, 180 } },
+			{ 100, new[] { 2, RULE_NORMAL, 180 } },
+			{ 200, new[] { 2, RULE_NORMAL, 180 } },
 		};
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
@@ -162,7 +164,7 @@ namespace GameServer
 
 			// スロット: SlotResultData のアイテム ID (10 以下ははずれ, 11 炎, 12 ボム, 13 スピード, 14 コイン). スペシャルスロットは全部当たり
 			int[] reels = new int[3];
-			if (useSpecialSlot || (!bonus && StageRow(stageId)[2] != 0 && IsUnlocked(player, "com_slot_uls")))
+			if (useSpecialSlot || (!bonus && StageRow(stageId).slotEnable != 0 && IsUnlocked(player, "com_slot_uls")))
 			{
 				for (int i = 0; i < reels.Length; i++)
 				{
@@ -226,8 +228,8 @@ namespace GameServer
 				StageRecord record = RecordOf(player, battle.stageId);
 				if (clear)
 				{
-					int[] row = StageRow(battle.stageId);
-					grade = (playTime <= row[3] * 1000) ? 3 : (playTime <= row[4] * 1000) ? 2 : 1;
+					StageInfo row = StageRow(battle.stageId);
+					grade = (playTime <= row.evaluateTime3 * 1000) ? 3 : (playTime <= row.evaluateTime2 * 1000) ? 2 : 1;
 					record.clear++;
 					record.g1 += (grade == 1) ? 1 : 0;
 					record.g2 += (grade == 2) ? 1 : 0;
@@ -321,20 +323,20 @@ namespace GameServer
 
 		private Dictionary<string, object> StageData(Player player, int stageId)
 		{
-			int[] row = StageRow(stageId);
+			StageInfo row = StageRow(stageId);
 			StageRecord record;
 			player.stages.TryGetValue(stageId, out record);
 			Dictionary<string, object> stage = new Dictionary<string, object> {
 				{ "stage_id", stageId },
 				{ "stage_name", string.Empty },
 				{ "section_id", (stageId - 1) / STAGES_IN_SECTION + 1 },
-				{ "scene_id", stageId },
-				{ "rule", row[0] },
-				{ "limit_time", row[1] },
-				{ "slot_enable", row[2] },
-				{ "evaluate_time3", row[3] },
-				{ "evaluate_time2", row[4] },
-				{ "evaluate_time1", row[1] },
+				{ "scene_id", row.sceneId },
+				{ "rule", row.rule },
+				{ "limit_time", row.limitTime },
+				{ "slot_enable", row.slotEnable },
+				{ "evaluate_time3", row.evaluateTime3 },
+				{ "evaluate_time2", row.evaluateTime2 },
+				{ "evaluate_time1", row.limitTime },
 				{ "heart", 1 },
 				{ "fire_radar_enable", 0 },
 				{ "difficulty", 0 },
@@ -351,15 +353,25 @@ namespace GameServer
 			return stage;
 		}
 
-		// { ルール, 制限時間, スロット, 星 3 つの時間, 星 2 つの時間 } (秒)
-		private static int[] StageRow(int stageId)
+		// 表の行. 星 3 つは制限時間の 1/3 まで、2 つは 2/3 までのクリア
+		private static StageInfo StageRow(int stageId)
 		{
-			int[] rule;
-			if (!STAGE_TABLE.TryGetValue(stageId, out rule))
+			int[] row;
+			if (!STAGE_TABLE.TryGetValue(stageId, out row))
 			{
-				rule = new[] { RULE_NORMAL, 180 };
+				row = new[] { stageId, RULE_NORMAL, 180 };
 			}
-			return new[] { rule[0], rule[1], 1, rule[1] / 3, rule[1] * 2 / 3 };
+			return new StageInfo { sceneId = row[0], rule = row[1], limitTime = row[2], slotEnable = 1, evaluateTime3 = row[2] / 3, evaluateTime2 = row[2] * 2 / 3 };
+		}
+
+		private class StageInfo
+		{
+			public int sceneId;
+			public int rule;
+			public int limitTime;
+			public int slotEnable;
+			public int evaluateTime3;
+			public int evaluateTime2;
 		}
 
 		private static StageRecord RecordOf(Player player, int stageId)
