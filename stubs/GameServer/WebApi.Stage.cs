@@ -24,11 +24,17 @@ namespace GameServer
 
 		// ComBattleStageDetailData.RULE_*
 		private const int RULE_NORMAL = 1;
+		private const int RULE_STAR = 2;
+		private const int RULE_CROWN = 3;
+		private const int RULE_ESCAPE = 4;
 
 		// ステージの表 (サーバーの csv の代わり): { シーン, ルール, 制限時間(秒) }. 載っていないステージはシーンがステージ ID と同じ
 		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒.
 		// おめでとうの演出が出る 100 と 200 は小さいシーン 2
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
+			{ 3, new[] { 3, RULE_STAR, 180 } },
+			{ 4, new[] { 4, RULE_ESCAPE, 180 } },
+			{ 5, new[] { 5, RULE_CROWN, 180 } },
 			{ 100, new[] { 2, RULE_NORMAL, 180 } },
 			{ 200, new[] { 2, RULE_NORMAL, 180 } },
 		};

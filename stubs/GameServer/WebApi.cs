@@ -34,7 +34,7 @@ namespace GameServer
 			{ "heart_diamond", 5 }, { "continue_diamond", 5 },
 			{ "on_coin", 100 }, { "fr_coin", 100 }, { "ft_coin", 100 },
 			{ "on_ticket", 1 }, { "fr_ticket", 1 }, { "ft_ticket", 1 },
-			{ "bonus_stage_max", 10 }, { "bonus_stage_star", 3 }, { "fortune_coin", 100 },
+			{ "bonus_stage_max", 1 }, { "bonus_stage_star", 3 }, { "fortune_coin", 100 },
 			{ "ad_popup_flag", 0 }, { "ad_alwaze_when_noexist", 0 }, { "on_ostage2_rank", 10 },
 			{ "com_ad_uls", 3 }, { "com_friend_uls", 10 }, { "com_online_uls", 20 }, { "com_slot_uls", 5 },
 			{ "com_glasses_uls", 15 }, { "com_barrier_uls", 25 }, { "com_fire_radar_uls", 30 },

@@ -59,10 +59,75 @@ namespace Bom.Tests
 			RunUntil(IsHome);
 		}
 
+		// a stage cleared: the result (stage.EndBattle) counts up its coins and stars, the server unlocks the next stage,
+		// and the stage select shows it open with the cleared stage's rank
+		[Fact]
+		public void PlayStageTwo_Clear_ResultWithStarsAndCoins_NextStageOpen()
+		{
+			AtHomeWith(player => player.lastUnlockedStage = 2);
+			SelectAndPlay(2);
+			Walk(100, 0, p => p.x >= -0.05f);
+			Tap("UI.Game(Clone)/Bom");
+			Walk(-100, 0, p => p.x <= -1.95f);
+			Walk(0, 100, p => p.y >= -0.05f);
+			RunUntil(() => GameObject.Find("UI.ComBattleResult(Clone)/text.Stage") != null && Text("UI.ComBattleResult(Clone)/text.Stage") != "");
+
+			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(3, player.lastUnlockedStage);
+			Assert.Equal(3, player.stages[2].clearRank);
+			Assert.Equal(5, player.heart);
+			Assert.Equal(3, player.bonusStarTotal);
+			Dictionary<string, object> end;
+			lock (m_results) { end = (Dictionary<string, object>)m_results["stage.EndBattle"]["command_result"]; }
+			Dictionary<string, object> coins = (Dictionary<string, object>)end["coin_details"];
+			Assert.Equal(30L, coins["time_bonus"]);	// three stars
+			Assert.Equal(100 + (long)coins["time_bonus"] + (long)coins["item"], player.coin);
+			Assert.Equal("ステージ2", Text("UI.ComBattleResult(Clone)/text.Stage"));
+			string clearTime = Text("UI.ComBattleResult(Clone)/text.ClearTime");
+			Assert.Equal(clearTime, Text("UI.ComBattleResult(Clone)/text.RecordTime"));
+			TapWhenEnabled("UI.ComBattleResult(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);	// the new stage's popup
+			Assert.True(Stage(3).GetComponentInteractable());
+			Assert.Equal("-", Text(POPUP + "text.BestTime"));
+			Tap("button.Back");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
+			Tap(FG + "button.Stage2");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
+			Assert.Equal(clearTime, Text(POPUP + "text.BestTime"));
+		}
+
+		// a player with the server's progress set, at home after a later boot
+		void AtHomeWith(System.Action<GameServer.Player> set)
+		{
+			FirstBootToHome();
+			set(m_server.FindSession(Garvetra.Wt.WebApi.SessionID));
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+		}
+
+		// a touch held on the left of the screen and moved from where it began (the joystick), until the player arrives
+		void Walk(float dx, float dy, System.Func<Vector3, bool> arrived)
+		{
+			PlayerLoop.Touch(TouchPhase.Began, 300, 300);
+			m_host.RunFrame();
+			PlayerLoop.Touch(TouchPhase.Moved, 300 + dx, 300 + dy);
+			RunUntil(() => arrived(BomGameEngine.GetCommonWork().Player.GetCorePosition()));
+			PlayerLoop.Touch(TouchPhase.Ended, 300 + dx, 300 + dy);
+			for (int i = 0; i < 10; ++i) { m_host.RunFrame(); }
+		}
+
 		// from home: the stage select, the stage's popup and its Play, until the stage has started
 		void SelectAndPlay(int stageId)
 		{
 			OpenStageSelect();
+			if (GameObject.Find("UI.TutorialNextBattle(Clone)") != null)
+			{
+				for (int i = 0; i < 45; ++i) { m_host.RunFrame(); }	// its tap lock
+				Tap("UI.TutorialNextBattle(Clone)/image.Bg");	// the next stage's tutorial closes on a tap
+				RunUntil(() => GameObject.Find("UI.TutorialNextBattle(Clone)") == null);
+			}
 			Tap(FG + "button.Stage" + stageId);
 			TapWhenEnabled(POPUP + "button.Play");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);

@@ -1600,6 +1600,7 @@ namespace Bom
 				if (m_itemStars != null) {
 					var stars = m_itemStars;
 					if (starIndex < stars.Count && stars[starIndex] != null) {
+						stars[starIndex].SetVisibility(true);
 						stars[starIndex].PlayAnimation("flash");
 						isPlaySE = true;
 					}
