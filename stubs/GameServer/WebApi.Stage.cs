@@ -28,15 +28,16 @@ namespace GameServer
 		private const int RULE_CROWN = 3;
 		private const int RULE_ESCAPE = 4;
 
-		// ステージの表 (サーバーの csv の代わり): { シーン, ルール, 制限時間(秒) }. 載っていないステージはシーンがステージ ID と同じ
-		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒.
-		// おめでとうの演出が出る 100 と 200 は小さいシーン 2
+		// ステージの表 (サーバーの csv の代わり): { シーン, ルール, 制限時間(秒), スロット }. 載っていないステージはシーンがステージ ID と同じ
+		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒、スロットあり.
+		// 爆弾ひとつで遊ぶ小さいシーン 10 はスロットなし. おめでとうの演出が出る 100 と 200 もそのシーン
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
-			{ 3, new[] { 3, RULE_STAR, 180 } },
-			{ 4, new[] { 4, RULE_ESCAPE, 180 } },
-			{ 5, new[] { 5, RULE_CROWN, 180 } },
-			{ 100, new[] { 2, RULE_NORMAL, 180 } },
-			{ 200, new[] { 2, RULE_NORMAL, 180 } },
+			{ 5, new[] { 5, RULE_CROWN, 180, 1 } },
+			{ 10, new[] { 10, RULE_NORMAL, 180, 0 } },
+			{ 11, new[] { 11, RULE_STAR, 180, 1 } },
+			{ 12, new[] { 12, RULE_ESCAPE, 180, 1 } },
+			{ 100, new[] { 10, RULE_NORMAL, 180, 0 } },
+			{ 200, new[] { 10, RULE_NORMAL, 180, 0 } },
 		};
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
@@ -365,9 +366,9 @@ namespace GameServer
 			int[] row;
 			if (!STAGE_TABLE.TryGetValue(stageId, out row))
 			{
-				row = new[] { stageId, RULE_NORMAL, 180 };
+				row = new[] { stageId, RULE_NORMAL, 180, 1 };
 			}
-			return new StageInfo { sceneId = row[0], rule = row[1], limitTime = row[2], slotEnable = 1, evaluateTime3 = row[2] / 3, evaluateTime2 = row[2] * 2 / 3 };
+			return new StageInfo { sceneId = row[0], rule = row[1], limitTime = row[2], slotEnable = row[3], evaluateTime3 = row[2] / 3, evaluateTime2 = row[2] * 2 / 3 };
 		}
 
 		private class StageInfo

@@ -25,7 +25,7 @@ namespace Bom.Tests
 			Assert.False(Stage(2).GetComponentInteractable());
 			Assert.NotNull(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
 
-			Tap(FG + "button.Stage1");
+			TapStage(1);
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
 			Assert.Equal("てきをぜんぶたおせ", Text(POPUP + "text.Rule"));
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
@@ -68,10 +68,10 @@ namespace Bom.Tests
 		// a stage cleared: the result (stage.EndBattle) counts up its coins and stars, the server unlocks the next stage,
 		// and the stage select shows it open with the cleared stage's rank
 		[Fact]
-		public void PlayStageTwo_Clear_ResultWithStarsAndCoins_NextStageOpen()
+		public void PlayStageTen_Clear_ResultWithStarsAndCoins_NextStageOpen()
 		{
-			AtHomeWith(player => player.lastUnlockedStage = 2);
-			SelectAndPlay(2);
+			AtHomeWith(player => player.lastUnlockedStage = 10);
+			SelectAndPlay(10);
 			Walk(100, 0, p => p.x >= -0.05f);
 			Tap("UI.Game(Clone)/Bom");
 			Walk(-100, 0, p => p.x <= -1.95f);
@@ -79,8 +79,8 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find("UI.ComBattleResult(Clone)/text.Stage") != null && Text("UI.ComBattleResult(Clone)/text.Stage") != "");
 
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
-			Assert.Equal(3, player.lastUnlockedStage);
-			Assert.Equal(3, player.stages[2].clearRank);
+			Assert.Equal(11, player.lastUnlockedStage);
+			Assert.Equal(3, player.stages[10].clearRank);
 			Assert.Equal(5, player.heart);
 			Assert.Equal(3, player.bonusStarTotal);
 			Dictionary<string, object> end;
@@ -88,16 +88,17 @@ namespace Bom.Tests
 			Dictionary<string, object> coins = (Dictionary<string, object>)end["coin_details"];
 			Assert.Equal(30L, coins["time_bonus"]);	// three stars
 			Assert.Equal(100 + (long)coins["time_bonus"] + (long)coins["item"], player.coin);
-			Assert.Equal("ステージ2", Text("UI.ComBattleResult(Clone)/text.Stage"));
+			Assert.Equal("ステージ10", Text("UI.ComBattleResult(Clone)/text.Stage"));
 			string clearTime = Text("UI.ComBattleResult(Clone)/text.ClearTime");
 			Assert.Equal(clearTime, Text("UI.ComBattleResult(Clone)/text.RecordTime"));
 			TapWhenEnabled("UI.ComBattleResult(Clone)/button.Ok");
+			CloseTutorial("UI.TutorialComBattleStageSelect.BomCharGet(Clone)");	// stage 11's notice of the bombers met in stages
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);	// the new stage's popup
-			Assert.True(Stage(3).GetComponentInteractable());
+			Assert.True(Stage(11).GetComponentInteractable());
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
 			Tap("button.Back");
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
-			Tap(FG + "button.Stage2");
+			TapStage(10);
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
 			Assert.Equal(clearTime, Text(POPUP + "text.BestTime"));
 		}
@@ -128,13 +129,7 @@ namespace Bom.Tests
 		void SelectAndPlay(int stageId)
 		{
 			OpenStageSelect();
-			if (GameObject.Find("UI.TutorialNextBattle(Clone)") != null)
-			{
-				for (int i = 0; i < 45; ++i) { m_host.RunFrame(); }	// its tap lock
-				Tap("UI.TutorialNextBattle(Clone)/image.Touch");	// the next stage's tutorial closes on a tap
-				RunUntil(() => GameObject.Find("UI.TutorialNextBattle(Clone)") == null);
-			}
-			Tap(FG + "button.Stage" + stageId);
+			TapStage(stageId);
 			TapWhenEnabled(POPUP + "button.Play");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
 		}
@@ -146,6 +141,15 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find(FG + "button.Stage1/text.StageName") != null && GameObject.Find("UI.Loading(Clone)") == null);
 		}
 
+		// the stage select's tutorial notice closes on a tap, after its tap lock
+		void CloseTutorial(string name)
+		{
+			RunUntil(() => GameObject.Find(name + "/image.Touch") != null);
+			for (int frame = 0; frame < 45; ++frame) { m_host.RunFrame(); }
+			Tap(name + "/image.Touch");
+			RunUntil(() => GameObject.Find(name) == null);
+		}
+
 		// a button that the screen enables once its count-ups or loading are done
 		void TapWhenEnabled(string path)
 		{
@@ -153,9 +157,24 @@ namespace Bom.Tests
 			Tap(path);
 		}
 
+		void TapStage(int stageId)
+		{
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			PlayerLoop.Tap(Stage(stageId).gameObject);
+		}
+
+		// the stage's button, in the section of the page that holds it
 		static UIComponent Stage(int stageId)
 		{
-			return GameObject.Find(FG + "button.Stage" + stageId).GetComponent<UIComponent>();
+			foreach (Transform section in GameObject.Find("UI.StageSelect.Container").transform)
+			{
+				Transform button = section.Find("button.Stage" + ((stageId - 1) % 10 + 1));
+				if (button != null && button.Find("text.StageName").GetComponent<Text>().text == stageId.ToString())
+				{
+					return button.GetComponent<UIComponent>();
+				}
+			}
+			return null;
 		}
 
 		static string Text(string path)
