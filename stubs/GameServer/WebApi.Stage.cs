@@ -32,12 +32,12 @@ namespace GameServer
 		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒、スロットあり.
 		// 爆弾ひとつで遊ぶ小さいシーン 10 はスロットなし. おめでとうの演出が出る 100 と 200 もそのシーン
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
-			{ 5, new[] { 5, RULE_CROWN, 180, 1 } },
-			{ 10, new[] { 10, RULE_NORMAL, 180, 0 } },
-			{ 11, new[] { 11, RULE_STAR, 180, 1 } },
+			{ 5, new[] { 5, RULE_CROWN, 90, 1 } },
+			{ 10, new[] { 10, RULE_NORMAL, 60, 0 } },
+			{ 11, new[] { 11, RULE_STAR, 90, 1 } },
 			{ 12, new[] { 12, RULE_ESCAPE, 180, 1 } },
-			{ 100, new[] { 10, RULE_NORMAL, 180, 0 } },
-			{ 200, new[] { 10, RULE_NORMAL, 180, 0 } },
+			{ 100, new[] { 10, RULE_NORMAL, 60, 0 } },
+			{ 200, new[] { 10, RULE_NORMAL, 60, 0 } },
 		};
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
