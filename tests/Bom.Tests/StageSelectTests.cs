@@ -25,7 +25,7 @@ namespace Bom.Tests
 			Assert.False(Stage(2).GetComponentInteractable());
 			Assert.NotNull(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
 
-			Tap(FG + "button.Stage1");
+			TapStage(1);
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
 			Assert.Equal("てきをぜんぶたおせ", Text(POPUP + "text.Rule"));
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
@@ -65,11 +65,71 @@ namespace Bom.Tests
 			RunUntil(IsHome);
 		}
 
+		// a stage cleared: the result (stage.EndBattle) counts up its coins and stars, the server unlocks the next stage,
+		// and the stage select shows it open with the cleared stage's rank
+		[Fact]
+		public void PlayStageTen_Clear_ResultWithStarsAndCoins_NextStageOpen()
+		{
+			AtHomeWith(player => player.lastUnlockedStage = 10);
+			SelectAndPlay(10);
+			Walk(100, 0, p => p.x >= -0.05f);
+			Tap("UI.Game(Clone)/Bom");
+			Walk(-100, 0, p => p.x <= -1.95f);
+			Walk(0, 100, p => p.y >= -0.05f);
+			RunUntil(() => GameObject.Find("UI.ComBattleResult(Clone)/text.Stage") != null && Text("UI.ComBattleResult(Clone)/text.Stage") != "");
+
+			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(11, player.lastUnlockedStage);
+			Assert.Equal(3, player.stages[10].clearRank);
+			Assert.Equal(5, player.heart);
+			Assert.Equal(3, player.bonusStarTotal);
+			Dictionary<string, object> end;
+			lock (m_results) { end = (Dictionary<string, object>)m_results["stage.EndBattle"]["command_result"]; }
+			Dictionary<string, object> coins = (Dictionary<string, object>)end["coin_details"];
+			Assert.Equal(30L, coins["time_bonus"]);	// three stars
+			Assert.Equal(100 + (long)coins["time_bonus"] + (long)coins["item"], player.coin);
+			Assert.Equal("ステージ10", Text("UI.ComBattleResult(Clone)/text.Stage"));
+			string clearTime = Text("UI.ComBattleResult(Clone)/text.ClearTime");
+			Assert.Equal(clearTime, Text("UI.ComBattleResult(Clone)/text.RecordTime"));
+			TapWhenEnabled("UI.ComBattleResult(Clone)/button.Ok");
+			CloseTutorial("UI.TutorialComBattleStageSelect.BomCharGet(Clone)");	// stage 11's notice of the bombers met in stages
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);	// the new stage's popup
+			Assert.True(Stage(11).GetComponentInteractable());
+			Assert.Equal("-", Text(POPUP + "text.BestTime"));
+			Tap("button.Back");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
+			TapStage(10);
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
+			Assert.Equal(clearTime, Text(POPUP + "text.BestTime"));
+		}
+
+		// a player with the server's progress set, at home after a later boot
+		void AtHomeWith(System.Action<GameServer.Player> set)
+		{
+			FirstBootToHome();
+			set(m_server.FindSession(Garvetra.Wt.WebApi.SessionID));
+			Boot();
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups();
+		}
+
+		// a touch held on the left of the screen and moved from where it began (the joystick), until the player arrives
+		void Walk(float dx, float dy, System.Func<Vector3, bool> arrived)
+		{
+			PlayerLoop.Touch(TouchPhase.Began, 300, 300);
+			m_host.RunFrame();
+			PlayerLoop.Touch(TouchPhase.Moved, 300 + dx, 300 + dy);
+			RunUntil(() => arrived(BomGameEngine.GetCommonWork().Player.GetCorePosition()));
+			PlayerLoop.Touch(TouchPhase.Ended, 300 + dx, 300 + dy);
+			for (int i = 0; i < 10; ++i) { m_host.RunFrame(); }
+		}
+
 		// from home: the stage select, the stage's popup and its Play, until the stage has started
 		void SelectAndPlay(int stageId)
 		{
 			OpenStageSelect();
-			Tap(FG + "button.Stage" + stageId);
+			TapStage(stageId);
 			TapWhenEnabled(POPUP + "button.Play");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
 		}
@@ -81,6 +141,15 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find(FG + "button.Stage1/text.StageName") != null && GameObject.Find("UI.Loading(Clone)") == null);
 		}
 
+		// the stage select's tutorial notice closes on a tap, after its tap lock
+		void CloseTutorial(string name)
+		{
+			RunUntil(() => GameObject.Find(name + "/image.Touch") != null);
+			for (int frame = 0; frame < 45; ++frame) { m_host.RunFrame(); }
+			Tap(name + "/image.Touch");
+			RunUntil(() => GameObject.Find(name) == null);
+		}
+
 		// a button that the screen enables once its count-ups or loading are done
 		void TapWhenEnabled(string path)
 		{
@@ -88,9 +157,24 @@ namespace Bom.Tests
 			Tap(path);
 		}
 
+		void TapStage(int stageId)
+		{
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			PlayerLoop.Tap(Stage(stageId).gameObject);
+		}
+
+		// the stage's button, in the section of the page that holds it
 		static UIComponent Stage(int stageId)
 		{
-			return GameObject.Find(FG + "button.Stage" + stageId).GetComponent<UIComponent>();
+			foreach (Transform section in GameObject.Find("UI.StageSelect.Container").transform)
+			{
+				Transform button = section.Find("button.Stage" + ((stageId - 1) % 10 + 1));
+				if (button != null && button.Find("text.StageName").GetComponent<Text>().text == stageId.ToString())
+				{
+					return button.GetComponent<UIComponent>();
+				}
+			}
+			return null;
 		}
 
 		static string Text(string path)
