@@ -211,5 +211,16 @@ namespace Bom.Tests
 			Go(12, 2, 10, 2);
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is ComBattleResultSequence);
 		}
+
+		// stage 136 plays stage 36's level again: its kick lesson (for the first round of stages) ends itself
+		[Fact]
+		public void Stage136_TheKickLessonOfStage36SkipsItself()
+		{
+			PlayStage(136);
+			RunUntil(() => Object.FindObjectsOfType<TutorialEvent36>().Length == 0);
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			Assert.Empty(Plates());
+			Assert.Single(Work().UnitContainer.GetTypeListFilter<KickItem>(BomType.UNIT_TYPE.ITEM));
+		}
 	}
 }
