@@ -103,6 +103,45 @@ namespace Bom.Tests
 			Assert.Equal(clearTime, Text(POPUP + "text.BestTime"));
 		}
 
+		// a lost stage offers the continue: with the diamonds for it, stage.ContinueBattle takes them and the player comes
+		// back; lost again without diamonds, the player gives up and the lose result follows
+		[Fact]
+		public void LoseStageTen_ContinueWithDiamonds_LoseAgainAndGiveUp_LoseResult()
+		{
+			AtHomeWith(player => { player.lastUnlockedStage = 10; player.diamondFree = 5; });
+			SelectAndPlay(10);
+			Tap("UI.Game(Clone)/Bom");	// and stays on it
+			TapWhenEnabled("UI.ContinuePopup(Clone)/button.Continue");
+			RunUntil(() => GameObject.Find("UI.ContinuePopup(Clone)") == null && !BomGameEngine.GetCommonWork().Player.IsDead());
+			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(0, server.diamondFree);
+			Assert.Equal(1, server.battle.continues);
+
+			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
+			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop());
+			Tap("UI.Game(Clone)/Bom");
+			TapWhenEnabled("UI.ContinuePopup(Clone)/button.Cancel");
+			RunUntil(() => GameObject.Find("UI.ComBattleLoseResult(Clone)/object.HeartEffect") != null);
+			Assert.Equal(4, server.heart);
+			Assert.Equal(1, server.stages[10].miss);
+		}
+
+		// stage 100 cleared: the game's congratulations come once before the result, and the server opens stage 101
+		[Fact]
+		public void ClearStageHundred_CongratulationsThenResult()
+		{
+			AtHomeWith(player => player.lastUnlockedStage = 100);
+			SelectAndPlay(100);
+			Walk(100, 0, p => p.x >= -0.05f);
+			Tap("UI.Game(Clone)/Bom");
+			Walk(-100, 0, p => p.x <= -1.95f);
+			Walk(0, 100, p => p.y >= -0.05f);
+			Tap("UI.Stage100Clear(Clone)/image.Touch");
+			RunUntil(() => GameObject.Find("UI.ComBattleResult(Clone)/text.Stage") != null && Text("UI.ComBattleResult(Clone)/text.Stage") == "ステージ100");
+			Assert.Equal(101, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage);
+			Assert.True(BomGameEngine.GetCommonWork().SaveData.stage100Clear);
+		}
+
 		// a player with the server's progress set, at home after a later boot
 		void AtHomeWith(System.Action<GameServer.Player> set)
 		{
