@@ -222,5 +222,21 @@ namespace Bom.Tests
 			Assert.Empty(Plates());
 			Assert.Single(Work().UnitContainer.GetTypeListFilter<KickItem>(BomType.UNIT_TYPE.ITEM));
 		}
+
+		// a death in the tutorial: the event tells its cause, and after it has been read the player is back
+		[Fact]
+		public void Stage1_DeathByTheBomb_TheEventsMessageThenThePlayerIsBack()
+		{
+			PlayStage(1);
+			RunUntil(() => Plates().Contains("画面をスライドして歩いてみよう！"));
+			Go(6, 1, 12, 1);
+			RunUntil(() => GameObject.Find("UI.Game(Clone)/Bom") != null);
+			Bomb();
+			RunUntil(() => Work().Player.IsDead());
+			RunUntil(() => GameObject.Find("UI.Message(Clone)/window.Long/text.Message") != null
+				&& GameObject.Find("UI.Message(Clone)/window.Long/text.Message").GetComponent<Text>().text == "爆風にあたるとやられてしまうよ！爆弾からはなれよう");
+			Tap("UI.Message(Clone)/button.Input");
+			RunUntil(() => !Work().Player.IsDead() && Work().Player.GetStatusData().equipBarrier);
+		}
 	}
 }
