@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using Garvetra.Bom.Net;
+using Garvetra.Bom.Net.Battle;
 using Garvetra.Bom.Net.Matching;
 using MiniJSON;
 using UnityEngine;
@@ -65,7 +66,7 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void RoomCreated_JoinedByItsNumber_StageChanged_BattleBegunForBoth()
+		public void RoomCreated_JoinedByItsNumber_StageChanged_PlayedToTheResult()
 		{
 			string roomNo = CreateRoom();
 			Tap("UI.FMatchingShareRoomNo(Clone)/button.Ok");
@@ -100,6 +101,28 @@ namespace Bom.Tests
 			Assert.Equal(1u, begun.MapSituationID);
 			Assert.NotEqual(0ul, begun.RoomID);
 			member.Dispose();
+
+			// both in the battle: the member is beaten, the owner wins; both see the result
+			var bomber = new BattleSocketClient();
+			sbyte index = -1;
+			bomber.OnReceiveJoinResponse += (sender, e) => index = e.Command.PlayerIndex;
+			bomber.OnReceiveSequenceUpdate += (sender, e) => {
+				if (e.Command.BattleInfo.Sequence == BattleSequence.READY_WAIT) { bomber.Ready(); }
+				if (e.Command.BattleInfo.Sequence == BattleSequence.BATTLING) { bomber.NotifyDeath(index, index, new CharacterPosition(1, 1), new CellPosition(1, 1)); }
+			};
+			bomber.Connect(begun.Host, begun.Port, ssid);
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendBattleResultSequence && Shows("UI.FGameResult(Clone)/text.playerName1", "ボンバー"));
+			bomber.Dispose();
+			var users = (List<object>)((Dictionary<string, object>)((Dictionary<string, object>)Call("onlinebattle.GetFriendResult", ssid)["result"])["command_result"])["friend_battle_users"];
+			Assert.Equal(2, users.Count);
+			// a normal room: each paid fr_coin (100 of the 100 a new player has)
+			Assert.Equal(0, m_server.FindSession(ssid).coin);
+			Assert.Equal(0, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			// back: the room is cleared, the preparation again
+			Tap("UI.FGameResult(Clone)/button.Back");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingPreparationSequence);
+			Assert.Equal("ROOM_NOT_FOUND", Call("friendbattle.GetRoom", ssid, "{\"pass_phrase\":\"" + roomNo + "\"}")["errorCode"]);
 		}
 
 		// a number no room has: the server's error, on the input screen
