@@ -142,6 +142,27 @@ namespace Bom.Tests
 			Assert.True(BomGameEngine.GetCommonWork().SaveData.stage100Clear);
 		}
 
+		// three stars earned open the bonus stage from the stage select: stage.BeginBattle uses them; retired, its result
+		[Fact]
+		public void BonusStageWithThreeStars_StarsUsed_BonusResult()
+		{
+			AtHomeWith(player => { player.lastUnlockedStage = 10; player.bonusStarTotal = 3; });
+			OpenStageSelect();
+			TapWhenEnabled("UI.ComBattleStageSelect.ButtonBonus(Clone)/button.BonusStage");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
+			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(3, server.bonusStarUsed);
+			Assert.Equal(9001, server.battle.stageId);
+
+			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
+			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop() && !ui.IsMessageBegan());
+			m_host.Command("key Escape");
+			Tap("UI.Pause(Clone)/button.Ok");
+			TapWhenEnabled("UI.BonusStageResult(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.ComBattleStageSelect.ButtonBonus(Clone)/button.BonusStage") != null);
+			Assert.False(GameObject.Find("UI.ComBattleStageSelect.ButtonBonus(Clone)/button.BonusStage").GetComponent<UIComponent>().GetComponentInteractable());
+		}
+
 		// a player with the server's progress set, at home after a later boot
 		void AtHomeWith(System.Action<GameServer.Player> set)
 		{
