@@ -163,6 +163,24 @@ namespace Bom.Tests
 			Assert.False(GameObject.Find("UI.ComBattleStageSelect.ButtonBonus(Clone)/button.BonusStage").GetComponent<UIComponent>().GetComponentInteractable());
 		}
 
+		// an item chosen before it is unlocked: stage.BeginBattle refuses it and the stage select shows why
+		[Fact]
+		public void GlassesBeforeTheirStage_BeginRefused_ErrorPopupOnTheStageSelect()
+		{
+			AtHomeWith(player => { player.lastUnlockedStage = 10; player.glasses = 1; });
+			OpenStageSelect();
+			TapStage(10);
+			RunUntil(() => GameObject.Find(POPUP + "toggle.Glass") != null && GameObject.Find(POPUP + "button.Play").GetComponent<UIComponent>().GetComponentInteractable());
+			Tap(POPUP + "toggle.Glass");
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => GameObject.Find("UI.ErrorPopup(Clone)/text.Message") != null);
+			Assert.Equal("アイテムが足りないか、まだ使えません。", Text("UI.ErrorPopup(Clone)/text.Message"));
+			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(1, server.glasses);
+			Assert.Null(server.battle);
+			Assert.Equal(5, server.heart);
+		}
+
 		// a player with the server's progress set, at home after a later boot
 		void AtHomeWith(System.Action<GameServer.Player> set)
 		{
