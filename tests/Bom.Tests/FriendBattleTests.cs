@@ -161,5 +161,28 @@ namespace Bom.Tests
 			Assert.True(SpinWait.SpinUntil(() => failed != null, 5000));
 			member.Dispose();
 		}
+
+		// the deep link gotoFriend?RoomID= from the activity: asked, then the room's number on the input screen, joined
+		[Fact]
+		public void DeepLink_JoinsTheRoomOfItsNumber()
+		{
+			FirstBootToHome();
+			PassHomePopups();
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 11;
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).nickname = "ボンバー";
+			string owner = Regist("ともだち");
+			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.CreateRoom", owner, "{\"is_treat\":0}")["result"])["command_result"];
+			Boot();
+			m_host.Command("url vsbomber://gotoFriend?RoomID=" + room["pass_phrase"]);
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups(() => GameObject.Find("UI.YesNoPopup(Clone)/text.Message") != null);
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			Tap("UI.NGameNotice(Clone)/button.Skip");
+			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
+			Assert.Equal(room["pass_phrase"], GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text);
+			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
+			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
+		}
 	}
 }
