@@ -11,6 +11,7 @@ namespace GameServer
 		public int wins;
 		public int losses;
 		public ulong battleRoomId;		// 結果を受け取っていない対戦(なければ 0)
+		public List<string> logs = new List<string>();	// system.WriteLog
 
 		public Dictionary<string, object> ExportBattleScore()
 		{

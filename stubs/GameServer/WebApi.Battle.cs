@@ -32,6 +32,7 @@ namespace GameServer
 			m_sessionCommands["onlinebattle.GetMatchingConnectionInfo"] = GetMatchingConnectionInfo;
 			m_sessionCommands["onlinebattle.GetResult"] = GetResult;
 			m_sessionCommands["onlinebattle.GetDummyResult"] = GetDummyResult;
+			m_sessionCommands["system.WriteLog"] = WriteLog;
 		}
 
 		/// <summary>The signed-in player of a web API session (the sockets authenticate with it)</summary>
@@ -132,6 +133,18 @@ namespace GameServer
 				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
 				{ "command_result", new Dictionary<string, object> { { "online_battle_result", result }, { "online_battle_users", users } } },
 			});
+		}
+
+		// クライアントのログ(体験バトルの開始 "Training" + 回数 など): プレイヤーごとに残す
+		private Dictionary<string, object> WriteLog(Player player, Dictionary<string, string> p)
+		{
+			string key = Get(p, "log_key");
+			if (string.IsNullOrEmpty(key))
+			{
+				return Error(ResultCode.USER_ERROR, "BAD_LOG_KEY", "ログを記録できませんでした。", "log_key");
+			}
+			player.logs.Add(key);
+			return Ok(new Dictionary<string, object>());
 		}
 
 		// 体験バトル(CPU 相手)の結果: 倒した数に応じた BP

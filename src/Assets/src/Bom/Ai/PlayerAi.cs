@@ -737,7 +737,7 @@ public class PlayerAi : Ai
 		//
 		m_taskManager.AddNext((int)TASK_TYPE.UPDATE_WARNING, Task_UpdateWarning, 1.0f);
 		//
-		return false;
+		return true;
 	}
 	//-----------------------------------------------------------------------
 	//経路探
