@@ -67,8 +67,8 @@ namespace Player
 		public void Start(string startSequenceName = null)
 		{
 			if (startSequenceName == null) { new GameObject("GameMain").AddComponent<GameMain>(); return; }
-			// a test scene of its own (src/Assets/Develop/Scene/NAME.prefab): TestGameStart on its root wakes first (as
-			// its script order would put it), the scene's other objects (e.g. a stage) in place under it
+			// a test scene of its own (src/Assets/Develop/Scene/NAME.prefab): TestGameStart first on its root, which
+			// wakes first (as its script order would put it), with the scene's other objects (e.g. a stage) in place
 			GameObject scene = Resources.Load<GameObject>("Develop/Scene/" + startSequenceName);
 			if (scene != null) { UnityEngine.Object.Instantiate(scene).name = scene.name; return; }
 			GameObject go = new GameObject("TestGameStart");
