@@ -62,15 +62,10 @@ namespace Player
 		}
 
 		/// <summary>Loads the first scene: one object holding GameMain, or, given a start sequence name, a test scene's
-		/// object holding TestGameStart set to that name (its fields are set before it wakes), or that test scene's
-		/// own objects if it has them.</summary>
+		/// object holding TestGameStart set to that name (its fields are set before it wakes).</summary>
 		public void Start(string startSequenceName = null)
 		{
 			if (startSequenceName == null) { new GameObject("GameMain").AddComponent<GameMain>(); return; }
-			// a test scene of its own (src/Assets/Develop/Scene/NAME.prefab): TestGameStart first on its root, which
-			// wakes first (as its script order would put it), with the scene's other objects (e.g. a stage) in place
-			GameObject scene = Resources.Load<GameObject>("Develop/Scene/" + startSequenceName);
-			if (scene != null) { UnityEngine.Object.Instantiate(scene).name = scene.name; return; }
 			GameObject go = new GameObject("TestGameStart");
 			go.SetActive(false);
 			go.AddComponent<TestGameStart>().SetStartSequenceName(startSequenceName);

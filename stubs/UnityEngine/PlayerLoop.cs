@@ -370,8 +370,6 @@ namespace UnityEngine
 			if (!go.m_inScene || go.m_destroyed) { return; }
 			SendParentChanged(go);
 			ActiveChanged(go, wasActive);
-			// moved out of a tree not yet woken (a scene's objects moved by the first one's Awake): woken still
-			if (wasActive && go.activeInHierarchy) { ActivateTree(go); }
 		}
 
 		static void SendParentChanged(GameObject go)

@@ -45,9 +45,6 @@ public class BomTestGameSequence : BomBattleSequenceBase
 
 		m_uiController = bcsys.GetUIController();
 
-		// テストシーンのステージ (TestGameLevelSettings) を読み込む
-		bcsys.GetGameLevelFlow().DebugSetup( bcsys.GetGameCamera() );
-
 		m_gameUI = m_uiController.Instantiate( BomType.ASSET_BUNDLES.UI.GetPrefabPath("UI.Game"), topGO ) as UICanvas;
 
 		m_buttonBom   = m_gameUI.GetUIComponent("Bom");
