@@ -57,6 +57,7 @@ namespace GameServer
 			profile["bonus_star_total"] = bonusStarTotal;
 			profile["bonus_star_used"] = bonusStarUsed;
 			profile["fortune_avatar_id"] = fortuneAvatarId;
+			profile["avatar_encount_percent"] = Math.Min(bonusStarTotal, 100);	// ボンバーに出会う確率: 取った星 1 つで 1%
 			return profile;
 		}
 	}

@@ -1,7 +1,8 @@
 // Part of the stand-in for Unity: the Animator keeps the current state per layer and advances its normalizedTime
 // (one second a state). Its states come from the asset: "states": [ { "name": "Base Layer.Appear", "loop": false }, ... ];
 // a name without a layer belongs to "Base Layer", and the first state of a layer is where the layer starts.
-// Parameters and triggers are stored; there are no transitions.
+// A state's events ("events": [ { "time": 0.5, "function": "Message", "parameter": "Fix" } ]) call the function on the
+// object's scripts as its normalizedTime passes their time. Parameters and triggers are stored; there are no transitions.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -15,6 +16,15 @@ namespace UnityEngine
 		{
 			public string name;
 			public bool loop;
+			public Event[] events = new Event[0];
+		}
+
+		[Serializable]
+		internal class Event
+		{
+			public float time;
+			public string function;
+			public string parameter;
 		}
 
 		class Layer
@@ -151,7 +161,17 @@ namespace UnityEngine
 				if (!animator.enabled) { continue; }
 				foreach (Layer layer in animator.Layers())
 				{
-					if (layer.current != null) { layer.normalizedTime += deltaTime * animator.m_speed; }
+					if (layer.current == null) { continue; }
+					State state = layer.current;
+					float from = layer.normalizedTime;
+					layer.normalizedTime += deltaTime * animator.m_speed;
+					foreach (Event e in state.events)
+					{
+						if (e != null && from <= e.time && e.time < layer.normalizedTime && layer.current == state)
+						{
+							Messages.Send(animator.gameObject, e.function, e.parameter);
+						}
+					}
 				}
 			}
 		}

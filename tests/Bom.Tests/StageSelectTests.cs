@@ -163,6 +163,30 @@ namespace Bom.Tests
 			Assert.False(GameObject.Find("UI.ComBattleStageSelect.ButtonBonus(Clone)/button.BonusStage").GetComponent<UIComponent>().GetComponentInteractable());
 		}
 
+		// stars earned raise the bombers' encounter: the stage select shows its notice on the next versus-bomber stage;
+		// its fortune (stage.FortuneUsed) takes the coins on the server and shows the avatar drawn, from those the player has
+		[Fact]
+		public void FortuneFromTheAvatarNotice_CoinsSpent_AvatarDrawnShown()
+		{
+			AtHomeWith(player => {
+				player.lastUnlockedStage = 12;
+				player.bonusStarTotal = 20;
+				player.coin = 150;
+				player.avatars.Add(new GameServer.Avatar { avatarId = 2, assetId = 1, avatarCode = "0001" });
+			});
+			OpenStageSelect();
+			TapWhenEnabled("UI.AvatarCutinNotice(Clone)/image.Fortune");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.ComBattle.Fortune(Clone)") != null);
+			RunUntil(() => GameObject.Find("UI.ComBattle.Fortune(Clone)") == null);
+
+			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			Assert.Equal(50, server.coin);
+			Assert.Equal(2, server.fortuneAvatarId);
+			Assert.Equal(2, BomGameEngine.GetCommonWork().ServerData.userProfileData.fortuneAvatarId);
+			Assert.True(GameObject.Find("UI.AvatarCutinNotice(Clone)/object.Selected").GetComponent<UIComponent>().GetVisibility());
+		}
+
 		// an item chosen before it is unlocked: stage.BeginBattle refuses it and the stage select shows why
 		[Fact]
 		public void GlassesBeforeTheirStage_BeginRefused_ErrorPopupOnTheStageSelect()
