@@ -28,10 +28,11 @@ namespace GameServer
 		private const int AGE_CATEGORY_MAX = 3;
 		private const int BEGIN_BILL_NEED_AGE = 1;	// BeginBill.errorCode: 年齢の入力が要る
 
-		// 広告の出し方: AD_LOCATION の名前ごとに rate(インタースティシャルは何回に 1 回、動画はボタンを出す % ), 動画ならもらえるアイテム,
+		// 広告の出し方: AD_LOCATION の名前ごとに rate(インタースティシャルは何回に 1 回、バナーと動画は出す % ), 動画ならもらえるアイテム,
 		// 広告の種類(ADTypeData.ADType)
 		private static readonly object[][] AD_SETTINGS = {
 			new object[] { "AdPopup", 1, 0, "Applilink_interstitial" },
+			new object[] { "AdBannerMin", 100, 0, "AdMob_banner" },
 			new object[] { "AdInterstitialMin", 1, 0, "AdMob_interstitial" },
 			new object[] { "AdResultOut", 3, 0, "AdMob_interstitial" },
 			new object[] { "AdOnlineOut", 3, 0, "AdMob_interstitial" },

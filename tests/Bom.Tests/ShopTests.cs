@@ -256,8 +256,10 @@ namespace Bom.Tests
 		{
 			HomeWith(player => { player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
 
-			// as a lost stage's result opens it when the hearts are out
-			BomGameEngine.GetInstance().GetUIController().OpenVideoAdsPopup("lang:VideoAds.text.heartMessage", "lang:VideoAds.text.heartTitle",
+			// as a lost stage's result opens it when the hearts are out (it closes at once over a fade or a blind)
+			BomUIController uiController = BomGameEngine.GetInstance().GetUIController();
+			RunUntil(() => !uiController.IsLocked(BomUIController.Lock.Fade) && !uiController.IsLocked(BomUIController.Lock.Blind));
+			uiController.OpenVideoAdsPopup("lang:VideoAds.text.heartMessage", "lang:VideoAds.text.heartTitle",
 				BomType.GIFT.ItemID.HEART, BomType.AD_LOCATION.AdSingleResult, null);
 			RunUntilText("UI.PracticeContinuePopup(Clone)/text.Description.Practice.Info", "動画を見るとボムハートを1個もらえます。");
 			Tap("UI.PracticeContinuePopup(Clone)/button.Practice.Video");
@@ -283,6 +285,15 @@ namespace Bom.Tests
 			}
 
 			Assert.Single(log, "GoogleMobileAds: interstitial shown");
+		}
+
+		[Fact]
+		public void Banner_HomeAfterItsTutorial_AdMobBannerOfTheServersSettings()
+		{
+			HomeWith(player => { });
+
+			RunUntil(() => GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobCpmponent>() != null);
+			Assert.Equal(BomType.AD_LOCATION.AdBannerMin, GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobCpmponent>().ADLocation);
 		}
 	}
 }
