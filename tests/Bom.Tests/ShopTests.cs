@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using System.Text.Json;
 using UnityEngine;
 using UnityEngine.UI;
@@ -17,24 +16,6 @@ namespace Bom.Tests
 	{
 		static readonly JsonSerializerOptions STATE_OPTIONS = new JsonSerializerOptions { IncludeFields = true };
 
-		public ShopTests()
-		{
-			NewVideoAdsProcess();
-		}
-
-		// ADMobManager hooks the rewarded video's events once a process (a static flag), when the process's player signs in
-		// (a listener of ServerData's UserAuthData): a test's engine is a new process's, not the earlier engines'
-		static void NewVideoAdsProcess()
-		{
-			foreach (FieldInfo handler in typeof(GoogleMobileAds.Api.RewardBasedVideoAd).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
-			{
-				if (handler.FieldType == typeof(EventHandler<EventArgs>)) { handler.SetValue(GoogleMobileAds.Api.RewardBasedVideoAd.Instance, null); }
-			}
-			typeof(ADMobManager).GetField("ms_bRewardBasedEventHandlerSet", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-			((List<Action>)typeof(ServerDataBase).GetField("m_updateListeners", BindingFlags.NonPublic | BindingFlags.Instance)
-				.GetValue(ServerData.Instance.userAuthData)).Clear();
-		}
-
 		// a new player at home, with what the test gives it on the server (kept in the server's state, read at sign-in)
 		void HomeWith(Action<GameServer.Player> change, bool passPopups = true)
 		{
@@ -45,7 +26,6 @@ namespace Bom.Tests
 			change(players[0]);
 			File.WriteAllText(path, JsonSerializer.Serialize(players, STATE_OPTIONS));
 			m_server.Load(path);
-			NewVideoAdsProcess();
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
