@@ -211,5 +211,32 @@ namespace Bom.Tests
 			Go(12, 2, 10, 2);
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is ComBattleResultSequence);
 		}
+
+		// stage 136 plays stage 36's level again: its kick lesson (for the first round of stages) ends itself
+		[Fact]
+		public void Stage136_TheKickLessonOfStage36SkipsItself()
+		{
+			PlayStage(136);
+			RunUntil(() => Object.FindObjectsOfType<TutorialEvent36>().Length == 0);
+			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			Assert.Empty(Plates());
+			Assert.Single(Work().UnitContainer.GetTypeListFilter<KickItem>(BomType.UNIT_TYPE.ITEM));
+		}
+
+		// a death in the tutorial: the event tells its cause, and after it has been read the player is back
+		[Fact]
+		public void Stage1_DeathByTheBomb_TheEventsMessageThenThePlayerIsBack()
+		{
+			PlayStage(1);
+			RunUntil(() => Plates().Contains("画面をスライドして歩いてみよう！"));
+			Go(6, 1, 12, 1);
+			RunUntil(() => GameObject.Find("UI.Game(Clone)/Bom") != null);
+			Bomb();
+			RunUntil(() => Work().Player.IsDead());
+			RunUntil(() => GameObject.Find("UI.Message(Clone)/window.Long/text.Message") != null
+				&& GameObject.Find("UI.Message(Clone)/window.Long/text.Message").GetComponent<Text>().text == "爆風にあたるとやられてしまうよ！爆弾からはなれよう");
+			Tap("UI.Message(Clone)/button.Input");
+			RunUntil(() => !Work().Player.IsDead() && Work().Player.GetStatusData().equipBarrier);
+		}
 	}
 }
