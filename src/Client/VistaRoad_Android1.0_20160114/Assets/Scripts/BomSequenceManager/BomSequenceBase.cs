@@ -600,7 +600,12 @@ namespace Bom {
 
 		//! time 秒後に action を実行します (別スレッドからも呼べます)。シーケンスが終わっていれば実行しません
 		protected void Invoke( float time, Action action ) {
-			BomGameEngine.GetInstance().GetInvokeController().Invoke( time, () => {
+			// 別スレッドからの呼び出しがゲームの終了(エンジンの破棄)より後に届くこともある
+			BomGameEngine engine = BomGameEngine.GetInstance();
+			if( engine == null ) {
+				return;
+			}
+			engine.GetInvokeController().Invoke( time, () => {
 				if( !m_isTerminated && action != null ) {
 					action();
 				}
