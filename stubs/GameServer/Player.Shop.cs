@@ -7,16 +7,6 @@ namespace GameServer
 {
 	public partial class Player
 	{
-		// BomType.GIFT.ItemID
-		public const int GIFT_DIA_FREE = 1;
-		public const int GIFT_COIN = 5;
-		public const int GIFT_HEART = 6;
-		public const int GIFT_GLASSES = 7;
-		public const int GIFT_BARRIER = 8;
-		public const int GIFT_SPECIAL_SLOT_TICKET = 9;
-		public const int GIFT_ONLINE_BATTLE_TICKET = 11;
-		public const int GIFT_FRIEND_BATTLE_TICKET = 12;
-
 		public int ageCategory;		// 0: まだ聞いていない
 		public Dictionary<string, int> billTags = new Dictionary<string, int>();	// BeginBill のタグ → billing_item_id
 		public HashSet<string> receipts = new HashSet<string>();	// ダイヤにしたレシート
@@ -50,14 +40,14 @@ namespace GameServer
 		{
 			switch (itemId)
 			{
-			case GIFT_DIA_FREE: diamondFree += num; break;
-			case GIFT_COIN: coin = Math.Min(coin + num, COIN_MAX); break;
-			case GIFT_HEART: heart = Math.Min(heart + num, HEART_MAX); break;
-			case GIFT_GLASSES: glasses += num; break;
-			case GIFT_BARRIER: barrier += num; break;
-			case GIFT_SPECIAL_SLOT_TICKET: specialSlotTicket += num; break;
-			case GIFT_ONLINE_BATTLE_TICKET: battleTicket += num; break;
-			case GIFT_FRIEND_BATTLE_TICKET: friendTicket += num; break;
+			case ITEM_DIA_FREE: diamondFree += num; break;
+			case ITEM_COIN: coin = Math.Min(coin + num, COIN_MAX); break;
+			case ITEM_HEART: heart = Math.Min(heart + num, HEART_MAX); break;
+			case ITEM_GLASSES: glasses += num; break;
+			case ITEM_BARRIER: barrier += num; break;
+			case ITEM_SPECIAL_SLOT_TICKET: specialSlotTicket += num; break;
+			case ITEM_ONLINE_BATTLE_TICKET: battleTicket += num; break;
+			case ITEM_FRIEND_BATTLE_TICKET: friendTicket += num; break;
 			}
 		}
 	}

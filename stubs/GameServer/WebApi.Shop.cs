@@ -10,11 +10,11 @@ namespace GameServer
 	{
 		// アイテムショップ: item_id, ダイヤの価格, 個数
 		private static readonly int[][] SHOP_ITEMS = {
-			new[] { Player.GIFT_GLASSES, 7, 3 },
-			new[] { Player.GIFT_BARRIER, 7, 3 },
-			new[] { Player.GIFT_SPECIAL_SLOT_TICKET, 7, 3 },
-			new[] { Player.GIFT_ONLINE_BATTLE_TICKET, 9, 5 },
-			new[] { Player.GIFT_FRIEND_BATTLE_TICKET, 9, 5 },
+			new[] { Player.ITEM_GLASSES, 7, 3 },
+			new[] { Player.ITEM_BARRIER, 7, 3 },
+			new[] { Player.ITEM_SPECIAL_SLOT_TICKET, 7, 3 },
+			new[] { Player.ITEM_ONLINE_BATTLE_TICKET, 9, 5 },
+			new[] { Player.ITEM_FRIEND_BATTLE_TICKET, 9, 5 },
 		};
 
 		// ダイヤショップ: billing_item_id, product_id, 名前, 有償ダイヤ, おまけの無償ダイヤ
@@ -41,34 +41,34 @@ namespace GameServer
 			new object[] { "AdFriendsOut", 3, 0, "AdMob_interstitial" },
 			new object[] { "AdSingleToHome", 3, 0, "AdMob_interstitial" },
 			new object[] { "AdLoginSlot", 100, 0, "AdMob_video" },
-			new object[] { "AdSingleHeart", 100, Player.GIFT_HEART, "AdMob_video" },
-			new object[] { "AdSingleStart", 100, Player.GIFT_GLASSES, "AdMob_video" },
-			new object[] { "AdSingleItem", 100, Player.GIFT_BARRIER, "AdMob_video" },
-			new object[] { "AdSingleResult", 100, Player.GIFT_HEART, "AdMob_video" },
-			new object[] { "AdOnlineStart", 100, Player.GIFT_ONLINE_BATTLE_TICKET, "AdMob_video" },
-			new object[] { "AdOnlineItem", 100, Player.GIFT_SPECIAL_SLOT_TICKET, "AdMob_video" },
-			new object[] { "AdFriendsStart", 100, Player.GIFT_FRIEND_BATTLE_TICKET, "AdMob_video" },
+			new object[] { "AdSingleHeart", 100, Player.ITEM_HEART, "AdMob_video" },
+			new object[] { "AdSingleStart", 100, Player.ITEM_GLASSES, "AdMob_video" },
+			new object[] { "AdSingleItem", 100, Player.ITEM_BARRIER, "AdMob_video" },
+			new object[] { "AdSingleResult", 100, Player.ITEM_HEART, "AdMob_video" },
+			new object[] { "AdOnlineStart", 100, Player.ITEM_ONLINE_BATTLE_TICKET, "AdMob_video" },
+			new object[] { "AdOnlineItem", 100, Player.ITEM_SPECIAL_SLOT_TICKET, "AdMob_video" },
+			new object[] { "AdFriendsStart", 100, Player.ITEM_FRIEND_BATTLE_TICKET, "AdMob_video" },
 		};
 
 		// ログインボーナス: 続けてログインした日数(1 日目から、7 日で一巡)ごとのコイン、動画を見るともらえるアイテムと個数
 		private static readonly int[][] LOGIN_BONUS = {
-			new[] { 100, Player.GIFT_GLASSES, 1 },
-			new[] { 100, Player.GIFT_BARRIER, 1 },
-			new[] { 150, Player.GIFT_SPECIAL_SLOT_TICKET, 1 },
-			new[] { 150, Player.GIFT_GLASSES, 2 },
-			new[] { 200, Player.GIFT_BARRIER, 2 },
-			new[] { 200, Player.GIFT_SPECIAL_SLOT_TICKET, 2 },
-			new[] { 300, Player.GIFT_DIA_FREE, 5 },
+			new[] { 100, Player.ITEM_GLASSES, 1 },
+			new[] { 100, Player.ITEM_BARRIER, 1 },
+			new[] { 150, Player.ITEM_SPECIAL_SLOT_TICKET, 1 },
+			new[] { 150, Player.ITEM_GLASSES, 2 },
+			new[] { 200, Player.ITEM_BARRIER, 2 },
+			new[] { 200, Player.ITEM_SPECIAL_SLOT_TICKET, 2 },
+			new[] { 300, Player.ITEM_DIA_FREE, 5 },
 		};
 
 		// ログインスロット(1 日 1 回、動画を見るともう 1 回): アイテムと個数
 		private static readonly int[][] LOGIN_SLOT = {
-			new[] { Player.GIFT_COIN, 100 },
-			new[] { Player.GIFT_DIA_FREE, 1 },
-			new[] { Player.GIFT_HEART, 1 },
-			new[] { Player.GIFT_GLASSES, 1 },
-			new[] { Player.GIFT_BARRIER, 1 },
-			new[] { Player.GIFT_SPECIAL_SLOT_TICKET, 1 },
+			new[] { Player.ITEM_COIN, 100 },
+			new[] { Player.ITEM_DIA_FREE, 1 },
+			new[] { Player.ITEM_HEART, 1 },
+			new[] { Player.ITEM_GLASSES, 1 },
+			new[] { Player.ITEM_BARRIER, 1 },
+			new[] { Player.ITEM_SPECIAL_SLOT_TICKET, 1 },
 		};
 
 		// NotifyData
@@ -240,7 +240,7 @@ namespace GameServer
 			player.loginDays = (today == player.loginDay + 1) ? player.loginDays + 1 : 1;
 			player.loginDay = today;
 			int[] bonus = LOGIN_BONUS[(player.loginDays - 1) % LOGIN_BONUS.Length];
-			player.AddItem(Player.GIFT_COIN, bonus[0]);
+			player.AddItem(Player.ITEM_COIN, bonus[0]);
 			int[] slot = LOGIN_SLOT[m_random.Next(LOGIN_SLOT.Length)];
 			player.AddItem(slot[0], slot[1]);
 			player.loginSlotItem = slot[0];
@@ -270,8 +270,8 @@ namespace GameServer
 		}
 
 		private static readonly Dictionary<int, string> ITEM_NAMES = new Dictionary<int, string> {
-			{ Player.GIFT_DIA_FREE, "ダイヤ" }, { Player.GIFT_COIN, "コイン" }, { Player.GIFT_HEART, "ボムハート" },
-			{ Player.GIFT_GLASSES, "グラス" }, { Player.GIFT_BARRIER, "バリアスーツ" }, { Player.GIFT_SPECIAL_SLOT_TICKET, "スペシャルスロット" },
+			{ Player.ITEM_DIA_FREE, "ダイヤ" }, { Player.ITEM_COIN, "コイン" }, { Player.ITEM_HEART, "ボムハート" },
+			{ Player.ITEM_GLASSES, "グラス" }, { Player.ITEM_BARRIER, "バリアスーツ" }, { Player.ITEM_SPECIAL_SLOT_TICKET, "スペシャルスロット" },
 		};
 
 		// ログインボーナスの動画を見たあと: 続けた日数のアイテム(その日 1 回)
