@@ -8,7 +8,8 @@
 //   PlayerLoop.Tap(gameObject)                   pointer enter, down, up, click and exit on a UI object (EventSystems)
 //   PlayerLoop.SetScreenSize(width, height)
 //   PlayerLoop.GuiButtons()                      the immediate-mode GUI buttons of the last frame (GUI.Button)
-//   PlayerLoop.Reset()                           destroys every scene object and clears time, input and asset caches
+//   PlayerLoop.Reset()                           destroys every scene object and clears time, input and asset caches;
+//                                                the random numbers start again from one seed
 //
 // One frame: Start of new scripts, FixedUpdate steps with 2D triggers, Update, Invoke, coroutines, Animator,
 // LateUpdate, OnGUI, then destruction (OnDisable, OnDestroy).
@@ -102,6 +103,7 @@ namespace UnityEngine
 			Input.Reset();
 			Screen.Reset();
 			Physics2D.Reset();
+			Random.Reset();
 			EventSystem.current = null;
 			GUI.s_buttons.Clear();
 			AssetLoader.Clear();

@@ -1,21 +1,30 @@
-// Stand-in for Unity's Random: real random numbers (System.Random), min inclusive.
+// Stand-in for Unity's Random: real random numbers (System.Random), min inclusive. PlayerLoop.Reset starts them
+// again from one seed, so that each run after a reset draws the same numbers.
 namespace UnityEngine
 {
 	public static class Random
 	{
-		static readonly System.Random s_random = new System.Random();
+		const int RESET_SEED = 0;
+
+		static readonly object s_lock = new object();
+		static System.Random s_random = new System.Random();
 
 		/// <summary>An int from min up to, not including, max (min when max &lt;= min).</summary>
 		public static int Range(int min, int max)
 		{
 			if (max <= min) { return min; }
-			lock (s_random) { return s_random.Next(min, max); }
+			lock (s_lock) { return s_random.Next(min, max); }
 		}
 
 		/// <summary>A float from min to max.</summary>
 		public static float Range(float min, float max)
 		{
-			lock (s_random) { return min + (float)s_random.NextDouble() * (max - min); }
+			lock (s_lock) { return min + (float)s_random.NextDouble() * (max - min); }
+		}
+
+		internal static void Reset()
+		{
+			lock (s_lock) { s_random = new System.Random(RESET_SEED); }
 		}
 	}
 }

@@ -167,7 +167,8 @@ namespace Garvetra.Absoc.Tests
 			Assert.Equal(request, server.Receive().Command);
 			server.Send(response, payload);
 			Assert.True(leaving.Wait(TIMEOUT));
-			Assert.Equal(SocketClientState.DISCONNECTED, client.State);
+			// the receiving thread sets the state of the answer it has taken
+			WaitFor(() => client.State == SocketClientState.DISCONNECTED);
 		}
 
 		[Fact]

@@ -19,22 +19,30 @@ namespace Bom.Tests
 	[Collection("Engine")]
 	public abstract class HostTestBase : IDisposable
 	{
-		protected readonly HttpListener m_listener = new HttpListener();
+		protected readonly HttpListener m_listener;
 		protected readonly GameServer.WebApi m_server;
 		protected readonly Dictionary<string, Dictionary<string, object>> m_results = new Dictionary<string, Dictionary<string, object>>();
 		protected readonly string m_dataPath = Path.Combine(Path.GetTempPath(), "bom-host-" + Path.GetRandomFileName());
 		protected Host m_host;
+		int m_requests;		// the requests the server has taken
+		int m_serving;		// of them, those not answered yet
 
 		protected HostTestBase()
 		{
-			var probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-			probe.Stop();
-			string url = "http://127.0.0.1:" + port + "/";
+			// a port the system has free; another process may take it before the listener does: then another one
+			string url = null;
+			for (int attempt = 1; m_listener == null; ++attempt)
+			{
+				var probe = new TcpListener(IPAddress.Loopback, 0);
+				probe.Start();
+				url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+				probe.Stop();
+				var listener = new HttpListener();
+				listener.Prefixes.Add(url);
+				try { listener.Start(); m_listener = listener; }
+				catch (HttpListenerException) when (attempt < 10) { listener.Close(); }
+			}
 			m_server = new GameServer.WebApi(url);
-			m_listener.Prefixes.Add(url);
-			m_listener.Start();
 			new Thread(Serve) { IsBackground = true }.Start();
 			// the game reads BOM_WEB_API_URL once a process (BomWebApi's static constructor)
 			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", url);
@@ -44,9 +52,25 @@ namespace Bom.Tests
 
 		public virtual void Dispose()
 		{
-			if (m_host != null) { m_host.Quit(); }
+			Quit();
 			Environment.SetEnvironmentVariable("BOM_WEB_API_URL", null);
 			m_listener.Close();
+		}
+
+		// the game ends as at a quit, and the requests it still had on their way are answered (to no game) before the
+		// next game starts or the server goes: a reply that came later would go to the next game (and set its session),
+		// and a request that found no server would be retried and fail there
+		void Quit()
+		{
+			if (m_host == null) { return; }
+			m_host.Quit();
+			m_host = null;
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			System.Diagnostics.Stopwatch quiet = System.Diagnostics.Stopwatch.StartNew();
+			for (int requests = m_requests; quiet.ElapsedMilliseconds < 50 && watch.Elapsed.TotalSeconds < 10; Thread.Sleep(1))
+			{
+				if (requests != m_requests || m_serving > 0 || ThreadPool.PendingWorkItemCount > 0) { requests = m_requests; quiet.Restart(); }
+			}
 		}
 
 		// the server's replies, the last "result" of each command kept
@@ -57,26 +81,34 @@ namespace Bom.Tests
 				while (true)
 				{
 					HttpListenerContext context = m_listener.GetContext();
-					if (context.Request.HttpMethod == "GET")
-					{
-						// the server's plain pages (terms, web views)
-						string page = m_server.Page(context.Request.Url.AbsolutePath.TrimStart('/'));
-						if (page == null) { context.Response.StatusCode = 404; }
-						else { context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(page)); }
-						context.Response.Close();
-						continue;
-					}
-					string request;
-					using (var reader = new StreamReader(context.Request.InputStream)) { request = reader.ReadToEnd(); }
-					string reply = m_server.Execute(request);
-					var json = (Dictionary<string, object>)Json.Deserialize(reply);
-					lock (m_results) { m_results[(string)json["commandName"]] = (Dictionary<string, object>)json["result"]; }
-					byte[] body = Encoding.UTF8.GetBytes(reply);
-					context.Response.OutputStream.Write(body, 0, body.Length);
-					context.Response.Close();
+					Interlocked.Increment(ref m_requests);
+					Interlocked.Increment(ref m_serving);
+					try { Answer(context); }
+					finally { Interlocked.Decrement(ref m_serving); }
 				}
 			}
 			catch (Exception) { }	// the listener was closed
+		}
+
+		void Answer(HttpListenerContext context)
+		{
+			if (context.Request.HttpMethod == "GET")
+			{
+				// the server's plain pages (terms, web views)
+				string page = m_server.Page(context.Request.Url.AbsolutePath.TrimStart('/'));
+				if (page == null) { context.Response.StatusCode = 404; }
+				else { context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(page)); }
+				context.Response.Close();
+				return;
+			}
+			string request;
+			using (var reader = new StreamReader(context.Request.InputStream)) { request = reader.ReadToEnd(); }
+			string reply = m_server.Execute(request);
+			var json = (Dictionary<string, object>)Json.Deserialize(reply);
+			lock (m_results) { m_results[(string)json["commandName"]] = (Dictionary<string, object>)json["result"]; }
+			byte[] body = Encoding.UTF8.GetBytes(reply);
+			context.Response.OutputStream.Write(body, 0, body.Length);
+			context.Response.Close();
 		}
 
 		protected Dictionary<string, object> IssuedAuth(string command)
@@ -87,7 +119,7 @@ namespace Bom.Tests
 		// from GameMain, or given a start sequence name, from a test scene's TestGameStart
 		protected void Boot(string startSequenceName = null)
 		{
-			if (m_host != null) { m_host.Quit(); }
+			Quit();
 			PlayerLoop.Reset();
 			Application.persistentDataPath = m_dataPath;
 			SaveData.instance = null;
