@@ -63,6 +63,13 @@ namespace Bom.Tests
 			catch (Exception) { m_host.Command("screen"); throw; }
 		}
 
+		// a button that the screen enables once its count-ups or loading are done
+		void TapWhenEnabled(string path)
+		{
+			RunUntil(() => GameObject.Find(path) != null && GameObject.Find(path).GetComponent<LORBERIA.UIComponent>().GetComponentInteractable());
+			Tap(path);
+		}
+
 		[Fact]
 		public void ItemShop_BuyGlassesWithDiamonds_CountsAndStatusBarUpdated()
 		{
@@ -137,6 +144,33 @@ namespace Bom.Tests
 			RunUntilText("UI.UserStatus(Clone)/button.Heart/text.Heart", "5");
 			RunUntilText("UI.UserStatus(Clone)/button.Diamond/text.Diamond", "1");
 			RunUntil(() => GameObject.Find("UI.NoHeartAndCoinPopup(Clone)") == null);
+		}
+
+		// the last heart lost on a stage: the lose result offers a heart for a video; that closed, the stage's next Play
+		// opens the no-heart popup, whose diamonds fill the hearts (profile.FillHeart), and the stage starts
+		[Fact]
+		public void NoHeart_LastHeartLostOnAStage_NextPlayFillsTheHeartsWithDiamonds()
+		{
+			HomeWith(player => { player.heart = 1; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); player.lastUnlockedStage = 10; player.diamondFree = 5; });
+			Tap("button.comBattle");
+			RunUntil(() => GameObject.Find("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10") != null && GameObject.Find("UI.Loading(Clone)") == null);
+			Tap("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10");
+			TapWhenEnabled("UI.ComBattleStageSelectPopup(Clone)/button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
+			Tap("UI.Game(Clone)/Bom");	// and stays on it
+			TapWhenEnabled("UI.ContinuePopup(Clone)/button.Cancel");
+			RunUntilText("UI.PracticeContinuePopup(Clone)/text.Practice.Info.Titlle", "ボムハートがなくなりました");
+			Tap("UI.PracticeContinuePopup(Clone)/button.Cancel");
+			TapWhenEnabled("UI.ComBattleLoseResult(Clone)/button.Ok");
+
+			TapWhenEnabled("UI.ComBattleStageSelectPopup(Clone)/button.Play");
+			Tap("UI.NoHeartAndCoinPopup(Clone)/button.Ok");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntilText("UI.UserStatus(Clone)/button.Heart/text.Heart", "5");
+			Assert.Equal("0", TextOf("UI.UserStatus(Clone)/button.Diamond/text.Diamond"));
+			TapWhenEnabled("UI.ComBattleStageSelectPopup(Clone)/button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence);
+			Assert.Equal(4, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).heart);
 		}
 
 		[Fact]
