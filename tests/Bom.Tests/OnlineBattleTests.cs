@@ -159,10 +159,8 @@ namespace Bom.Tests
 			RunUntil(IsHome);
 		}
 
-		// a player without battle points is offered the training against CPU bombers in the lobby: the CPU bombers,
-		// driven by PlayerAi, move and set bombs
-		[Fact]
-		public void Training_FromTheLobbysUnlockPopup_CpuBombersPlay()
+		// a player without battle points is offered the training against CPU bombers in the lobby
+		void TrainingStarted()
 		{
 			UnlockedAtHome();
 			TapWhenFree("button.onlineBattle");
@@ -171,9 +169,38 @@ namespace Bom.Tests
 			TapWhenFree("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => Now is DummyNetGameSequence);
 			RunUntil(() => Work.PlayData.isGameStart);
+		}
+
+		// the CPU bombers, driven by PlayerAi, move and set bombs while the battle's time runs; all three dead (as a
+		// blast kills them) is a win, and the result comes from onlinebattle.GetDummyResult
+		[Fact]
+		public void Training_FromTheLobbysUnlockPopup_TheCpuBombersDead_ResultThroughGetDummyResult()
+		{
+			TrainingStarted();
 			Assert.Equal(3, UnityEngine.Object.FindObjectsOfType<PlayerAi>().Length);
 			Assert.Contains("Training0", m_player.logs);
 			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count > 0);
+			Assert.True(Work.GameTimer.GetRemainingTime() < 90);
+
+			foreach (Player cpu in Work.SubPlayer) { cpu.Control((int)Player.CTRL_TYPE.DETH); }
+			RunUntil(() => Now is NetBattleResultSequence);
+			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetDummyResult"); } });
+			Assert.Equal(10, m_player.bpTotal);
+			TapWhenFree("UI.NGameResult(Clone)/button.Ok");
+			RunUntil(() => Now is NetMatchingSequence);
+		}
+
+		// the player's own death loses: the retry popup plays the training again (QuickRetryGameSequence)
+		[Fact]
+		public void Training_ThePlayersDeath_TheRetryPlaysItAgain()
+		{
+			TrainingStarted();
+			TapWhenFree("UI.NGame(Clone)/Bom");
+			RunUntil(() => Work.Player.IsDead());
+			TapWhenFree("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => Now is QuickRetryGameSequence);
+			RunUntil(() => Now is DummyNetGameSequence && Work.PlayData.isGameStart);
+			Assert.Contains("Training1", m_player.logs);
 		}
 	}
 }

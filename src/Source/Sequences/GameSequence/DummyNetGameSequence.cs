@@ -555,6 +555,9 @@ public class DummyNetGameSequence : BomBattleSequenceBase
         // ゲーム再開でSE用ボリュームを戻す
         BomGameEngine.GetInstance().GetSoundEngine().SetCategoryVolume(USnd.USndDefine.Category.SE_BATTLE, 1.0f);
 
+        // タイマー計測開始
+        cw.GameTimer.StartTimer();
+
         // 入力を制御可能に
         cw.PlayData.isGameStart = true;     // pauseの機能も含んでいるのでこちらで制御をする
         cw.Player.ClearControl(); // 開始前の入力で行動してしまわないように
