@@ -114,6 +114,15 @@ namespace Bom.Tests
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is ComBattleResultSequence);
 		}
 
+		// the Barom of the item stages, bombed from the right column: the stage clears to its result
+		void BombTheBaromToResult()
+		{
+			Go(12, 1, 12, 3);
+			Bomb();
+			Go(12, 2, 10, 2);
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is ComBattleResultSequence);
+		}
+
 		[Fact]
 		public void Stage1()
 		{
@@ -197,19 +206,51 @@ namespace Bom.Tests
 			ClearToResult("ステージクリア！貫通ボムをつかいこなしたね！");
 		}
 
-		// the item's lesson in the normal stage that first has it: kick, glove, skull
-		[Theory]
-		[InlineData(36, "キックだ！とってみよう")]
-		[InlineData(61, "パワーグローブだ！とってみよう")]
-		[InlineData(76, "ドクロはとると悪いことがおきるよ！爆風でとばしてしまおう")]
-		public void ItemStage(int stageId, string message)
+		// the skull's lesson
+		[Fact]
+		public void Stage76()
 		{
-			PlayStage(stageId);
-			RunUntil(() => Plates().Contains(message));
-			Go(12, 1, 12, 3);
+			PlayStage(76);
+			RunUntil(() => Plates().Contains("ドクロはとると悪いことがおきるよ！爆風でとばしてしまおう"));
+			BombTheBaromToResult();
+		}
+
+		// the kick's lesson: taken, then one of the three bombs staged in the middle row kicked
+		[Fact]
+		public void Stage36_TheKickSendsAStagedBombAlong()
+		{
+			PlayStage(36);
+			RunUntil(() => Plates().Contains("キックだ！とってみよう"));
+			Walk(3, 1);
+			RunUntil(() => Plates().Contains("爆弾にむかって歩くとキックできるよ！"));
+			Go(4, 1, 4, 4, 5, 4);
+			Assert.Contains("爆弾にむかって歩くとキックできるよ！", Plates());
+			Walk(6, 4);
+			Assert.Contains(Work().UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB), unit => unit.GetCellPosition().x == 7 && unit.GetCellPosition().y == 4);
+			Assert.Empty(Plates());
+			Go(6, 2);
+			WaitFireOut();
+			Go(6, 1);
+			BombTheBaromToResult();
+		}
+
+		// the glove's lesson: taken, then a bomb of the player's own lifted and thrown
+		[Fact]
+		public void Stage61_TheGloveLiftsAndThrowsABomb()
+		{
+			PlayStage(61);
+			RunUntil(() => Plates().Contains("パワーグローブだ！とってみよう"));
+			Walk(3, 1);
+			RunUntil(() => Plates().Contains("爆弾の上でもう一度ボムボタンを押すと持ちあげられるよ"));
 			Bomb();
-			Go(12, 2, 10, 2);
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is ComBattleResultSequence);
+			PlayerLoop.Tap(GameObject.Find("UI.Game(Clone)/Bom"));
+			RunUntil(() => Work().Player.IsGrasb());
+			RunUntil(() => Plates().Contains("もう一度ボムボタンを押すと爆弾を投げられるよ"));
+			PlayerLoop.Tap(GameObject.Find("UI.Game(Clone)/Bom"));
+			RunUntil(() => !Work().Player.IsGrasb());
+			RunUntil(() => Plates().Count == 0);
+			WaitFireOut();
+			BombTheBaromToResult();
 		}
 
 		// stage 136 plays stage 36's level again: its kick lesson (for the first round of stages) ends itself
