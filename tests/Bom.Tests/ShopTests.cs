@@ -63,6 +63,35 @@ namespace Bom.Tests
 			catch (Exception) { m_host.Command("screen"); throw; }
 		}
 
+		// from home: stage 10 played from the stage select and lost (a bomb set where the player stands), its continue declined
+		void LoseStageTen()
+		{
+			Tap("button.comBattle");
+			RunUntil(() => GameObject.Find("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10") != null && GameObject.Find("UI.Loading(Clone)") == null);
+			Tap("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10");
+			TapWhenEnabled("UI.ComBattleStageSelectPopup(Clone)/button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
+			Tap("UI.Game(Clone)/Bom");	// and stays on it
+			TapWhenEnabled("UI.ContinuePopup(Clone)/button.Cancel");
+		}
+
+		// the engine's log while the action runs
+		static List<string> LogOf(Action run)
+		{
+			List<string> log = new List<string>();
+			Application.LogCallback onLog = (text, stackTrace, type) => { lock (log) { log.Add(text); } };
+			Application.logMessageReceived += onLog;
+			try
+			{
+				run();
+			}
+			finally
+			{
+				Application.logMessageReceived -= onLog;
+			}
+			return log;
+		}
+
 		// a button that the screen enables once its count-ups or loading are done
 		void TapWhenEnabled(string path)
 		{
@@ -152,13 +181,7 @@ namespace Bom.Tests
 		public void NoHeart_LastHeartLostOnAStage_NextPlayFillsTheHeartsWithDiamonds()
 		{
 			HomeWith(player => { player.heart = 1; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); player.lastUnlockedStage = 10; player.diamondFree = 5; });
-			Tap("button.comBattle");
-			RunUntil(() => GameObject.Find("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10") != null && GameObject.Find("UI.Loading(Clone)") == null);
-			Tap("UI.StageSelect.Container/UI.ComBattleStageSelect.Fg1(Clone)/button.Stage10");
-			TapWhenEnabled("UI.ComBattleStageSelectPopup(Clone)/button.Play");
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
-			Tap("UI.Game(Clone)/Bom");	// and stays on it
-			TapWhenEnabled("UI.ContinuePopup(Clone)/button.Cancel");
+			LoseStageTen();
 			RunUntilText("UI.PracticeContinuePopup(Clone)/text.Practice.Info.Titlle", "ボムハートがなくなりました");
 			Tap("UI.PracticeContinuePopup(Clone)/button.Cancel");
 			TapWhenEnabled("UI.ComBattleLoseResult(Clone)/button.Ok");
@@ -286,19 +309,30 @@ namespace Bom.Tests
 		[Fact]
 		public void Interstitial_HomeWithoutCoinsAndHearts_ShownThroughTheAdMobStandIn()
 		{
-			List<string> log = new List<string>();
-			Application.LogCallback onLog = (text, stackTrace, type) => { lock (log) { log.Add(text); } };
-			Application.logMessageReceived += onLog;
-			try
-			{
-				HomeWith(player => { player.coin = 0; player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); });
-			}
-			finally
-			{
-				Application.logMessageReceived -= onLog;
-			}
+			List<string> log = LogOf(() => HomeWith(player => { player.coin = 0; player.heart = 0; player.heartRestoreStart = DateTimeOffset.UtcNow.ToUnixTimeSeconds(); }));
 
-			Assert.Single(log, "GoogleMobileAds: interstitial shown");
+			Assert.Single(log, "GoogleMobileAds: interstitial shown: AdInterstitialMin");
+		}
+
+		// after a game, the result leaving for the stage select and the stage select leaving for home each show their
+		// interstitial (counted per place from the server's cnt: the first time, then every rate-th)
+		[Fact]
+		public void Interstitial_LostStageResultToStageSelectToHome_ShownAtBothPlaces()
+		{
+			HomeWith(player => player.lastUnlockedStage = 10);
+
+			List<string> log = LogOf(() => {
+				LoseStageTen();
+				TapWhenEnabled("UI.ComBattleLoseResult(Clone)/button.Ok");
+				RunUntil(() => GameObject.Find("UI.ComBattleStageSelectPopup(Clone)/button.Play") != null);	// the stage played opens again
+				Tap("button.Back");
+				RunUntil(() => GameObject.Find("UI.ComBattleStageSelectPopup(Clone)/button.Play") == null);
+				Tap("button.Back");
+				RunUntil(IsHome);
+			});
+
+			Assert.Equal(new[] { "GoogleMobileAds: interstitial shown: AdResultOut", "GoogleMobileAds: interstitial shown: AdSingleToHome" },
+				log.FindAll(text => text.StartsWith("GoogleMobileAds: interstitial")));
 		}
 
 		[Fact]

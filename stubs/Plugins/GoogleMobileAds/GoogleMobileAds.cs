@@ -59,6 +59,7 @@ namespace GoogleMobileAds.Api
 
 	public class InterstitialAd
 	{
+		readonly string m_adUnitId;
 		bool m_loaded;
 		bool m_destroyed;
 
@@ -67,7 +68,7 @@ namespace GoogleMobileAds.Api
 		public event EventHandler<EventArgs> OnAdOpening;
 		public event EventHandler<EventArgs> OnAdClosed;
 
-		public InterstitialAd(string adUnitId) {}
+		public InterstitialAd(string adUnitId) { m_adUnitId = adUnitId; }
 
 		public void LoadAd(AdRequest request)
 		{
@@ -85,7 +86,7 @@ namespace GoogleMobileAds.Api
 		{
 			if (!m_loaded) return;
 			m_loaded = false;
-			Debug.Log("GoogleMobileAds: interstitial shown");
+			Debug.Log("GoogleMobileAds: interstitial shown: " + m_adUnitId);
 			NativeCallbacks.Post(() =>
 			{
 				if (m_destroyed) return;
