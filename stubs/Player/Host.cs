@@ -12,8 +12,8 @@
 //   url LINK                  the link the app was opened with (vsbomber://HOST?...), as the game's activity keeps it
 //                             until the game pops it (the home screen does); BOM_URL_SCHEME gives one at start
 //   screen                    prints the active UI objects with their texts (toggles and sliders with their values,
-//                             images with their sprites), the immediate-mode GUI's buttons with the position a touch
-//                             takes, and the sounds playing
+//                             images with their sprites), the game world's sprites with their position, the
+//                             immediate-mode GUI's buttons with the position a touch takes, and the sounds playing
 //   quit                      OnApplicationQuit, then the scene is torn down
 using System;
 using System.Collections.Generic;
@@ -179,6 +179,14 @@ namespace Player
 				seen[entry.Key] = seen.ContainsKey(entry.Key) ? seen[entry.Key] + 1 : 1;
 				string line = Describe(entry.Value);
 				if (line != null) { Console.WriteLine("  " + entry.Key + (count[entry.Key] > 1 ? "#" + seen[entry.Key] : string.Empty) + line); }
+			}
+			// the game world's sprites (drawn outside the canvases), with their world position
+			foreach (SpriteRenderer sprite in UnityEngine.Object.FindObjectsOfType<SpriteRenderer>())
+			{
+				if (!sprite.enabled || !sprite.gameObject.activeInHierarchy || sprite.GetComponentInParent<Canvas>() != null) { continue; }
+				Transform unit = sprite.transform.parent != null && sprite.name.StartsWith("[") ? sprite.transform.parent : sprite.transform;
+				Vector3 position = sprite.transform.position;
+				Console.WriteLine("  sprite " + unit.name + " (" + position.x.ToString("0.00", CultureInfo.InvariantCulture) + " " + position.y.ToString("0.00", CultureInfo.InvariantCulture) + ")");
 			}
 			// the immediate-mode GUI's buttons, with the screen position a touch takes (y up from the bottom)
 			foreach (KeyValuePair<Rect, string> button in PlayerLoop.GuiButtons())

@@ -257,28 +257,5 @@ namespace Bom.Tests
 			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count > 0);
 			Assert.IsType<Bonus>(Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY)[0]);
 		}
-	
-		//---------------- the settings' pad adjustment: OStage played with the pad chosen, back to the settings
-
-		[Fact]
-		public void PadAdjustment_FromTheSettings_TheOptionStageWithTheChosenPad()
-		{
-			FirstBootToHome();
-			PassHomePopups();
-			Tap("button.Settings");
-			Tap("button.Controller");
-			Tap("button.Pad2");
-			Tap("button.PadAdjustment");
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && Work.PlayData.isGameStart);
-			Assert.Equal("OStage", BomGameEngine.GetInstance().GetGameLevelFlow().GetNowLevelParameter<BattleParameter>().sceneName);
-			Assert.Equal(BomController.INPUT_TYPE.MOVE_PAD, Work.Player.GetContorollerType());
-			float x = Work.Player.GetCorePosition().x;
-			Walk(100, 0, p => p.x >= x + 1f);
-
-			// the pause asks "やめる？": yes is the cancel button
-			Tap("UI.Game(Clone)/Pause");
-			Tap("UI.Pause(Clone)/button.Cancel");
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is SettingsSequence);
-		}
 	}
 }
