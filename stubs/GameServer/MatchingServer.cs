@@ -19,7 +19,7 @@ namespace GameServer
 		private const int GROUP_SIZE = 2;			// ランダム対戦はふたりそろったら成立
 		private const uint MAP_SITUATION_ID = 1;	// NStage の 1
 		private const uint RANDOM_MAP_SITUATION_ID = 0;	// フレンド対戦のランダム
-		private const int BATTLE_TIME = 180 * 1000;
+		private const int BATTLE_TIME = 180;			// 秒 (クライアントは MatchingGroup.BattleTime を秒で読む)
 
 		private readonly BattleServer m_battleServer;
 		private readonly List<Group> m_groups = new List<Group>();

@@ -32,8 +32,8 @@ namespace GameServer
 		// ServerParams: prices, costs and the stages that unlock each mode (stand-in values)
 		private static readonly Dictionary<string, object> SERVER_PARAMS = new Dictionary<string, object> {
 			{ "heart_diamond", 5 }, { "continue_diamond", 5 },
-			{ "on_coin", 100 }, { "fr_coin", 100 }, { "ft_coin", 100 },
-			{ "on_ticket", 1 }, { "fr_ticket", 1 }, { "ft_ticket", 1 },
+			{ "on_coin", 100 }, { "fr_coin", 100 }, { "ft_coin", 300 },
+			{ "on_ticket", 1 }, { "fr_ticket", 1 }, { "ft_ticket", 3 },
 			{ "bonus_stage_max", 1 }, { "bonus_stage_star", 3 }, { "fortune_coin", 100 },
 			{ "ad_popup_flag", 0 }, { "ad_alwaze_when_noexist", 0 }, { "on_ostage2_rank", 10 },
 			{ "com_ad_uls", 3 }, { "com_friend_uls", 10 }, { "com_online_uls", 20 }, { "com_slot_uls", 5 },

@@ -17,6 +17,8 @@ namespace Bom.Tests
 	[Collection("Engine")]
 	public class FriendBattleTests : HostTestBase
 	{
+		int m_startCoin = 100;
+
 		static string TextOf(string path) => GameObject.Find(path).GetComponent<Text>().text;
 
 		static bool Shows(string path, string text) => GameObject.Find(path) != null && TextOf(path) == text;
@@ -29,6 +31,7 @@ namespace Bom.Tests
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			player.lastUnlockedStage = 11;
 			player.nickname = "ボンバー";
+			player.coin = m_startCoin;
 			Boot();
 			Tap("button.Start");
 			RunUntil(IsHome);
@@ -38,12 +41,12 @@ namespace Bom.Tests
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingPreparationSequence);
 		}
 
-		// a normal room made: its number on the share screen
-		string CreateRoom()
+		// a normal or treat room made: its number on the share screen
+		string CreateRoom(bool isTreat = false)
 		{
 			AtPreparation();
 			Tap("UI.FMatchingPreparation(Clone)/button.createRoom");
-			Tap("UI.FMatchingCreateRoomPopup(Clone)/button.Ok");
+			Tap(isTreat ? "UI.FMatchingCreateRoomPopup(Clone)/button.Alt" : "UI.FMatchingCreateRoomPopup(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.FMatchingShareRoomNo(Clone)/text.RoomNo") != null);
 			return TextOf("UI.FMatchingShareRoomNo(Clone)/text.RoomNo");
 		}
@@ -65,10 +68,13 @@ namespace Bom.Tests
 			return ssid;
 		}
 
-		[Fact]
-		public void RoomCreated_JoinedByItsNumber_StageChanged_PlayedToTheResult()
+		// the owner's room (normal or treat) made and shared; a second player joins it by its number, the owner begins
+		// (on the random stage if asked), both play: the owner wins and sees the result. The second player's session
+		bool m_randomStage;
+
+		string PlayedToTheResult(bool isTreat, out string roomNo)
 		{
-			string roomNo = CreateRoom();
+			roomNo = CreateRoom(isTreat);
 			Tap("UI.FMatchingShareRoomNo(Clone)/button.Ok");
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
 
@@ -79,7 +85,7 @@ namespace Bom.Tests
 			var member = new MatchingSocketClient();
 			MatchingGroup group = null;
 			member.OnEntry += (sender, e) => group = e.Command.Group;
-			member.JoinParams.BattleType = BattleType.FRIEND_NORMAL;
+			member.JoinParams.BattleType = isTreat ? BattleType.FRIEND_TREAT : BattleType.FRIEND_NORMAL;
 			member.JoinParams.PassCode = (uint)(long)room["pass_code"];
 			member.Connect((string)room["lobby_host"], Convert.ToUInt16(room["lobby_port"]), ssid);
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName2", "ともだち"));
@@ -88,11 +94,14 @@ namespace Bom.Tests
 			member.OnMapChange += (sender, e) => group = e.Command.Group;
 			member.OnBeginBattle += (sender, e) => begun = e.Command.Group;
 
-			// the owner changes the stage to the random one: told to the member
-			Tap("UI.FMatching(Clone)/button.ChangeStage");
-			Tap("UI.FMatchingSelectStage.Item(Clone)");
-			Tap("UI.FMatchingSelectStage(Clone)/button.Ok");
-			RunUntil(() => Shows("UI.FMatching(Clone)/text.Stage", "ランダム") && group.MapSituationID == 0);
+			if (m_randomStage)
+			{
+				// the owner changes the stage to the random one: told to the member
+				Tap("UI.FMatching(Clone)/button.ChangeStage");
+				Tap("UI.FMatchingSelectStage.Item(Clone)");
+				Tap("UI.FMatchingSelectStage(Clone)/button.Ok");
+				RunUntil(() => Shows("UI.FMatching(Clone)/text.Stage", "ランダム") && group.MapSituationID == 0);
+			}
 
 			// the owner begins: both get the battle server's room, on a stage of the room's
 			Tap("UI.FMatching(Clone)/button.Ok");
@@ -115,43 +124,65 @@ namespace Bom.Tests
 			bomber.Dispose();
 			var users = (List<object>)((Dictionary<string, object>)((Dictionary<string, object>)Call("onlinebattle.GetFriendResult", ssid)["result"])["command_result"])["friend_battle_users"];
 			Assert.Equal(2, users.Count);
-			// a normal room: each paid fr_coin (100 of the 100 a new player has)
-			Assert.Equal(0, m_server.FindSession(ssid).coin);
-			Assert.Equal(0, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+			return ssid;
+		}
 
-			// back: the room is cleared, the preparation again
+		[Fact]
+		public void RoomCreated_JoinedByItsNumber_StageChanged_PlayedToTheResult_ContinuedInTheSameRoom()
+		{
+			m_startCoin = 200;
+			m_randomStage = true;
+			string roomNo;
+			string ssid = PlayedToTheResult(false, out roomNo);
+			// a normal room: each paid fr_coin (100)
+			Assert.Equal(0, m_server.FindSession(ssid).coin);
+			Assert.Equal(100, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			// continue: the lobby of the same room again, its owner's, on the random stage again
+			Tap("UI.FGameResult(Clone)/button.Continue");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingSequence
+				&& Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー") && Shows("UI.FMatching(Clone)/text.Stage", "ランダム"));
+			Assert.Equal(roomNo, TextOf("UI.FMatching(Clone)/text.RoomNo"));
+		}
+
+		// a treat room: only its owner pays, ft_coin (300); after the result's wait the owner, with enough coins left for
+		// a normal room but too few for another treat room, is told so; back: the room is cleared, the preparation again
+		[Fact]
+		public void TreatRoom_TheOwnerPays_TooFewCoinsToContinue_BackClearsTheRoom()
+		{
+			m_startCoin = 400;
+			string roomNo;
+			string ssid = PlayedToTheResult(true, out roomNo);
+			Assert.Equal(100, m_server.FindSession(ssid).coin);
+			Assert.Equal(100, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") != null);
+			Assert.NotNull(GameObject.Find("UI.FGameResult(Clone)"));
+			Tap("UI.NoCoinAndTicketPopup(Clone)/button.Cancel");
 			Tap("UI.FGameResult(Clone)/button.Back");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingPreparationSequence);
 			Assert.Equal("ROOM_NOT_FOUND", Call("friendbattle.GetRoom", ssid, "{\"pass_phrase\":\"" + roomNo + "\"}")["errorCode"]);
 		}
 
-		// a number no room has: the server's error, on the input screen
+		// the owner copies the room's number and shares it, then backs out of the share screen: the room is cleared, its
+		// pass code lets no one in, and its number pasted on the input screen is a number no room has: the server's
+		// error, on the input screen
 		[Fact]
-		public void WrongRoomNumber_ShowsTheError()
-		{
-			AtPreparation();
-			Tap("UI.FMatchingPreparation(Clone)/button.JoinRoom");
-			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
-			GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text = "12345";
-			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
-			RunUntil(() => Shows("UI.ErrorPopup(Clone)/text.Message", "その部屋番号の部屋はありません。"));
-			Tap("UI.ErrorPopup(Clone)/button.Ok");
-			RunUntil(() => GameObject.Find("UI.ErrorPopup(Clone)") == null);
-			Assert.IsType<FriendMatchingInputRoomNoSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
-		}
-
-		// the owner backs out of the share screen: the room is cleared, its number and pass code let no one in
-		[Fact]
-		public void RoomClearedByItsOwner_NoLongerJoined()
+		public void RoomNumberCopiedAndShared_RoomClearedByItsOwner_ItsNumberNoLongerJoined()
 		{
 			string roomNo = CreateRoom();
 			string ssid = Regist("ともだち");
 			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.GetRoom", ssid, "{\"pass_phrase\":\"" + roomNo + "\"}")["result"])["command_result"];
+			Tap("UI.FMatchingShareRoomNo(Clone)/button.Copy");
+			RunUntil(() => Shows("UI.OkPopup(Clone)/text.Message", "部屋番号をコピーしました。"));
+			Tap("UI.OkPopup(Clone)/button.Ok");
+			Tap("UI.FMatchingShareRoomNo(Clone)/button.share");
+			RunUntil(() => Shows("UI.YesNoPopup(Clone)/text.Message", "部屋番号をシェアしますか？"));
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.YesNoPopup(Clone)") == null);
 			Tap("UI.FMatchingShareRoomNo(Clone)/button.back");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingPreparationSequence);
 
-			Dictionary<string, object> reply = Call("friendbattle.GetRoom", ssid, "{\"pass_phrase\":\"" + roomNo + "\"}");
-			Assert.Equal("ROOM_NOT_FOUND", reply["errorCode"]);
 			var member = new MatchingSocketClient();
 			EntryFailState? failed = null;
 			member.OnEntryFailed += (sender, e) => failed = e.Command.State;
@@ -160,18 +191,30 @@ namespace Bom.Tests
 			member.Connect((string)room["lobby_host"], Convert.ToUInt16(room["lobby_port"]), ssid);
 			Assert.True(SpinWait.SpinUntil(() => failed != null, 5000));
 			member.Dispose();
+
+			Tap("UI.FMatchingPreparation(Clone)/button.JoinRoom");
+			Tap("UI.FMatchingInputRoomNo(Clone)/Button.Paste");
+			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text == roomNo);
+			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
+			RunUntil(() => Shows("UI.ErrorPopup(Clone)/text.Message", "その部屋番号の部屋はありません。"));
+			Tap("UI.ErrorPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.ErrorPopup(Clone)") == null);
+			Assert.IsType<FriendMatchingInputRoomNoSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
 		}
 
 		// the deep link gotoFriend?RoomID= from the activity: asked, then the room's number on the input screen, joined
+		// (a treat room: joined without coins, through the popup that names its owner)
 		[Fact]
-		public void DeepLink_JoinsTheRoomOfItsNumber()
+		public void DeepLink_JoinsTheTreatRoomOfItsNumber()
 		{
 			FirstBootToHome();
 			PassHomePopups();
 			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 11;
 			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).nickname = "ボンバー";
+			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin = 0;
 			string owner = Regist("ともだち");
-			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.CreateRoom", owner, "{\"is_treat\":0}")["result"])["command_result"];
+			m_server.FindSession(owner).coin = 300;
+			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.CreateRoom", owner, "{\"is_treat\":1}")["result"])["command_result"];
 			Boot();
 			m_host.Command("url vsbomber://gotoFriend?RoomID=" + room["pass_phrase"]);
 			Tap("button.Start");
@@ -182,6 +225,8 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
 			Assert.Equal(room["pass_phrase"], GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text);
 			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
+			RunUntil(() => Shows("UI.GochiPopup(Clone)/text.OwnerName", "ともだち"));
+			Tap("UI.GochiPopup(Clone)/button.Ok");
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
 		}
 	}
