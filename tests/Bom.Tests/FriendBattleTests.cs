@@ -97,14 +97,14 @@ namespace Bom.Tests
 			if (m_randomStage)
 			{
 				// the owner changes the stage to the random one: told to the member
-				Tap("UI.FMatching(Clone)/button.ChangeStage");
+				Tap("UI.FMatching(Clone)/Parent/button.ChangeStage");
 				Tap("UI.FMatchingSelectStage.Item(Clone)");
 				Tap("UI.FMatchingSelectStage(Clone)/button.Ok");
-				RunUntil(() => Shows("UI.FMatching(Clone)/text.Stage", "ランダム") && group.MapSituationID == 0);
+				RunUntil(() => Shows("UI.FMatching(Clone)/Parent/text.StageParent", "ランダム") && group.MapSituationID == 0);
 			}
 
 			// the owner begins: both get the battle server's room, on a stage of the room's
-			Tap("UI.FMatching(Clone)/button.Ok");
+			Tap("UI.FMatching(Clone)/Parent/button.Ok");
 			Tap("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => begun != null && BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is NetGameLoadingSequence);
 			Assert.Equal(1u, begun.MapSituationID);
@@ -141,7 +141,7 @@ namespace Bom.Tests
 			// continue: the lobby of the same room again, its owner's, on the random stage again
 			Tap("UI.FGameResult(Clone)/button.Continue");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingSequence
-				&& Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー") && Shows("UI.FMatching(Clone)/text.Stage", "ランダム"));
+				&& Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー") && Shows("UI.FMatching(Clone)/Parent/text.StageParent", "ランダム"));
 			Assert.Equal(roomNo, TextOf("UI.FMatching(Clone)/text.RoomNo"));
 		}
 
@@ -228,6 +228,9 @@ namespace Bom.Tests
 			RunUntil(() => Shows("UI.GochiPopup(Clone)/text.OwnerName", "ともだち"));
 			Tap("UI.GochiPopup(Clone)/button.Ok");
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
+			// a member: the room's stage shown, neither its change nor the begin button (the owner's)
+			Assert.NotNull(GameObject.Find("UI.FMatching(Clone)/Child/text.Stage"));
+			Assert.Null(GameObject.Find("UI.FMatching(Clone)/Parent"));
 		}
 	}
 }
