@@ -257,5 +257,32 @@ namespace Bom.Tests
 			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY).Count > 0);
 			Assert.IsType<Bonus>(Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY)[0]);
 		}
+
+		//---------------- enemies other than Barom: each moves by its own code and kills the player where its code says so:
+		// Sparky by contact (the player kept on its cell), Bakuda by the bomb it sets off on its own cell (the player kept on
+		// the cell beside it). Stage 5's other enemies are held still.
+
+		[Theory]
+		[InlineData("Sparky", 0, BomType.UNIT_TYPE.ENEMY)]
+		[InlineData("Bakuda", 1, BomType.UNIT_TYPE.EXPLOSION)]
+		public void Enemy_MovesByItsOwnCodeAndKillsThePlayer(string kind, int cellsAway, BomType.UNIT_TYPE cause)
+		{
+			FirstBootToHome();
+			StartStage("Stage", 5);
+			GameUnit enemy = null;
+			foreach (GameUnit unit in Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY))
+			{
+				if (unit.GetType().Name == kind) { enemy = unit; } else { unit.SetPause(true); }
+			}
+			Vector3 start = enemy.GetCorePosition();
+			RunUntil(() => (enemy.GetCorePosition() - start).magnitude >= 1f);
+
+			RunUntil(() => {
+				if (!Work.Player.IsDead()) { Work.Player.SetCorePosition(Work.Map.GetCellCenterWorldPos(enemy.GetCellPosition()) + new Vector2(cellsAway, 0f)); }
+				return Work.Player.IsDead();
+			});
+			Assert.Equal(cause, Work.Player.GetCauseOfDethUnitType());
+			Assert.Equal(enemy.GetHashCode(), Work.Player.GetKillerUnitHash());
+		}
 	}
 }
