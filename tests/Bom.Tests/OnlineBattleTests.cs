@@ -145,6 +145,8 @@ namespace Bom.Tests
 			Assert.Equal(m_group.RoomID, m_server.FindSession(m_secondSsid).battleRoomId);
 			TapWhenFree("UI.NGameResult(Clone)/button.Ok");
 			RunUntil(() => Now is NetMatchingSequence);
+			// the battle's players (made under the top object, not the stage) are gone with the stage
+			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Player>());
 		}
 
 		[Fact]
