@@ -3,7 +3,8 @@
 // The room keeps its BattleInfo and steps it: INITIALIZING2 when all have joined (the owner's client is asked for
 // the stage it built from the room's seed), CONNECT_WAIT with that stage, READY_WAIT, START_WAIT when all are ready,
 // BATTLING at the start time, CLOSE_WAIT when one player or none is left alive (or the time is up), then the results.
-// Each client's moves, bombs, items, deaths and stamps are relayed to the others as notices.
+// Each client's moves, bombs (set, kicked, caught, thrown, bounced, stopped), items (got, thrown, bounced), deaths,
+// stuns, skulls, keys, crowns, warps and stamps are relayed to the others as notices.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -190,6 +191,66 @@ namespace GameServer
 					CheckEnd(room);
 					break;
 
+				case BombKickCommand.REQUEST:
+				case BombCatchCommand.REQUEST:
+				case BombBoundCommand.REQUEST:
+					// 蹴る・つかむ・跳ね返って着地する: 送り主は受けた結果で動かし、他の人へは同じものを
+					byte[] done = Concat(new byte[] { (byte)member.index, (byte)Garvetra.Bom.Net.Battle.ResultCode.SUCCESS }, data);
+					connection.Send(EXCHANGES[command][0], done);
+					Publish(room, member, EXCHANGES[command][1], done);
+					break;
+
+				case BombThrowCommand.REQUEST:
+				case WarpCommand.REQUEST:
+				case MapItemChangeCommand.REQUEST:
+					// 送り主はもう済ませているので、他の人へ誰のものかを付けて
+					Publish(room, member, EXCHANGES[command][1], Concat(new byte[] { (byte)member.index }, data));
+					break;
+
+				case BombStopCommand.REQUEST:
+					// 爆弾(サイズ), 止まる候補の数(1), 候補のマス(2 ずつ): 最後の候補で止める. 蹴られた爆弾はどのクライアントでも
+					// これを待って(止めた位置から導火線を再開する)いるので、送り主も含めてみんなに
+					int bombSize = new Garvetra.Bom.Net.Battle.Bomb().Deserialize(data, 0, data.Length);
+					byte[] stop = new byte[bombSize + 2];
+					Array.Copy(data, stop, bombSize);
+					Array.Copy(data, data.Length - 2, stop, bombSize, 2);
+					Publish(room, null, BombStopCommand.PUBLISH, stop);
+					break;
+
+				case ItemThrowCommand.REQUEST:
+					Publish(room, member, ItemThrowCommand.PUBLISH, Concat(data, PlayerBytes(room, member)));
+					break;
+
+				case ItemBoundCommand.REQUEST:
+					// 数(1), アイテム(数だけ) の後に、結果(数だけ: 着地できた)を挟む
+					int itemsEnd = 1;
+					for (int i = 0; i < data[0]; ++i)
+					{
+						itemsEnd += new BattleItem().Deserialize(data, itemsEnd, data.Length);
+					}
+					byte[] results = new byte[data[0]];
+					for (int i = 0; i < results.Length; ++i) { results[i] = (byte)Garvetra.Bom.Net.Battle.ResultCode.SUCCESS; }
+					byte[] items = new byte[itemsEnd];
+					Array.Copy(data, items, itemsEnd);
+					byte[] positions = new byte[data.Length - itemsEnd];
+					Array.Copy(data, itemsEnd, positions, 0, positions.Length);
+					Publish(room, member, ItemBoundCommand.PUBLISH, Concat(items, results, positions));
+					break;
+
+				case StunCommand.REQUEST:
+				case SkulTransCommand.REQUEST:
+				case KeyTakeCommand.REQUEST:
+				case CrownTakeCommand.REQUEST:
+					// スタン(気絶した人, 投げた人)、ドクロ・カギ・王冠(渡した人, 受けた人): 送り主も含めてみんなに、その人たちの状態で
+					Member first = room.members.Find(m => m.index == (sbyte)data[0]) ?? member;
+					Member second = room.members.Find(m => m.index == (sbyte)data[1]) ?? member;
+					Publish(room, null, EXCHANGES[command][1], command == StunCommand.REQUEST ? PlayerBytes(room, first) : Concat(PlayerBytes(room, first), PlayerBytes(room, second)));
+					break;
+
+				case SyncCommand.REQUEST:
+					connection.Send(SyncCommand.PUBLISH, Info(room));
+					break;
+
 				case ResultCommand.REQUEST:
 					connection.Send(ResultCommand.RESPONSE, Results(room));
 					break;
@@ -203,6 +264,20 @@ namespace GameServer
 					break;
 			}
 		}
+
+		// 要求ごとの、送り主への結果と他の人への布告
+		private static readonly Dictionary<uint, uint[]> EXCHANGES = new Dictionary<uint, uint[]> {
+			{ BombKickCommand.REQUEST, new[] { BombKickCommand.RESPONSE, BombKickCommand.PUBLISH } },
+			{ BombCatchCommand.REQUEST, new[] { BombCatchCommand.RESPONSE, BombCatchCommand.PUBLISH } },
+			{ BombBoundCommand.REQUEST, new[] { BombBoundCommand.RESPONSE, BombBoundCommand.PUBLISH } },
+			{ BombThrowCommand.REQUEST, new[] { 0u, BombThrowCommand.PUBLISH } },
+			{ WarpCommand.REQUEST, new[] { 0u, WarpCommand.PUBLISH } },
+			{ MapItemChangeCommand.REQUEST, new[] { 0u, MapItemChangeCommand.PUBLISH } },
+			{ StunCommand.REQUEST, new[] { 0u, StunCommand.PUBLISH } },
+			{ SkulTransCommand.REQUEST, new[] { 0u, SkulTransCommand.PUBLISH } },
+			{ KeyTakeCommand.REQUEST, new[] { 0u, KeyTakeCommand.PUBLISH } },
+			{ CrownTakeCommand.REQUEST, new[] { 0u, CrownTakeCommand.PUBLISH } },
+		};
 
 		// 爆発は誰かの導火線が尽きたとき(どのクライアントも知らせてくる): まだ爆発していない爆弾だけを、送り主も含めてみんなに
 		private static void Blast(Room room, byte[] data)

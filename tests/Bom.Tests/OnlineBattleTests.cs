@@ -122,11 +122,22 @@ namespace Bom.Tests
 		{
 			BattleStarted();
 
-			// the second player's bomb appears in the host's game and explodes there
+			// the second player's bomb appears in the host's game, kicked by the second player it moves there (the
+			// battle server's relay), and explodes there
 			sbyte other = (sbyte)(1 - Work.Player.GetPlayerNo());
 			BattlePlayer second = m_second.BattleInfo.Players[other];
+			RunUntil(() => BomGameEngine.GetInstance().GetNetBattleManager().GetBattleInfo().Sequence == BattleSequence.BATTLING);
+			Garvetra.Bom.Net.Battle.Bomb set = null;
+			m_second.OnReceiveBombSetResponse += (sender, e) => set = e.Command.Bomb;
 			m_second.SetBomb(new CellPosition(second.CellPosition.X, second.CellPosition.Y));
-			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count == 1);
+			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count == 1 && set != null);
+			Bomb bomb = (Bomb)Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB)[0];
+			RunUntil(() => bomb.GetNetId() == set.ID);
+			MapCell.Position from = bomb.GetCellPosition();
+			MapCell.Position free = Array.Find(new[] { new MapCell.Position(1, 0), new MapCell.Position(-1, 0), new MapCell.Position(0, 1), new MapCell.Position(0, -1) },
+				d => Work.Map.GetCell(from + d) != null && Work.Map.GetCell(from + d).IsMoveStatus());
+			m_second.KickBomb(set, new Direction(free.x, free.y));
+			RunUntil(() => bomb.GetCellPosition() != from);
 			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count > 0);
 			RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count == 0);
 
@@ -197,6 +208,9 @@ namespace Bom.Tests
 		public void Training_ThePlayersDeath_TheRetryPlaysItAgain()
 		{
 			TrainingStarted();
+			// the barrier of the battle's start worn off
+			RunUntil(() => Work.Player.GetStatusData().equipBarrier);
+			RunUntil(() => !Work.Player.GetStatusData().equipBarrier);
 			TapWhenFree("UI.NGame(Clone)/Bom");
 			RunUntil(() => Work.Player.IsDead());
 			TapWhenFree("UI.YesNoPopup(Clone)/button.Ok");
