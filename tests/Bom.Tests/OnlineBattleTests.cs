@@ -88,6 +88,7 @@ namespace Bom.Tests
 			TapWhenFree("button.onlineBattle");
 			TapWhenFree("UI.NGameNotice(Clone)/button.Skip");
 			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetMatchingConnectionInfo"); } });
+			RunUntil(() => UnityEngine.GameObject.Find("UI.NMatchingPreparation(Clone)/text.TotalBp").GetComponent<UnityEngine.UI.Text>().text == "10BP");
 			TapWhenFree("UI.NMatchingPreparation(Clone)/button.Ok");
 			RunUntil(() => UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)/text.Entry") != null
 				&& UnityEngine.GameObject.Find("UI.NMatchingPopup(Clone)/text.Entry").GetComponent<UnityEngine.UI.Text>().text == "1");
