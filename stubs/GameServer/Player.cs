@@ -72,7 +72,7 @@ namespace GameServer
 				{ "rank_asset_id", 0 },
 				{ "last_unlocked_stage", lastUnlockedStage },
 				{ "max_stage", MAX_STAGE },
-				{ "battle_result", battleRoomId != 0 },
+				{ "battle_result", battleRoomId != 0 && friendRoom == null },	// ログイン時に再送するのはオンライン対戦の結果だけ
 				{ "coin", coin },
 				{ "coin_max", COIN_MAX },
 				{ "coin_restore_interval", 0 },

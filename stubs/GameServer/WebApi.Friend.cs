@@ -1,8 +1,9 @@
 // The stand-in server's friend battle: friendbattle.CreateRoom (a normal or a treat room, made by a player who has
-// cleared the stages com_friend_uls names and can pay for it), friendbattle.GetRoom (a room by its number),
-// friendbattle.ClearRoom (the owner's room closes; a member leaves it), and onlinebattle.GetFriendResult (the result
-// of the battle the battle server recorded; a normal room's players each pay fr_ticket or fr_coin, a treat room's owner
-// pays ft_ticket or ft_coin for all). The room's pass code is its group's key on the matching server.
+// cleared the stages com_friend_uls names and can pay for it), friendbattle.GetRoom (a room by its number: whether the
+// player can pay to join it, the client checks from the room it gets), friendbattle.ClearRoom (the owner's room
+// closes; a member leaves it), and onlinebattle.GetFriendResult (the result of the battle the battle server recorded;
+// a normal room's players each pay fr_ticket or fr_coin, a treat room's owner pays ft_ticket or ft_coin for all).
+// The room's pass code is its group's key on the matching server.
 using System;
 using System.Collections.Generic;
 
@@ -71,7 +72,7 @@ namespace GameServer
 			}
 		}
 
-		// 部屋番号の部屋に入る. おごり部屋でなければ参加料を払えること
+		// 部屋番号の部屋に入る. 参加料を払えるかは部屋を見たクライアントが確かめる(おごり部屋は払わない)
 		private Dictionary<string, object> GetFriendRoom(Player player, Dictionary<string, string> p)
 		{
 			string passPhrase = (Get(p, "pass_phrase") ?? string.Empty).Trim();
@@ -81,10 +82,6 @@ namespace GameServer
 				if (!m_friendRooms.TryGetValue(passPhrase, out room))
 				{
 					return Error(ResultCode.USER_ERROR, "ROOM_NOT_FOUND", "その部屋番号の部屋はありません。", "pass_phrase: " + passPhrase);
-				}
-				if (room.owner != player && !room.isTreat && !CanPayFriendBattle(player, "fr"))
-				{
-					return Error(ResultCode.USER_ERROR, "NOT_ENOUGH_COIN", "コインが足りません。", "coin: " + player.coin);
 				}
 				if (room.owner != player)
 				{

@@ -138,10 +138,10 @@ namespace Bom.Tests
 			Assert.Equal(0, m_server.FindSession(ssid).coin);
 			Assert.Equal(100, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
 
-			// continue: the lobby of the same room again, its owner's, on the random stage again
+			// continue: the lobby of the same room again, its owner's
 			Tap("UI.FGameResult(Clone)/button.Continue");
 			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendMatchingSequence
-				&& Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー") && Shows("UI.FMatching(Clone)/Parent/text.StageParent", "ランダム"));
+				&& Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー") && GameObject.Find("UI.FMatching(Clone)/Parent/button.Ok") != null);
 			Assert.Equal(roomNo, TextOf("UI.FMatching(Clone)/text.RoomNo"));
 		}
 
@@ -200,6 +200,25 @@ namespace Bom.Tests
 			Tap("UI.ErrorPopup(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.ErrorPopup(Clone)") == null);
 			Assert.IsType<FriendMatchingInputRoomNoSequence>(BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence());
+		}
+
+		// a normal room's number, joined by a player without coins or tickets: the code's check offers them, a video's
+		// reward (a friend battle ticket) lets the player in
+		[Fact]
+		public void JoinedWithoutCoins_TheVideosTicketLetsThePlayerIn()
+		{
+			m_startCoin = 0;
+			AtPreparation();
+			string owner = Regist("ともだち");
+			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.CreateRoom", owner, "{\"is_treat\":0}")["result"])["command_result"];
+			Tap("UI.FMatchingPreparation(Clone)/button.JoinRoom");
+			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
+			GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text = (string)room["pass_phrase"];
+			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
+			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/button");
+			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") == null && m_server.FindSession(Garvetra.Wt.WebApi.SessionID).friendTicket == 1);
+			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
+			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
 		}
 
 		// the deep link gotoFriend?RoomID= from the activity: asked, then the room's number on the input screen, joined

@@ -333,12 +333,15 @@ namespace Garvetra.Absoc
                         this.receive_length_ = 0;
                         this.receive_offset_ = 0;
                     }
+                    // 受信がすぐ終わるとコールバック(受信したコマンドの処理)はこのスレッドで呼ばれるので、ソケットのロックの外で始める
+                    Socket socket;
                     lock (this.socket_lock_)
                     {
-                        if (this.socket_ != null)
-                        {
-                            this.socket_.BeginReceive(this.receive_buffer_, this.receive_offset_, RECEIVE_BUFFER_SIZE - this.receive_length_, SocketFlags.None,  m_receiveAsyncCallback, this.socket_);
-                        }
+                        socket = this.socket_;
+                    }
+                    if (socket != null)
+                    {
+                        socket.BeginReceive(this.receive_buffer_, this.receive_offset_, RECEIVE_BUFFER_SIZE - this.receive_length_, SocketFlags.None,  m_receiveAsyncCallback, socket);
                     }
                 }
             }
