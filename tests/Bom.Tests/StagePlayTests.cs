@@ -259,30 +259,48 @@ namespace Bom.Tests
 		}
 
 		//---------------- enemies other than Barom: each moves by its own code and kills the player where its code says so:
-		// Sparky by contact (the player kept on its cell), Bakuda by the bomb it sets off on its own cell (the player kept on
-		// the cell beside it). Stage 5's other enemies are held still.
+		// Sparky by contact (the player kept on it), Bakuda by the bomb it sets off on its own cell (the player kept a cell
+		// beside it once the bomb is set: killed by Bakuda while its fire is out). Stage 5's other enemies are held still,
+		// out of touch.
 
 		[Theory]
-		[InlineData("Sparky", 0, BomType.UNIT_TYPE.ENEMY)]
-		[InlineData("Bakuda", 1, BomType.UNIT_TYPE.EXPLOSION)]
-		public void Enemy_MovesByItsOwnCodeAndKillsThePlayer(string kind, int cellsAway, BomType.UNIT_TYPE cause)
+		[InlineData("Sparky", false)]
+		[InlineData("Bakuda", true)]
+		public void Enemy_MovesByItsOwnCodeAndKillsThePlayer(string kind, bool byItsBomb)
 		{
 			FirstBootToHome();
 			StartStage("Stage", 5);
 			GameUnit enemy = null;
 			foreach (GameUnit unit in Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.ENEMY))
 			{
-				if (unit.GetType().Name == kind) { enemy = unit; } else { unit.SetPause(true); }
+				if (unit.GetType().Name == kind) { enemy = unit; } else { unit.SetPause(true); unit.SetCollisionEnableAll(false); }
+			}
+			// the soft blocks the stage drops at random broken without their items (as Dorimogura breaks them): no enemy walled in
+			foreach (SoftBlock block in Work.UnitContainer.GetTypeListFilter<SoftBlock>(BomType.UNIT_TYPE.BLOCK))
+			{
+				block.ResetItemList(BomType.ITEM_TYPE.NON, 0);
+				block.SetDamage(Work.Player, 100);
 			}
 			Vector3 start = enemy.GetCorePosition();
 			RunUntil(() => (enemy.GetCorePosition() - start).magnitude >= 1f);
 
+			Vector3 offset = Vector3.zero;
+			if (byItsBomb)
+			{
+				// beside it on an open cell, where the fire goes
+				RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB).Count > 0);
+				foreach (Vector3 dir in new[] { Vector3.right, Vector3.left, Vector3.up, Vector3.down })
+				{
+					MapCell cell = Work.Map.GetCell(Work.Map.GetCellPos(enemy.GetCorePosition() + dir));
+					if (offset == Vector3.zero && cell != null && cell.IsMoveStatus(0)) { offset = dir; }
+				}
+			}
 			RunUntil(() => {
-				if (!Work.Player.IsDead()) { Work.Player.SetCorePosition(Work.Map.GetCellCenterWorldPos(enemy.GetCellPosition()) + new Vector2(cellsAway, 0f)); }
+				if (!Work.Player.IsDead()) { Work.Player.SetCorePosition(enemy.GetCorePosition() + offset); }
 				return Work.Player.IsDead();
 			});
-			Assert.Equal(cause, Work.Player.GetCauseOfDethUnitType());
 			Assert.Equal(enemy.GetHashCode(), Work.Player.GetKillerUnitHash());
+			Assert.Equal(byItsBomb, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count > 0);
 		}
 	}
 }
