@@ -214,6 +214,8 @@ namespace Bom.Tests
 			RunUntil(() => !Work.Player.GetStatusData().equipBarrier);
 			TapWhenFree("UI.NGame(Clone)/Bom");
 			RunUntil(() => Work.Player.IsDead());
+			RunUntil(() => UnityEngine.GameObject.Find("UI.YesNoPopup(Clone)/text.Message") != null
+				&& UnityEngine.GameObject.Find("UI.YesNoPopup(Clone)/text.Message").GetComponent<UnityEngine.UI.Text>().text == "もう一度CPUのボンバーとバトルしますか?");
 			TapWhenFree("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => Now is QuickRetryGameSequence);
 			RunUntil(() => Now is DummyNetGameSequence && Work.PlayData.isGameStart);
