@@ -4,7 +4,7 @@ using Xunit;
 namespace Bom.Tests
 {
 	// The player's hand in a stage: each controller type of the settings moves the player in the settings' pad
-	// adjustment (OStage), and back home from the settings.
+	// adjustment (OStage), and back home from the settings; the pause's retry.
 	[Collection("Engine")]
 	public class StageControlTests : HostTestBase
 	{
@@ -50,6 +50,26 @@ namespace Bom.Tests
 			RunUntil(() => NowSequence() is SettingsSequence);
 			Tap("UI.Setting(Clone)/button.back");
 			RunUntil(IsHome);
+		}
+	
+
+		// the pause's retry, offered in the practice stage only (GameSequence: a "Stage" of 10000 and over): the stage played
+		// again from its start through QuickRetryGameSequence
+		[Fact]
+		public void PauseRetry_InThePracticeStage_PlaysTheStageAgain()
+		{
+			FirstBootToHome();
+			Tap("UI.Home.EventButton_Practice");
+			Tap("button.PracticeBattle.NoGuide");
+			RunUntil(() => NowSequence() is GameSequence && Work.PlayData.isGameStart);
+			Player first = Work.Player;
+			Tap("UI.Game(Clone)/Pause");
+			Tap("UI.Pause(Clone)/button.Retry");
+			RunUntil(() => NowSequence() is QuickRetryGameSequence);
+			RunUntil(() => NowSequence() is GameSequence && Work.PlayData.isGameStart);
+			Assert.Equal(10000, BomGameEngine.GetInstance().GetGameLevelFlow().GetNowLevelParameter<BattleParameter>().sceneId);
+			Assert.NotSame(first, Work.Player);
+			Assert.True(Work.PlayData.isQuickRetry);
 		}
 	}
 }

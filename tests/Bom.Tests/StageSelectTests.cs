@@ -32,8 +32,8 @@ namespace Bom.Tests
 			Assert.Null(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
 		}
 
-		// the pause menu's retire ends the stage as lost: the lose result (stage.EndBattle) shows the heart that
-		// stage.BeginBattle took; its OK goes back to the stage select, whose back goes home
+		// the pause menu's retire (it offers no retry here) ends the stage as lost: the lose result (stage.EndBattle) shows
+		// the heart that stage.BeginBattle took; its OK goes back to the stage select, whose back goes home
 		// (stage 9, a normal stage: the tutorial's stage 1 shows the pause only from its bomb lesson on)
 		[Fact]
 		public void PlayStageNine_RetireFromPause_LoseResultKeepsTheHeartUsed_BackToSelectAndHome()
@@ -48,6 +48,8 @@ namespace Bom.Tests
 			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
 			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop() && !ui.IsMessageBegan());
 			m_host.Command("key Escape");
+			RunUntil(() => GameObject.Find("UI.Pause(Clone)/button.Ok") != null);
+			Assert.Null(GameObject.Find("UI.Pause(Clone)/button.Retry"));	// a normal stage's pause offers no retry
 			Tap("UI.Pause(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.ComBattleLoseResult(Clone)/object.HeartEffect") != null);
 
