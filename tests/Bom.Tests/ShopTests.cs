@@ -124,6 +124,7 @@ namespace Bom.Tests
 			Tap("UI.UserStatus(Clone)/button.Diamond");
 			RunUntilText("UI.DiamondShop.ButtonItem(Clone)/text.number_of_diamonds", "10");
 			Assert.Equal(3, GameObject.Find("group.DiamondList").transform.childCount);
+			Assert.Equal("¥120", TextOf("UI.DiamondShop.ButtonItem(Clone)/text.price"));
 			Tap("UI.DiamondShop.ButtonItem(Clone)");
 			RunUntilText("UI.YesNoPopup(Clone)/text.Message", "ダイヤ10個を購入しますか？");
 			Tap("UI.YesNoPopup(Clone)/button.Ok");

@@ -1,6 +1,6 @@
 // Stand-in for the studio's in-app billing plugin GarvetraCommonIAB (AndroidIAB, Result, ProductInfo, Purchase),
 // written from the game's callers. Nothing is ever paid: payments can be made and item details come back for the
-// ids asked (with no price), but a purchase answers not successful, and the inventory is empty unless a test puts
+// ids asked that the store lists (with the price it shows), but a purchase answers not successful, and the inventory is empty unless a test puts
 // a purchase in (AddToInventory). Answers come on the next frame.
 using System;
 using System.Collections.Generic;
@@ -43,6 +43,11 @@ namespace GarvetraCommonIAB
 	{
 		static readonly List<Purchase> s_inventory = new List<Purchase>();
 
+		// the store's listing of the game's products (as set in the store's console): product id, the price it shows
+		static readonly Dictionary<string, string> s_prices = new Dictionary<string, string> {
+			{ "bom.diamond.10", "¥120" }, { "bom.diamond.50", "¥600" }, { "bom.diamond.100", "¥1,200" },
+		};
+
 		public static bool canMakePayment() { return true; }
 
 		public static void getItemDetails(string[] productIds, Action<Result, List<ProductInfo>> callback)
@@ -50,7 +55,7 @@ namespace GarvetraCommonIAB
 			var list = new List<ProductInfo>();
 			foreach (string id in productIds)
 			{
-				list.Add(new ProductInfo { productId = id });
+				if (s_prices.ContainsKey(id)) { list.Add(new ProductInfo { productId = id, displayedPrice = s_prices[id] }); }
 			}
 			NativeCallbacks.Post(() => callback(new Result(true), list));
 		}
