@@ -265,7 +265,13 @@ namespace Bom.Tests
 			Assert.Equal(barrier + 1, BomUIComponent.GetBarrierNum());
 			Tap("UI.AdRewardPopup(Clone)/button.Ok");
 
+			// the reels spin and stop by their animation's events ("stop", "stopped"); only then the prize and the buttons
+			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/reels/verticalLayout3") != null);
+			Assert.Null(GameObject.Find("UI.Slot.Login(Clone)/text.ItemInfo"));
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") != null);
+			Func<int, string> middle = reel => GameObject.Find("UI.Slot.Login(Clone)/reels/verticalLayout" + reel + "/image.Item" + reel + "_2").GetComponent<Image>().sprite.name;
+			Assert.Equal(middle(1), middle(2));
+			Assert.Equal(middle(1), middle(3));
 			string first = TextOf("UI.Slot.Login(Clone)/text.ItemInfo");
 			Tap("UI.Slot.Login(Clone)/button.share");
 			Tap("UI.OkPopup(Clone)/button.Ok");
