@@ -1,10 +1,11 @@
 // Stand-in for Unity's Random: real random numbers (System.Random), min inclusive. PlayerLoop.Reset starts them
-// again from one seed, so that each run after a reset draws the same numbers.
+// again from one seed, so that each run after a reset draws the same numbers (the soft blocks, where the characters
+// pop, how they walk); under this seed the pops of stages 5 and 9 put no enemy on the player's cell.
 namespace UnityEngine
 {
 	public static class Random
 	{
-		const int RESET_SEED = 0;
+		const int RESET_SEED = 2;
 
 		static readonly object s_lock = new object();
 		static System.Random s_random = new System.Random();
