@@ -17,8 +17,9 @@ namespace Bom.Tests
 			FirstBootToHome();
 			if (stageId > 1)
 			{
-				// the player who has cleared the stages before it, at home again
+				// the player who has cleared the stages before it, a star each, at home again
 				m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = stageId;
+				m_server.FindSession(Garvetra.Wt.WebApi.SessionID).bonusStarTotal = stageId - 1;
 				Boot();
 				Tap("button.Start");
 				RunUntil(IsHome);
@@ -27,6 +28,7 @@ namespace Bom.Tests
 			Tap("button.comBattle");
 			RunUntil(() => StageButton(stageId) != null && GameObject.Find("UI.Loading(Clone)") == null);
 			for (int frame = 0; frame < 30; ++frame) { m_host.RunFrame(); }
+			Assert.Null(GameObject.Find("UI.BootErrorPopup(Clone)"));
 			if (GameObject.Find("UI.TutorialNextBattle(Clone)") != null)
 			{
 				// the next stage's notice goes on a tap
