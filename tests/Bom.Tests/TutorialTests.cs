@@ -251,6 +251,8 @@ namespace Bom.Tests
 			PlayerLoop.Tap(GameObject.Find("UI.Game(Clone)/Bom"));
 			RunUntil(() => !Work().Player.IsGrasb());
 			RunUntil(() => Plates().Count == 0);
+			RunUntil(() => new List<GameUnit>(Work().UnitContainer.GetTypeList(BomType.UNIT_TYPE.BOMB)).Exists(unit => unit.GetCellPosition().x >= 5 && unit.GetCellPosition().y == 1));
+			Walk(1, 1);
 			WaitFireOut();
 			BombTheBaromToResult();
 		}
