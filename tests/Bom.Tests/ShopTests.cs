@@ -124,6 +124,7 @@ namespace Bom.Tests
 			Tap("UI.UserStatus(Clone)/button.Diamond");
 			RunUntilText("UI.DiamondShop.ButtonItem(Clone)/text.number_of_diamonds", "10");
 			Assert.Equal(3, GameObject.Find("group.DiamondList").transform.childCount);
+			Assert.Equal("¥120", TextOf("UI.DiamondShop.ButtonItem(Clone)/text.price"));
 			Tap("UI.DiamondShop.ButtonItem(Clone)");
 			RunUntilText("UI.YesNoPopup(Clone)/text.Message", "ダイヤ10個を購入しますか？");
 			Tap("UI.YesNoPopup(Clone)/button.Ok");
@@ -264,7 +265,13 @@ namespace Bom.Tests
 			Assert.Equal(barrier + 1, BomUIComponent.GetBarrierNum());
 			Tap("UI.AdRewardPopup(Clone)/button.Ok");
 
+			// the reels spin and stop by their animation's events ("stop", "stopped"); only then the prize and the buttons
+			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/reels/verticalLayout3") != null);
+			Assert.Null(GameObject.Find("UI.Slot.Login(Clone)/text.ItemInfo"));
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") != null);
+			Func<int, string> middle = reel => GameObject.Find("UI.Slot.Login(Clone)/reels/verticalLayout" + reel + "/image.Item" + reel + "_2").GetComponent<Image>().sprite.name;
+			Assert.Equal(middle(1), middle(2));
+			Assert.Equal(middle(1), middle(3));
 			string first = TextOf("UI.Slot.Login(Clone)/text.ItemInfo");
 			Tap("UI.Slot.Login(Clone)/button.share");
 			Tap("UI.OkPopup(Clone)/button.Ok");
