@@ -1,7 +1,7 @@
 // The stand-in for the game's server: the settings. The nickname, a reissued take-over password, the push
-// notification's device token, and the plain pages the settings open: the web-view pages (help, inquiry, other terms)
-// and the terms whose text TermsSequence fetches (terms of use, licences, settlement act, diamonds), each a path on
-// the server's own address, handed out by system.GetSystemInfo.
+// notification's device token, and the plain pages the settings open: the web-view pages (help, inquiry, other terms),
+// the official site that a share links to, and the terms whose text TermsSequence fetches (terms of use, licences,
+// settlement act, diamonds), each a path on the server's own address, handed out by system.GetSystemInfo.
 using System.Collections.Generic;
 
 namespace GameServer
@@ -17,6 +17,7 @@ namespace GameServer
 			new[] { "shikin_url", "terms/shikin", "資金決済法に基づく表示\n\nダイヤは前払式支払手段です。" },
 			new[] { "diamond_url", "terms/diamond", "ダイヤ利用規約\n\nダイヤの購入と利用についての規約です。" },
 			new[] { "store_url", "store", "ストア\n\nこのゲームのストアのページです。" },
+			new[] { "official_url", "official", "公式サイト\n\nこのゲームの公式サイトです。" },
 		};
 
 		// WebView で開くページ(BomType.WEB_API)
