@@ -29,26 +29,32 @@ namespace GameServer
 		private const int BEGIN_BILL_NEED_AGE = 1;	// BeginBill.errorCode: 年齢の入力が要る
 
 		// 広告の出し方: AD_LOCATION の名前ごとに rate(インタースティシャルは何回に 1 回、バナーと動画は出す % ), 動画ならもらえるアイテム,
-		// 広告の種類(ADTypeData.ADType), cnt(インタースティシャルの数えはじめ: rate - 1 なら最初の 1 回目から出す)
+		// 広告の種類(ADTypeData.ADType)
 		private static readonly object[][] AD_SETTINGS = {
-			new object[] { "AdPopup", 1, 0, "Applilink_interstitial", 0 },
-			new object[] { "AdBannerMin", 100, 0, "AdMob_banner", 0 },
-			new object[] { "AdInterstitialMin", 1, 0, "AdMob_interstitial", 0 },
-			new object[] { "AdResultOut", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdOnlineOut", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdOnlineToHome", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdShugyoToHome", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdFriendsOut", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdSingleToHome", 3, 0, "AdMob_interstitial", 2 },
-			new object[] { "AdLoginSlot", 100, 0, "AdMob_video", 0 },
-			new object[] { "AdSingleHeart", 100, Player.ITEM_HEART, "AdMob_video", 0 },
-			new object[] { "AdSingleStart", 100, Player.ITEM_GLASSES, "AdMob_video", 0 },
-			new object[] { "AdSingleItem", 100, Player.ITEM_BARRIER, "AdMob_video", 0 },
-			new object[] { "AdSingleResult", 100, Player.ITEM_HEART, "AdMob_video", 0 },
-			new object[] { "AdOnlineStart", 100, Player.ITEM_ONLINE_BATTLE_TICKET, "AdMob_video", 0 },
-			new object[] { "AdOnlineItem", 100, Player.ITEM_SPECIAL_SLOT_TICKET, "AdMob_video", 0 },
-			new object[] { "AdFriendsStart", 100, Player.ITEM_FRIEND_BATTLE_TICKET, "AdMob_video", 0 },
+			new object[] { "AdPopup", 1, 0, "Applilink_interstitial" },
+			new object[] { "AdBannerMin", 100, 0, "AdMob_banner" },
+			new object[] { "AdInterstitialMin", 1, 0, "AdMob_interstitial" },
+			new object[] { "AdResultOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdOnlineOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdOnlineToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdShugyoToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdFriendsOut", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdSingleToHome", 3, 0, "AdMob_interstitial" },
+			new object[] { "AdLoginSlot", 100, 0, "AdMob_video" },
+			new object[] { "AdSingleHeart", 100, Player.ITEM_HEART, "AdMob_video" },
+			new object[] { "AdSingleStart", 100, Player.ITEM_GLASSES, "AdMob_video" },
+			new object[] { "AdSingleItem", 100, Player.ITEM_BARRIER, "AdMob_video" },
+			new object[] { "AdSingleResult", 100, Player.ITEM_HEART, "AdMob_video" },
+			new object[] { "AdOnlineStart", 100, Player.ITEM_ONLINE_BATTLE_TICKET, "AdMob_video" },
+			new object[] { "AdOnlineItem", 100, Player.ITEM_SPECIAL_SLOT_TICKET, "AdMob_video" },
+			new object[] { "AdFriendsStart", 100, Player.ITEM_FRIEND_BATTLE_TICKET, "AdMob_video" },
 		};
+
+		// インタースティシャルの数えはじめ(cnt): rate - 1 から数えて、最初の 1 回目から出す
+		private static int FirstCount(object[] ad)
+		{
+			return ((string)ad[3]).EndsWith("_interstitial") ? (int)ad[1] - 1 : 0;
+		}
 
 		// ログインボーナス: 続けてログインした日数(1 日目から、7 日で一巡)ごとのコイン、動画を見るともらえるアイテムと個数
 		private static readonly int[][] LOGIN_BONUS = {
@@ -107,7 +113,7 @@ namespace GameServer
 			foreach (object[] ad in AD_SETTINGS)
 			{
 				settings[(string)ad[0]] = new Dictionary<string, object> {
-					{ "rate", ad[1] }, { "cnt", ad[4] }, { "enable", true }, { "limit_over", false }, { "item_id", ad[2] },
+					{ "rate", ad[1] }, { "cnt", FirstCount(ad) }, { "enable", true }, { "limit_over", false }, { "item_id", ad[2] },
 					{ "type", new List<object> { new Dictionary<string, object> { { "type_name", ad[3] }, { "type_rate", 100 } } } },
 				};
 			}

@@ -1,7 +1,7 @@
 // Stand-in for the studio's in-app billing plugin GarvetraCommonIAB (AndroidIAB, Result, ProductInfo, Purchase),
 // written from the game's callers. Nothing is ever paid: payments can be made and item details come back for the
-// ids asked that the store lists (with the price it shows), but a purchase answers not successful, and the inventory is empty unless a test puts
-// a purchase in (AddToInventory). Answers come on the next frame.
+// ids asked that the store lists (with the price it shows), but a purchase answers not successful, and the inventory
+// is empty unless a test puts a purchase in (AddToInventory). Answers come on the next frame.
 using System;
 using System.Collections.Generic;
 using MiniJSON;
