@@ -152,6 +152,9 @@ namespace UnityEngine
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { object v; return m_parameters.TryGetValue(id, out v) && v is float ? (float)v : 0f; }
 
+		// PlayerLoop: オブジェクトが無効になった: 次に有効になると初めのステートの先頭から
+		internal void ResetState() { m_layers = null; }
+
 		// PlayerLoop: 有効な Animator の時間を進める
 		internal static void UpdateAll(float deltaTime)
 		{

@@ -339,6 +339,7 @@ namespace UnityEngine
 		{
 			foreach (Component component in go.m_components.ToArray())
 			{
+				if (component is Animator) { ((Animator)component).ResetState(); }
 				MonoBehaviour behaviour = component as MonoBehaviour;
 				if (behaviour == null || behaviour.m_destroyed) { continue; }
 				Disable(behaviour);

@@ -96,6 +96,25 @@ namespace Bom.Tests
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
 
+		// the explosion parts come back from the pool once those it holds from the start (the player's 20 cores) are used:
+		// they hurt as new ones do (six bombs a round, off the player's row and column)
+		[Fact]
+		public void Stage10_StayingOnTheBombAfterManyExplosions_GameOver()
+		{
+			FirstBootToHome();
+			StartStage("Stage", 10);
+			for (int round = 0; round < 4; ++round)
+			{
+				foreach (int[] cell in new[] { new[] { 1, 2 }, new[] { 2, 1 }, new[] { 2, 2 }, new[] { 3, 2 }, new[] { 4, 1 }, new[] { 4, 2 } }) { SetBomb(cell[0], cell[1]); }
+				RunUntil(() => FireCells().Count > 0);
+				RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count == 0);
+			}
+			Tap("UI.Game(Clone)/Bom");
+			RunUntil(() => Work.PlayData.battleResult.endStatus != BomType.END_STATUS.NON);
+
+			Assert.True(Work.Player.IsDead());
+		}
+
 		[Fact]
 		public void Stage10_TheTimeRunsOut_TimeUp()
 		{
