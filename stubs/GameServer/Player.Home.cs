@@ -26,11 +26,15 @@ namespace GameServer
 		private const int AVATAR_NEW = 1;
 		private const int AVATAR_LEVEL_UP = 2;
 
-		// アバター ID ごとのアセット ID と名前
-		private static readonly Dictionary<int, KeyValuePair<int, string>> AVATARS = new Dictionary<int, KeyValuePair<int, string>> {
-			{ 1, new KeyValuePair<int, string>(0, "しろボン") },
-			{ 2, new KeyValuePair<int, string>(1, "ドットボン") },
-			{ 3, new KeyValuePair<int, string>(2, "スカートボン") },
+		private const int DAY = 24 * 60 * 60;	// 秒
+
+		// アバターのカタログ(アバター ID ごと). 最初のアバターのほかはレンタル
+		private static readonly Dictionary<int, AvatarMaster> AVATARS = new Dictionary<int, AvatarMaster> {
+			{ 1, new AvatarMaster { assetId = 0, name = "しろボン", description = "いつもいっしょのボンバーマン。" } },
+			{ 2, new AvatarMaster { assetId = 1, name = "ドットボン", bomGroup = 1, description = "なつかしいドット絵のボンバーマン。",
+				rentPriceCoin = 200, rentSecCoin = 3 * DAY, rentPriceDiamond = 5, rentSecDiamond = 7 * DAY } },
+			{ 3, new AvatarMaster { assetId = 2, name = "スカートボン", bomGroup = 2, description = "スカートをはいたボンバーマン。",
+				rentPriceCoin = 300, rentSecCoin = 3 * DAY, rentPriceDiamond = 10, rentSecDiamond = 7 * DAY } },
 		};
 
 		public int rankingPeriod;		// bp を数えている集計期間(年 * 12 + 月 - 1)
@@ -68,7 +72,7 @@ namespace GameServer
 		/// Receives a gift: its contents go into the player's state, it leaves the box for the history.
 		/// An avatar received comes back as an AvatarItemData (new, or a level up of one the player has).
 		/// </summary>
-		public Dictionary<string, object> AcceptGift(Gift gift, long now, Func<int, Avatar> newAvatar)
+		public Dictionary<string, object> AcceptGift(Gift gift, long now)
 		{
 			gifts.Remove(gift);
 			acceptedGifts.Insert(0, new Gift {
@@ -91,7 +95,7 @@ namespace GameServer
 					Avatar avatar = avatars.Find(a => a.avatarId == gift.detailId);
 					if (avatar == null)
 					{
-						avatar = newAvatar(gift.detailId);
+						avatar = NewAvatar(gift.detailId, now);
 						avatars.Add(avatar);
 						return new Dictionary<string, object> { { "avatar_state", AVATAR_NEW }, { "avatar_after", avatar.Export() } };
 					}
@@ -104,15 +108,19 @@ namespace GameServer
 			return null;
 		}
 
-		public static int AvatarAssetId(int avatarId)
+		/// <summary>A new avatar: the first one is permanent, any other a rental for its rent time</summary>
+		public static Avatar NewAvatar(int avatarId, long now)
 		{
-			return AVATARS[avatarId].Key;
+			AvatarMaster master = AVATARS[avatarId];
+			return new Avatar {
+				avatarId = avatarId, assetId = master.assetId, avatarCode = master.assetId.ToString("0000"),
+				expire = avatarId == 1 ? 0 : now + master.rentSecCoin,
+			};
 		}
 
-		public static string AvatarName(int avatarId)
+		public static AvatarMaster Catalogue(int avatarId)
 		{
-			KeyValuePair<int, string> avatar;
-			return AVATARS.TryGetValue(avatarId, out avatar) ? avatar.Value : string.Empty;
+			return AVATARS[avatarId];
 		}
 
 		/// <summary>A new ranking period: this period's points become the last one's</summary>

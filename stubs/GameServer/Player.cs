@@ -95,12 +95,14 @@ namespace GameServer
 			};
 		}
 
+		// カタログのすべてのアバター(持っていないものは未発見)
 		public Dictionary<string, object> ExportAvatars()
 		{
 			List<object> list = new List<object>();
-			foreach (Avatar avatar in avatars)
+			foreach (int avatarId in AVATARS.Keys)
 			{
-				list.Add(avatar.Export());
+				Avatar avatar = avatars.Find(a => a.avatarId == avatarId);
+				list.Add(avatar != null ? avatar.Export() : NewAvatar(avatarId, 0).Export(false));
 			}
 			return new Dictionary<string, object> { { "avatar_list", list } };
 		}
@@ -125,14 +127,22 @@ namespace GameServer
 		public bool selected;
 		public long expire;		// レンタルの期限(永久なら 0)
 
-		public Dictionary<string, object> Export()
+		public Dictionary<string, object> Export(bool isDiscovered = true)
 		{
+			AvatarMaster master = Player.Catalogue(avatarId);
 			return new Dictionary<string, object> {
 				{ "avatar_id", avatarId },
 				{ "asset_id", assetId },
 				{ "avatar_code", avatarCode },
-				{ "name", Player.AvatarName(avatarId) },
-				{ "is_discovered", true },
+				{ "name", master.name },
+				{ "description", master.description },
+				{ "skill_description", master.skillDescription },
+				{ "bom_group", master.bomGroup },
+				{ "rent_price_coin", master.rentPriceCoin },
+				{ "rent_sec_coin", master.rentSecCoin },
+				{ "rent_price_diamond", master.rentPriceDiamond },
+				{ "rent_sec_diamond", master.rentSecDiamond },
+				{ "is_discovered", isDiscovered },
 				{ "level", level },
 				{ "level_cap", level },
 				{ "max_level", level },
@@ -146,6 +156,20 @@ namespace GameServer
 				{ "max_speed", 8 },
 			};
 		}
+	}
+
+	// カタログのアバター
+	public class AvatarMaster
+	{
+		public int assetId;
+		public string name;
+		public int bomGroup;		// 0: ボンバー 1: 派生ボンバー 2: コラボ
+		public string description;
+		public string skillDescription = "なし";
+		public int rentPriceCoin;
+		public int rentSecCoin;
+		public int rentPriceDiamond;
+		public int rentSecDiamond;
 	}
 
 	public class Achievement

@@ -63,7 +63,7 @@ namespace GameServer
 			{
 				if (!player.avatars.Exists(a => a.avatarId == avatarId))
 				{
-					player.avatars.Add(NewAvatar(avatarId));
+					player.avatars.Add(Player.NewAvatar(avatarId, Now()));
 				}
 			}
 			return Ok(new Dictionary<string, object> {

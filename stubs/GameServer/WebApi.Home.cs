@@ -90,7 +90,7 @@ namespace GameServer
 			List<object> avatars = new List<object>();
 			foreach (Gift gift in accepted)
 			{
-				Dictionary<string, object> avatar = player.AcceptGift(gift, now, NewAvatar);
+				Dictionary<string, object> avatar = player.AcceptGift(gift, now);
 				if (avatar != null)
 				{
 					avatars.Add(avatar);
@@ -126,15 +126,11 @@ namespace GameServer
 
 		//---------------- avatar
 
-		private static Avatar NewAvatar(int avatarId)
-		{
-			int assetId = Player.AvatarAssetId(avatarId);
-			return new Avatar { avatarId = avatarId, assetId = assetId, avatarCode = assetId.ToString("0000") };
-		}
-
-		// choose_type 0: 使う 1: コインで延長 2: ダイヤで延長
+		// choose_type 0: 使う(期限切れのレンタルは使えない) 1: コインで延長 2: ダイヤで延長(無償から).
+		// 延長はレンタルの秒数を期限から(切れていれば今から)のばし、そのアバターを使う
 		private Dictionary<string, object> ChooseAvatar(Player player, Dictionary<string, string> p)
 		{
+			long now = Now();
 			int avatarId;
 			int.TryParse(Get(p, "avatar_id"), out avatarId);
 			Avatar avatar = player.avatars.Find(a => a.avatarId == avatarId);
@@ -142,15 +138,45 @@ namespace GameServer
 			{
 				return Error(ResultCode.USER_ERROR, "AVATAR_NOT_FOUND", "このキャラクターは持っていません。", "avatar_id: " + avatarId);
 			}
-			if (Get(p, "choose_type") != "0")
+			bool isExpired = avatarId != 1 && avatar.expire <= now;
+			AvatarMaster master = Player.Catalogue(avatarId);
+			string chooseType = Get(p, "choose_type");
+			if (chooseType == "0")
+			{
+				if (isExpired)
+				{
+					return Error(ResultCode.USER_ERROR, "AVATAR_EXPIRED", "このキャラクターはレンタル期限が切れています。", "avatar_id: " + avatarId);
+				}
+			}
+			else if (avatarId == 1)
 			{
 				return Error(ResultCode.USER_ERROR, "AVATAR_NOT_RENTAL", "このキャラクターは延長できません。", "avatar_id: " + avatarId);
+			}
+			else if (chooseType == "1")
+			{
+				if (player.coin < master.rentPriceCoin)
+				{
+					return Error(ResultCode.USER_ERROR, "NOT_ENOUGH_COIN", "コインが足りません。", "avatar_id: " + avatarId);
+				}
+				player.coin -= master.rentPriceCoin;
+				avatar.expire = (isExpired ? now : avatar.expire) + master.rentSecCoin;
+			}
+			else
+			{
+				if (!player.UseDiamond(master.rentPriceDiamond))
+				{
+					return Error(ResultCode.USER_ERROR, "NOT_ENOUGH_DIAMOND", "ダイヤが足りません。", "avatar_id: " + avatarId);
+				}
+				avatar.expire = (isExpired ? now : avatar.expire) + master.rentSecDiamond;
 			}
 			foreach (Avatar a in player.avatars)
 			{
 				a.selected = (a == avatar);
 			}
-			return Ok(new Dictionary<string, object> { { "user_avatar_data", player.ExportAvatars() } });
+			return Ok(new Dictionary<string, object> {
+				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
+				{ "user_avatar_data", player.ExportAvatars() },
+			});
 		}
 
 		//---------------- achievement

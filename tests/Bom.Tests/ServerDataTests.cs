@@ -12,9 +12,9 @@ namespace Bom.Tests
 	{
 		readonly GameServer.WebApi m_server = new GameServer.WebApi("http://127.0.0.1/");
 
-		Dictionary<string, object> Call(string command, string ssid = "", string dataType = "0")
+		Dictionary<string, object> Call(string command, string ssid = "", string dataType = "0", string parameters = "")
 		{
-			string reply = m_server.Execute("{\"command_name\":\"" + command + "\",\"ssid\":\"" + ssid + "\",\"params\":{\"data_type\":\"" + dataType + "\"}}");
+			string reply = m_server.Execute("{\"command_name\":\"" + command + "\",\"ssid\":\"" + ssid + "\",\"params\":{" + parameters + "\"data_type\":\"" + dataType + "\"}}");
 			var result = (Dictionary<string, object>)((Dictionary<string, object>)Json.Deserialize(reply))["result"];
 			ServerData.Instance.ImportDictionary(result);
 			return result;
@@ -48,6 +48,35 @@ namespace Bom.Tests
 			Assert.Equal(1, data.serverSystemData.aggver);
 			Assert.Equal(1, data.userAvatarData.GetCurrentAvatarData().avatarId);
 			Assert.Equal(5, data.serverParams.comSlotUls);
+		}
+
+		// avatar.Choose: an expired rental extended with coins pays its price once and runs its rent time from now, with
+		// diamonds from its expiry; an avatar of the catalogue not had (undiscovered) is refused
+		[Fact]
+		public void AvatarChoose_ExtendPaysOnce_UndiscoveredRefused()
+		{
+			ServerData data = ServerData.Instance;
+			string ssid = (string)Call("account.Regist")["ssid"];
+			GameServer.Player player = m_server.FindSession(ssid);
+			GameServer.Avatar rental = GameServer.Player.NewAvatar(2, 0);
+			player.avatars.Add(rental);
+			player.coin = 500;
+			player.diamondFree = 20;
+			long now = System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+			Call("avatar.Choose", ssid, "0", "\"avatar_id\":\"2\",\"choose_type\":\"1\",");
+			Assert.Equal(300, data.userProfileData.coin);
+			Assert.InRange(rental.expire - now, 3 * 86400, 3 * 86400 + 5);
+			Call("avatar.Choose", ssid, "0", "\"avatar_id\":\"2\",\"choose_type\":\"2\",");
+			Assert.Equal(300, player.coin);
+			Assert.Equal(15, player.diamondFree);
+			Assert.InRange(rental.expire - now, 10 * 86400, 10 * 86400 + 5);
+			Assert.Equal(2, data.userAvatarData.GetCurrentAvatarData().avatarId);
+
+			Assert.False(data.userAvatarData.GetAvatarData(3).isDiscovered);
+			Call("avatar.Choose", ssid, "0", "\"avatar_id\":\"3\",\"choose_type\":\"0\",");
+			Assert.True(rental.selected);
+			Assert.Equal(2, data.userAvatarData.GetCurrentAvatarData().avatarId);
 		}
 	}
 }
