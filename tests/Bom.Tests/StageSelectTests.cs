@@ -15,7 +15,7 @@ namespace Bom.Tests
 		const string POPUP = "UI.ComBattleStageSelectPopup(Clone)/";
 
 		[Fact]
-		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRule()
+		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRuleAndEnemies()
 		{
 			FirstBootToHome();
 			OpenStageSelect();
@@ -28,6 +28,7 @@ namespace Bom.Tests
 			TapStage(1);
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
 			Assert.Equal("てきをぜんぶたおせ", Text(POPUP + "text.Rule"));
+			RunUntil(() => Text(POPUP + "text.Enemy") == "1");
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
 			Assert.Null(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
 		}

@@ -341,7 +341,7 @@ namespace LORBERIA
 					// プレハブ読み込み管理情報を追加
 					AssetLoadInfo info = new AssetLoadInfo();
 
-					info.request = ret.assetBundle.LoadAssetAsync(key, type);
+					info.request = ret.assetBundle.LoadAssetAsync(path, type);
 
 					info.resourcesPath = resourcesPath;
 					info.resourcesType = type;
