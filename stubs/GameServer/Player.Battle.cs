@@ -44,6 +44,8 @@ namespace GameServer
 			result["kills"] = kills;
 			result["bp_total"] = bpGot;
 			result["after_rank"] = rank;
+			result["after_rank_type"] = 1;			// ランク r の名前は種類 1 の 11 - r 段 (NetBattleResultSequence の表示と同じ)
+			result["after_rank_var"] = 11 - rank;
 			result["after_coin"] = coin;
 			result["after_battle_ticket"] = battleTicket;
 			result["after_bp"] = bp;

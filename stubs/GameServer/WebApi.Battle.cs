@@ -12,7 +12,7 @@ namespace GameServer
 	public partial class WebApi
 	{
 		private const int BP_PER_RANK = 100;			// ランクが上がるのに要る BP
-		private const int RANK_MAX = 20;
+		private const int RANK_MAX = 10;				// NetBattleResultSequence は 10 を最後のランクとする
 		private const int WIN_BP = 30;
 		private const int LOSE_BP = 5;
 		private const int DUMMY_BP = 10;				// 体験バトル
