@@ -15,7 +15,7 @@ namespace Bom.Tests
 		const string POPUP = "UI.ComBattleStageSelectPopup(Clone)/";
 
 		[Fact]
-		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRule()
+		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRule_ItsBackgroundClosesIt()
 		{
 			FirstBootToHome();
 			OpenStageSelect();
@@ -30,6 +30,8 @@ namespace Bom.Tests
 			Assert.Equal("てきをぜんぶたおせ", Text(POPUP + "text.Rule"));
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
 			Assert.Null(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
+			Tap(POPUP + "UI.Popup/base");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
 		}
 
 		// the pause menu's retire (it offers no retry here) ends the stage as lost: the lose result (stage.EndBattle) shows
