@@ -209,6 +209,31 @@ namespace Bom.Tests
 			Assert.Equal(5, server.heart);
 		}
 
+		// a rental past its expiry: Play shows the expiry popup; extended with coins after the code's yes/no, the
+		// server takes the rent price and the stage plays
+		[Fact]
+		public void ExpiredRental_ExtendedWithCoins_TheStagePlays()
+		{
+			AtHomeWith(player => {
+				player.lastUnlockedStage = 9;
+				player.coin = 500;
+				player.avatars[0].selected = false;
+				player.avatars.Add(GameServer.Player.NewAvatar(2, 0));
+				player.avatars[1].selected = true;
+			});
+			OpenStageSelect();
+			TapStage(9);
+			TapWhenEnabled(POPUP + "button.Play");
+			Tap("UI.CharacterSelect.LimitPopup(Clone)/button.Coin");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			Tap("UI.AvaterExtendPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.CharacterSelect.LimitPopup(Clone)") == null);
+			Assert.Equal(300, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
+		}
+
 		// a player with the server's progress set, at home after a later boot
 		void AtHomeWith(System.Action<GameServer.Player> set)
 		{
