@@ -15,7 +15,7 @@ namespace Bom.Tests
 		const string POPUP = "UI.ComBattleStageSelectPopup(Clone)/";
 
 		[Fact]
-		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRuleAndEnemies()
+		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRuleAndEnemies_ItsBackgroundClosesIt()
 		{
 			FirstBootToHome();
 			OpenStageSelect();
@@ -31,6 +31,8 @@ namespace Bom.Tests
 			RunUntil(() => Text(POPUP + "text.Enemy") == "1");
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
 			Assert.Null(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
+			Tap(POPUP + "UI.Popup/base");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
 		}
 
 		// the pause menu's retire (it offers no retry here) ends the stage as lost: the lose result (stage.EndBattle) shows
@@ -206,6 +208,31 @@ namespace Bom.Tests
 			Assert.Equal(1, server.glasses);
 			Assert.Null(server.battle);
 			Assert.Equal(5, server.heart);
+		}
+
+		// a rental past its expiry: Play shows the expiry popup; extended with coins after the code's yes/no, the
+		// server takes the rent price and the stage plays
+		[Fact]
+		public void ExpiredRental_ExtendedWithCoins_TheStagePlays()
+		{
+			AtHomeWith(player => {
+				player.lastUnlockedStage = 9;
+				player.coin = 500;
+				player.avatars[0].selected = false;
+				player.avatars.Add(GameServer.Player.NewAvatar(2, 0));
+				player.avatars[1].selected = true;
+			});
+			OpenStageSelect();
+			TapStage(9);
+			TapWhenEnabled(POPUP + "button.Play");
+			Tap("UI.CharacterSelect.LimitPopup(Clone)/button.Coin");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			Tap("UI.AvaterExtendPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.CharacterSelect.LimitPopup(Clone)") == null);
+			Assert.Equal(300, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
 		}
 
 		// a player with the server's progress set, at home after a later boot
