@@ -96,14 +96,14 @@ namespace Bom.Tests
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
 
-		// the explosion parts come back from the pool once those it holds from the start (the player's 20 cores) are used:
-		// they hurt as new ones do (six bombs a round, off the player's row and column)
+		// the explosion parts come back from the pool once those it holds from the start (ten cores for the player's bombs)
+		// are used: they hurt as new ones do (six bombs a round, off the player's row and column)
 		[Fact]
 		public void Stage10_StayingOnTheBombAfterManyExplosions_GameOver()
 		{
 			FirstBootToHome();
 			StartStage("Stage", 10);
-			for (int round = 0; round < 4; ++round)
+			for (int round = 0; round < 2; ++round)
 			{
 				foreach (int[] cell in new[] { new[] { 1, 2 }, new[] { 2, 1 }, new[] { 2, 2 }, new[] { 3, 2 }, new[] { 4, 1 }, new[] { 4, 2 } }) { SetBomb(cell[0], cell[1]); }
 				RunUntil(() => FireCells().Count > 0);
