@@ -44,7 +44,7 @@ namespace GameServer
 			}
 			return StageOk(player, new Dictionary<string, object> {
 				{ "stage_data", stages },
-				{ "unlocked_count", player.lastUnlockedStage },
+				{ "unlocked_count", player.lastUnlockedStage + 1 },	// 古いステージ選択は 先頭のステージ ID + 10 < unlocked_count で次のページを出す
 				{ "start_index", first },
 				{ "last_unlocked", player.lastUnlockedStage },
 			});

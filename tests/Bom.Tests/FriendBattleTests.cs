@@ -215,7 +215,7 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
 			GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text = (string)room["pass_phrase"];
 			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
-			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/button");
+			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/before/button");
 			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") == null && m_server.FindSession(Garvetra.Wt.WebApi.SessionID).friendTicket == 1);
 			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));

@@ -289,7 +289,7 @@ namespace Bom.Tests
 			// as the online battle's matching checks the coins
 			Assert.False(BomGameEngine.GetInstance().GetUIController().CheckCoin(100));
 			RunUntilText("UI.NoCoinAndTicketPopup(Clone)/button.BuyTicket/text.Price", "9");
-			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/button");
+			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/before/button");
 
 			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") == null);
 			Assert.Equal(1, BomUIComponent.GetOnlineBattleTicketNum());

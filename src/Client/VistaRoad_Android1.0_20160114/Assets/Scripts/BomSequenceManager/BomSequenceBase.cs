@@ -784,7 +784,7 @@ namespace Bom {
 
 		//! 機能解放の案内を登録します
 		protected void AddUnlockInformation( UnlockAssetData.Id unlockId ) {
-			AddInformation( ( next ) => { PopupSequence.OpenUnlockPopup( unlockId, onClose: next ); } );
+			AddInformation( ( next ) => { PopupSequence.OpenUnlockPopup( unlockId, next, next, next ); } );
 		}
 
 		//! コインが上限に達した案内を登録します (ホームに戻るまで一度だけ)
