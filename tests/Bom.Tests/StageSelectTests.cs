@@ -36,9 +36,10 @@ namespace Bom.Tests
 
 		// the pause menu's retire (it offers no retry here) ends the stage as lost: the lose result (stage.EndBattle) shows
 		// the heart that stage.BeginBattle took; its OK goes back to the stage select, whose back goes home
-		// (stage 9, a normal stage: the tutorial's stage 1 shows the pause only from its bomb lesson on)
+		// (stage 9, a normal stage: the tutorial's stage 1 shows the pause only from its bomb lesson on); a bomb set before
+		// the retire goes with the stage
 		[Fact]
-		public void PlayStageNine_RetireFromPause_LoseResultKeepsTheHeartUsed_BackToSelectAndHome()
+		public void PlayStageNine_SetABombAndRetireFromPause_LoseResultKeepsTheHeartUsed_NoBombLeft_BackToSelectAndHome()
 		{
 			FirstBootToHome();
 			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 9;
@@ -49,11 +50,13 @@ namespace Bom.Tests
 			SelectAndPlay(9);
 			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
 			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop() && !ui.IsMessageBegan());
+			Tap("UI.Game(Clone)/Bom");
 			m_host.Command("key Escape");
 			RunUntil(() => GameObject.Find("UI.Pause(Clone)/button.Ok") != null);
 			Assert.Null(GameObject.Find("UI.Pause(Clone)/button.Retry"));	// a normal stage's pause offers no retry
 			Tap("UI.Pause(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.ComBattleLoseResult(Clone)/object.HeartEffect") != null);
+			Assert.Empty(Object.FindObjectsOfType<Bomb>());
 
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			Assert.Equal(4, player.heart);

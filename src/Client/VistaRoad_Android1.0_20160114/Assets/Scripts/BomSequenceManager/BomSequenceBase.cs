@@ -949,12 +949,13 @@ namespace Bom {
 		//! 前のステージのデータ (プレイヤーの登録など) を消します。次のステージを読み込む前に呼びます
 		protected void ClearStageData() {
 			CommonWork commonWork = BomGameEngine.GetCommonWork();
-			// 通信対戦のプレイヤーはトップオブジェクトの下に作られ、ステージと一緒には消えません
+			// 通信対戦のプレイヤーはトップオブジェクトの下、プールから出たユニット (爆弾など) はプールの下にあり、ステージと一緒には消えません
 			foreach( Player player in new List<Player>( commonWork.SubPlayer ) { commonWork.Player } ) {
 				if( player != null ) {
 					GameObject.Destroy( player.gameObject );
 				}
 			}
+			commonWork.UnitContainer.DestroyAllUnit();
 			commonWork.Player = null;
 			commonWork.SubPlayer.Clear();
 			commonWork.GameUI = null;
