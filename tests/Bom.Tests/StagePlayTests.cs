@@ -96,6 +96,30 @@ namespace Bom.Tests
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
 
+		// the debug menu's invincibility (無敵モード), kept for the game that follows in the process: staying on its own
+		// bomb, the player lives through the fire and the stage goes on
+		[Fact]
+		public void Stage10_InvincibleFromTheDebugMenu_StayingOnTheBomb_ThePlayerLives()
+		{
+			FirstBootToHome();
+			Boot("DebugMenuSequence");
+			Tap("UI.Debug.Check(Clone)");
+			try
+			{
+				Boot();
+				Tap("button.Start");
+				RunUntil(IsHome);
+				PassHomePopups();
+				StartStage("Stage", 10);
+				Tap("UI.Game(Clone)/Bom");
+				RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count > 0);
+				RunUntil(() => Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count == 0);
+				Assert.False(Work.Player.IsDead());
+				Assert.Equal(BomType.END_STATUS.NON, EndStatus());
+			}
+			finally { DebugData.Instance.IsInvincible = false; }
+		}
+
 		// the explosion parts come back from the pool once those it holds from the start (the player's 20 cores) are used:
 		// they hurt as new ones do (six bombs a round, off the player's row and column)
 		[Fact]

@@ -327,7 +327,12 @@ namespace Bom
         }
 
         NetBattleManager netBattle = BomGameEngine.GetInstance().GetNetBattleManager();
-        if (netBattle != null && netBattle.IsNetworkBattle())
+        if (this == BomGameEngine.GetCommonWork().Player && BomGameEngine.GetCommonWork().DebugData.IsInvincible)
+        {
+          //無敵モード中、自分のプレイヤーは死なない
+          this.GetMainBody().Heal(this.GetMainBody().GetHitPointMax());
+        }
+        else if (netBattle != null && netBattle.IsNetworkBattle())
         {
           netBattle.SendDeth(this, killerUnit);
 
