@@ -15,7 +15,7 @@ namespace Bom.Tests
 		const string POPUP = "UI.ComBattleStageSelectPopup(Clone)/";
 
 		[Fact]
-		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRule()
+		public void NewPlayer_StageSelectOpensStageOneOnly_ItsPopupShowsTheRuleAndEnemies_ItsBackgroundClosesIt()
 		{
 			FirstBootToHome();
 			OpenStageSelect();
@@ -28,15 +28,19 @@ namespace Bom.Tests
 			TapStage(1);
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);
 			Assert.Equal("てきをぜんぶたおせ", Text(POPUP + "text.Rule"));
+			RunUntil(() => Text(POPUP + "text.Enemy") == "1");
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
 			Assert.Null(GameObject.Find("UI.TutorialComBattleStageSelect(Clone)"));
+			Tap(POPUP + "UI.Popup/base");
+			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
 		}
 
 		// the pause menu's retire (it offers no retry here) ends the stage as lost: the lose result (stage.EndBattle) shows
 		// the heart that stage.BeginBattle took; its OK goes back to the stage select, whose back goes home
-		// (stage 9, a normal stage: the tutorial's stage 1 shows the pause only from its bomb lesson on)
+		// (stage 9, a normal stage: the tutorial's stage 1 shows the pause only from its bomb lesson on); a bomb set before
+		// the retire goes with the stage
 		[Fact]
-		public void PlayStageNine_RetireFromPause_LoseResultKeepsTheHeartUsed_BackToSelectAndHome()
+		public void PlayStageNine_SetABombAndRetireFromPause_LoseResultKeepsTheHeartUsed_NoBombLeft_BackToSelectAndHome()
 		{
 			FirstBootToHome();
 			m_server.FindSession(Garvetra.Wt.WebApi.SessionID).lastUnlockedStage = 9;
@@ -47,11 +51,13 @@ namespace Bom.Tests
 			SelectAndPlay(9);
 			BomUIController ui = BomGameEngine.GetInstance().GetUIController();
 			RunUntil(() => !ui.IsLockedAll() && !ui.IsStartBattlePop() && !ui.IsMessageBegan());
+			Tap("UI.Game(Clone)/Bom");
 			m_host.Command("key Escape");
 			RunUntil(() => GameObject.Find("UI.Pause(Clone)/button.Ok") != null);
 			Assert.Null(GameObject.Find("UI.Pause(Clone)/button.Retry"));	// a normal stage's pause offers no retry
 			Tap("UI.Pause(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.ComBattleLoseResult(Clone)/object.HeartEffect") != null);
+			Assert.Empty(Object.FindObjectsOfType<Bomb>());
 
 			GameServer.Player player = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			Assert.Equal(4, player.heart);
@@ -205,6 +211,31 @@ namespace Bom.Tests
 			Assert.Equal(1, server.glasses);
 			Assert.Null(server.battle);
 			Assert.Equal(5, server.heart);
+		}
+
+		// a rental past its expiry: Play shows the expiry popup; extended with coins after the code's yes/no, the
+		// server takes the rent price and the stage plays
+		[Fact]
+		public void ExpiredRental_ExtendedWithCoins_TheStagePlays()
+		{
+			AtHomeWith(player => {
+				player.lastUnlockedStage = 9;
+				player.coin = 500;
+				player.avatars[0].selected = false;
+				player.avatars.Add(GameServer.Player.NewAvatar(2, 0));
+				player.avatars[1].selected = true;
+			});
+			OpenStageSelect();
+			TapStage(9);
+			TapWhenEnabled(POPUP + "button.Play");
+			Tap("UI.CharacterSelect.LimitPopup(Clone)/button.Coin");
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			Tap("UI.AvaterExtendPopup(Clone)/button.Ok");
+			RunUntil(() => GameObject.Find("UI.CharacterSelect.LimitPopup(Clone)") == null);
+			Assert.Equal(300, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).coin);
+
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is GameSequence && BomGameEngine.GetCommonWork().PlayData.isGameStart);
 		}
 
 		// a player with the server's progress set, at home after a later boot
