@@ -177,16 +177,18 @@ namespace Bom.Tests
 			Boot("DebugMenuSequence");
 			TapRow("ステージ");
 			TapRow("+10 ステージ");
-			TapRow("ステージ 20 まで開放");
+			TapRow("+ ステージ");
+			TapRow("ステージ 21 まで開放");
 			RunUntil(() => Text(CAPTION) == "成功!");
 
 			Boot("ComBattleStageSelectSequenceObsolated");
 			Tap("button.Next10");
+			Tap("button.Next10");	// the page of stage 21, the last unlocked
 
 			RunUntil(() => GameObject.Find("UI.ComBattleStageSelect(Clone)/object.Loading") == null && GameObject.Find("text.Name") != null);
 			Dictionary<string, object> page;
 			lock (m_results) { page = (Dictionary<string, object>)m_results["stage.GetData"]["command_result"]; }
-			Assert.Equal(11L, page["start_index"]);
+			Assert.Equal(21L, page["start_index"]);
 			Assert.Equal(10, ((List<object>)page["stage_data"]).Count);
 			Assert.Null(GameObject.Find("button.Next10"));
 		}

@@ -173,6 +173,19 @@ namespace Bom.Tests
 			RunUntil(IsHome);
 		}
 
+		// the lobby's first notice (the online battle's unlock popup) closed by its とじる: the video's tutorial follows
+		[Fact]
+		public void Lobby_TheUnlockNoticeClosed_TheVideoTutorialFollows()
+		{
+			UnlockedAtHome();
+			m_player.bpTotal = m_player.bp = 10;
+			TapWhenFree("button.onlineBattle");
+			TapWhenFree("UI.NGameNotice(Clone)/button.Skip");
+			TapWhenFree("UI.UnlockPopup(Clone)/button.Cancel");
+			TapWhenFree("UI.UnlockPopup(Clone)/button.Ok");
+			RunUntil(() => Work.SaveData.videoadsTutorial);
+		}
+
 		// a player without battle points is offered the training against CPU bombers in the lobby
 		void TrainingStarted()
 		{

@@ -286,7 +286,8 @@ namespace Bom.Tests
 		{
 			HomeWith(player => player.coin = 0);
 
-			// as the online battle's matching checks the coins
+			// as the online battle's matching checks the coins, once the lobby has had its video loaded
+			RunUntil(() => BomGameEngine.GetInstance().GetAdManager().IsShowADVideoButton(BomType.AD_LOCATION.AdOnlineStart));
 			Assert.False(BomGameEngine.GetInstance().GetUIController().CheckCoin(100));
 			RunUntilText("UI.NoCoinAndTicketPopup(Clone)/button.BuyTicket/text.Price", "9");
 			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/before/button");
