@@ -45,6 +45,7 @@ namespace GameServer
 			new object[] { "AdSingleStart", 100, Player.ITEM_GLASSES, "AdMob_video" },
 			new object[] { "AdSingleItem", 100, Player.ITEM_BARRIER, "AdMob_video" },
 			new object[] { "AdSingleResult", 100, Player.ITEM_HEART, "AdMob_video" },
+			new object[] { "AdSingleResultGolden", 100, Player.ITEM_SPECIAL_SLOT_TICKET, "AdMob_video" },
 			new object[] { "AdOnlineStart", 100, Player.ITEM_ONLINE_BATTLE_TICKET, "AdMob_video" },
 			new object[] { "AdOnlineItem", 100, Player.ITEM_SPECIAL_SLOT_TICKET, "AdMob_video" },
 			new object[] { "AdFriendsStart", 100, Player.ITEM_FRIEND_BATTLE_TICKET, "AdMob_video" },

@@ -16,6 +16,7 @@ namespace GameServer
 		private const int COIN_BIG_VALUE = 50;			// 大きいコイン
 		private const int SLOT_COIN = 10;				// スロットのコインの当たり 1 つ
 		private const int TIME_BONUS = 10;				// クリアの評価 1 つごとのコイン
+		private const int BOX_RATE = 20;				// クリアしたステージでプレゼントボックスが出る % (金はそのうちの 1/4)
 
 		// BomType.END_STATUS
 		private const int END_CLEAR = 1;
@@ -183,6 +184,8 @@ namespace GameServer
 			{
 				hits[reel]++;
 			}
+			// プレゼントボックス (InsertBoxEvent が箱をソフトブロックに入れる): 1 箱, 2 金の箱. クリアしたことのあるステージだけ
+			int box = (!bonus && RecordOf(player, stageId).clear > 0) ? m_random.Next(100) : 100;
 			player.battle = new Battle { stageId = stageId, bonus = bonus, heart = heart, slotCoin = hits[14] * SLOT_COIN };
 			player.endGuid = null;
 			player.endResult = null;
@@ -193,7 +196,7 @@ namespace GameServer
 				{ "slot_result", new Dictionary<string, object> { { "reel1", reels[0] }, { "reel2", reels[1] }, { "reel3", reels[2] } } },
 				{ "slot_values", new Dictionary<string, object> { { "coin", player.battle.slotCoin }, { "fire", hits[11] }, { "bomb", hits[12] }, { "speed", hits[13] } } },
 				{ "bom_enemy", 0 },
-				{ "box_rare", 0 },
+				{ "box_rare", (box < BOX_RATE / 4) ? 2 : (box < BOX_RATE) ? 1 : 0 },
 			});
 		}
 

@@ -345,5 +345,44 @@ namespace Bom.Tests
 			Assert.Equal(enemy.GetHashCode(), Work.Player.GetKillerUnitHash());
 			Assert.Equal(byItsBomb, Work.UnitContainer.GetTypeList(BomType.UNIT_TYPE.EXPLOSION).Count > 0);
 		}
+
+		// a stage cleared before may hide the present box in a soft block (stage.BeginBattle's box_rare from the server's
+		// Random: seeded 3, its draw after the slot's reels is a box): broken and taken, the stage cleared (a star held at
+		// time up), the result shows the box and its video, whose reward (AdSingleResult's heart) the server gives
+		[Fact]
+		public void PresentBox_BrokenOutAndTaken_TheClearResultsVideoGivesItsReward()
+		{
+			FirstBootToHome();
+			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
+			server.stages[11] = new GameServer.StageRecord { clear = 1 };
+			server.heart = 3;
+			typeof(GameServer.WebApi).GetField("m_random", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(m_server, new System.Random(3));
+			RunUntil(() => BomGameEngine.GetInstance().GetAdManager().IsShowADVideoButton(BomType.AD_LOCATION.AdSingleResult));	// loaded, as by the stage's popup
+			StartStage("Stage", 11, 10);
+			SoftBlock box = null;
+			RunUntil(() => {
+				foreach (SoftBlock block in Work.UnitContainer.GetTypeListFilter<SoftBlock>(BomType.UNIT_TYPE.BLOCK))
+				{
+					if (block.GetDropItem() == BomType.ITEM_TYPE.BOX) { box = block; }
+				}
+				return box != null;
+			});
+			Vector3 cell = box.GetCorePosition();
+			box.SetDamage(Work.Player, 1);
+			RunUntil(() => {
+				if (!Work.Player.IsDead()) { Work.Player.SetCorePosition(cell); }
+				return Work.PlayData.boxRare == 1;
+			});
+			Item.CreateItemCell(BomType.ITEM_TYPE.STAR, Work.Player.GetCellPosition());
+
+			const string VIDEO = "UI.ComBattleResult(Clone)/UI.VideoAds/UI.VideoAds/";
+			RunUntil(() => GameObject.Find(VIDEO + "before/button") != null);
+			Assert.NotNull(GameObject.Find("UI.ComBattleResult(Clone)/image.PrsentBox"));
+			int hearts = server.heart;
+			Tap(VIDEO + "before/button");
+			RunUntil(() => GameObject.Find(VIDEO + "after/text.after.Item") != null);
+			Assert.Equal(hearts + 1, server.heart);
+			Assert.NotEqual("", GameObject.Find(VIDEO + "after/text.after.Item").GetComponent<UnityEngine.UI.Text>().text);
+		}
 	}
 }
