@@ -120,7 +120,8 @@ namespace Bom.Tests
 				if (e.Command.BattleInfo.Sequence == BattleSequence.BATTLING) { bomber.NotifyDeath(index, index, new CharacterPosition(1, 1), new CellPosition(1, 1)); }
 			};
 			bomber.Connect(begun.Host, begun.Port, ssid);
-			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendBattleResultSequence && Shows("UI.FGameResult(Clone)/text.playerName1", "ボンバー"));
+			RunUntil(() => BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() is FriendBattleResultSequence && Shows("UI.FGameResult(Clone)/text.playerName1", "ボンバー")
+				&& m_server.FindSession(Garvetra.Wt.WebApi.SessionID).battleRoomId == 0);	// its onlinebattle.GetFriendResult answered (the names show before)
 			bomber.Dispose();
 			var users = (List<object>)((Dictionary<string, object>)((Dictionary<string, object>)Call("onlinebattle.GetFriendResult", ssid)["result"])["command_result"])["friend_battle_users"];
 			Assert.Equal(2, users.Count);
@@ -214,6 +215,7 @@ namespace Bom.Tests
 			Tap("UI.FMatchingPreparation(Clone)/button.JoinRoom");
 			RunUntil(() => GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField") != null);
 			GameObject.Find("UI.FMatchingInputRoomNo(Clone)/InputField").GetComponent<InputField>().text = (string)room["pass_phrase"];
+			RunUntil(() => BomGameEngine.GetInstance().GetAdManager().IsShowADVideoButton(BomType.AD_LOCATION.AdFriendsStart));	// its video loaded
 			Tap("UI.FMatchingInputRoomNo(Clone)/button.Ok");
 			Tap("UI.NoCoinAndTicketPopup(Clone)/UI.VideoAds/UI.VideoAds/before/button");
 			RunUntil(() => GameObject.Find("UI.NoCoinAndTicketPopup(Clone)") == null && m_server.FindSession(Garvetra.Wt.WebApi.SessionID).friendTicket == 1);
