@@ -67,14 +67,14 @@ namespace GameServer
 			new[] { 300, Player.ITEM_DIA_FREE, 5 },
 		};
 
-		// ログインスロット(1 日 1 回、動画を見るともう 1 回): アイテムと個数
+		// ログインスロット(1 日 1 回、動画を見るともう 1 回): スロットアイテム ID(10 以下ははずれ. 14 はバトルのスロットのコイン)、アイテムと個数
 		private static readonly int[][] LOGIN_SLOT = {
-			new[] { Player.ITEM_COIN, 100 },
-			new[] { Player.ITEM_DIA_FREE, 1 },
-			new[] { Player.ITEM_HEART, 1 },
-			new[] { Player.ITEM_GLASSES, 1 },
-			new[] { Player.ITEM_BARRIER, 1 },
-			new[] { Player.ITEM_SPECIAL_SLOT_TICKET, 1 },
+			new[] { 14, Player.ITEM_COIN, 100 },
+			new[] { 15, Player.ITEM_DIA_FREE, 1 },
+			new[] { 16, Player.ITEM_HEART, 1 },
+			new[] { 17, Player.ITEM_GLASSES, 1 },
+			new[] { 18, Player.ITEM_BARRIER, 1 },
+			new[] { 19, Player.ITEM_SPECIAL_SLOT_TICKET, 1 },
 		};
 
 		// NotifyData
@@ -248,12 +248,12 @@ namespace GameServer
 			int[] bonus = LOGIN_BONUS[(player.loginDays - 1) % LOGIN_BONUS.Length];
 			player.AddItem(Player.ITEM_COIN, bonus[0]);
 			int[] slot = LOGIN_SLOT[m_random.Next(LOGIN_SLOT.Length)];
-			player.AddItem(slot[0], slot[1]);
+			player.AddItem(slot[1], slot[2]);
 			player.loginSlotItem = slot[0];
 			Dictionary<string, object> result = (Dictionary<string, object>)reply["result"];
 			result["notify_list"] = new List<object> {
 				Notify(1, NOTIFY_LOGIN_BONUS, 0, bonus[0].ToString()),
-				Notify(2, NOTIFY_LOGIN_SLOT, slot[0], SlotMessage(slot[0], slot[1])),
+				Notify(2, NOTIFY_LOGIN_SLOT, slot[0], SlotMessage(slot[1], slot[2])),
 			};
 			if (result.ContainsKey("user_profile_data"))
 			{
@@ -290,7 +290,7 @@ namespace GameServer
 			player.loginBonusAdDay = player.loginDay;
 			int[] bonus = LOGIN_BONUS[(player.loginDays - 1) % LOGIN_BONUS.Length];
 			player.AddItem(bonus[1], bonus[2]);
-			return LoginSlotReply(player, bonus[1], bonus[2]);
+			return LoginSlotReply(player, bonus[1], bonus[1], bonus[2]);
 		}
 
 		// ログインスロットの動画を見たあと: もう 1 回(その日 1 回). without_item_no の揃ったアイテムは出ない
@@ -305,16 +305,17 @@ namespace GameServer
 			List<int[]> slots = new List<int[]>(Array.FindAll(LOGIN_SLOT, s => s[0] != withoutItemNo));
 			int[] slot = slots[m_random.Next(slots.Count)];
 			player.loginSlotAdDay = player.loginDay;
-			player.AddItem(slot[0], slot[1]);
-			return LoginSlotReply(player, slot[0], slot[1]);
+			player.AddItem(slot[1], slot[2]);
+			return LoginSlotReply(player, slot[0], slot[1], slot[2]);
 		}
 
-		private static Dictionary<string, object> LoginSlotReply(Player player, int itemId, int quantity)
+		// item_no: ログインボーナスはアイテム、ログインスロットはスロットアイテム ID
+		private static Dictionary<string, object> LoginSlotReply(Player player, int itemNo, int itemId, int quantity)
 		{
 			return Ok(new Dictionary<string, object> {
 				{ "user_profile_data", player.ExportProfile(RankingExpire()) },
 				{ "command_result", new Dictionary<string, object> {
-					{ "item_no", itemId }, { "quantity", quantity }, { "message", SlotMessage(itemId, quantity) },
+					{ "item_no", itemNo }, { "quantity", quantity }, { "message", SlotMessage(itemId, quantity) },
 				} },
 			});
 		}

@@ -272,11 +272,14 @@ namespace Bom.Tests
 			Func<int, string> middle = reel => GameObject.Find("UI.Slot.Login(Clone)/reels/verticalLayout" + reel + "/image.Item" + reel + "_2").GetComponent<Image>().sprite.name;
 			Assert.Equal(middle(1), middle(2));
 			Assert.Equal(middle(1), middle(3));
+			Func<bool> flashes = () => Array.TrueForAll(new[] { 1, 2, 3 }, reel => GameObject.Find("UI.Slot.Login(Clone)/reels/image.Get" + reel) != null);
+			Assert.True(flashes());	// a prize: the three "get" flashes
 			string first = TextOf("UI.Slot.Login(Clone)/text.ItemInfo");
 			Tap("UI.Slot.Login(Clone)/button.share");
 			Tap("UI.OkPopup(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)/button.share") == null && GameObject.Find("UI.Slot.Login(Clone)/text.ItemInfo") != null);
 			Assert.NotEqual(first, TextOf("UI.Slot.Login(Clone)/text.ItemInfo"));
+			Assert.True(flashes());
 			Tap("UI.Slot.Login(Clone)/button.Ok");
 			RunUntil(() => GameObject.Find("UI.Slot.Login(Clone)") == null);
 		}

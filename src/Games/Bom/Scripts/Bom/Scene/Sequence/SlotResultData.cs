@@ -5,7 +5,7 @@ namespace Bom
 	/// <summary>
 	/// スロットの結果(３つのリールに止まるスロットアイテムと、バトルで得るパワーアップ).
 	/// スロットアイテムID 10 以下ははずれ. バトルのスロットでは炎・ボム・スピード・コイン、
-	/// ログインスロットではギフトのアイテムIDがリールに並ぶ.
+	/// ログインスロットではコイン(14)・ダイヤ・ハート・グラス・バリア・スペシャルスロット(19)がリールに並ぶ.
 	/// </summary>
 	public class SlotResultData
 	{
@@ -31,14 +31,7 @@ namespace Bom
 		private const int ITEM_COIN = 14;
 
 		private static readonly int[] BATTLE_ITEMS = { ITEM_FIRE, ITEM_BOMB, ITEM_SPEED, ITEM_COIN };
-		private static readonly int[] LOGIN_ITEMS = {
-			(int)BomType.GIFT.ItemID.COIN,
-			(int)BomType.GIFT.ItemID.DIA_FREE,
-			(int)BomType.GIFT.ItemID.HEART,
-			(int)BomType.GIFT.ItemID.GLASSED,
-			(int)BomType.GIFT.ItemID.BARRIER,
-			(int)BomType.GIFT.ItemID.SPECIAL_SLOT_TICKET,
-		};
+		private static readonly int[] LOGIN_ITEMS = { ITEM_COIN, 15, 16, 17, 18, 19 };
 
 		private SLOT_TYPE m_slotType = SLOT_TYPE.NORMAL;
 		private SLOT_PLACE m_slotPlace = SLOT_PLACE.DEFAULT;
