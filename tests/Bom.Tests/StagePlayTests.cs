@@ -378,10 +378,9 @@ namespace Bom.Tests
 			const string VIDEO = "UI.ComBattleResult(Clone)/UI.VideoAds/UI.VideoAds/";
 			RunUntil(() => GameObject.Find(VIDEO + "before/button") != null);
 			Assert.NotNull(GameObject.Find("UI.ComBattleResult(Clone)/image.PrsentBox"));
-			int hearts = server.heart;
 			Tap(VIDEO + "before/button");
 			RunUntil(() => GameObject.Find(VIDEO + "after/text.after.Item") != null);
-			Assert.Equal(hearts + 1, server.heart);
+			RunUntil(() => server.heart == 4);	// 3, the stage's heart given back at the clear, and the video's
 			Assert.NotEqual("", GameObject.Find(VIDEO + "after/text.after.Item").GetComponent<UnityEngine.UI.Text>().text);
 		}
 	}
