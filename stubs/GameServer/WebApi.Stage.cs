@@ -30,7 +30,7 @@ namespace GameServer
 		private const int RULE_ESCAPE = 4;
 
 		// ステージの表 (サーバーの csv の代わり): { シーン, ルール, 制限時間(秒), スロット }. 載っていないステージはシーンがステージ ID と同じ
-		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. 無ければクライアントがシーン 1 で遊ぶ)、通常ルールで 180 秒、スロットあり.
+		// (AssetBundle/Stage/Data/Stage<id>, Stage/header_<id>. SCENES に無ければ通常のシーン 6〜9 をくりかえす)、通常ルールで 180 秒、スロットあり.
 		// 爆弾ひとつで遊ぶ小さいシーン 10 はスロットなし. おめでとうの演出が出る 100 と 200 もそのシーン
 		private static readonly Dictionary<int, int[]> STAGE_TABLE = new Dictionary<int, int[]> {
 			{ 5, new[] { 5, RULE_CROWN, 90, 1 } },
@@ -40,6 +40,7 @@ namespace GameServer
 			{ 100, new[] { 10, RULE_NORMAL, 60, 0 } },
 			{ 200, new[] { 10, RULE_NORMAL, 60, 0 } },
 		};
+		private static readonly int[] SCENES = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 36, 61, 76, 136 };
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
 		private const string ITEM_COIN = "COIN";
@@ -369,7 +370,7 @@ namespace GameServer
 			int[] row;
 			if (!STAGE_TABLE.TryGetValue(stageId, out row))
 			{
-				row = new[] { stageId, RULE_NORMAL, 180, 1 };
+				row = new[] { Array.IndexOf(SCENES, stageId) >= 0 ? stageId : 6 + stageId % 4, RULE_NORMAL, 180, 1 };
 			}
 			return new StageInfo { sceneId = row[0], rule = row[1], limitTime = row[2], slotEnable = row[3], evaluateTime3 = row[2] / 3, evaluateTime2 = row[2] * 2 / 3 };
 		}
