@@ -78,5 +78,21 @@ namespace Bom.Tests
 			Assert.True(rental.selected);
 			Assert.Equal(2, data.userAvatarData.GetCurrentAvatarData().avatarId);
 		}
+
+		// stage.BeginBattle's present box comes only on a stage cleared before: the same draw (its Random seeded 35 draws
+		// 1 first: a gold box) gives none on the stage not cleared yet
+		[Fact]
+		public void BeginBattle_PresentBoxOnlyOnAStageClearedBefore()
+		{
+			string ssid = (string)Call("account.Regist")["ssid"];
+			System.Reflection.FieldInfo random = typeof(GameServer.WebApi).GetField("m_random", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			System.Func<object> boxRare = () => {
+				random.SetValue(m_server, new System.Random(35));
+				return ((Dictionary<string, object>)Call("stage.BeginBattle", ssid, "0", "\"stage_id\":\"1\",")["command_result"])["box_rare"];
+			};
+			Assert.Equal(0L, boxRare());
+			m_server.FindSession(ssid).stages[1].clear = 1;
+			Assert.Equal(2L, boxRare());
+		}
 	}
 }
