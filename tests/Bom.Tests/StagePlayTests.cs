@@ -151,6 +151,33 @@ namespace Bom.Tests
 			Assert.Equal(BomType.END_STATUS.GAME_OVER, Work.PlayData.battleResult.endStatus);
 		}
 
+		// the battle stages of the online and friend battles (NStage 1) and of the lobby's CPU training (OStage 1, 2): each
+		// start and the cells beside it free, with no block there as loaded and none of the block pop's places there
+		[Theory]
+		[InlineData("NStage", 1)]
+		[InlineData("OStage", 1)]
+		[InlineData("OStage", 2)]
+		public void BattleStages_EachStartAndTheCellsBesideItAreFree(string sceneName, int sceneId)
+		{
+			FirstBootToHome();
+			StartStage(sceneName, sceneId);
+			PlayerPopEvent players = Object.FindObjectOfType<PlayerPopEvent>();
+			var starts = players != null ? players.GetPopPositionList() : Object.FindObjectOfType<CharacterPopEvent>().GetPopPositionList();
+			var places = Work.Map.ConvertCellPositionList((GameObject[])typeof(BlockPopEvent).GetField("m_popPositionList", BindingFlags.NonPublic | BindingFlags.Instance)
+				.GetValue(Object.FindObjectOfType<BlockPopEvent>()));
+			Assert.NotEmpty(starts);
+			foreach (MapCell.Position start in starts)
+			{
+				Assert.True(Work.Map.GetCell(start).IsMoveStatus());
+				foreach (MapCell.Position beside in new[] { start + new MapCell.Position(1, 0), start + new MapCell.Position(-1, 0), start + new MapCell.Position(0, 1), start + new MapCell.Position(0, -1) })
+				{
+					if (Work.Map.GetCell(beside) == null) { continue; }
+					Assert.True(Work.Map.GetCell(beside).IsMoveStatus(), sceneName + sceneId + ": a block at " + beside.x + "," + beside.y);
+					Assert.DoesNotContain(beside, places);
+				}
+			}
+		}
+
 		//---------------- the rules the play rests on (Stage10: 5 x 3 cells, hard blocks at (1,1) and (3,1))
 
 		static MapCell.Position Cell(int x, int y) { return Work.Map.GetCellPos(new Vector2(x - 2f, y - 1f)); }
