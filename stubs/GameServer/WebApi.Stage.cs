@@ -308,7 +308,7 @@ namespace GameServer
 			return StageOk(player, new Dictionary<string, object> { { "error_cd", 0 } });
 		}
 
-		// 今日のたすけ: コインで、持っているアバター(最初のアバターは除く)から 1 人
+		// 今日のたすけ: コインで、ルーレットと同じ候補(最初のアバターは除く。発見済み(持っている)か bom_group 2)から 1 人
 		private Dictionary<string, object> FortuneUsed(Player player, Dictionary<string, string> p)
 		{
 			int price = (int)SERVER_PARAMS["fortune_coin"];
@@ -316,9 +316,9 @@ namespace GameServer
 			{
 				return StageOk(player, new Dictionary<string, object> { { "error_cd", 1 } });
 			}
-			List<Avatar> avatars = player.avatars.FindAll(a => a.avatarId != 1);
+			List<int> avatars = new List<int>(Player.AvatarIds).FindAll(id => id != 1 && (Player.Catalogue(id).bomGroup == 2 || player.avatars.Exists(a => a.avatarId == id)));
 			player.coin -= price;
-			player.fortuneAvatarId = avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)].avatarId : 0;
+			player.fortuneAvatarId = avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
 			return StageOk(player, new Dictionary<string, object> { { "error_cd", 0 }, { "fortune_avatar_id", player.fortuneAvatarId } });
 		}
 

@@ -94,5 +94,16 @@ namespace Bom.Tests
 			m_server.FindSession(ssid).stages[1].clear = 1;
 			Assert.Equal(2L, boxRare());
 		}
+
+		// stage.FortuneUsed draws from the roulette's avatars (not the first; discovered, or of bom_group 2 undiscovered):
+		// a player with only the first avatar gets the undiscovered avatar 3, not 0
+		[Fact]
+		public void FortuneUsed_OnlyTheFirstAvatar_DrawsTheUndiscoveredOfBomGroup2()
+		{
+			string ssid = (string)Call("account.Regist")["ssid"];
+			Call("stage.FortuneUsed", ssid);
+			Assert.Equal(3, ServerData.Instance.userProfileData.fortuneAvatarId);
+			Assert.Equal(0, m_server.FindSession(ssid).coin);
+		}
 	}
 }

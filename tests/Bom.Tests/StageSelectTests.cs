@@ -172,7 +172,8 @@ namespace Bom.Tests
 		}
 
 		// stars earned raise the bombers' encounter: the stage select shows its notice on the next versus-bomber stage;
-		// its fortune (stage.FortuneUsed) takes the coins on the server and shows the avatar drawn, from those the player has
+		// its fortune (stage.FortuneUsed) takes the coins on the server and shows the avatar drawn (its picture), one of
+		// the roulette's: the player's avatar 2 or the undiscovered avatar 3 of bom_group 2 (shown as the unknown bomber)
 		[Fact]
 		public void FortuneFromTheAvatarNotice_CoinsSpent_AvatarDrawnShown()
 		{
@@ -190,9 +191,10 @@ namespace Bom.Tests
 
 			GameServer.Player server = m_server.FindSession(Garvetra.Wt.WebApi.SessionID);
 			Assert.Equal(50, server.coin);
-			Assert.Equal(2, server.fortuneAvatarId);
-			Assert.Equal(2, BomGameEngine.GetCommonWork().ServerData.userProfileData.fortuneAvatarId);
+			Assert.Contains(server.fortuneAvatarId, new[] { 2, 3 });
+			Assert.Equal(server.fortuneAvatarId, BomGameEngine.GetCommonWork().ServerData.userProfileData.fortuneAvatarId);
 			Assert.True(GameObject.Find("UI.AvatarCutinNotice(Clone)/object.Selected").GetComponent<UIComponent>().GetVisibility());
+			Assert.NotNull(GameObject.Find("UI.AvatarCutinNotice(Clone)/image.Character").GetComponent<Image>().sprite);
 		}
 
 		// an item chosen before it is unlocked: stage.BeginBattle refuses it and the stage select shows why
