@@ -27,7 +27,7 @@ namespace GameServer
 			}, player);
 		}
 
-		// offset のステージ(0 は最初から)から count 個. 古いステージ選択は先頭のステージ ID を次の offset にする
+		// offset のステージ(0 は最初から)から count 個, 解禁済みのものだけ(一覧に鍵の印はない). 古いステージ選択は先頭のステージ ID を次の offset にする
 		private Dictionary<string, object> GetStageList(Player player, Dictionary<string, string> p)
 		{
 			int offset = Int(p, "offset", -1);
@@ -38,7 +38,7 @@ namespace GameServer
 			}
 			int first = Math.Max(offset, 1);
 			List<object> stages = new List<object>();
-			for (int stageId = first; stageId < first + count && stageId <= player.MaxStage; stageId++)
+			for (int stageId = first; stageId < first + count && stageId <= player.lastUnlockedStage; stageId++)
 			{
 				stages.Add(StageData(player, stageId));
 			}

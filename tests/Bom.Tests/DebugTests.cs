@@ -171,7 +171,7 @@ namespace Bom.Tests
 		}
 
 		[Fact]
-		public void OldStageSelect_ListsTheStagesOfStageGetData_AndPagesAfterAnUnlock()
+		public void OldStageSelect_ListsTheUnlockedStagesOfStageGetData_AndPagesAfterAnUnlock()
 		{
 			FirstBootToHome();
 			Boot("DebugMenuSequence");
@@ -189,7 +189,7 @@ namespace Bom.Tests
 			Dictionary<string, object> page;
 			lock (m_results) { page = (Dictionary<string, object>)m_results["stage.GetData"]["command_result"]; }
 			Assert.Equal(21L, page["start_index"]);
-			Assert.Equal(10, ((List<object>)page["stage_data"]).Count);
+			Assert.Single((List<object>)page["stage_data"]);	// no locked stage listed
 			Assert.Null(GameObject.Find("button.Next10"));
 		}
 
