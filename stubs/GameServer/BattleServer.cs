@@ -542,8 +542,8 @@ namespace GameServer
 			w.Write(long.Parse(player.playerId));
 			w.Write(name);
 			w.Write((ushort)player.rank);
-			w.Write((byte)0);			// RankType
-			w.Write((ushort)0);			// RankVar
+			w.Write((byte)player.RankType());
+			w.Write((ushort)player.RankVar());
 			w.Write((ushort)0);			// IconID
 			w.Write((uint)player.coin);
 			w.Write(0u);				// CoinMax
@@ -632,8 +632,8 @@ namespace GameServer
 				w.Write((byte)member.result);
 				w.Write((byte)Rank(room, member));
 				w.Write((ushort)member.player.rank);
-				w.Write((byte)0);		// PlayerRankType
-				w.Write((ushort)0);		// PlayerRankVar
+				w.Write((byte)member.player.RankType());
+				w.Write((ushort)member.player.RankVar());
 				w.Write((byte)avatar.avatarId);
 				w.Write((byte)avatar.assetId);
 				w.Write(member.dead ? member.deadTime : BattleTime(room));

@@ -27,11 +27,15 @@ namespace GameServer
 			rank = System.Math.Min(rankMax, 1 + bpTotal / bpPerRank);
 		}
 
+		// ランクの名前(種類と段): ランク r は種類 1 (クラス) の 11 - r 段 (NetBattleResultSequence の表示と同じ)
+		public int RankType() { return 1; }
+		public int RankVar() { return 11 - rank; }
+
 		// 結果の前後の値(OnlineBattleResult の before_* / after_*)
 		public Dictionary<string, object> Before()
 		{
 			return new Dictionary<string, object> {
-				{ "before_rank", rank }, { "before_coin", coin }, { "before_battle_ticket", battleTicket },
+				{ "before_rank", rank }, { "before_rank_type", RankType() }, { "before_rank_var", RankVar() }, { "before_coin", coin }, { "before_battle_ticket", battleTicket },
 				{ "before_bp", bp }, { "before_bp_total", bpTotal }, { "before_wins", wins }, { "before_losses", losses },
 			};
 		}
@@ -44,8 +48,8 @@ namespace GameServer
 			result["kills"] = kills;
 			result["bp_total"] = bpGot;
 			result["after_rank"] = rank;
-			result["after_rank_type"] = 1;			// ランク r の名前は種類 1 の 11 - r 段 (NetBattleResultSequence の表示と同じ)
-			result["after_rank_var"] = 11 - rank;
+			result["after_rank_type"] = RankType();
+			result["after_rank_var"] = RankVar();
 			result["after_coin"] = coin;
 			result["after_battle_ticket"] = battleTicket;
 			result["after_bp"] = bp;

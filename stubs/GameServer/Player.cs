@@ -67,8 +67,8 @@ namespace GameServer
 			return new Dictionary<string, object> {
 				{ "nickname", nickname },
 				{ "rank", rank },
-				{ "rank_type", 0 },
-				{ "rank_var", 0 },
+				{ "rank_type", RankType() },
+				{ "rank_var", RankVar() },
 				{ "rank_asset_id", 0 },
 				{ "last_unlocked_stage", lastUnlockedStage },
 				{ "max_stage", MAX_STAGE },

@@ -198,7 +198,7 @@ namespace GameServer
 				{ "player_id", long.Parse(player.playerId) }, { "rank", player.rank }, { "name", player.nickname },
 				{ "avatar_id", avatar.avatarId }, { "avatar_asset_id", avatar.assetId }, { "level", avatar.level },
 				{ "player_index", playerIndex }, { "battle_result", (int)result }, { "play_time", playTime },
-				{ "battle_rank", battleRank }, { "kills", kills }, { "rank_type", 0 }, { "rank_var", 0 }, { "icon_id", 0 },
+				{ "battle_rank", battleRank }, { "kills", kills }, { "rank_type", player.RankType() }, { "rank_var", player.RankVar() }, { "icon_id", 0 },
 			};
 		}
 	}

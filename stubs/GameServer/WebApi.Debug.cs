@@ -18,7 +18,7 @@ namespace GameServer
 			m_sessionCommands["debug.profile.SetCoin"] = (player, p) => DebugSet(p, "value", 0, player.CoinMax, value => player.coin = value, player);
 			m_sessionCommands["debug.profile.SetRareMedal"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.rareMedal = value, player);
 			m_sessionCommands["debug.profile.SetStar"] = (player, p) => DebugSet(p, "value", player.bonusStarUsed, int.MaxValue, value => player.bonusStarTotal = value, player);
-			m_sessionCommands["debug.profile.SetPlayerRank"] = (player, p) => DebugSet(p, "new_rank", 1, int.MaxValue, value => player.rank = value, player);
+			m_sessionCommands["debug.profile.SetPlayerRank"] = (player, p) => DebugSet(p, "new_rank", 1, RANK_MAX, value => player.rank = value, player);
 			m_sessionCommands["debug.profile.SetBattleTicket"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.battleTicket = value, player);
 			m_sessionCommands["debug.profile.SetFriendTicket"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => player.friendTicket = value, player);
 			m_sessionCommands["debug.profile.SetHeart"] = (player, p) => DebugSet(p, "value", 0, int.MaxValue, value => {

@@ -306,7 +306,7 @@ namespace GameServer
 			Avatar avatar = player.avatars.Find(a => a.selected) ?? player.avatars[0];
 			return new Dictionary<string, object> {
 				{ "ranking_id", rank }, { "rank", rank }, { "last_rank", lastRank }, { "player_id", player.playerId },
-				{ "name", player.nickname }, { "user_rank", player.rank }, { "user_rank_type", 0 }, { "user_rank_var", 0 },
+				{ "name", player.nickname }, { "user_rank", player.rank }, { "user_rank_type", player.RankType() }, { "user_rank_var", player.RankVar() },
 				{ "bp", bp }, { "avatar_asset_id", avatar.assetId },
 			};
 		}
@@ -414,7 +414,7 @@ namespace GameServer
 			Avatar avatar = user.avatars.Find(a => a.selected) ?? user.avatars[0];
 			return new Dictionary<string, object> {
 				{ "player_id", user.playerId }, { "name", user.nickname }, { "user_rank", user.rank },
-				{ "user_rank_type", 0 }, { "user_rank_var", 0 }, { "avatar_id", avatar.avatarId },
+				{ "user_rank_type", user.RankType() }, { "user_rank_var", user.RankVar() }, { "avatar_id", avatar.avatarId },
 				{ "avatar_asset_id", avatar.assetId }, { "caption", caption },
 			};
 		}

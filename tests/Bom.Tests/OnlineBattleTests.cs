@@ -147,16 +147,23 @@ namespace Bom.Tests
 			RunUntil(() => m_secondSawBomb != null);
 			Assert.Equal(Work.Player.GetPlayerNo(), m_secondSawBomb.Bomb.PlayerIndex);
 
-			// the second player's death leaves the host the winner: the result, counted on the server
+			// the second player's death leaves the host the winner: the result, counted on the server, reaches 100 BP (rank 2)
+			m_player.bpTotal = 70;
 			m_second.NotifyDeath(other, other, new CharacterPosition(second.Position.X, second.Position.Y), new CellPosition(second.CellPosition.X, second.CellPosition.Y));
 			RunUntil(() => Now is NetBattleResultSequence);
 			RunUntil(() => { lock (m_results) { return m_results.ContainsKey("onlinebattle.GetResult"); } });
-			Assert.Equal(10 + 30, m_player.bpTotal);
+			Assert.Equal(70 + 30, m_player.bpTotal);
 			Assert.Equal(1, m_player.wins);
 			// the second player's result waits on the server for its onlinebattle.GetResult
 			Assert.Equal(m_group.RoomID, m_server.FindSession(m_secondSsid).battleRoomId);
+			// the result's rank-up popup names the new rank, and the lobby's medal names the same
+			RunUntil(() => UnityEngine.GameObject.Find("UI.RankUpPopup(Clone)/text.Rank") != null
+				&& UnityEngine.GameObject.Find("UI.RankUpPopup(Clone)/text.Rank").GetComponent<UnityEngine.UI.Text>().text == "9級");
+			TapWhenFree("UI.RankUpPopup(Clone)/button.Ok");
 			TapWhenFree("UI.NGameResult(Clone)/button.Ok");
-			RunUntil(() => Now is NetMatchingSequence);
+			RunUntil(() => Now is NetMatchingSequence && UnityEngine.GameObject.Find("UI.NMatchingPreparation(Clone)/text.Medal") != null
+				&& UnityEngine.GameObject.Find("UI.NMatchingPreparation(Clone)/text.Medal").GetComponent<UnityEngine.UI.Text>().text != "");
+			Assert.Equal("9級", UnityEngine.GameObject.Find("UI.NMatchingPreparation(Clone)/text.Medal").GetComponent<UnityEngine.UI.Text>().text);
 			// the battle's players (made under the top object, not the stage) are gone with the stage
 			Assert.Empty(UnityEngine.Object.FindObjectsOfType<Player>());
 		}
