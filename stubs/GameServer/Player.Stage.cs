@@ -20,6 +20,12 @@ namespace GameServer
 			get { return MAX_STAGE; }
 		}
 
+		// ボンバーに出会う確率: 取った星 1 つで 1%
+		public int AvatarEncountPercent
+		{
+			get { return Math.Min(bonusStarTotal, 100); }
+		}
+
 		// コインを足す(上限まで)
 		public void AddCoin(int num)
 		{
@@ -57,7 +63,7 @@ namespace GameServer
 			profile["bonus_star_total"] = bonusStarTotal;
 			profile["bonus_star_used"] = bonusStarUsed;
 			profile["fortune_avatar_id"] = fortuneAvatarId;
-			profile["avatar_encount_percent"] = Math.Min(bonusStarTotal, 100);	// ボンバーに出会う確率: 取った星 1 つで 1%
+			profile["avatar_encount_percent"] = AvatarEncountPercent;
 			return profile;
 		}
 	}

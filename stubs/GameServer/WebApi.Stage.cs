@@ -41,6 +41,8 @@ namespace GameServer
 			{ 200, new[] { 10, RULE_NORMAL, 60, 0 } },
 		};
 		private static readonly int[] SCENES = { 1, 2, 3, 4, 5, 6, 7, 8, 9, 10, 11, 12, 36, 61, 76, 136 };
+		// セクションの 10 番目(ステージ選択の object.bgVsBomber)はボンバー(EnemyBomberMan)と戦うシーン 20
+		private const int VS_BOMBER_SCENE = 20;
 
 		// BomType.ITEM_TYPE の名前 (play_data の item_details のキー)
 		private const string ITEM_COIN = "COIN";
@@ -187,6 +189,14 @@ namespace GameServer
 			}
 			// プレゼントボックス (InsertBoxEvent が箱をソフトブロックに入れる): 1 箱, 2 金の箱. クリアしたことのあるステージだけ
 			int box = (!bonus && RecordOf(player, stageId).clear > 0) ? m_random.Next(100) : 100;
+			// ボンバーとの遭遇 (GameSequence.Task_EntryBomEnemy が最後の EnemyBomberMan をそのアバターに替えてカットインを出す):
+			// ボンバーのいるシーンで avatar_encount_percent の確率. 出会うのは今日のたすけで出たアバター、まだなければその候補から 1 人
+			int bomEnemy = 0;
+			if (!bonus && StageRow(stageId).sceneId == VS_BOMBER_SCENE && m_random.Next(100) < player.AvatarEncountPercent)
+			{
+				List<int> avatars = FortuneAvatars(player);
+				bomEnemy = (player.fortuneAvatarId != 0) ? player.fortuneAvatarId : avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
+			}
 			player.battle = new Battle { stageId = stageId, bonus = bonus, heart = heart, slotCoin = hits[14] * SLOT_COIN };
 			player.endGuid = null;
 			player.endResult = null;
@@ -196,7 +206,7 @@ namespace GameServer
 				{ "use_spslot", useSpecialSlot },
 				{ "slot_result", new Dictionary<string, object> { { "reel1", reels[0] }, { "reel2", reels[1] }, { "reel3", reels[2] } } },
 				{ "slot_values", new Dictionary<string, object> { { "coin", player.battle.slotCoin }, { "fire", hits[11] }, { "bomb", hits[12] }, { "speed", hits[13] } } },
-				{ "bom_enemy", 0 },
+				{ "bom_enemy", bomEnemy },
 				{ "box_rare", (box < BOX_RATE / 4) ? 2 : (box < BOX_RATE) ? 1 : 0 },
 			});
 		}
@@ -308,7 +318,7 @@ namespace GameServer
 			return StageOk(player, new Dictionary<string, object> { { "error_cd", 0 } });
 		}
 
-		// 今日のたすけ: コインで、ルーレットと同じ候補(最初のアバターは除く。発見済み(持っている)か bom_group 2)から 1 人
+		// 今日のたすけ: コインで、ルーレットの候補から 1 人
 		private Dictionary<string, object> FortuneUsed(Player player, Dictionary<string, string> p)
 		{
 			int price = (int)SERVER_PARAMS["fortune_coin"];
@@ -316,10 +326,16 @@ namespace GameServer
 			{
 				return StageOk(player, new Dictionary<string, object> { { "error_cd", 1 } });
 			}
-			List<int> avatars = new List<int>(Player.AvatarIds).FindAll(id => id != 1 && (Player.Catalogue(id).bomGroup == 2 || player.avatars.Exists(a => a.avatarId == id)));
+			List<int> avatars = FortuneAvatars(player);
 			player.coin -= price;
 			player.fortuneAvatarId = avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
 			return StageOk(player, new Dictionary<string, object> { { "error_cd", 0 }, { "fortune_avatar_id", player.fortuneAvatarId } });
+		}
+
+		// ルーレットと同じ候補: 最初のアバターは除く。発見済み(持っている)か bom_group 2
+		private static List<int> FortuneAvatars(Player player)
+		{
+			return new List<int>(Player.AvatarIds).FindAll(id => id != 1 && (Player.Catalogue(id).bomGroup == 2 || player.avatars.Exists(a => a.avatarId == id)));
 		}
 
 		//---------------- stages
@@ -370,7 +386,7 @@ namespace GameServer
 			int[] row;
 			if (!STAGE_TABLE.TryGetValue(stageId, out row))
 			{
-				row = new[] { Array.IndexOf(SCENES, stageId) >= 0 ? stageId : 6 + stageId % 4, RULE_NORMAL, 180, 1 };
+				row = new[] { Array.IndexOf(SCENES, stageId) >= 0 ? stageId : (stageId % STAGES_IN_SECTION == 0) ? VS_BOMBER_SCENE : 6 + stageId % 4, RULE_NORMAL, 180, 1 };
 			}
 			return new StageInfo { sceneId = row[0], rule = row[1], limitTime = row[2], slotEnable = row[3], evaluateTime3 = row[2] / 3, evaluateTime2 = row[2] * 2 / 3 };
 		}

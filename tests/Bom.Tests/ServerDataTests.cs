@@ -95,6 +95,22 @@ namespace Bom.Tests
 			Assert.Equal(2L, boxRare());
 		}
 
+		// stage.BeginBattle meets a bomber only on a versus-bomber stage (each section's tenth), by the stars' percent: none
+		// with no star, none on another stage, and with 100 stars the roulette's avatar (3 here) while no fortune has drawn one
+		[Fact]
+		public void BeginBattle_BomberMetOnlyOnTheVsBomberStagesByTheStarsPercent()
+		{
+			string ssid = (string)Call("account.Regist")["ssid"];
+			GameServer.Player player = m_server.FindSession(ssid);
+			player.lastUnlockedStage = 20;
+			player.heart = 10;
+			System.Func<string, object> bomEnemy = stageId => ((Dictionary<string, object>)Call("stage.BeginBattle", ssid, "0", "\"stage_id\":\"" + stageId + "\",")["command_result"])["bom_enemy"];
+			Assert.Equal(0L, bomEnemy("20"));
+			player.bonusStarTotal = 100;
+			Assert.Equal(0L, bomEnemy("19"));
+			Assert.Equal(3L, bomEnemy("20"));
+		}
+
 		// stage.FortuneUsed draws from the roulette's avatars (not the first; discovered, or of bom_group 2 undiscovered):
 		// a player with only the first avatar gets the undiscovered avatar 3, not 0
 		[Fact]

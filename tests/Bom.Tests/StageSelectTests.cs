@@ -197,6 +197,27 @@ namespace Bom.Tests
 			Assert.NotNull(GameObject.Find("UI.AvatarCutinNotice(Clone)/image.Character").GetComponent<Image>().sprite);
 		}
 
+		// the notice's stage (each section's tenth, the versus-bomber scene) begun with the encounter certain (100 stars):
+		// stage.BeginBattle sends the fortune's avatar as bom_enemy, the cut-in shows its picture and the stage's CPU bomber
+		// is that avatar's bomber (avatar 2: asset 1)
+		[Fact]
+		public void VsBomberStageWithTheEncounterCertain_CutinOfTheFortunesAvatar_ItsBomberInTheStage()
+		{
+			AtHomeWith(player => {
+				player.lastUnlockedStage = 20;
+				player.bonusStarTotal = 100;
+				player.fortuneAvatarId = 2;
+				player.avatars.Add(new GameServer.Avatar { avatarId = 2, assetId = 1, avatarCode = "0001" });
+			});
+			OpenStageSelect();
+			TapStage(20);
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => GameObject.Find("UI.BattlePop(Clone)/pop.AvaterCutin/image.Avatar") != null);
+			Assert.Equal(AvatarAssetData.GetAsset(1).cutInAvatarImage, GameObject.Find("UI.BattlePop(Clone)/pop.AvaterCutin/image.Avatar").GetComponent<Image>().sprite);
+			RunUntil(() => BomGameEngine.GetCommonWork().PlayData.isGameStart);
+			Assert.Equal(1, Object.FindObjectOfType<EnemyBomberMan>().GetStatusData().playerType);
+		}
+
 		// an item chosen before it is unlocked: stage.BeginBattle refuses it and the stage select shows why
 		[Fact]
 		public void GlassesBeforeTheirStage_BeginRefused_ErrorPopupOnTheStageSelect()
