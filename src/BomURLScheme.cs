@@ -268,7 +268,7 @@ namespace Bom
                 {
                     preAction(() =>
                     {
-                        BomUIComponent.GotoDiamond();
+                        BomUIComponent.GotoDiamondShop();
                     }, true);
                 }, 0f);
             return true;

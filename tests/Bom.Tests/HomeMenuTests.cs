@@ -323,5 +323,19 @@ namespace Bom.Tests
 			Tap("UI.YesNoPopup(Clone)/button.Ok");
 			RunUntil(() => Children("UI.Gift(Clone)/scrollArea/ItemList") == 4);
 		}
+
+		[Fact]
+		public void Home_DeepLinkToTheDiamondShop_OpensTheShopNotItsTerms()
+		{
+			FirstBootToHome();
+			Boot();
+			m_host.Command("url vsbomber://gotoDiaShop");
+			Tap("button.Start");
+			RunUntil(IsHome);
+			PassHomePopups(() => Shown("UI.YesNoPopup(Clone)/text.Message"));
+			Tap("UI.YesNoPopup(Clone)/button.Ok");
+			RunUntil(() => Children("UI.DiamondShop(Clone)/group.DiamondList") == 3);
+			Assert.False(Shown("UI.Terms(Clone)"));
+		}
 	}
 }
