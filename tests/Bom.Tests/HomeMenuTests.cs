@@ -274,6 +274,9 @@ namespace Bom.Tests
 			Tap("button.Ranking");
 			RunUntil(() => RankingRows().Count == 1 && RankingRows()[0] == "1 わたし");
 			Assert.True(Shown("UI.Ranking(Clone)/Header.Group"));
+			// the row's points in the number images
+			Assert.Equal("Ranking_3", GameObject.Find("UI.Ranking.Item(Clone)/image.char1").GetComponent<Image>().sprite.name);
+			Assert.Equal("Ranking_0", GameObject.Find("UI.Ranking.Item(Clone)/image.char2").GetComponent<Image>().sprite.name);
 			Tap("UI.Ranking(Clone)/button.Total");
 			RunUntil(() => RankingRows().Count == 2 && RankingRows()[1] == "2 わたし");
 			Assert.Equal("1 トップ", RankingRows()[0]);
