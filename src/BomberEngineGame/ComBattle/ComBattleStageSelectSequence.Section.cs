@@ -77,7 +77,7 @@ namespace Bom
 					stageItem.textStageName.SetText(stageItem.stageId.ToString());
 					stageItem.imageNew.SetVisibility(stageItem.isNew);
 					stageItem.imageSpark.SetVisibility(stageItem.isNew);
-					stageItem.imageBgList.FixSelect(stageItem.isActive ? (int)BgState.Enabled : (int)BgState.Disabled);
+					stageItem.imageBgList.Select(stageItem.isActive ? (int)BgState.Enabled : (int)BgState.Disabled);
 					stageItem.imageStarList.Select(-1);
 					if (stageItem.imageBgRule != null) {
 						stageItem.imageBgRule.FixVisibility(false);
