@@ -104,6 +104,7 @@ namespace Bom.Tests
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") != null);	// the new stage's popup
 			Assert.True(Stage(11).GetComponentInteractable());
 			Assert.Equal("-", Text(POPUP + "text.BestTime"));
+			Assert.True(Stage(10).transform.Find("image.Bg3").gameObject.activeSelf);	// the cleared stage's rank
 			Tap("button.Back");
 			RunUntil(() => GameObject.Find(POPUP + "button.Play") == null);
 			TapStage(10);
@@ -234,6 +235,22 @@ namespace Bom.Tests
 			Assert.Equal(1, server.glasses);
 			Assert.Null(server.battle);
 			Assert.Equal(5, server.heart);
+		}
+
+		// the glasses chosen once unlocked: stage.BeginBattle takes one and the soft blocks holding items stay marked
+		[Fact]
+		public void GlassesUsed_TheBlocksItemsStayMarked()
+		{
+			AtHomeWith(player => { player.lastUnlockedStage = 16; player.glasses = 1; });
+			OpenStageSelect();
+			TapStage(16);
+			RunUntil(() => GameObject.Find(POPUP + "toggle.Glass") != null && GameObject.Find(POPUP + "button.Play").GetComponent<UIComponent>().GetComponentInteractable());
+			Tap(POPUP + "toggle.Glass");
+			TapWhenEnabled(POPUP + "button.Play");
+			RunUntil(() => GameObject.Find("ThroughGlass(Clone)") != null);
+			Assert.Equal(0, m_server.FindSession(Garvetra.Wt.WebApi.SessionID).glasses);
+			for (int frame = 0; frame < 60; ++frame) { m_host.RunFrame(); }
+			Assert.NotNull(GameObject.Find("ThroughGlass(Clone)"));
 		}
 
 		// a rental past its expiry: Play shows the expiry popup; extended with coins after the code's yes/no, the
