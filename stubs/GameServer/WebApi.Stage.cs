@@ -194,8 +194,7 @@ namespace GameServer
 			int bomEnemy = 0;
 			if (!bonus && StageRow(stageId).sceneId == VS_BOMBER_SCENE && m_random.Next(100) < player.AvatarEncountPercent)
 			{
-				List<int> avatars = FortuneAvatars(player);
-				bomEnemy = (player.fortuneAvatarId != 0) ? player.fortuneAvatarId : avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
+				bomEnemy = (player.fortuneAvatarId != 0) ? player.fortuneAvatarId : DrawFortuneAvatar(player);
 			}
 			player.battle = new Battle { stageId = stageId, bonus = bonus, heart = heart, slotCoin = hits[14] * SLOT_COIN };
 			player.endGuid = null;
@@ -326,16 +325,16 @@ namespace GameServer
 			{
 				return StageOk(player, new Dictionary<string, object> { { "error_cd", 1 } });
 			}
-			List<int> avatars = FortuneAvatars(player);
 			player.coin -= price;
-			player.fortuneAvatarId = avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
+			player.fortuneAvatarId = DrawFortuneAvatar(player);
 			return StageOk(player, new Dictionary<string, object> { { "error_cd", 0 }, { "fortune_avatar_id", player.fortuneAvatarId } });
 		}
 
-		// ルーレットと同じ候補: 最初のアバターは除く。発見済み(持っている)か bom_group 2
-		private static List<int> FortuneAvatars(Player player)
+		// ルーレットと同じ候補(最初のアバターは除く。発見済み(持っている)か bom_group 2)から 1 人. いなければ 0
+		private int DrawFortuneAvatar(Player player)
 		{
-			return new List<int>(Player.AvatarIds).FindAll(id => id != 1 && (Player.Catalogue(id).bomGroup == 2 || player.avatars.Exists(a => a.avatarId == id)));
+			List<int> avatars = new List<int>(Player.AvatarIds).FindAll(id => id != 1 && (Player.Catalogue(id).bomGroup == 2 || player.avatars.Exists(a => a.avatarId == id)));
+			return avatars.Count > 0 ? avatars[m_random.Next(avatars.Count)] : 0;
 		}
 
 		//---------------- stages
