@@ -744,6 +744,10 @@ namespace Bom
                         return true;
                 }
 
+                if (nr_cwls_to_add_flag == 0)
+                {
+                    return true;
+                }
                 if (add_flag == 1 && BomGameEngine.GetCommonWork().PlayData.promotionFlags == -1)
                 {
                     return true;  // エントリーで勝利した時は、演出しない
