@@ -215,6 +215,10 @@ namespace Bom
                 {
                     m_buttonControllers[i].AddPointerClickEventListener(OnControllerPressed);
                 }
+                if (m_buttonPadHelps[i] != null)
+                {
+                    m_buttonPadHelps[i].AddPointerClickEventListener(OnPadHelpPressed);
+                }
             }
             if (m_buttonControllerTestPlay != null)
             {
