@@ -75,7 +75,7 @@ public class MapSearchTest : MonoBehaviour
 		else
 		{
 			MapCell[] routeCellList = m_mapSearch.GetRouteCell();
-			if ( routeCellList == null )
+			if ( routeCellList == null || m_gameObjectList.Count > 0 )
 			{
 				return;
 			}
