@@ -91,6 +91,7 @@ namespace Bom
         {
             base.ResetGameUnit();
             m_taskManager.RemoveAll();
+            m_speedRatio = 1f;
         }
 
         //! ポーズ設定
