@@ -688,7 +688,7 @@ namespace Bom
 				AiStatusInfo statusInfo = m_baseAiStatusList[index];
 
 				// 開始時間と比較。
-				if (ratio < statusInfo.activeTimeRatio)
+				if (statusInfo.activeTimeRatio <= ratio)
 				{
 					continue;
 				}
