@@ -110,15 +110,15 @@ namespace Bom
 
                     // アイテムポップ.
                     SoftBlock blobk = this.InstantiateSceneBlockChild<SoftBlock>( pData.block, cell.GetWorldRect().center );
+                    cellPosList.RemoveAt( cellIndex );
                     if( blobk != null )
                     {
                         ++num;
-                        cellPosList.RemoveAt( cellIndex );
                         blobk.ResetItemList( pData.item, 0 );
                     }
                 }
 
-                if ( m_popNumMin <= num || cellPosList.Count == 0 )
+                if ( m_popNumMin <= num || cellPosList.Count == 0 || m_popLottery <= 0 )
                 {
                     break;
                 }
