@@ -171,7 +171,7 @@ public class BarrierThroughEvent : UnitEvent
 				// アイテムがない場合
 				ItemBlkList.Add( val );
 			}
-			else if( val.GetDropItem() == BomType.ITEM_TYPE.NONE )
+			else
 			{
 				popItemBlkList.Add( val );
 			}
