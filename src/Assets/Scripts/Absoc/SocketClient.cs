@@ -1096,6 +1096,9 @@ namespace Garvetra.Absoc
             }
 
             this.disconnecting_ = false;
+            this.receive_length_ = 0;
+            this.receive_offset_ = 0;
+            this.CommandNumberOld = 0;
             if (this.ping_timer_ != null) { this.ping_timer_.Dispose(); this.ping_timer_ = null; }
             lock(stop_watch_lock_){
                 if (this.sw_ != null) { this.sw_.Stop(); this.sw_.Reset(); this.sw_ = null; }
