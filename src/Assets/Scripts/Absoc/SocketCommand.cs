@@ -49,9 +49,9 @@ namespace Garvetra.Absoc
             int serializeResult = this.Serialize(buffer, offset);
 
             System.Security.Cryptography.SHA1CryptoServiceProvider hash = new System.Security.Cryptography.SHA1CryptoServiceProvider();
-            byte[] computed = hash.ComputeHash(buffer, SocketCommandHeader.Size, (int)this.Header.DataSize);
+            byte[] computed = hash.ComputeHash(buffer, offset + SocketCommandHeader.Size, (int)this.Header.DataSize);
 
-            System.Buffer.BlockCopy(computed, 0, buffer, 24, 20);
+            System.Buffer.BlockCopy(computed, 0, buffer, offset + 24, 20);
             return serializeResult;
         }
     }
