@@ -128,7 +128,9 @@ namespace Bom
 		{
 			base.SetPause(enable);
 
-			m_animator.speed = enable ? 0.0f : 1.0f;
+			if (m_animator != null) {
+				m_animator.speed = enable ? 0.0f : 1.0f;
+			}
 		}
 		
 		/// <summary>
