@@ -278,7 +278,7 @@ namespace Bom
 		public bool IsAnimationed()
 		{
 			bool isAnimated = true;
-			return m_taskManager.IsEmpty((int)TASK_TYPE.COLOR_ANIM) || m_taskManager.IsEmpty((int)TASK_TYPE.SCALE_ANIM) || m_taskManager.IsEmpty((int)TASK_TYPE.POSITION_ANIM) == isAnimated;
+			return (!m_taskManager.IsEmpty((int)TASK_TYPE.COLOR_ANIM) || !m_taskManager.IsEmpty((int)TASK_TYPE.SCALE_ANIM) || !m_taskManager.IsEmpty((int)TASK_TYPE.POSITION_ANIM)) == isAnimated;
 		}
 		
 		/// <summary>
