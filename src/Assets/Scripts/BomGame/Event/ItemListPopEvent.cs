@@ -58,6 +58,8 @@ namespace Bom
         [SerializeField]
         private Color m_editorColor = Color.yellow; //!< エディタ用の表示色
 
+        private bool m_isFixPopAppended = false;    //!< 固定設置リストを配置場所リストへ結合済みか
+
         //========================================
         /*! 生成時処理 */
         protected override void Awake()
@@ -199,7 +201,7 @@ namespace Bom
                         Item.CreateItemCell(visualType, cell.GetPosition(), 0);
                 }
 
-                if (m_popNumMin <= popCount || checkPositionList.Count == 0)
+                if (m_popNumMin <= popCount || m_popNumMax <= popCount || m_popLottery <= 0 || checkPositionList.Count == 0)
                     break;
             }
 
@@ -367,8 +369,9 @@ namespace Bom
 
             //----------
             // 固定設置リストが存在する場合は座標リストを補正
-            if (0 < m_fixPopPositionList.Length)
+            if (!m_isFixPopAppended && 0 < m_fixPopPositionList.Length)
             {
+                m_isFixPopAppended = true;
                 int totalNum = m_popPositionList.Length + m_fixPopPositionList.Length;
                 GameObject[] tempList = new GameObject[totalNum];
                 int now = 0;
