@@ -74,7 +74,7 @@ namespace Bom
             {
                 // 対象位置のセル情報を取得
                 MapCell cell = map.GetCell(checkPos);
-                if (!IsPopEnableCell(cell))
+                if (m_popList.Length == 0 || !IsPopEnableCell(cell))
                     continue;
 
                 // ランダムインデックスで抽選して特定アイテムを配置
