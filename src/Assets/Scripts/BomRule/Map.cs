@@ -115,6 +115,7 @@ namespace Bom
 			// 登録に成功した場合, 以前の登録位置のセルから削除する.
 			if (res) {
 				isSuccess = true;
+				UpdateCellState(nowCell, unit);
 			}
 
 			if (isSuccess)
@@ -561,7 +562,7 @@ namespace Bom
 			{
 				for(int nowY = len - 1; 0 <= nowY; --nowY)
 				{
-					MapCell cell = GetCell(new MapCell.Position(nowX, nowY));
+					MapCell cell = GetCell(new MapCell.Position(cellPos.x + nowX, cellPos.y + nowY));
 					if (cell == null)
 					{
 						continue;
@@ -842,8 +843,8 @@ namespace Bom
 				
 				int[] flagTable = new[] 
 				{ 
-					MapCell.STATE_DIR_BIT.LEFT, MapCell.STATE_DIR_BIT.RIGHT, 
-					MapCell.STATE_DIR_BIT.DOWN, MapCell.STATE_DIR_BIT.UP 
+					MapCell.STATE_DIR_BIT.RIGHT, MapCell.STATE_DIR_BIT.LEFT, 
+					MapCell.STATE_DIR_BIT.UP, MapCell.STATE_DIR_BIT.DOWN 
 				};
 				
 				MapCell.STATE_TYPE stype = MapCell.STATE_TYPE.HARD_LRUD;
