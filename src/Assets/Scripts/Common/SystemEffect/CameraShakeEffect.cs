@@ -62,6 +62,7 @@ namespace Bom
 				if (base.enabled)
 				{
 					var globalTaskManager = BomGameEngine.GetInstance().GetGlobalTaskManager();
+					if ( globalTaskManager.GetTaskId(EFFECT_TASK_CATEGORY, GlobalTask_Finish, 0) != null	) return;
 					globalTaskManager.Add(EFFECT_TASK_CATEGORY, new LORBERIA.TaskManager.Task(GlobalTask_Finish));
 				}
 			}
