@@ -136,7 +136,7 @@ namespace Bom
 		//--------------
 		public bool IsFinished()
 		{
-			return ( IsStarted() && m_taskManager.IsEmpty((int)TASK_TYPE.SYSTEM) == true	);
+			return ( !IsStarted() && m_taskManager.IsEmpty((int)TASK_TYPE.SYSTEM) == true	);
 		}
 		
 		//=============================
