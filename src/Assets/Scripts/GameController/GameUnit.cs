@@ -976,6 +976,10 @@ namespace Bom
 				if (m_darkScreenLight == null)
 				{
 					m_darkScreenLight = LoadDarkScreenLight(m_darkLightParam.scale, gameObject);
+					if (m_darkScreenLight == null)
+					{
+						return;
+					}
 
 					// Set param
 					m_darkScreenLight.SetLightType(m_darkLightParam.lightType);
