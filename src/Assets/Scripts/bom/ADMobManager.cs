@@ -164,9 +164,11 @@ namespace Bom
 
 		private void _onVideoFinish(bool bRewarded)
 		{
-			if (m_onVideoFinish != null)
+			var onFinish = m_onVideoFinish;
+			m_onVideoFinish = null;
+			if (onFinish != null)
 			{
-				m_onVideoFinish(bRewarded);
+				onFinish(bRewarded);
 			}
 			lock (m_bVideoShowLocker)
 			{
