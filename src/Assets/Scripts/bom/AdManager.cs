@@ -319,6 +319,10 @@ namespace Bom
 			var action_on_finish = new Action<bool>(
 				(bool success) =>
 				{
+					if (!b_playing)
+					{
+						return;
+					}
 					b_playing = false;
 					BomGameEngine.GetInstance().GetSoundEngine().SetSilent(false);
 					var kSequence = BomGameEngine.GetInstance().GetSequenceManager().GetNowSequence() as BomSequenceBase;
