@@ -79,6 +79,14 @@ namespace Bom
 				int sceneId = 1;
 				StageHeaderAssetData.GetAsset(scenaName, sceneId, delegate (bool isError, StageHeaderAssetData assetData)
 				{
+					if (isError || assetData == null)
+					{
+						StartScene(() =>
+						{
+							PopupSequence.OpenErrorPopup("lang:matching.DataError");
+						});
+						return;
+					}
 					BattleParameter para = new BattleParameter();
 					para.sceneName = scenaName;
 					para.sceneId = sceneId;
