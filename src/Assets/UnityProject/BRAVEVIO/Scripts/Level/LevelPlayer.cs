@@ -310,7 +310,7 @@ namespace LORBERIA
                 cameraPosition -= new Vector3(0, diff.y, 0);
             }
             if (diff.y > 0 && sceneBlock.scrollLockInfo.lockUp) {
-                cameraPosition -= new Vector3(0, -diff.y, 0);
+                cameraPosition -= new Vector3(0, diff.y, 0);
             }
             if (diff.x > 0 && sceneBlock.scrollLockInfo.lockRight) {
                 cameraPosition -= new Vector3(diff.x, 0, 0);
@@ -1487,9 +1487,9 @@ namespace LORBERIA
             var gobj = LoadGameObjectFromPrefab(prefab);
 
 			if (parent != null) {
-				foreach (Transform childTransform in gobj.gameObject.transform) {
+				foreach (Transform childTransform in gobj.gameObject.transform.Cast<Transform>().ToList()) {
 					// 子を展開
-					childTransform.transform.parent = gobj.transform;
+					childTransform.transform.parent = parent.transform;
 				}
 			}
 		}
@@ -1731,7 +1731,7 @@ namespace LORBERIA
                     if (callback != null) { callback(true); }
                     return;
                 }
-                this.OnLoaded(levelFlag, callback);
+                this.OnLoaded(levelFlag, callback, startPointName);
             }, true, false);
         }
 
@@ -1883,6 +1883,7 @@ namespace LORBERIA
 			var info = new CameraInfo();
 			info.camera = camera;
 			info.isCheckBound = isCheckBound;
+			info.lastPosition = camera.transform.position;
 			info.shiftCurrent = this.currentSceneBlock.cameraShiftInfo.current;
 			info.shiftTarget = this.currentSceneBlock.cameraShiftInfo.target;
             this.cameraList.Add(info);
