@@ -139,7 +139,7 @@ namespace LORBERIA{
 			var now = GetWorldPosition();
 			var pre = GetPreWorldPosition();
 
-			if(now == GameInput.INPUT_EMPTY || pre == GameInput.INPUT_EMPTY){ return Vector2.zero; }
+			if(GetScreenPosition() == GameInput.INPUT_EMPTY || GetPreScreenPosition() == GameInput.INPUT_EMPTY){ return Vector2.zero; }
 			return now-pre;
 		}
 
