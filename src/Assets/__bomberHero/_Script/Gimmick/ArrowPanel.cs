@@ -73,7 +73,7 @@ namespace Bom
 		{
 			base.InitGameUnit();
 			//更新再開
-			if(!m_taskManager.IsEmpty((int)TASK_TYPE.INITIALIZE)){
+			if(m_taskManager.IsEmpty((int)TASK_TYPE.INITIALIZE)){
 				m_taskManager.Add( (int)TASK_TYPE.INITIALIZE, Task_Initialize );
 			}
 		}
