@@ -252,6 +252,11 @@ namespace LORBERIA
 			// ダウンロードリストに、既に登録されている.
 			if (m_downloadList.IndexOf(info) >= 0)
 			{
+				if (info.isDone && finishCallback != null)
+				{
+					info.finishCallback -= finishCallback;
+					finishCallback(info,_GetDownloadRemainCount());
+				}
 				return info;
 			}
 
@@ -328,12 +333,12 @@ namespace LORBERIA
 			while(ret != null)
 			{
 				if(ret.isDownloadable == false) break;
-				if(ret.isDone == false) return null;
+				if(ret.isDone == false) return _LoadAssetCallback(callback,true,null);
 
 				// ダウンロード失敗による 例外対策
 				if(ret.assetBundle == null)
 				{
-					return null;
+					return _LoadAssetCallback(callback,true,null);
 				}
 
 				if (callback != null)
@@ -430,7 +435,13 @@ namespace LORBERIA
 			while(ret != null)
 			{
 				if(ret.isDownloadable == false) break;
-				if(ret.isDone == false)	return null; // ダウンロード中 or まだロードを始めていなかったらロード開始.
+				if(ret.isDone == false)	return _LoadAssetsCallback(callback,true,null); // ダウンロード中 or まだロードを始めていなかったらロード開始.
+
+				// ダウンロード失敗による 例外対策
+				if(ret.assetBundle == null)
+				{
+					return _LoadAssetsCallback(callback,true,null);
+				}
 
 				// 読み込み.
 
