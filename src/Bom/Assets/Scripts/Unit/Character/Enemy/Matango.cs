@@ -439,6 +439,7 @@ namespace Bom
 				}
 				if( item == null )
 				{
+					m_taskManager.Add( (int)TASK_TYPE.AI, Task_AiStateMain );
 					return true;
 				}
 				item.ThrowRandom( Vector2.zero, 0.5f, 2, 0.5f );
