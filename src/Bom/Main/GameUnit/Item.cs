@@ -1249,8 +1249,10 @@ namespace Bom
 				float t = fExecSec / speed;
 				if ( 1.0f <= t || m_isImmortal ) {
 					NetBattleManager netManager = BomGameEngine.GetInstance().GetNetBattleManager();
-					if ( netManager != null && netManager.IsNetworkBattle() ) {
+					if ( netManager != null && netManager.IsNetworkBattle() && !( m_isImmortal ) ) {
 						netManager.SendDestroy( this );
+						this.DestroyUnitGameObject();
+						return true;
 					}
 					this.Lost( false, Vector2.zero );
 					return true;
