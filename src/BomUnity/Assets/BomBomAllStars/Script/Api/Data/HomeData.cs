@@ -41,7 +41,7 @@ namespace Bom {
                 result = string.Format(LORBERIA.UIController.GetLang("lang:rankingDateString"), 0, 0);
             } else {
                 TimeSpan timeLeft = this.GetRankingRemainTime();
-                result = string.Format( LORBERIA.UIController.GetLang("lang:rankingDateString"), (int)timeLeft.Hours, (int)timeLeft.Minutes );
+                result = string.Format( LORBERIA.UIController.GetLang("lang:rankingDateString"), (int)timeLeft.TotalHours, (int)timeLeft.Minutes );
             }
 
             return result;
