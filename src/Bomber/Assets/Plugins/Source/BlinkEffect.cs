@@ -72,7 +72,7 @@ namespace Bom
 		//-------------------------
 		public void StartEffect( GameObject mainObj, float time, float speed )
 		{
-			if ( mainObj == null && IsStarted() )
+			if ( mainObj == null && ( IsStarted() || m_effectDataList.Count == 0 ) )
 			{ // 何も出来ないので終了
 				return;
 			}
