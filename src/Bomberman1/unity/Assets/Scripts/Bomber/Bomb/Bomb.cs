@@ -434,7 +434,7 @@ namespace Bom
 					float timerFramCount = m_param.timeMax - m_timeCount;
 					if(0.0f < timerFramCount)
 					{
-						TaskManager.ID taskId = m_taskManager.GetTaskId((int)TASK_TYPE.STATE, new TaskManager.Task(Task_Explosion), 0);
+						TaskManager.ID taskId = m_taskManager.GetTaskId((int)TASK_TYPE.STATE, new TaskManager.Task(Task_ExplosionWait), 0);
 						if(taskId != null)
 						{
 							m_taskManager.Remove(taskId);
