@@ -1707,6 +1707,18 @@ namespace Bom
                     int sceneId = 0;
                     StageHeaderAssetData.GetAsset(sceneName, sceneId, (isError, assetData) =>
                     {
+                        if (isError || assetData == null)
+                        {
+                            StartScene(() =>
+                            {
+                                OpenErrorPopup(() =>
+                                {
+                                    BomGameEngine.GetInstance().GetSequenceManager().RemoveAll();
+                                    BomGameEngine.GetInstance().GetSequenceManager().Change(new HomeSequence());
+                                });
+                            });
+                            return;
+                        }
                         ComBattleStageDetailData stageData = new ComBattleStageDetailData();
                         stageData.bomEnemyInt = 0;
                         stageData.difficulty = 0;
