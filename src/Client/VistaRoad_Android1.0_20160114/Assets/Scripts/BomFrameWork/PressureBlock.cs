@@ -190,7 +190,7 @@ namespace Bom
 		bool Task_Update(TaskManager.ID tThis, int nExecNum, float fExecSec, System.Object tParam)
 		{
 			// ブロックのアニメが終了するまで待つ
-			if(m_animCtrl.GetCurrentAnimatorStateInfo(0).length < 1.0f)
+			if(m_animCtrl.GetCurrentAnimatorStateInfo(0).normalizedTime < 1.0f)
 			{
 				return false;
 			}
