@@ -230,13 +230,17 @@ namespace Bom {
 				save.Save();
 			}
 
-			m_isLogoFinish = true;
-
 			ServerData serverData = BomGameEngine.GetCommonWork().ServerData;
 			if (serverData.userAuthData.HasPlayerId()) {
-				StartFadeOut(0.3f, GotoTitleSequence);
+				StartFadeOut(0.3f, () => {
+					m_isLogoFinish = true;
+					GotoTitleSequence();
+				});
 			} else {
-				StartFadeOut(0.3f, GotoParentalConsentSequence);
+				StartFadeOut(0.3f, () => {
+					m_isLogoFinish = true;
+					GotoParentalConsentSequence();
+				});
 			}
 			return true;
 		}
