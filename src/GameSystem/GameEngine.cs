@@ -98,6 +98,7 @@ namespace LORBERIA
 			private Dictionary<UnityEngine.Camera, bool>	m_externalEnableCameraMap = new Dictionary<UnityEngine.Camera, bool>();
 			// カメラ
 			private List<UnityEngine.Camera>	m_cameraList = new List<UnityEngine.Camera>();
+			private Dictionary<UnityEngine.Camera, bool>	m_gameCameraEnableMap = new Dictionary<UnityEngine.Camera, bool>();
 
 			public GameSetting()
 			{
@@ -126,8 +127,12 @@ namespace LORBERIA
 				UnityEngine.Screen.autorotateToPortraitUpsideDown= systemSetting.autorotateToPortraitUpsideDown;
 
 				UnityEngine.Application.targetFrameRate = systemSetting.targetFrameRate;
-				UnityEngine.Application.targetFrameRate = systemSetting.targetFrameRate;
+				UnityEngine.Time.fixedDeltaTime = systemSetting.fixedDeltaTime;
+				UnityEngine.Time.maximumDeltaTime = systemSetting.maximumDeltaTime;
 
+				foreach( UnityEngine.Camera camera in m_cameraList ) {
+					m_gameCameraEnableMap[camera] = camera.enabled;
+				}
 				// UAGSカメラを有効に
 				foreach( UnityEngine.Camera camera in m_cameraList ) {
 					camera.enabled = true;
@@ -142,12 +147,13 @@ namespace LORBERIA
 				// 外部カメラを有効に
 				SetExternalCameraEnable(true);
 
-				// UAGSカメラを無効に
+				// UAGSカメラを元の状態に
 				foreach( UnityEngine.Camera camera in m_cameraList ) {
 					if ( camera == null ) {
 						continue;
 					}
-					camera.enabled = false;
+					bool prevEnable;
+					camera.enabled = m_gameCameraEnableMap.TryGetValue(camera, out prevEnable) && prevEnable;
 				}
 			}
 
