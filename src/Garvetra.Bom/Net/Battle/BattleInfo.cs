@@ -415,7 +415,7 @@ namespace Garvetra.Bom.Net.Battle {
 
             int ret = 0;
 
-            if(length - offset >= this.Size) {
+            if(length - offset >= new BattleInfo().Size) {
 
                 byte bombCnt = 0;
                 byte itemCnt = 0;
