@@ -26,7 +26,7 @@ namespace Garvetra.Bom.Net.Battle.Commands
 		/// </remarks>
 		public BombSetCommand( sbyte player_index = -1 )
 		{
-			PlayerIndex = -1;
+			PlayerIndex = player_index;
 			Result = ResultCode.FAILED;
 			Bomb = new Bomb();
 		}
