@@ -161,6 +161,12 @@ namespace Garvetra.Bom.Net.Battle.Commands
 					}
 				}
 
+				if( ( new CellPosition().Size * count ) > ( length - ( offset + used_size ) ) )
+				{
+					Header.Reset();
+					return( 0 );
+				}
+
 				StopCandidates.Clear();
 				for( byte i=0; i < count; i++ )
 				{
