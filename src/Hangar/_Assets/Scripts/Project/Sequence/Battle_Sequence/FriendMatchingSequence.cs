@@ -824,7 +824,7 @@ namespace Bom
 					}
 					prepareInfo.assetPathName = asset.GetAssetPathName();
 					prepareInfo.stageType = StageType.RANDOM;
-					prepareInfo.battleType = BattleType.FRIEND_NORMAL;
+					prepareInfo.battleType = m_paramsInfo.roomData.isTreat == 0 ? BattleType.FRIEND_NORMAL : BattleType.FRIEND_TREAT;
 					prepareInfo.situationId = sceneId;
 					prepareInfo.matchingGroup = m_matchingGroup;
 					prepareInfo.roomData = m_paramsInfo.roomData;
