@@ -178,7 +178,7 @@ namespace Bom
             m_size = m_initData.size;
             m_glowSize = m_initData.glowSize;
 
-            m_lightType = m_initData.lightType;
+            SetLightType(m_initData.lightType);
  
             m_taskManager.RemoveAll();
             if (m_taskManager.IsEmpty((int)TASK_TYPE.INITIALIZE))
@@ -246,7 +246,7 @@ namespace Bom
         /// アニメーションしているかどうか.
         public bool IsAnimationed()
         {
-            bool flag = true;
+            bool flag = false;
             return (m_taskManager.IsEmpty((int)TASK_TYPE.STRENGTH_ANIM) == flag || m_taskManager.IsEmpty((int)TASK_TYPE.SCALE_ANIM) == flag);
         }
  
