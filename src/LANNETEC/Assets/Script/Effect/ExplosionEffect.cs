@@ -375,8 +375,8 @@ namespace Bom
                     }
                 }
             }
-            ExplosionPartsEffect parent = core.GetComponent<ExplosionPartsEffect>();
-            if (isBreak == false)
+            ExplosionPartsEffect parent = (core != null) ? core.GetComponent<ExplosionPartsEffect>() : null;
+            if (isBreak == false && parent != null)
             {
                 parent.SetTransparency(true);
             }
