@@ -45,7 +45,7 @@ namespace LORBERIA
 					rigid.Sleep();
 				}
 			}
-			else
+			else if( !enable )
 			{
 				foreach( PauseData data in m_pauseDataList )
 				{
