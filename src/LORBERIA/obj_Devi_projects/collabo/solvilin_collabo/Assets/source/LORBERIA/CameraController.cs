@@ -109,9 +109,9 @@ namespace LORBERIA
 		{
 			m_atMovableScope= Rect.MinMaxRect(
 								rect.xMin,
-								rect.yMax,
+								rect.yMin,
 								rect.xMax,
-								rect.yMin
+								rect.yMax
 							);
 		}
 		
