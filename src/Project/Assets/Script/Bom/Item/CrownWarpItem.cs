@@ -245,6 +245,7 @@ namespace Bom
 
 			//タスクを戻す.
 			m_taskManager.Add( (int)TASK_TYPE.WARP, new LORBERIA.TaskManager.Task(Task_Wait),	m_warpOutWaitTime );
+			m_taskManager.Add( (int)TASK_TYPE.WARP, new LORBERIA.TaskManager.Task(Task_ThrowWait),	null );
 			m_taskManager.Add( (int)TASK_TYPE.WARP, new LORBERIA.TaskManager.Task(Task_WarpOut), null );
 			m_taskManager.Add( (int)TASK_TYPE.WARP, new LORBERIA.TaskManager.Task(Task_Wait),	m_warpInWaitTime );
 			m_taskManager.Add( (int)TASK_TYPE.WARP, new LORBERIA.TaskManager.Task(Task_WarpIn), null );
