@@ -289,15 +289,17 @@ public class AchievementSequence : BomSequenceBase
 		if(err != null) {
 			PopupSequence.OpenErrorPopup(err);
 		} else {
-			var itemData = info.data.itemList[0];
-			var conditionText = info.data.conditionText;
-			var itemName = GetUtility.GetItemName(itemData.ItemID);
-			var itemUnit = GetUtility.GetItemUnit(itemData.ItemID);
-			var numItems = itemData.quantity;
-			var title = m_uiController.GetFormatText("lang:Achievement.Text.ReceiveTitle", conditionText);
-			var text = m_uiController.GetFormatText("lang:Achievement.Text.ReceiveConfirm", itemName, numItems, itemUnit);
+			if(info.data.itemList.Count > 0) {
+				var itemData = info.data.itemList[0];
+				var conditionText = info.data.conditionText;
+				var itemName = GetUtility.GetItemName(itemData.ItemID);
+				var itemUnit = GetUtility.GetItemUnit(itemData.ItemID);
+				var numItems = itemData.quantity;
+				var title = m_uiController.GetFormatText("lang:Achievement.Text.ReceiveTitle", conditionText);
+				var text = m_uiController.GetFormatText("lang:Achievement.Text.ReceiveConfirm", itemName, numItems, itemUnit);
 
-			PopupSequence.OpenYesNoPopup(text, title, GotoGift, null, null, "lang:text.Gift", "lang:text.Ok");
+				PopupSequence.OpenYesNoPopup(text, title, GotoGift, null, null, "lang:text.Gift", "lang:text.Ok");
+			}
 
 			// refresh the received achievement
 			for(var i = 0; i < m_achievementList.Count; i++) {
