@@ -154,6 +154,7 @@ namespace Bom
 				if(changeTexture == null)
 				{
 					m_spriteList.Clear();
+					m_spriteTexture = null;
 					return null;
 				}
 
@@ -163,6 +164,7 @@ namespace Bom
 				}
 
 				m_spriteList.Clear();
+				m_spriteTexture = null;
 				CommonWork commonWork = BomGameEngine.GetCommonWork();
 				
 				Dictionary<int, Sprite> createdSpriteList = commonWork.SpriteContainer.LoadSprite(baseSpriteList, changeTexture);
