@@ -245,7 +245,9 @@ namespace Bom
 		/// <param name="enable"></param>
 		public override void SetPause(bool enable) {
 			base.SetPause(enable);
-			m_animator.speed = (enable)? 0.0f : 1.0f;
+			if(m_animator != null) {
+				m_animator.speed = (enable)? 0.0f : 1.0f;
+			}
 		}
 		#endregion behavior control
 
