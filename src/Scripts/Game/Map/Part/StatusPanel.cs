@@ -104,7 +104,7 @@ namespace Bom
     {
       base.InitGameUnit();
 
-      if (!m_taskManager.IsEmpty((int)TASK_TYPE.INITIALIZE))
+      if (m_taskManager.IsEmpty((int)TASK_TYPE.INITIALIZE))
       {
         m_taskManager.Add((int)TASK_TYPE.INITIALIZE, Task_Initialize);
       }
