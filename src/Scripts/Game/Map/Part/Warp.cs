@@ -261,7 +261,16 @@ namespace Bom
           if (IsUtility.ContainsUnityHashArray(players, hashCode)) { continue; }
 
           // 爆弾側
-          if (IsUtility.ContainsUnityHashIList(bombs, hashCode)) { continue; }
+          bool isBombOnCell = false;
+          foreach (Bomb bomb in bombs)
+          {
+            if (bomb.GetHashCode() == hashCode && bomb.GetCellPosition() == m_myCell.GetPosition())
+            {
+              isBombOnCell = true;
+              break;
+            }
+          }
+          if (isBombOnCell) { continue; }
 
           m_noWarpList.RemoveAt(check);
         }
