@@ -34,6 +34,7 @@ namespace Bom
         // private Fields
         //========================================================
         private List<MapCell.Position> m_noPopCellPosList = new List<MapCell.Position>();
+        private bool m_isFixPopPositionMerged = false;
 
         //========================================================
         // MonoBehaviour Methods
@@ -168,7 +169,7 @@ namespace Bom
                 }
 
                 // 配置したかチェック
-                if (m_popNumMin <= popNum || placeList.Count == 0)
+                if (m_popNumMin <= popNum || m_popNumMax <= popNum || placeList.Count == 0)
                 {
                     break;
                 }
@@ -373,8 +374,9 @@ namespace Bom
                 m_fixPopPositionList = new GameObject[0];
             }
 
-            if (0 < m_fixPopPositionList.Length)
+            if (!m_isFixPopPositionMerged && 0 < m_fixPopPositionList.Length)
             {
+                m_isFixPopPositionMerged = true;
                 int len = m_popPositionList.Length + m_fixPopPositionList.Length;
                 GameObject[] setList = new GameObject[len];
                 int index = 0;
