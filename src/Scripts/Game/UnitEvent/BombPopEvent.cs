@@ -48,7 +48,7 @@ namespace Bom
 
             Map map = comwork.Map;
             List<MapCell.Position> placeList = GetUtility.CreateCellPositionList(m_popPositionList);
-            if (placeList == null || placeList.Count == 0)
+            if (placeList == null || placeList.Count == 0 || m_popList.Length == 0)
             {
                 DestroyUnitGameObject();
                 return;
