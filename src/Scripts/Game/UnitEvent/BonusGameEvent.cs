@@ -174,7 +174,7 @@ namespace Bom
                 return false;
             }
 
-            for (int i = 0; i < m_bonusParam.Length; i++)
+            for (int i = 0; i < 1; i++)
             {
                 ++m_currentIndex;
 
