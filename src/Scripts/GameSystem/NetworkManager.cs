@@ -65,7 +65,7 @@ namespace LORBERIA
 			public void Cancel()
 			{
 				// 始まっていなければとりけす
-				if ( m_isStart == false ) {
+				if ( m_isStart == false || m_www == null ) {
 					return;
 				}
 				m_errorMessage = "message=Cancel, url=" + m_www.url;
@@ -291,6 +291,7 @@ namespace LORBERIA
 			if ( req.isStarted() == false ) {
 				req.Start();
 			}
+			req.Update();
 			if ( req.isFinished() ) {
 				// 現在リストから削除
 
