@@ -84,7 +84,7 @@ namespace Garvetra.Bom.Net.Battle.Commands
         pos += this.Header.Deserialize(buffer, offset + pos, length);
         if (0 < pos)
         {
-          if ((length - (offset + pos)) >= this.Size)
+          if ((length - (offset + pos)) >= 3)
           {
             byte count = 0;
             using (MemoryStream ms = new MemoryStream(buffer, offset + pos, 1, false))
@@ -94,6 +94,12 @@ namespace Garvetra.Bom.Net.Battle.Commands
                 count = br.ReadByte();
                 pos++;
               }
+            }
+
+            if ((length - (offset + pos)) < count * new Bomb().Size + 2)
+            {
+              this.Header.Reset();
+              return 0;
             }
 
             this.Bombs.Clear();
@@ -115,6 +121,12 @@ namespace Garvetra.Bom.Net.Battle.Commands
               }
             }
 
+            if ((length - (offset + pos)) < count2 * new BattleItem().Size + 1)
+            {
+              this.Header.Reset();
+              return 0;
+            }
+
             this.Items.Clear();
             for (byte i = 0; i < count2; ++i)
             {
@@ -132,6 +144,12 @@ namespace Garvetra.Bom.Net.Battle.Commands
                 count3 = br.ReadByte();
                 pos++;
               }
+            }
+
+            if ((length - (offset + pos)) < count3 * new SoftBlock().Size)
+            {
+              this.Header.Reset();
+              return 0;
             }
 
             this.SoftBlocks.Clear();
