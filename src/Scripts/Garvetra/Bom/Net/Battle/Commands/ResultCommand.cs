@@ -69,7 +69,13 @@ namespace Garvetra.Bom.Net.Battle.Commands
             {
               BattleResult each = new BattleResult();
 
-              pos += each.Deserialize(buffer, offset + pos, length);
+              int read = each.Deserialize(buffer, offset + pos, length);
+              if (read <= 0)
+              {
+                this.Header.Reset();
+                break;
+              }
+              pos += read;
 
               this.Results.Add(each);
             }
