@@ -138,7 +138,7 @@ namespace Garvetra.Wt
 			webData.Url = WebApiClientConfig.Url;
 			webData.UserAgent = WebApiClientConfig.AppName + "/" + WebApiClientConfig.AppVersion + "," + WebApiClientConfig.EnvironmentCode +  "," + WebApiClientConfig.PlatformName;
 			webData.ConnectionTimeout = WebApiClientConfig.ConnectionTimeout;
-			webData.Timeout = WebApiClientConfig.Timeout / 1000;
+			webData.Timeout = WebApiClientConfig.Timeout;
 			webData.RequestData = Encrypt(json);
 			webData.Proxy = WebApiClientConfig.Proxy;
 			if (WebApiClientConfig.UseEncription)
