@@ -306,6 +306,9 @@ namespace Bom {
 					m_stagePopupUI.Appear();
 
 					StageHeaderAssetData.GetAsset("Stage", stageItem.data.sceneId, (bool isError, StageHeaderAssetData assetData) => {
+						if (isError) {
+							return;
+						}
 						m_stageHeaderData = assetData.stageHeaderData;
 						m_battleParameter.stageHeaderData = m_stageHeaderData;
 						m_battleParameter.useGlass = false;
