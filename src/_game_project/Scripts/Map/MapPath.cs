@@ -122,15 +122,12 @@ namespace Bom
                         m_pathList.RemoveAt(i);
                     }
 
-                    startIndex = m_pathList.Count - 1;
+                    startIndex = m_pathList.Count;
                     for (int i = 0; i < addNum; i++)
                     {
                         Info copyInfo = addPath.GetInfo(i);
                         m_pathList.Add(new Info(copyInfo));
                     }
-                    m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
-                    startIndex--;
-                    m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
                 }
                 else
                 {
@@ -145,11 +142,17 @@ namespace Bom
                         Info copyInfo = addPath.GetInfo(i);
                         m_pathList.Insert(0, new Info(copyInfo));
                     }
-                    m_nowIndex += startIndex;
+                    m_nowIndex += startIndex - index;
                 }
-                m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
+                if (startIndex < m_pathList.Count)
+                {
+                    m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
+                }
                 startIndex--;
-                m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
+                if (0 <= startIndex)
+                {
+                    m_pathList[startIndex].Reset(GetInfo(startIndex - 1), GetInfo(startIndex + 1));
+                }
             }
         }
 
@@ -217,7 +220,7 @@ namespace Bom
         {
             bool isMove = 0 < m_nowIndex;
             m_nowIndex--;
-            if(0 <= m_nowIndex)
+            if(m_nowIndex < 0)
             {
                 m_nowIndex = -1;
             }
