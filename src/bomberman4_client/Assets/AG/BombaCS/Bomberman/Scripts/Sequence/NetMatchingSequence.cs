@@ -599,7 +599,7 @@ namespace Bom
                 );
 
                 float defBP = userBattleScore.bpTotal - requireBp.min;
-                m_numSliderExp = defBP / requireBp.max;
+                m_numSliderExp = defBP / (requireBp.max - requireBp.min);
                 if (m_numSliderExp < 0)
                 {
                     m_numSliderExp = 0f;
@@ -646,7 +646,7 @@ namespace Bom
 
                 if (userRankType == (int)RankData.Type.Class)
                 {
-                    prefab.transform.SetParent(m_sliderPos[(int)playerRankAchivement.rank].transform);
+                    prefab.transform.SetParent(m_sliderPos[(int)playerRankAchivement.rank - 1].transform);
                 }
                 else if (userRankType == (int)RankData.Type.Stage)
                 {
