@@ -1263,20 +1263,20 @@ namespace Bom
             if (commonWorkclass == null || commonWorkclass.PlayData == null)
             {
                 //まだセットできていないので後でやり直し
-                return true;
+                return false;
             }
 
             PlayData playDataclass = commonWorkclass.PlayData;
             if (commonWorkclass.Player == null)
             {
                 //まだセットできていないので後でやり直し
-                return true;
+                return false;
             }
 
             if (playDataclass.battleResult == null)
             {
                 //他からの通知で入ってくるのでありえることにしておく
-                return true;
+                return false;
             }
 
             playDataclass.battleResult.SetNetBattleData(args.Command.Results);
@@ -1918,14 +1918,14 @@ namespace Bom
                     Player player = GetUtility.GetPlayer(bomb.PlayerIndex);
                     if (player == null)
                     {
-                        return true;
+                        continue;
                     }
 
                     //爆弾のプレイヤーを作成
                     Player bombPlayer = GetUtility.GetPlayer(bomb.PlayerIndex);
                     if (bombPlayer == null)
                     {
-                        return true;
+                        continue;
                     }
 
                     //位置は仮入力
@@ -2373,7 +2373,7 @@ namespace Bom
         {
             m_socketClient.Ready();
             BomGameEngine.GetCommonWork().SaveData.PreGameStart();
-            return false;
+            return true;
         }
 
         /// <summary>タイマー開始Task</summary>
