@@ -48,7 +48,7 @@ namespace Garvetra.Wt
 		// バージョン
 		public string AssetBundlesVer { get { return GetData<string>( RKEY_ASSET_BUNDLES_VER, string.Empty ); } }
 		// GA表示許可フラグ
-		public int GA { get { return GetData<int>( RKEY_GA, 1 ); } }
+		public int GA { get { return (int)GetData<long>( RKEY_GA, 1 ); } }
 
 		public WebApiMainteInfo GetMainteInfo()
 		{
