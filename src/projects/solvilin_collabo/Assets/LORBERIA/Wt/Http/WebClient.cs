@@ -151,6 +151,7 @@ namespace Garvetra.Wt
 						{
 							data.StatusCode = (int) response.StatusCode;
 						}
+						e.Response.Close();
 					}
 					data.ErrorCode = 501;
 					data.ErrorMessage = string.Format( "リクエスト処理中に例外が発生しました。(CODE:{0}, URL:{1}, UserAgent:{2}, TimeOut:{3}) : {4}", data.ErrorCode, data.Url, data.UserAgent, data.Timeout, e.Message );
