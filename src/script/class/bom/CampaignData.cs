@@ -386,7 +386,7 @@ namespace Bom
                     {
                         bEnd = minutesFlag == 0 && (dayofweek & flagEnd) != 0 && (hours & hourEnd) != 0 && endMinutes < startMinutes;
                     }
-                    if (bBegin && bEnd)
+                    if (bBegin && bEnd && startMinutes <= endMinutes)
                     {
                         return true;
                     }
