@@ -112,14 +112,14 @@ namespace LORBERIA
 
 		public static float ConvertRadianRangePI ( float radian )
 		{		
-			radian = FilterRadian ( radian );
+			radian = ConvertRadianRangePI2 ( radian );
 
 			return ( radian < R_PI ) ? radian : radian - R_PI_2;
 		}
 
 		public static float ConvertAngleRangePI ( float angle )
 		{	
-			angle = FilterAngle ( angle );
+			angle = ConvertAngleRangePI2 ( angle );
 
 			return ( angle < A_PI ) ? angle : angle - A_PI_2;
 		}
