@@ -195,7 +195,7 @@ namespace Bom
 		/// <param name="speed">移動速度</param>
 		/// <returns>次の座標更新量</returns>
 		private Vector3 ExecuteMove_Bottom( Vector3 pos, float speed ) {
-			var moveVec = Vector3.up;
+			var moveVec = Vector3.down;
 			if ( m_convairParam.isReverse ) {
 				moveVec = -moveVec;
 			}
@@ -364,7 +364,7 @@ namespace Bom
 		/// <param name="speed">移動速度</param>
 		/// <returns>次の座標更新量</returns>
 		private Vector3 ExecuteMove_Right( Vector3 pos, float speed ) {
-			var moveVec = Vector3.left;
+			var moveVec = Vector3.right;
 			if ( m_convairParam.isReverse ) {
 				moveVec = -moveVec;
 			}
