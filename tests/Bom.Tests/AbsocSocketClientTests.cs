@@ -44,7 +44,8 @@ namespace Garvetra.Absoc.Tests
 
 			public ushort Port { get { return (ushort)((IPEndPoint)m_listener.LocalEndpoint).Port; } }
 
-			public void Send(uint command, byte[] payload = null, bool wrongCheckSum = false)
+			// cutShort: the header and half the data, then the server stops sending (the connection drops mid-frame)
+			public void Send(uint command, byte[] payload = null, bool wrongCheckSum = false, bool cutShort = false)
 			{
 				payload = payload ?? new byte[0];
 				byte[] checkSum = SHA1.HashData(payload);
@@ -58,7 +59,8 @@ namespace Garvetra.Absoc.Tests
 				w.Write((uint)payload.Length);
 				w.Write(checkSum);
 				w.Write(payload);
-				m_socket.Send(ms.ToArray());
+				m_socket.Send(ms.ToArray(), 0, (int)ms.Length - (cutShort ? payload.Length / 2 : 0), SocketFlags.None);
+				if (cutShort) m_socket.Shutdown(SocketShutdown.Send);
 			}
 
 			// the next frame from the client, PINGs answered and skipped; null once the client has closed
@@ -211,6 +213,26 @@ namespace Garvetra.Absoc.Tests
 				BattleSocketClient client = JoinBattle(server);
 				server.Dispose();
 				WaitFor(() => client.IsDisconnected);
+			}
+		}
+
+		[Fact]
+		public void BattleClientJoinsAgainAfterTheConnectionDroppedMidFrame()
+		{
+			using (var server = new AbsocServer())
+			{
+				BattleSocketClient client = JoinBattle(server);
+				server.Send(BattleSequenceUpdateCommand.PUBLISH, BattleInfo(BattleSequence.BATTLING, 77), cutShort: true);
+				WaitFor(() => client.IsDisconnected);
+				using (var next = new AbsocServer())
+				{
+					client.Connect("127.0.0.1", next.Port, "battle-session");
+					next.Handshake("battle-session");
+					Assert.Equal(JoinCommand.REQUEST, next.Receive().Command);
+					next.Send(JoinCommand.RESPONSE, BattleInfo(BattleSequence.BATTLING, 78, 0, (byte)BattleJoinResult.JOIN));
+					WaitFor(() => client.BattleInfo.RoomID == 78);
+					Leave(client, next, LeaveCommand.REQUEST, LeaveCommand.RESPONSE, new byte[2]);
+				}
 			}
 		}
 
