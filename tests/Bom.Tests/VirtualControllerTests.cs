@@ -23,6 +23,20 @@ namespace Bom.Tests
 			Assert.Equal(4, Drag(joystick, 300f, 300f, 0f, -60f));
 		}
 
+		// a drag from neutral just either side of the edge between down and right still gives its direction
+		[Fact]
+		public void Joystick_DragBesideTheWrapEdge_GivesItsDirection()
+		{
+			PlayerLoop.Reset();
+			Camera camera = new GameObject("Camera").AddComponent<Camera>();
+			camera.orthographic = true;
+			camera.transform.position = new Vector3(0f, 0f, -10f);
+			var joystick = new VirtualJoystick(camera, new GameObject("Stick"), new Rect(0f, 0f, 0.5f, 1f));
+
+			Assert.Equal(1, Drag(joystick, 300f, 300f, 60f, -57f));
+			Assert.Equal(4, Drag(joystick, 300f, 300f, 57f, -60f));
+		}
+
 		// touch at (x, y), move by (dx, dy): the state while held; after release it is neutral again
 		static int Drag(VirtualJoystick joystick, float x, float y, float dx, float dy)
 		{
