@@ -148,7 +148,8 @@ namespace LORBERIA
                 float sub = divAngle - m_nowInputState;
                 const float subFilter = 0.15f;
 
-                if ((subFilter < Mathf.Abs(sub)) && Mathf.Abs(sub) < (m_param.partsNum - subFilter))
+                if ((m_nowInputState == (int)INPUT.NEUTRAL) ||
+                    ((subFilter < Mathf.Abs(sub)) && Mathf.Abs(sub) < (m_param.partsNum - subFilter)))
                 {
                     object lastAddInputState = m_taskManager.GetLocalData(tThis);
                     if ((lastAddInputState == null) || (inputState != (int)lastAddInputState))
