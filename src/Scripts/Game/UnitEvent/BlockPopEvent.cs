@@ -169,7 +169,7 @@ namespace Bom
                 }
 
                 // 配置したかチェック
-                if (m_popNumMin <= popNum || m_popNumMax <= popNum || placeList.Count == 0)
+                if (m_popNumMin <= popNum || m_popNumMax <= popNum || m_popLottery <= 0 || placeList.Count == 0)
                 {
                     break;
                 }
