@@ -112,7 +112,7 @@ namespace Bom
             int unFixPopPosNum = placeList.Count - fixPopPosList.Count;
 
             int popNum = 0;
-            while (true)
+            while (0 < m_popList.Length)
             {
                 for (int i = placeList.Count - 1; 0 <= i; i--)
                 {
