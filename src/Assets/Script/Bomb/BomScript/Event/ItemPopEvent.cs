@@ -79,7 +79,7 @@ namespace Bom
 
         	Map map = cWork.Map;
 			List<MapCell.Position> cellPosList = map.ConvertCellPositionList( m_popPositionList );
-			if( cellPosList == null || cellPosList.Count == 0 )
+			if( cellPosList == null || cellPosList.Count == 0 || m_popList.Length == 0 )
 			{
 				DestroyUnitGameObject();
 				return;
