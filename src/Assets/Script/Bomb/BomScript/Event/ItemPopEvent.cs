@@ -118,7 +118,7 @@ namespace Bom
                     }
                 }
 
-                if ( m_popNumMin <= num || cellPosList.Count == 0 || m_popLottery <= 0 )
+                if ( m_popNumMin <= num || m_popNumMax <= num || cellPosList.Count == 0 || m_popLottery <= 0 )
                 {
                     break;
                 }
