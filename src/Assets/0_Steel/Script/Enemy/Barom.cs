@@ -101,6 +101,7 @@ namespace Bom
 		{
 			base.ResetGameUnit();
 			m_taskManager.RemoveAll();
+			m_speedRatio = 1.0f;
 		}
 		//-------------------------
 		// 一時停止用.
