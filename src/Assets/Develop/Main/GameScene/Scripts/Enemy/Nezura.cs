@@ -117,6 +117,7 @@ namespace Bom
 
 			// 全てのタスクを破棄する
 			m_taskManager.RemoveAll();
+			m_speedRatio = 1.0f;
 		}
 
 
