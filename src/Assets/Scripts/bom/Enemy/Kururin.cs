@@ -123,6 +123,7 @@ namespace Bom
 
 			//! [IMPORTANT] 関数呼び出し元を切りたいため、タスクリストをここでリセットする.
 			m_taskManager.RemoveAll();
+			m_speedRatio = 1f;
 		}
 
 		//ゲームユニットのポーズ処理.
