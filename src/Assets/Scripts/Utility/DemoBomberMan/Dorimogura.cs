@@ -111,6 +111,7 @@ namespace Bom
 		{
 			base.ResetGameUnit();
 			m_taskManager.RemoveAll();
+			m_speedRatio = 1.0f;
 		}
 
 		//----------------------------------------------------------
