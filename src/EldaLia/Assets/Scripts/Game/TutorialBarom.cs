@@ -128,6 +128,7 @@ namespace Bom
             base.ResetGameUnit();
 
             m_taskManager.RemoveAll();
+            m_speedRatio = 1.0f;
         }
 
         /// ★ 入力一時停止
