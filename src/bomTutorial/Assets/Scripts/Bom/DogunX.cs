@@ -101,6 +101,7 @@ namespace Bom {
 		public override void ResetGameUnit(){
 			base.ResetGameUnit();
 			m_taskManager.RemoveAll();
+			m_speedRatio = 1.0f;
 		}
 
 
