@@ -587,7 +587,15 @@ namespace Bom
 				}
 				if(m_bomb == null){
 					//無し
-					return false;
+					m_animCtrl.SetLock(false);
+					ChangeCharacterDir(Vector3.down, false);
+					m_animCtrl.ChangeAnimation(false);
+					
+					m_taskManager.Add((int)TASK_TYPE.AI, new TaskManager.Task(Task_AiStateMain));
+					
+					//クールダウン
+					m_taskManager.Add((int)TASK_TYPE.COOL_TIME, new TaskManager.Task(Task_CheckCoolTime));
+					return true;
 				}
 				
 				if(nExecNum == 1){
