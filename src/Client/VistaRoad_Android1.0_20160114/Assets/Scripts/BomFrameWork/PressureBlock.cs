@@ -89,7 +89,8 @@ namespace Bom
 		public override void SetPause(bool enable)
 		{
 			base.SetPause(enable);
-			m_animCtrl.speed = (enable)? 0 : 1;
+			if(m_animCtrl != null)
+				m_animCtrl.speed = (enable)? 0 : 1;
 		}
 
 		//! ブロック破損状態
