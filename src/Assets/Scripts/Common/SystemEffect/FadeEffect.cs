@@ -82,7 +82,7 @@ namespace Bom
 		//--------------
 		public void StartEffect(GameObject mainObj, FADE_TYPE fadeType, float time)
 		{
-			if ( mainObj == null && IsStarted() ) return;
+			if ( mainObj == null && ( IsStarted() || m_effectDataList.Count == 0 ) ) return;
 			
 			//フェード可能なオブジェクトを準備
 			if ( m_effectDataList.Count == 0	)
