@@ -86,7 +86,7 @@ namespace Bom
 		//--------------
 		public void StartEffect(GameObject mainObj, Color color, float brightness, int flashNum, float effectTime)
 		{
-			if ( mainObj == null && IsStarted() ) return;
+			if ( mainObj == null && ( IsStarted() || m_effectDataList.Count == 0 ) ) return;
 			EndEffect();
 			if ( flashNum < 1 ) flashNum= 1;
 			
