@@ -83,7 +83,7 @@ namespace Bom
 		//--------------
 		public void StartEffect(GameObject mainObj, Vector3 dir, float angleRange, float pow)
 		{
-			if ( mainObj == null && IsStarted() ) return;
+			if ( mainObj == null ) return;
 
 			//対象を保存
 			m_mainObject = mainObj;
