@@ -94,7 +94,7 @@ namespace Bom {
 		 */
 		public bool IsAnimationed(){
 			const bool Empty = true;
-			return m_taskManager.IsEmpty ((int)TASK_TYPE.STRENGTH_ANIM) == Empty;
+			return m_taskManager.IsEmpty ((int)TASK_TYPE.STRENGTH_ANIM) != Empty;
 		}
 		/**
 		 * ピクセルのサイズの更新
