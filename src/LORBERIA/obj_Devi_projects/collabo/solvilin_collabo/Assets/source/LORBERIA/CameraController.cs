@@ -99,9 +99,9 @@ namespace LORBERIA
 		{
 			m_atRect		= Rect.MinMaxRect(
 								rect.xMin,
-								rect.yMax,
+								rect.yMin,
 								rect.xMax,
-								rect.yMin
+								rect.yMax
 							);
 		}
 		
