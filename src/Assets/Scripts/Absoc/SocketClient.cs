@@ -725,7 +725,7 @@ namespace Garvetra.Absoc
                     ChatCommand chat = cmd as ChatCommand;
                     if (chat != null && this.OnChatReceived != null)
                     {
-                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, (int)chat.Header.SIZE + SocketCommandHeader.Size));
+                        this.OnChatReceived(this, new SocketReceiveEventArgs<ChatCommand>(chat, chat.Header.SIZE + SocketCommandHeader.Size));
                     }
                     break;
             }

@@ -248,7 +248,7 @@ namespace Bom
         public AvatarAssetData GetAvatarAssetData(bool isIgnoreDiscovered = false)
         {
             if(isIgnoreDiscovered || isDiscovered) {
-                return AvatarAssetData.GetAsset((int)assetId);
+                return AvatarAssetData.GetAsset(assetId);
             } else {
                 return AvatarAssetData.GetAsset(UNDISCOVERED_AVATAR_ASSET_CODE);
             }

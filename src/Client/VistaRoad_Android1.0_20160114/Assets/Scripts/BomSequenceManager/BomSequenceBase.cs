@@ -523,7 +523,7 @@ namespace Bom {
 					callback();
 				}
 				if( last != null && !last.m_isTerminated ) {
-					last.StartScene( time, (Action)null );
+					last.StartScene( time, null );
 				} else {
 					EndBlind( time, null );
 				}
@@ -555,7 +555,7 @@ namespace Bom {
 
 		//! シーンを開始します (ブラインド・フェードを開けます)
 		protected void StartScene() {
-			StartScene( DEFAULT_BLIND_TIME, (Action)null );
+			StartScene( DEFAULT_BLIND_TIME, null );
 		}
 
 		//! シーンを開始し、開けきったら callback を呼びます
@@ -579,7 +579,7 @@ namespace Bom {
 		//! delay 秒待ってから、指定の時間でシーンを開始します
 		protected void StartScene( float time, float delay ) {
 			Invoke( delay, () => {
-				StartScene( time, (Action)null );
+				StartScene( time, null );
 			} );
 		}
 
