@@ -73,7 +73,7 @@ namespace Bom.Tests
 		{
 			m_reply = "{\"resultCode\":0,\"currentServerTime\":1500000000,\"result\":{\"ssid\":\"S-1\",\"command_result\":{\"item_no\":3}}}";
 			var first = Execute("account.SignIn", new Dictionary<string, object> { { "token", "T-1" } });
-			var second = Execute("home.GetData", new Dictionary<string, object>());
+			Execute("home.GetData", new Dictionary<string, object>());
 
 			Assert.Equal("account.SignIn", m_requests[0]["command_name"]);
 			Assert.Equal("T-1", ((Dictionary<string, object>)m_requests[0]["params"])["token"]);
