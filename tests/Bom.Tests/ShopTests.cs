@@ -351,8 +351,8 @@ namespace Bom.Tests
 		{
 			HomeWith(player => { });
 
-			RunUntil(() => GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobCpmponent>() != null);
-			Assert.Equal(BomType.AD_LOCATION.AdBannerMin, GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobCpmponent>().ADLocation);
+			RunUntil(() => GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobComponent>() != null);
+			Assert.Equal(BomType.AD_LOCATION.AdBannerMin, GameObject.Find("UI.Home(Clone)/panel.Banner").GetComponent<ADBannerAdMobComponent>().ADLocation);
 		}
 	}
 }

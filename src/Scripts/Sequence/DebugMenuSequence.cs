@@ -72,13 +72,13 @@ namespace Bom {
 
 			folder.AddEvent( () => { return "バナーテスト"; }, (b) => {
 
-				var component = m_ad.gameObject.GetComponent<ADBannerAdMobCpmponent>();
+				var component = m_ad.gameObject.GetComponent<ADBannerAdMobComponent>();
 
 				if( component != null ) {
 					GameObject.Destroy( component );
 				}
 				else {
-					component = m_ad.gameObject.AddComponent<ADBannerAdMobCpmponent>();
+					component = m_ad.gameObject.AddComponent<ADBannerAdMobComponent>();
 					component.ADLocation = BomType.AD_LOCATION.AdBannerMin;
 					component.IsDelete = false;
 					component.SetSequenceVisibility( true );

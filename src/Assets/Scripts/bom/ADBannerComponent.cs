@@ -9,7 +9,7 @@ using UnityEngine.UI;
 
 namespace Bom
 {
-	public class ADBannerAdMobCpmponent : AdMobComponentBase
+	public class ADBannerAdMobComponent : AdMobComponentBase
 	{
 		private static List<BannerView> bannerList = new List<BannerView>();
 		private BannerView bannerView;

@@ -175,7 +175,7 @@ namespace Bom
 		public static void SetAllHidden()
 		{
 			ADBannerComponent.SetHidden();
-			ADBannerAdMobCpmponent.SetHidden();
+			ADBannerAdMobComponent.SetHidden();
 		}
 		public static  void ResetRandomSeed(int seed)
 		{

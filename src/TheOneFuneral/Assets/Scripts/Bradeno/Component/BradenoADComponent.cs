@@ -177,7 +177,7 @@ namespace Bom{
 			case ADTypeData.ADType.Applilink_interstitial:
 			case ADTypeData.ADType.AdMob_banner:
 			{
-				addcomponent = gameObject.AddComponent< ADBannerAdMobCpmponent >();
+				addcomponent = gameObject.AddComponent< ADBannerAdMobComponent >();
 				break;
 			}
 			// CommonBanner
