@@ -1,5 +1,5 @@
 //----------------------------------
-// BradenoADComponent.cs
+// BomADComponent.cs
 // Description : 広告表示コンポーネント
 //----------------------------------
 
