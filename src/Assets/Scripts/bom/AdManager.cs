@@ -20,7 +20,7 @@ namespace Bom
 		};
 
 		private Dictionary<ADType, IADManagerClient> m_admanagers;
-		private bool m_interstitialamePlayedFlagd;
+		private bool m_interstitialGamePlayedFlag;
 		Dictionary<BomType.AD_LOCATION,int> m_adCounter;
 
 		public AdManager()
@@ -184,17 +184,17 @@ namespace Bom
 
 		public void SetGamePlayed()
 		{
-			m_interstitialamePlayedFlagd = true;
+			m_interstitialGamePlayedFlag = true;
 		}
 
 		public void ClearGamePlayed()
 		{
-			m_interstitialamePlayedFlagd = false;
+			m_interstitialGamePlayedFlag = false;
 		}
 
 		public bool IsGamePlayed()
 		{
-			return m_interstitialamePlayedFlagd;
+			return m_interstitialGamePlayedFlag;
 		}
 
 		#region OpenInterstitial
