@@ -86,7 +86,7 @@ namespace LORBERIA
         /// <summary>
         /// 一時停止状態を設定する
         /// </summary>
-        public void IsPaused(bool flag)
+        public void SetPaused(bool flag)
         {
             this.isPaused = flag;
         }
