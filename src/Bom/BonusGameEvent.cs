@@ -174,16 +174,8 @@ namespace Bom
                 return false;
             }
 
-            for (int i = 0; i < 1; i++)
-            {
-                ++m_currentIndex;
-
-                bool isContinue = UpdateCurrentIndex();
-                if (!isContinue)
-                {
-                    break;
-                }
-            }
+            ++m_currentIndex;
+            UpdateCurrentIndex();
             return true;
         }
 

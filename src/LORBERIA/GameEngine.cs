@@ -130,11 +130,9 @@ namespace LORBERIA
 				UnityEngine.Time.fixedDeltaTime = systemSetting.fixedDeltaTime;
 				UnityEngine.Time.maximumDeltaTime = systemSetting.maximumDeltaTime;
 
-				foreach( UnityEngine.Camera camera in m_cameraList ) {
-					m_gameCameraEnableMap[camera] = camera.enabled;
-				}
 				// UAGSカメラを有効に
 				foreach( UnityEngine.Camera camera in m_cameraList ) {
+					m_gameCameraEnableMap[camera] = camera.enabled;
 					camera.enabled = true;
 				}
 			}
