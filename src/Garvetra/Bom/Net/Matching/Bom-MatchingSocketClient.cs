@@ -317,7 +317,6 @@ namespace Garvetra.Bom.Net.Matching
 		
 		private void OnCancelStart(object e)
 		{
-			this.cancelDone.Reset();
 			if (!this.cancelDone.WaitOne(CANCEL_TIMEOUT, false)) {
 				this.State = SocketClientState.TIMEOUT;
 				base.Disconnect();
@@ -327,7 +326,6 @@ namespace Garvetra.Bom.Net.Matching
 		
 		private void OnFriendCloseStart(object e)
 		{
-			this.friendCloseDone.Reset();
 			if (!this.friendCloseDone.WaitOne(FRIEND_CLOSE_TIMEOUT, false)) {
 				this.State = SocketClientState.TIMEOUT;
 				base.Disconnect();
@@ -518,6 +516,7 @@ namespace Garvetra.Bom.Net.Matching
 			if (State == SocketClientState.ROOM_JOINED) {
 				var unentryCmd = new UnentryCommand();
 				unentryCmd.SetRequestValues();
+				this.cancelDone.Reset();
 				this.SendAsync(unentryCmd);
 				ThreadPool.QueueUserWorkItem(new WaitCallback(this.OnCancelStart));
 			}
@@ -555,6 +554,7 @@ namespace Garvetra.Bom.Net.Matching
 			if (State == SocketClientState.ROOM_JOINED) {
 				var closeCmd = new CloseCommand();
 				closeCmd.SetPublishValues();
+				this.friendCloseDone.Reset();
 				this.SendAsync(closeCmd);
 				ThreadPool.QueueUserWorkItem(new WaitCallback(this.OnFriendCloseStart));
 			}
