@@ -140,7 +140,6 @@ namespace Garvetra.Bom.Net.Battle
         private void OnSyncRequest(object obj)
         {
             //無応答
-            this.syncDone.Reset();
             if (!this.syncDone.WaitOne(SYNC_TIMEOUT))
             {
                 //状態の変更
@@ -1381,6 +1380,7 @@ namespace Garvetra.Bom.Net.Battle
                 this.syncEventLock = true;
 
                 //Sync処理
+                this.syncDone.Reset();
                 SendAsync(cmd);
 
                 ThreadPool.QueueUserWorkItem(new WaitCallback(OnSyncRequest));
