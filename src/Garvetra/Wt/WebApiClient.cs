@@ -198,7 +198,14 @@ namespace Garvetra.Wt
 			var callbackState = (stateArray != null) && (stateArray.Length > 1) ? stateArray[1] : null;
 			if (callBack != null)
 			{
-				callBack(data, Decrypt(data.ResponseData), callbackState);
+				string responseJson = null;
+				try
+				{
+					responseJson = Decrypt(data.ResponseData);
+				}
+				catch (Exception)
+				{}
+				callBack(data, responseJson, callbackState);
 			}
 		}
 	}
