@@ -280,8 +280,8 @@ namespace Bom
 					}
 				}
 			}
-			m_imageTitleHost.SetVisibility(!isHost);
-			m_imageTitleMember.SetVisibility(isHost);
+			m_imageTitleHost.SetVisibility(isHost);
+			m_imageTitleMember.SetVisibility(!isHost);
 
 			m_parent.SetVisibility(m_paramsInfo.isParent);
 			m_child.SetVisibility(!m_paramsInfo.isParent);

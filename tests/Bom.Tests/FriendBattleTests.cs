@@ -77,6 +77,9 @@ namespace Bom.Tests
 			roomNo = CreateRoom(isTreat);
 			Tap("UI.FMatchingShareRoomNo(Clone)/button.Ok");
 			RunUntil(() => Shows("UI.FMatching(Clone)/text.playerName1", "ボンバー"));
+			// the owner's lobby has the host's title
+			Assert.NotNull(GameObject.Find("UI.FMatching(Clone)/image.Title_host"));
+			Assert.Null(GameObject.Find("UI.FMatching(Clone)/image.Title_member"));
 
 			string ssid = Regist("ともだち");
 			var room = (Dictionary<string, object>)((Dictionary<string, object>)Call("friendbattle.GetRoom", ssid, "{\"pass_phrase\":\"" + roomNo + "\"}")["result"])["command_result"];
